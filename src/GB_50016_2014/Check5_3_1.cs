@@ -1,0 +1,13 @@
+using FENBEVO.IDBCommon;
+using FENBEVO.IDBModel.DataDefinition;
+
+namespace FENBEVO.IDBAlgorithm.GB_50016_2014
+{
+    /// <summary>
+    /// Has no members of its own; all behaviour comes from CheckByRule.
+    /// </summary>
+    [ClauseIndex(Number = "GB 50016-2014-5.3.1")]
+    public class Check5_3_1 : CheckByRule
+    {
+    }
+}

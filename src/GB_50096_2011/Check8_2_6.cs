@@ -1,0 +1,147 @@
+using System.Collections.Generic;
+using System.Linq;
+using FENBEVO.GeomAlgoWrapper;
+using FENBEVO.IDBCommon;
+using FENBEVO.IDBModel.DataDefinition;
+
+namespace FENBEVO.IDBAlgorithm.GB_50096_2011
+{
+	/// <summary>
+	/// Flags drain and sewage pipes shared by a kitchen and a bathroom on one storey, and drain
+	/// pipes whose plan path crosses a bedroom boundary.
+	/// </summary>
+	[ClauseIndex(Number = "GB 50096-2011-8.2.6")]
+	public class Check8_2_6 : ClauseInspector
+	{
+		public override object Inspect(IDataFilter _data, InspectRule _rule)
+		{
+			if (!BuildingInfoUtils.IsResidence(BuildingInfoUtils.GetDefaultBuildingInfo(_data)))
+			{
+				return null;
+			}
+			IssueDic issueDic = new IssueDic();
+			List<WaterPipe> targetPipeList = _data.Get<WaterPipe>().FindAll(delegate(WaterPipe x)
+			{
+				MEPSystemType mepSystemType = x.MepSystemType;
+				// Only drain and sewage systems count, and with none of them there is nothing to
+				// report.
+				return mepSystemType == MEPSystemType.PipeDrain || mepSystemType == MEPSystemType.Sewage;
+			});
+			if (!targetPipeList.Any<WaterPipe>())
+			{
+				return null;
+			}
+			List<Space> spaces = _data.GetSpaces(SpaceCategory.Kitchen);
+			List<Space> spaces2 = _data.GetSpaces(SpaceCategory.Bathroom);
+			List<Space> spaces3 = _data.GetSpaces(SpaceCategory.Bedroom);
+			WaterPipeMap instance = WaterPipeMap.GetInstance();
+			Description subject = new Description("厨房和卫生间共用排水立管", false);
+			Dictionary<long, List<WaterPipe>> bathroomPipeDic = new Dictionary<long, List<WaterPipe>>();
+			spaces2.ForEach(delegate(Space x)
+			{
+				bathroomPipeDic.AddToDict(x.Id, targetPipeList.FindAll((WaterPipe p) => p.IsInSpace(x, true)));
+			});
+			Dictionary<long, List<WaterPipe>> kitchenPipeDic = new Dictionary<long, List<WaterPipe>>();
+			spaces.ForEach(delegate(Space x)
+			{
+				kitchenPipeDic.AddToDict(x.Id, targetPipeList.FindAll((WaterPipe p) => p.IsInSpace(x, true)));
+			});
+			foreach (Space space in spaces)
+			{
+				if (kitchenPipeDic.ContainsKey(space.Id))
+				{
+					List<WaterPipe> list = kitchenPipeDic[space.Id];
+					Storey storey = StoreyUtils.GetStorey(space);
+					foreach (Space space2 in spaces2)
+					{
+						// Only a kitchen and a bathroom on the same storey are paired. Every such
+						// pair is checked, so one kitchen can raise several issues.
+						if (bathroomPipeDic.ContainsKey(space2.Id) && space.IsSameStorey(space2))
+						{
+							List<WaterPipe> list2 = bathroomPipeDic[space2.Id];
+							// The storey of the kitchen limits the connectivity search inside
+							// GetInvalidPipe.
+							WaterPipe invalidPipe = GetInvalidPipe(instance, list, list2, storey.Id, space, space2);
+							if (invalidPipe != null)
+							{
+								List<GraphicElement> list3 = new List<GraphicElement>();
+								list3.AddRange(list);
+								list3.AddRange(list2);
+								Description subject2 = new Description(storey.StoreyName + "层厨房和卫生间共用排水立管", false);
+								Component component = IssueModelUtils.GetComponent(invalidPipe, subject2, list3, null);
+								issueDic.AddComponent(new IssueCaseInfo("0", subject, LegendId.LID_ERROR, ViewType.DEFAULT_VIEW), component);
+							}
+						}
+					}
+				}
+			}
+			Description subject3 = new Description("排水管道穿越卧室", false);
+			foreach (Space space3 in spaces3)
+			{
+				Storey storey2 = StoreyUtils.GetStorey(space3);
+				BoundarySurface2d spaceBoundary = BoundarySurface2dUtils.GetSpaceBoundary(space3);
+				foreach (WaterPipe waterPipe in targetPipeList)
+				{
+					if (StoreyUtils.IsOnStorey(waterPipe, storey2))
+					{
+						Segment3d segment3d = JsonConverter.ToSegment3d(waterPipe.StrLocation);
+						// A pipe counts as crossing when exactly one of its ends lies inside the
+						// bedroom outline in plan. A pipe with both ends inside, or both outside,
+						// is not reported.
+						if (BoundarySurface2dUtils.IsPointInsideSurface(segment3d.StartPoint.To2d(), spaceBoundary) != BoundarySurface2dUtils.IsPointInsideSurface(segment3d.EndPoint.To2d(), spaceBoundary))
+						{
+							Description subject4 = new Description(storey2.StoreyName + "层排水管道穿越卧室", false);
+							Component component2 = IssueModelUtils.GetComponent(waterPipe, subject4, new List<GraphicElement>
+							{
+								space3
+							}, null);
+							issueDic.AddComponent(new IssueCaseInfo("0", subject3, LegendId.LID_ERROR, ViewType.DEFAULT_VIEW), component2);
+						}
+					}
+				}
+			}
+			return new IssueModel(issueDic, null);
+		}
+
+		/// <summary>
+		/// Returns a pipe linking the kitchen and bathroom networks, preferring a segment that runs
+		/// from one room into the other. It returns null when the lists are empty or nothing is
+		/// connected.
+		/// </summary>
+		private WaterPipe GetInvalidPipe(WaterPipeMap map, List<WaterPipe> kitchenPipes, List<WaterPipe> bathroomPipes, long storeyId, Space kitchen, Space bathroom)
+		{
+			BoundarySurface2d spaceBoundary = BoundarySurface2dUtils.GetSpaceBoundary(kitchen);
+			BoundarySurface2d spaceBoundary2 = BoundarySurface2dUtils.GetSpaceBoundary(bathroom);
+			foreach (WaterPipe waterPipe in kitchenPipes)
+			{
+				foreach (WaterPipe waterPipe2 in bathroomPipes)
+				{
+					List<long> connectedRange = map.GetConnectedRange(waterPipe.Id, waterPipe2.Id, storeyId);
+					foreach (long key in connectedRange)
+					{
+						if (map.PipeDic.ContainsKey(key))
+						{
+							WaterPipe waterPipe3 = map.PipeDic[key];
+							Segment3d segment3d = JsonConverter.ToSegment3d(waterPipe3.StrLocation);
+							if (BoundarySurface2dUtils.IsPointInsideSurface(segment3d.StartPoint.To2d(), spaceBoundary) && BoundarySurface2dUtils.IsPointInsideSurface(segment3d.EndPoint.To2d(), spaceBoundary2))
+							{
+								return waterPipe3;
+							}
+							if (BoundarySurface2dUtils.IsPointInsideSurface(segment3d.StartPoint.To2d(), spaceBoundary2) && BoundarySurface2dUtils.IsPointInsideSurface(segment3d.EndPoint.To2d(), spaceBoundary))
+							{
+								return waterPipe3;
+							}
+						}
+					}
+					// This return sits inside both loops, so only the first kitchen pipe and the
+					// first bathroom pipe are ever compared. Any connected pipe is then returned
+					// as the offending one.
+					return (from x in connectedRange
+					where map.PipeDic.ContainsKey(x)
+					select map.PipeDic[x]).FirstOrDefault<WaterPipe>();
+				}
+			}
+			return null;
+		}
+	}
+}

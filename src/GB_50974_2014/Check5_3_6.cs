@@ -1,0 +1,17 @@
+using FENBEVO.GeomAlgoWrapper;
+using FENBEVO.IDBCommon;
+using FENBEVO.IDBModel.DataDefinition;
+using LegendId = FENBEVO.IDBCommon.LegendId;
+
+
+namespace FENBEVO.IDBAlgorithm.GB_50974_2014
+{
+    /// <summary>
+    /// The rule for this clause comes entirely from the CheckByRule base.
+    /// </summary>
+    [ClauseIndex(Number = "GB 50974-2014-5.3.6")]
+    public class Check5_3_6 : CheckByRule
+    {
+        
+    }
+}
