@@ -1,0 +1,96 @@
+// The start: does the platform's part for FENBEVO.IDBAlgorithm and no more. It loads a model file,
+// makes it the model that src's helpers read, finds each clause inspector by its number, runs it on
+// the model and prints its findings.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using FENBEVO.IDBAlgorithm;
+using FENBEVO.IDBCommon;
+using Newtonsoft.Json;
+
+namespace FENBEVO.IDBAlgorithm.Example
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            if (args.Length == 0 || args[0].StartsWith("-"))
+            {
+                Console.Error.WriteLine("usage: example MODEL.json [--rules RULES.json] [CLAUSE-NUMBER ...]");
+                return 2;
+            }
+
+            string rulesPath = null;
+            var numbers = new List<string>();
+            for (int i = 1; i < args.Length; i++)
+            {
+                if (args[i] == "--rules" && i + 1 < args.Length)
+                {
+                    rulesPath = args[++i];
+                }
+                else
+                {
+                    numbers.Add(args[i]);
+                }
+            }
+
+            var model = ModelDataFilter.Load(args[0]);
+            var rule = rulesPath == null ? new InspectRule() : JsonConvert.DeserializeObject<InspectRule>(File.ReadAllText(rulesPath));
+            Run(model, rule, numbers, Console.Out);
+            return 0;
+        }
+
+        /// <summary>Runs each clause (every clause when none is named) on the model and prints its findings.</summary>
+        public static void Run(IDataFilter model, InspectRule rule, IList<string> numbers, TextWriter output)
+        {
+            GlobalDataFilter._data = model;
+            var factory = new InspectionFactory(TupleType.Clause);
+            if (numbers.Count == 0)
+            {
+                numbers = factory.ClauseIndexes.OrderBy(n => n, StringComparer.Ordinal).ToList();
+            }
+
+            foreach (var number in numbers)
+            {
+                output.WriteLine($"== {number}");
+                var inspector = factory.GetItemInspection(number);
+                if (inspector == null)
+                {
+                    output.WriteLine("unknown clause number");
+                    continue;
+                }
+                try
+                {
+                    Print(inspector.Inspect(model, rule), output);
+                }
+                catch (Exception e)
+                {
+                    output.WriteLine($"error: {e.GetType().Name}: {e.Message}");
+                }
+            }
+        }
+
+        private static void Print(object result, TextWriter output)
+        {
+            if (result is not IssueModel issues)
+            {
+                output.WriteLine(result == null ? "nothing to check" : $"result: {result}");
+                return;
+            }
+            if (!issues.IssueDic.Cases.Any())
+            {
+                output.WriteLine("no findings");
+            }
+            foreach (var entry in issues.IssueDic.Cases)
+            {
+                output.WriteLine($"case {entry.Key.CaseName}: {(string)entry.Key.Issue}");
+                foreach (var component in entry.Value)
+                {
+                    var verdict = component.Result?.ToString() ?? "fail";
+                    output.WriteLine($"  {verdict}  {component.Name} (#{component.Id}): {component.Description}");
+                }
+            }
+        }
+    }
+}
