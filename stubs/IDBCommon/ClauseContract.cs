@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using FENBEVO.DesignRule;
 
 namespace FENBEVO.IDBCommon
 {
@@ -48,6 +49,7 @@ namespace FENBEVO.IDBCommon
     /// <summary>The clause's rule as the platform hands it in.</summary>
     public class InspectRule
     {
+        public List<SubItem> SubItems { get; set; } = new List<SubItem>();
     }
 
     /// <summary>
