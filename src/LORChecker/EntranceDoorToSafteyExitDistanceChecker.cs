@@ -5,7 +5,6 @@ using FENBEVO.IDBCommon;
 using FENBEVO.IDBModel.MeasureUnits;
 
 using FENBEVO.DesignRule;
-using FENBEVO.DesignRule.Primitive;
 
 namespace FENBEVO.IDBAlgorithm.LORChecker
 {

@@ -8,7 +8,6 @@ using FENBEVO.IDBModel.DataDefinition;
 using FENBEVO.IDBModel.MeasureUnits;
 
 using FENBEVO.DesignRule;
-using FENBEVO.DesignRule.Primitive;
 
 namespace FENBEVO.IDBAlgorithm.LORChecker
 {
