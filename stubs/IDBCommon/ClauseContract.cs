@@ -4,7 +4,6 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using FENBEVO.DesignRule;
 
 namespace FENBEVO.IDBCommon
 {
@@ -49,7 +48,7 @@ namespace FENBEVO.IDBCommon
     /// <summary>The clause's rule as the platform hands it in.</summary>
     public class InspectRule
     {
-        public List<SubItem> SubItems { get; set; } = new List<SubItem>();
+        public List<FENBEVO.DesignRule.SubItem> SubItems { get; set; } = new List<FENBEVO.DesignRule.SubItem>();
     }
 
     /// <summary>
