@@ -1,0 +1,82 @@
+// Stand-in for the model-checking platform (FENBEVO.IDBModel.DataDefinition): electrical and
+// communication devices, as the model file carries them.
+namespace FENBEVO.IDBModel.DataDefinition
+{
+    public class Lighting : GraphicElement
+    {
+        public LightingType LightingType { get; set; }
+
+        public double EmergencyPowerSupplyTime { get; set; }
+
+        public long? HostId { get; set; }
+
+        public long? RoomId { get; set; }
+    }
+
+    public class StreetLamp : GraphicElement
+    {
+    }
+
+    public class Socket : GraphicElement
+    {
+        public ProngType ProngType { get; set; }
+
+        public UsedDeviceType UsedDeviceType { get; set; }
+
+        public bool IsSafetySocket { get; set; }
+
+        public bool IsSplashProofSocket { get; set; }
+
+        public long? RoomId { get; set; }
+    }
+
+    public class Switch : GraphicElement
+    {
+        public SwitchType SwitchType { get; set; }
+
+        public long? HostId { get; set; }
+
+        public long? RoomId { get; set; }
+    }
+
+    public class Broadcast : GraphicElement
+    {
+        public BroadcastType BroadcastType { get; set; }
+
+        public DeviceErectionType DeviceErectionType { get; set; }
+
+        public double Power { get; set; }
+
+        public long? RoomId { get; set; }
+    }
+
+    public class Telephone : GraphicElement
+    {
+        public TelephoneType TelephoneType { get; set; }
+
+        public long? HostId { get; set; }
+
+        public long? RoomId { get; set; }
+    }
+
+    public class Monitor : GraphicElement
+    {
+        public MonitorType MonitorType { get; set; }
+
+        public long? RoomId { get; set; }
+    }
+
+    public class ElectricDistributionBoard : GraphicElement
+    {
+        public ElectricDistributionBoardType ElectricDistributionBoardType { get; set; }
+
+        public string ProtectionClass { get; set; }
+
+        public long? RoomId { get; set; }
+    }
+
+    public class Transformer : GraphicElement
+    {
+        public TransformerType TransformerType { get; set; }
+    }
+}

@@ -1,0 +1,393 @@
+// Stand-in for the model-checking platform (FENBEVO.IDBModel.DataDefinition): the kinds of the
+// MEP, fire, electrical, site and furniture elements, as the model file carries them.
+namespace FENBEVO.IDBModel.DataDefinition
+{
+    public enum MEPSystemType
+    {
+        None,
+        DirectlyDrink,
+        ExhaustDuctSystem,
+        FireHydrantSystem,
+        FireProtectionSystem,
+        FreshDuctSystem,
+        InternalFireHydrantSystem,
+        MechanicalSupplySmoke,
+        MechanismSmokeExhaustSystem,
+        MidWaterSys,
+        PipeDrain,
+        PipeVent2,
+        PLUMBING_FIXTURE,
+        ReplenishAirStopAndSmoke,
+        Sewage,
+        SMOKE_PRESSURIZATION_DUCT,
+        Sprinkler,
+        SupplyAir,
+        WASTE,
+        掏室外废水通气系统,
+        机械加压送风系统,
+        溢流管,
+        空气调节排烟风管,
+        空气调节补风风管,
+        给水排水系统,
+        通气管,
+        通风系统,
+        雨水系统,
+    }
+
+    public enum PipeFittingType
+    {
+        None,
+        Coupling,
+        Cross,
+        EndCap,
+        ExpansionJoint,
+        HPipe,
+        PipeElbowDJ,
+        SlopeElbow,
+        Tee,
+        Transition,
+        Union,
+    }
+
+    public enum PipeFittingConnectModel
+    {
+        None,
+        FLANGE_CONNECTION,
+        RESTRAINED_CONNECTION,
+    }
+
+    public enum DuctFittingType
+    {
+        None,
+        Cross,
+        Damper,
+        EndCap,
+        SlopeElbow,
+        Tee,
+        Union,
+    }
+
+    public enum CableTrayType
+    {
+        None,
+        FlexibleBarTrunking,
+    }
+
+    public enum CableTrayFittingType
+    {
+        None,
+        Cross,
+        ReducerAndEndCap,
+        SlopedBend,
+        Tee,
+    }
+
+    public enum ConduitFittingType
+    {
+        None,
+        Cross,
+        EndCap,
+        ExpansionJoint,
+        Tee,
+        Union,
+    }
+
+    public enum DamperType
+    {
+        None,
+        FireDamper,
+    }
+
+    public enum PumpType
+    {
+        None,
+        Diesel,
+        DieselEngineFire,
+        Drain,
+        DrainagePump,
+        FireWork,
+        Pressurizing,
+        VoltageStabilization,
+        WaterSupply,
+        消防泵,
+    }
+
+    public enum ValveType
+    {
+        None,
+        Alarm,
+        ALARM,
+        BDValve,
+        BrightRodGateValve,
+        HighPerformanceCheck,
+        NoiseCheckValve,
+        PipeInterface,
+        SUBALARM,
+        地漏,
+        暗杆阀门,
+        检查口,
+        止回阀,
+        水泵出水口,
+        水泵控时器,
+        水泵进水口,
+        消声止回阀,
+        蝶阀,
+        闸阀,
+    }
+
+    public enum VentilatorType
+    {
+        None,
+        AirVent,
+        中压离心风机,
+        低压离心风机,
+        轴流风机,
+    }
+
+    public enum SanitaryTerminalType
+    {
+        None,
+        洗脸盆,
+        洗涤盆,
+        淋浴器,
+        浴盆,
+        大便器,
+    }
+
+    public enum SensorDetectionType
+    {
+        None,
+        SMOKE,
+        SmokeIonic,
+        SmokeOptical,
+        SmokeSensitive,
+        TEMPERATURE,
+    }
+
+    public enum SensorDeviceType
+    {
+        None,
+        Detect,
+        FIRE_SENSOR,
+        Point,
+        PointTypeFireDetector,
+    }
+
+    public enum FireAlarmType
+    {
+        None,
+        BroadcastSpeakers,
+        FireAlarm,
+        FireAlarmSpeakers,
+        Sirens,
+    }
+
+    public enum FireControllerType
+    {
+        None,
+        EmergencyLightingAndEvacController,
+        EmergencyPABroadcastControl,
+        FGAC,
+        FireControlUnit,
+        FireLinkageController,
+        GasExtinguishControlPanel,
+        家用型火灾报警控制器,
+    }
+
+    public enum CurrentType
+    {
+        None,
+        DirectCurrent,
+        AlternatingCurrent,
+    }
+
+    public enum MonitorType
+    {
+        None,
+        FireAlarmElectronicDisplayBoard,
+        FireControlRoomDisplayScreen,
+        FireDoorMonitor,
+        FirePowerSupplyMonitor,
+        ZoneMonitor,
+    }
+
+    /// <summary>The automatic fire systems a building can have.</summary>
+    public enum AutoFireDistinguishSystem
+    {
+        None,
+        FireAlarm,
+        whole,
+    }
+
+    public enum BroadcastType
+    {
+        None,
+        EmergencyBroadcast,
+        FireLspeak,
+        Speaker,
+    }
+
+    public enum DeviceErectionType
+    {
+        None,
+        WallHanging,
+    }
+
+    public enum ElectricDistributionBoardType
+    {
+        None,
+        ElectricBox,
+        ElectricPowerBox,
+        LoadDistributionBox,
+        控制柜,
+        控制箱,
+        消防水泵控制柜,
+        配电柜,
+        配电箱,
+    }
+
+    public enum LightingType
+    {
+        None,
+        AssemblyPointIndicator,
+        Electrical,
+        Emergency,
+        EmergencyLighting,
+        Evacuation,
+        EvacuationIlluminationLamp,
+        EvacuationSigns,
+        ExitSign,
+        Firefighting,
+        Thunder,
+        壁灯,
+        疏散口指示灯,
+        疏散标志灯,
+    }
+
+    public enum ProngType
+    {
+        None,
+        Proper,
+        Single,
+        SingleAndAround,
+        三孔,
+    }
+
+    public enum UsedDeviceType
+    {
+        None,
+        AirCirculationDuct,
+        AirConditioner,
+        RangeHood,
+        Refrigerator,
+        WashingMachine,
+    }
+
+    public enum SwitchType
+    {
+        None,
+        DoorCloseSwitch,
+        ManualFireAlarmButton,
+    }
+
+    public enum TelephoneType
+    {
+        None,
+        ExternalLine,
+        PBX,
+        消防电话总机,
+        火灾报警直通外线电话,
+        电话插孔,
+    }
+
+    public enum TransformerType
+    {
+        None,
+        DRY,
+        DryType,
+        GAS,
+        GasInsulated,
+        NONCOMBUSTIBLE_LIQUID,
+        NonFlammable,
+    }
+
+    /// <summary>Kinds of parking space, from the smallest vehicle to the largest (callers compare them).</summary>
+    public enum ParkingSpaceType
+    {
+        None,
+        未定义,
+        Mini,
+        微型车,
+        Small,
+        小型车,
+        Light,
+        三轮车,
+        加长型三轮车,
+        MediumBus,
+        MediumTruck,
+        中型车,
+        LargeBus,
+        LargeTruck,
+        大型车,
+        铰接列车,
+    }
+
+    /// <summary>Vehicle sizes as parking space kinds.</summary>
+    public static class VehicleSize
+    {
+        public const ParkingSpaceType SMALL = ParkingSpaceType.Small;
+
+        public const ParkingSpaceType SmallCar = ParkingSpaceType.小型车;
+    }
+
+    public enum ParkingModelType
+    {
+        未定义,
+        垂直式,
+        平行式,
+        斜列式,
+    }
+
+    public enum LaneType
+    {
+        None,
+        Dashed,
+        Solid,
+    }
+
+    public enum TrafficLaneType
+    {
+        Car,
+        NonMotorVehicle,
+    }
+
+    public enum RampEntranceType
+    {
+        None,
+        Straight,
+        直线坡道出入口,
+    }
+
+    public enum VehicleEntrancType
+    {
+        None,
+        CarStorage,
+    }
+
+    public enum RoadMaterialSymbol
+    {
+        None,
+        Hf151,
+        Hf201,
+        Hf301,
+        Hf401,
+        Hf501,
+        Hf701,
+    }
+
+    public enum SchoolDeskType
+    {
+        None,
+        SchoolDesk,
+    }
+}
