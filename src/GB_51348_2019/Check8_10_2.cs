@@ -41,7 +41,7 @@ namespace FENBEVO.IDBAlgorithm.GB_51348_2019
                 {
                     continue;
                 }
-                double dist = ct.GetDistanceofElementToGround(room, horizontalObjs, out Segment3d distLine, out GraphicElement targetElement);
+                double dist = CheckUtils.GetDistanceofElementToGround(ct, room, horizontalObjs, out Segment3d distLine, out GraphicElement targetElement);
                 // 检查：母线槽底边距地高度 >= 限定高度
                 bool res = (dist.IsNotLess(UnitUtils.M2Mm(limitMinHeight)));
                 // The displayed value comes from the measuring line's length, not from dist, so it

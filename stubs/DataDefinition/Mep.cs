@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
+using FENBEVO.GeomAlgoWrapper;
 
 namespace FENBEVO.IDBModel.DataDefinition
 {
@@ -84,6 +85,17 @@ namespace FENBEVO.IDBModel.DataDefinition
         public bool GravityDrainageSystem { get; set; }
 
         public double RainfallDuration { get; set; }
+
+        /// <summary>The pipe's centre line from its location, or null when the location holds no segment.</summary>
+        public Segment3d GetPipeSegment3d()
+        {
+            var points = LocationText.Points(StrLocation);
+            if (points.Count < 2)
+            {
+                return null;
+            }
+            return new Segment3d(new Point3d(points[0][0], points[0][1], points[0][2]), new Point3d(points[1][0], points[1][1], points[1][2]));
+        }
 
         /// <summary>True when only one end is connected.</summary>
         public bool IsEndWaterPipe()
