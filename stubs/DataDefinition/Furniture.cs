@@ -4,6 +4,7 @@ namespace FENBEVO.IDBModel.DataDefinition
 {
     public class Furniture : GraphicElement
     {
+        public FurnitureType FurnitureType { get; set; }
     }
 
     public class SchoolDesk : GraphicElement

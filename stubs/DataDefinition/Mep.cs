@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
-using FENBEVO.GeomAlgoWrapper;
 
 namespace FENBEVO.IDBModel.DataDefinition
 {
@@ -86,28 +85,10 @@ namespace FENBEVO.IDBModel.DataDefinition
 
         public double RainfallDuration { get; set; }
 
-        /// <summary>The pipe's centre line from its location, or null when the location holds no segment.</summary>
-        public Segment3d GetPipeSegment3d()
-        {
-            var points = LocationText.Points(StrLocation);
-            if (points.Count < 2)
-            {
-                return null;
-            }
-            return new Segment3d(new Point3d(points[0][0], points[0][1], points[0][2]), new Point3d(points[1][0], points[1][1], points[1][2]));
-        }
-
         /// <summary>True when only one end is connected.</summary>
         public bool IsEndWaterPipe()
         {
             return FromId.HasValue != ToId.HasValue;
-        }
-
-        /// <summary>True when both ends lie on the same plan point.</summary>
-        public bool IsVerticalPipe()
-        {
-            var points = LocationText.Points(StrLocation);
-            return points.Count >= 2 && Math.Abs(points[0][0] - points[1][0]) < 1e-6 && Math.Abs(points[0][1] - points[1][1]) < 1e-6;
         }
 
         /// <summary>True when both ends lie at the same height.</summary>
@@ -115,16 +96,6 @@ namespace FENBEVO.IDBModel.DataDefinition
         {
             var points = LocationText.Points(StrLocation);
             return points.Count >= 2 && Math.Abs(points[0][2] - points[1][2]) < 1e-6;
-        }
-
-        /// <summary>True for a pipe of a drainage, sewage or rainwater system or one that drains by gravity.</summary>
-        public bool IsDrainPipe()
-        {
-            return GravityDrainageSystem
-                || MepSystemType == MEPSystemType.PipeDrain
-                || MepSystemType == MEPSystemType.Sewage
-                || MepSystemType == MEPSystemType.WASTE
-                || MepSystemType == MEPSystemType.雨水系统;
         }
     }
 

@@ -6,6 +6,8 @@ namespace FENBEVO.IDBModel.DataDefinition
     {
         None,
         DirectlyDrink,
+        DomesticColdWater,
+        DomesticHotWater,
         ExhaustDuctSystem,
         FireHydrantSystem,
         FireProtectionSystem,
@@ -211,14 +213,6 @@ namespace FENBEVO.IDBModel.DataDefinition
         ZoneMonitor,
     }
 
-    /// <summary>The automatic fire systems a building can have.</summary>
-    public enum AutoFireDistinguishSystem
-    {
-        None,
-        FireAlarm,
-        whole,
-    }
-
     public enum BroadcastType
     {
         None,
@@ -383,6 +377,14 @@ namespace FENBEVO.IDBModel.DataDefinition
         Hf401,
         Hf501,
         Hf701,
+    }
+
+    public enum FurnitureType
+    {
+        None,
+        床,
+        桌,
+        柜,
     }
 
     public enum SchoolDeskType
