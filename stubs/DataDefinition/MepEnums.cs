@@ -315,8 +315,6 @@ namespace FENBEVO.IDBModel.DataDefinition
         Small,
         小型车,
         Light,
-        三轮车,
-        加长型三轮车,
         MediumBus,
         MediumTruck,
         中型车,
@@ -324,6 +322,8 @@ namespace FENBEVO.IDBModel.DataDefinition
         LargeTruck,
         大型车,
         铰接列车,
+        三轮车,
+        加长型三轮车,
     }
 
     /// <summary>Vehicle sizes as parking space kinds.</summary>
