@@ -82,13 +82,14 @@ namespace FENBEVO.IDBAlgorithm.Example
             {
                 output.WriteLine("no findings");
             }
-            foreach (var entry in issues.IssueDic.Cases)
+            foreach (var issueCase in issues.IssueDic.Cases)
             {
-                output.WriteLine($"case {entry.Key.CaseName}: {(string)entry.Key.Issue}");
-                foreach (var component in entry.Value)
+                output.WriteLine($"case {issueCase.CaseName}: {(string)issueCase.Issue}");
+                foreach (var component in issueCase.Components)
                 {
                     var verdict = component.Result?.ToString() ?? "fail";
-                    output.WriteLine($"  {verdict}  {component.Name} (#{component.Id}): {component.Description}");
+                    var drawings = component.Annotation == null ? string.Empty : $" [{component.Annotation.Count} drawings]";
+                    output.WriteLine($"  {verdict}  {component.Name} (#{component.Id}): {component.Description}{drawings}");
                 }
             }
         }
