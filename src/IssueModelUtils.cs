@@ -1,8 +1,6 @@
 using FENBEVO.GeomAlgoWrapper;
 using FENBEVO.IDBCommon;
 using FENBEVO.IDBModel.DataDefinition;
-using FENBEVO.IDBModel.DataDefinition.ComponentProperty;
-using FENBEVO.IDBModel.Utility;
 using System.Collections.Generic;
 using System.Linq;
 

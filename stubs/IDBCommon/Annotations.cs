@@ -73,6 +73,11 @@ namespace FENBEVO.IDBCommon
             Add(Icons, icon);
         }
 
+        public void AddIssueIcon(List<IssueIcon> icons)
+        {
+            icons.ForEach(AddIssueIcon);
+        }
+
         public void AddIssueAngle(IssueAngle angle)
         {
             Add(Angles, angle);

@@ -174,6 +174,11 @@ namespace FENBEVO.IDBCommon
             return description?._text;
         }
 
+        public static implicit operator Description(string text)
+        {
+            return text == null ? null : new Description(text);
+        }
+
         /// <summary>The text that a separator stands for.</summary>
         public static string SeparatorText(Separator separator)
         {

@@ -5,21 +5,6 @@ using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 
-namespace FENBEVO.IDBModel
-{
-    /// <summary>A unit, named by its symbol.</summary>
-    public class Unit
-    {
-        public string EN { get; set; }
-
-        /// <summary>Metres to millimetres.</summary>
-        public static double M2mm(double value)
-        {
-            return value * 1000;
-        }
-    }
-}
-
 namespace FENBEVO.IDBModel.MeasureUnits
 {
     public enum MeasureType
@@ -31,7 +16,7 @@ namespace FENBEVO.IDBModel.MeasureUnits
     }
 
     /// <summary>A unit of one measure type: its size in the type's base unit (m, m², m³, s) and the texts that name it.</summary>
-    public class MeasureUnit : Unit
+    public class MeasureUnit
     {
         public MeasureUnit(MeasureType measureType, string en, double size, params string[] aliases)
         {
@@ -40,6 +25,9 @@ namespace FENBEVO.IDBModel.MeasureUnits
             Size = size;
             Names = new[] { en }.Concat(aliases).ToArray();
         }
+
+        /// <summary>The unit's symbol.</summary>
+        public string EN { get; }
 
         public MeasureType MeasureType { get; }
 
