@@ -1,6 +1,7 @@
 // Stand-in for the model-checking platform (FENBEVO.IDBCommon): the drawings (segments, polylines,
 // areas, circles, arcs, icons, angles, slopes) that a finding carries for the platform to show.
 using System.Collections.Generic;
+using FENBEVO.GeomAlgoWrapper;
 
 namespace FENBEVO.IDBCommon
 {
@@ -246,11 +247,11 @@ namespace FENBEVO.IDBCommon
     /// <summary>A rectangle of the model that a room's fittings must keep clear.</summary>
     public class StandardRectConstraint
     {
-        public List<Point> Boundary { get; set; }
+        public List<Point3d> Boundary { get; set; }
 
-        public Point LeftBottom { get; set; }
+        public Point3d LeftBottom { get; set; }
 
-        public Point RightTop { get; set; }
+        public Point3d RightTop { get; set; }
 
         public double Length { get; set; }
 

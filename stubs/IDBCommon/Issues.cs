@@ -66,6 +66,11 @@ namespace FENBEVO.IDBCommon
         /// <summary>The case id of a finding that breaks no rule.</summary>
         public const string NORMAL_CASE_ID = "0";
 
+        public IssueCaseInfo()
+            : this(NORMAL_CASE_ID, null)
+        {
+        }
+
         public IssueCaseInfo(string caseName)
             : this(caseName, null)
         {
