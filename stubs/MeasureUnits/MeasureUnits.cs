@@ -42,9 +42,7 @@ namespace FENBEVO.IDBModel.MeasureUnits
         private static readonly List<MeasureUnit> Units = new List<MeasureUnit>
         {
             new MeasureUnit(MeasureType.Length, "mm", 0.001, "毫米"),
-            new MeasureUnit(MeasureType.Length, "cm", 0.01, "厘米"),
             new MeasureUnit(MeasureType.Length, "m", 1, "米"),
-            new MeasureUnit(MeasureType.Length, "km", 1000, "千米", "公里"),
             new MeasureUnit(MeasureType.Area, "mm²", 1e-6, "mm2", "平方毫米"),
             new MeasureUnit(MeasureType.Area, "m²", 1, "m2", "㎡", "平方米"),
             new MeasureUnit(MeasureType.Volume, "mm³", 1e-9, "mm3", "立方毫米"),
