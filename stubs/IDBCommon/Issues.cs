@@ -1,5 +1,6 @@
 // Stand-in for the model-checking platform (FENBEVO.IDBCommon): the findings that a clause
 // inspector returns and that the platform shows.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -78,6 +79,12 @@ namespace FENBEVO.IDBCommon
 
         public IssueCaseInfo(Description issue)
             : this(NORMAL_CASE_ID, issue)
+        {
+        }
+
+        /// <summary>A case keyed by a kind (such as the building kind it applies to) instead of a number.</summary>
+        public IssueCaseInfo(Enum caseKind, Description issue, LegendId legendId = LegendId.None, ViewType viewType = ViewType.None)
+            : this(caseKind.ToString(), issue, legendId, viewType)
         {
         }
 
