@@ -1,12 +1,12 @@
 // Stand-in for the model-checking platform (FENBEVO.IDBModel.DataDefinition): the bases of the
-// building model's elements, as the model file carries them.
+// building model's elements, as the model file carries them, and their answers about storeys and
+// rooms (read from the loaded model, GlobalDataFilter._data).
+using System.Collections.Generic;
+using System.Linq;
+using FENBEVO.IDBCommon;
+
 namespace FENBEVO.IDBModel.DataDefinition
 {
-    /// <summary>An object of the model with a label of its own.</summary>
-    public class IDBRoot : IDBObject
-    {
-    }
-
     /// <summary>An element with geometry, placed on a storey.</summary>
     public class GraphicElement : IDBRoot
     {
@@ -23,11 +23,69 @@ namespace FENBEVO.IDBModel.DataDefinition
 
         /// <summary>The element's outline: JSON text of loops of IDBLine/IDBArc curves.</summary>
         public string BoundaryLoops { get; set; }
+
+        /// <summary>The id of the element's mesh, if it has one.</summary>
+        public long? GeometryId { get; set; }
+
+        public override string GetDisplayName()
+        {
+            return string.IsNullOrEmpty(Name) ? UserLabel : Name;
+        }
+
+        /// <summary>The storey the element stands on, from the loaded model.</summary>
+        public Storey GetStorey()
+        {
+            return GlobalDataFilter._data?.Get<Storey>().FirstOrDefault(s => s.Id == StoreyId);
+        }
+
+        public bool IsOnStorey(Storey storey)
+        {
+            return storey != null && storey.Id == StoreyId;
+        }
+
+        public bool IsSameStorey(GraphicElement other)
+        {
+            return other != null && other.StoreyId == StoreyId;
+        }
+
+        /// <summary>Whether this element's storey lies below the other element's storey.</summary>
+        public bool IsBelowStorey(GraphicElement other)
+        {
+            var own = GetStorey();
+            var theirs = other?.GetStorey();
+            return own != null && theirs != null && own.IsBelowStorey(theirs);
+        }
+
+        /// <summary>The storey's number (negative underground), or null when the storey is unknown.</summary>
+        public int? GetStoreyNo()
+        {
+            return GetStorey()?.StoreyNo;
+        }
+
+        /// <summary>The value of the named property, or null when the element has none.</summary>
+        public object GetPropertyValue(string name)
+        {
+            return GetType().GetProperty(name)?.GetValue(this);
+        }
     }
 
     /// <summary>An element without geometry.</summary>
     public class NonGraphicElement : IDBRoot
     {
+    }
+
+    /// <summary>An element placed in a room (furniture, fittings, ...).</summary>
+    public class GraphicComponent : GraphicElement
+    {
+        public long RoomId { get; set; }
+    }
+
+    /// <summary>An element that belongs to a host element (a stair's step, a wall's railing, ...).</summary>
+    public class HostedElement : GraphicElement
+    {
+        public long? HostId { get; set; }
+
+        public long? RoomId { get; set; }
     }
 
     /// <summary>An element that lies between two rooms (doors, windows, ...).</summary>
@@ -36,5 +94,82 @@ namespace FENBEVO.IDBModel.DataDefinition
         public long? FromRoomId { get; set; }
 
         public long? ToRoomId { get; set; }
+
+        /// <summary>Whether the element lies in the building's outer shell.</summary>
+        public bool IsShell { get; set; }
+
+        public bool IsFromSpace(Space space)
+        {
+            return space != null && FromRoomId == space.Id;
+        }
+
+        public bool IsToSpace(Space space)
+        {
+            return space != null && ToRoomId == space.Id;
+        }
+
+        public bool ConnectToSpace(Space space)
+        {
+            return IsFromSpace(space) || IsToSpace(space);
+        }
+
+        /// <summary>Whether both elements open onto one and the same room.</summary>
+        public bool ConnectToSameSpace(RoomSideGraphicElement other)
+        {
+            var own = new[] { FromRoomId, ToRoomId }.Where(id => id.HasValue);
+            return other != null && own.Any(id => id == other.FromRoomId || id == other.ToRoomId);
+        }
+
+        public bool RoomIdBothValid()
+        {
+            return FromRoomId.HasValue && ToRoomId.HasValue;
+        }
+
+        public bool RoomIdBothInvalid()
+        {
+            return !FromRoomId.HasValue && !ToRoomId.HasValue;
+        }
+
+        /// <summary>Whether the element connects the room with nothing but the outside.</summary>
+        public bool IsOutOfSpace(Space space)
+        {
+            return ConnectToSpace(space) && !RoomIdBothValid();
+        }
+    }
+
+    /// <summary>An element made of other elements (a curtain wall, ...).</summary>
+    public class ComplexElement : GraphicElement
+    {
+    }
+
+    /// <summary>Links a complex element to one of its parts.</summary>
+    public class ComplexRelation : NonGraphicElement
+    {
+        public long ParentId { get; set; }
+
+        public long ChildId { get; set; }
+    }
+
+    /// <summary>An element of a kind the model has no class for (canopy, mailbox, barrier gate, ...).</summary>
+    public class Proxy : GraphicElement
+    {
+    }
+
+    /// <summary>A module of the building (a prefabricated unit, ...).</summary>
+    public class Module : GraphicElement
+    {
+    }
+
+    /// <summary>The formwork of a storey: its outline as JSON.</summary>
+    public class FormworkConstruction : NonGraphicElement
+    {
+        public long? StoreyId { get; set; }
+
+        public Newtonsoft.Json.Linq.JArray Outline { get; set; }
+    }
+
+    /// <summary>A deformation joint of the building.</summary>
+    public class DeformationJoint : GraphicElement
+    {
     }
 }

@@ -1,14 +1,134 @@
 // Stand-in for the model-checking platform (FENBEVO.IDBModel.DataDefinition): the building model's
-// objects, as the model file carries them.
+// objects, as the model file carries them, and the building-wide records.
+using System.Globalization;
+
 namespace FENBEVO.IDBModel.DataDefinition
 {
+    /// <summary>Anything a rule can be evaluated on.</summary>
+    public class UnifiedObject
+    {
+    }
+
     /// <summary>Base of every object of the building model.</summary>
-    public class IDBObject
+    public class IDBObject : UnifiedObject
     {
         public long Id { get; set; }
 
         public string Guid { get; set; }
 
         public string UserLabel { get; set; }
+
+        /// <summary>The id under which the platform shows the object: its Id as text.</summary>
+        public string GetComponentId()
+        {
+            return Id.ToString(CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>The id of the object in the viewer: its Guid, else its component id.</summary>
+        public string GetViewableId()
+        {
+            return string.IsNullOrEmpty(Guid) ? GetComponentId() : Guid;
+        }
+
+        public virtual string GetDisplayName()
+        {
+            return UserLabel;
+        }
+    }
+
+    /// <summary>An object of the model with a label of its own.</summary>
+    public class IDBRoot : IDBObject
+    {
+    }
+
+    /// <summary>Where the model comes from.</summary>
+    public class IDBInformation : NonGraphicElement
+    {
+        public string SoftwareName { get; set; }
+    }
+
+    /// <summary>Project-wide settings.</summary>
+    public class Projects : NonGraphicElement
+    {
+        /// <summary>Whether the evacuation is one-directional.</summary>
+        public bool Direction { get; set; }
+    }
+
+    /// <summary>The building's data: category, height, storeys, fire rating.</summary>
+    public class BuildingInformation : NonGraphicElement
+    {
+        public string BuildingName { get; set; }
+
+        public BuildingCategory BuildingCategory { get; set; }
+
+        public string MajorCategory { get; set; }
+
+        public MainFunctionCategory MainFunctionCategory { get; set; }
+
+        public SubFunctionCategory SubFunctionCategory { get; set; }
+
+        public OccupancyCategory OccupancyCategory { get; set; }
+
+        public CivilBuildingCategory CivilRating { get; set; }
+
+        public int CivilLevel { get; set; }
+
+        public FireResistantLevel OvergroundFireRating { get; set; }
+
+        public bool IsImportantPublicBuilding { get; set; }
+
+        /// <summary>Height in metres.</summary>
+        public double BuildingHeight { get; set; }
+
+        /// <summary>Height of the roof in metres.</summary>
+        public double RoofHeight { get; set; }
+
+        /// <summary>Height of the underground part in metres.</summary>
+        public double? UndergroundHeight { get; set; }
+
+        public int GroundElevation { get; set; }
+
+        public long OverallStoreys { get; set; }
+
+        public long OvergroundFloor { get; set; }
+
+        public long? UndergroundFloor { get; set; }
+
+        public int TotalArea { get; set; }
+
+        public AreaUnit AreaUnit { get; set; }
+
+        public int LandBlockId { get; set; }
+
+        public string BoundaryLoops { get; set; }
+
+        /// <summary>The automatic fire-fighting systems the building has.</summary>
+        public AutoFireDistinguishSystem AutoFireDistinguishSystems { get; set; }
+
+        public bool HasSomeAutoFireDistinguishSys(AutoFireDistinguishSystem systems)
+        {
+            return (AutoFireDistinguishSystems & systems) != 0;
+        }
+
+        public override string GetDisplayName()
+        {
+            return BuildingName ?? UserLabel;
+        }
+    }
+
+    /// <summary>The building information the platform hands out as the default one.</summary>
+    public class BuildingInfo : BuildingInformation
+    {
+    }
+
+    /// <summary>Length conversions of the model (millimetres).</summary>
+    public class Unit
+    {
+        public string EN { get; set; }
+
+        public static double M2mm(double metres)
+        {
+            return metres * 1000.0;
+        }
     }
 }

@@ -1,5 +1,11 @@
-// Stand-in for the model-checking platform (FENBEVO.IDBCommon): the building model's query surface.
+// Stand-in for the model-checking platform (FENBEVO.IDBCommon): the building model's query surface
+// and its helpers for spaces and enum values.
+using System;
 using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Reflection;
+using FENBEVO.IDBModel.DataDefinition;
 
 namespace FENBEVO.IDBCommon
 {
@@ -8,5 +14,64 @@ namespace FENBEVO.IDBCommon
     {
         /// <summary>Every model object that is a <typeparamref name="T"/>.</summary>
         List<T> Get<T>();
+
+        /// <summary>The model's objects of <typeparamref name="T"/> by their Id.</summary>
+        Dictionary<long, T> GetDict<T>();
+
+        /// <summary>The model's objects of the entity type with the given name.</summary>
+        IEnumerable<object> GetModels(string typeName);
+
+        /// <summary>The building information the checks use by default (the first one).</summary>
+        BuildingInfo GetDefaultBuildingInfo();
+    }
+
+    /// <summary>Queries for spaces.</summary>
+    public static class DataFilterExtension4Space
+    {
+        /// <summary>Categories of spaces that gather rooms (suites, compartments, units, ...).</summary>
+        private static readonly SpaceCategory[] Aggregates =
+        {
+            SpaceCategory.SuiteType, SpaceCategory.Suite, SpaceCategory.SUITE, SpaceCategory.SuiteT,
+            SpaceCategory.ResidentialSuite, SpaceCategory.PrivateSuiteType, SpaceCategory.FireCompartment,
+            SpaceCategory.FireArea, SpaceCategory.FireProofZone, SpaceCategory.SmokeArea,
+            SpaceCategory.BuildingUnit, SpaceCategory.LandParcel, SpaceCategory.Architecture,
+        };
+
+        /// <summary>The spaces of any of the categories; all spaces when none is given.</summary>
+        public static List<Space> GetSpaces(this IDataFilter data, params SpaceCategory[] categories)
+        {
+            var spaces = data.Get<Space>();
+            return categories.Length == 0 ? spaces : spaces.FindAll(s => s.IsOneOf(categories));
+        }
+
+        /// <summary>The spaces that are rooms: every space but those that gather rooms.</summary>
+        public static List<Space> GetRooms(this IDataFilter data)
+        {
+            return data.Get<Space>().FindAll(s => !s.IsOneOf(Aggregates));
+        }
+    }
+
+    /// <summary>Conversions the platform offers for model values.</summary>
+    public static class DataFilter
+    {
+        /// <summary>
+        /// The member of <paramref name="enumType"/> named <paramref name="name"/> (or so described),
+        /// or null when there is none.
+        /// </summary>
+        public static object ToEnumValue(Type enumType, string name)
+        {
+            if (enumType == null || !enumType.IsEnum || string.IsNullOrEmpty(name))
+            {
+                return null;
+            }
+            foreach (var field in enumType.GetFields(BindingFlags.Public | BindingFlags.Static))
+            {
+                if (field.Name == name || field.GetCustomAttribute<DescriptionAttribute>()?.Description == name)
+                {
+                    return field.GetValue(null);
+                }
+            }
+            return null;
+        }
     }
 }

@@ -54,5 +54,20 @@ namespace FENBEVO.IDBCommon
         {
             return _objects.OfType<T>().ToList();
         }
+
+        public Dictionary<long, T> GetDict<T>()
+        {
+            return _objects.OfType<T>().ToDictionary(o => ((IDBObject)(object)o).Id);
+        }
+
+        public IEnumerable<object> GetModels(string typeName)
+        {
+            return _objects.Where(o => o.GetType().Name == typeName);
+        }
+
+        public BuildingInfo GetDefaultBuildingInfo()
+        {
+            return _objects.OfType<BuildingInfo>().FirstOrDefault();
+        }
     }
 }

@@ -1,0 +1,108 @@
+// Stand-in for the model-checking platform (FENBEVO.IDBModel.DataDefinition): storeys, spaces (rooms,
+// corridors, staircases, suites, ...) and the groups and relations between them.
+using System.Collections.Generic;
+using System.Linq;
+
+namespace FENBEVO.IDBModel.DataDefinition
+{
+    /// <summary>A storey of the building.</summary>
+    public class Storey : IDBRoot
+    {
+        public string StoreyName { get; set; }
+
+        /// <summary>1, 2, ... above ground; -1, -2, ... below.</summary>
+        public int StoreyNo { get; set; }
+
+        /// <summary>Elevation of the finished floor, in millimetres.</summary>
+        public double Elevation { get; set; }
+
+        /// <summary>Elevation of the structural floor, in millimetres.</summary>
+        public double StructElevation { get; set; }
+
+        /// <summary>Storey height, in millimetres.</summary>
+        public double Height { get; set; }
+
+        public int GetStoreyNo()
+        {
+            return StoreyNo;
+        }
+
+        /// <summary>Whether <paramref name="below"/> is the storey right below this one.</summary>
+        public bool IsBelowStorey(Storey below)
+        {
+            if (below == null)
+            {
+                return false;
+            }
+            var next = IDBCommon.GlobalDataFilter._data?.Get<Storey>()
+                .Where(s => s.Elevation < Elevation)
+                .OrderByDescending(s => s.Elevation)
+                .FirstOrDefault();
+            return next != null && next.Id == below.Id;
+        }
+
+        public override string GetDisplayName()
+        {
+            return string.IsNullOrEmpty(StoreyName) ? UserLabel : StoreyName;
+        }
+    }
+
+    /// <summary>A space of a storey: a room, a corridor, a staircase, a suite, ...</summary>
+    public class Space : GraphicElement
+    {
+        /// <summary>The space's main category.</summary>
+        public SpaceCategory SpaceCategory { get; set; }
+
+        /// <summary>Further categories of the space.</summary>
+        public List<SpaceCategory> SpaceCategories { get; set; } = new List<SpaceCategory>();
+
+        public string Number { get; set; }
+
+        /// <summary>Floor area, in square millimetres.</summary>
+        public double Area { get; set; }
+
+        /// <summary>The main category and the further ones, each once.</summary>
+        public List<SpaceCategory> GetCategories()
+        {
+            var categories = new List<SpaceCategory> { SpaceCategory };
+            categories.AddRange(SpaceCategories ?? new List<SpaceCategory>());
+            return categories.Distinct().ToList();
+        }
+
+        public bool Is(SpaceCategory category)
+        {
+            return GetCategories().Contains(category);
+        }
+
+        public bool IsOneOf(params SpaceCategory[] categories)
+        {
+            return categories.Any(Is);
+        }
+    }
+
+    /// <summary>Rooms that together form one (a staircase with its front room, ...).</summary>
+    public class RoomGroup : NonGraphicElement
+    {
+        public long StoreyId { get; set; }
+
+        public List<long> RoomIds { get; set; } = new List<long>();
+
+        public List<long> GetRoomIds()
+        {
+            return RoomIds;
+        }
+
+        public bool Contains(Space space)
+        {
+            return space != null && RoomIds.Contains(space.Id);
+        }
+    }
+
+    /// <summary>Says that a wall bounds a space.</summary>
+    public class WallOfSpaceRelation : NonGraphicElement
+    {
+        public long WallId { get; set; }
+
+        public long SpaceId { get; set; }
+    }
+}
