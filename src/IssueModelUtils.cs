@@ -35,7 +35,7 @@ namespace FENBEVO.IDBAlgorithm
         /// <param name="relatedObject"></param>
         /// <param name="annotation"></param>
         /// <returns></returns>
-        public static Component GetComponent(IDBObject mainObject, string componentDescription, IEnumerable<IDBObject> relatedObject = null, IssueAnnotation annotation = null)
+        public static Component GetComponent(this IDBObject mainObject, string componentDescription, IEnumerable<IDBObject> relatedObject = null, IssueAnnotation annotation = null)
         {
             // A null or empty description gives no component at all, and callers must handle a
             // null result. The overloads taking a Description or a ComponentResult pass this null
@@ -151,7 +151,7 @@ namespace FENBEVO.IDBAlgorithm
         /// <param name="relatedObject"></param>
         /// <param name="annotation"></param>
         /// <returns></returns>
-        public static Component GetComponent(IDBObject mainObject, Description componentDescription, IEnumerable<IDBObject> relatedObject = null, IssueAnnotation annotation = null)
+        public static Component GetComponent(this IDBObject mainObject, Description componentDescription, IEnumerable<IDBObject> relatedObject = null, IssueAnnotation annotation = null)
         {
             return GetComponent(mainObject, componentDescription.ToString(), relatedObject, annotation);
         }

@@ -185,7 +185,7 @@ namespace FENBEVO.IDBAlgorithm
         /// <param name="objStorey"></param>
         /// <param name="objLocation"></param>
         /// <returns></returns>
-        public static bool IsInsideOrBelowRoom(Space room, Storey objStorey, Point2d objLocation)
+        public static bool IsInsideOrBelowRoom(this Space room, Storey objStorey, Point2d objLocation)
         {
             // The room must be on the object's storey or on a storey below it; the plan test then
             // ignores height.
@@ -217,7 +217,7 @@ namespace FENBEVO.IDBAlgorithm
             return BoundarySurface2dUtils.IsPointInsideSurface(objLocation, boundary);
         }
 
-        public static bool IsBesideSpace(Space room, MinBoundingBox2d box, double tolerance)
+        public static bool IsBesideSpace(this Space room, MinBoundingBox2d box, double tolerance)
         {
             // The test segment runs along VAxis through the box centre, extending VLength plus
             // tolerance each way, so it reaches past the box on both sides.
@@ -263,7 +263,7 @@ namespace FENBEVO.IDBAlgorithm
             return s.Is(SpaceCategory.ELEVATOR) || s.Area > 5000;
         }
 
-        public static bool IsRoom(object element, out Space room)
+        public static bool IsRoom(this object element, out Space room)
         {
             room = null;
             if (element is Space spa && spa.IsRoom())
@@ -273,7 +273,7 @@ namespace FENBEVO.IDBAlgorithm
             return room != null;
         }
 
-        public static bool IsGivenSpace(object element, SpaceCategory category, out Space space)
+        public static bool IsGivenSpace(this object element, SpaceCategory category, out Space space)
         {
             space = null;
             if (element is Space spa && spa.Is(category))
@@ -283,7 +283,7 @@ namespace FENBEVO.IDBAlgorithm
             return space != null;
         }
 
-        public static bool IsGivenSpace(object element, SpaceCategory category)
+        public static bool IsGivenSpace(this object element, SpaceCategory category)
         {
             return IsGivenSpace(element, category, out _);
         }

@@ -28,6 +28,12 @@ namespace FENBEVO.IDBModel.DataDefinition
 
         /// <summary>The direction the door faces: "(x,y,z)".</summary>
         public string FacingOrientation { get; set; }
+
+        /// <summary>Whether the door is a fire door at least as strong as the required level.</summary>
+        public bool CheckFireProofLevel(FireProofLevel required)
+        {
+            return FireProofLevel != FireProofLevel.none && FireProofLevel <= required;
+        }
     }
 
     public class Window : RoomSideGraphicElement
@@ -58,9 +64,8 @@ namespace FENBEVO.IDBModel.DataDefinition
     }
 
     /// <summary>A hole in a wall or slab.</summary>
-    public class Opening : GraphicElement
+    public class Opening : HostedElement
     {
-        public long HostId { get; set; }
     }
 
     public class CurtainWall : ComplexElement

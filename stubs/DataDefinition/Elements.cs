@@ -1,9 +1,13 @@
 // Stand-in for the model-checking platform (FENBEVO.IDBModel.DataDefinition): the bases of the
 // building model's elements, as the model file carries them, and their answers about storeys and
 // rooms (read from the loaded model, GlobalDataFilter._data).
+using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using FENBEVO.GeomAlgoWrapper;
 using FENBEVO.IDBCommon;
+using Newtonsoft.Json;
 
 namespace FENBEVO.IDBModel.DataDefinition
 {
@@ -60,6 +64,63 @@ namespace FENBEVO.IDBModel.DataDefinition
         public int? GetStoreyNo()
         {
             return GetStorey()?.StoreyNo;
+        }
+
+        public bool IsUndergroundStorey()
+        {
+            return GetStorey()?.IsUndergroundStorey() ?? false;
+        }
+
+        /// <summary>The outline's loops of curves; none when the element has no outline.</summary>
+        public List<List<IDBCurve>> GetBoundaryLoops()
+        {
+            return string.IsNullOrEmpty(BoundaryLoops)
+                ? new List<List<IDBCurve>>()
+                : JsonConvert.DeserializeObject<List<List<IDBCurve>>>(BoundaryLoops);
+        }
+
+        /// <summary>The points of the outline's curves and of the location.</summary>
+        public List<Point3d> GetVertices()
+        {
+            var points = GetBoundaryLoops().SelectMany(loop => loop).SelectMany(c => c.GetPoints()).ToList();
+            points.AddRange(ToLocationPoints(StrLocation));
+            return points.Distinct().ToList();
+        }
+
+        /// <summary>
+        /// The box around the element's points. An element given only in plan reaches from its
+        /// storey's elevation to the storey's top. Null when the element has no points.
+        /// </summary>
+        public BoundingBox3d GetBoundingBox()
+        {
+            var points = GetVertices();
+            if (points.Count == 0)
+            {
+                return null;
+            }
+            var box = new BoundingBox3d(points);
+            var storey = GetStorey();
+            if (storey != null && box.Max.Z - box.Min.Z < 1e-6)
+            {
+                box.Add(new Point3d(box.Min.X, box.Min.Y, storey.Elevation));
+                box.Add(new Point3d(box.Max.X, box.Max.Y, storey.Elevation + storey.Height));
+            }
+            return box;
+        }
+
+        /// <summary>The points of a location string "(x,y,z),(x,y,z),...".</summary>
+        public static List<Point3d> ToLocationPoints(string location)
+        {
+            var values = (location ?? string.Empty)
+                .Split(new[] { ',', '(', ')', ' ' }, StringSplitOptions.RemoveEmptyEntries)
+                .Select(v => double.Parse(v, CultureInfo.InvariantCulture))
+                .ToList();
+            var points = new List<Point3d>();
+            for (int i = 0; i + 2 < values.Count; i += 3)
+            {
+                points.Add(new Point3d(values[i], values[i + 1], values[i + 2]));
+            }
+            return points;
         }
 
         /// <summary>The value of the named property, or null when the element has none.</summary>

@@ -1,7 +1,6 @@
 // Stand-in for the model-checking platform (FENBEVO.IDBModel.DataDefinition): the categories and
 // levels of the building model. Where src compares values by order (fire-proof levels, combustion
 // performance, door categories), a lower value is the stronger or safer one.
-using System;
 using System.ComponentModel;
 
 namespace FENBEVO.IDBModel.DataDefinition
@@ -386,15 +385,6 @@ namespace FENBEVO.IDBModel.DataDefinition
         Normal,
         [Description("百叶窗")]
         BladeWindow,
-    }
-
-    /// <summary>The building's automatic fire-fighting systems.</summary>
-    [Flags]
-    public enum AutoFireDistinguishSystem
-    {
-        None = 0,
-        FireAlarm = 1,
-        whole = 2,
     }
 
     /// <summary>Unit of the areas the building information states.</summary>

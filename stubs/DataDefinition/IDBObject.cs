@@ -1,5 +1,6 @@
 // Stand-in for the model-checking platform (FENBEVO.IDBModel.DataDefinition): the building model's
 // objects, as the model file carries them, and the building-wide records.
+using System.Collections.Generic;
 using System.Globalization;
 
 namespace FENBEVO.IDBModel.DataDefinition
@@ -94,7 +95,7 @@ namespace FENBEVO.IDBModel.DataDefinition
 
         public long? UndergroundFloor { get; set; }
 
-        public int TotalArea { get; set; }
+        public int? TotalArea { get; set; }
 
         public AreaUnit AreaUnit { get; set; }
 
@@ -103,11 +104,11 @@ namespace FENBEVO.IDBModel.DataDefinition
         public string BoundaryLoops { get; set; }
 
         /// <summary>The automatic fire-fighting systems the building has.</summary>
-        public AutoFireDistinguishSystem AutoFireDistinguishSystems { get; set; }
+        public List<AutoFireDistinguishSystem> AutoFireDistinguishSystems { get; set; } = new List<AutoFireDistinguishSystem>();
 
-        public bool HasSomeAutoFireDistinguishSys(AutoFireDistinguishSystem systems)
+        public bool HasSomeAutoFireDistinguishSys(AutoFireDistinguishSystem system)
         {
-            return (AutoFireDistinguishSystems & systems) != 0;
+            return AutoFireDistinguishSystems.Contains(system);
         }
 
         public override string GetDisplayName()
@@ -119,16 +120,5 @@ namespace FENBEVO.IDBModel.DataDefinition
     /// <summary>The building information the platform hands out as the default one.</summary>
     public class BuildingInfo : BuildingInformation
     {
-    }
-
-    /// <summary>Length conversions of the model (millimetres).</summary>
-    public class Unit
-    {
-        public string EN { get; set; }
-
-        public static double M2mm(double metres)
-        {
-            return metres * 1000.0;
-        }
     }
 }

@@ -2,6 +2,7 @@
 // corridors, staircases, suites, ...) and the groups and relations between them.
 using System.Collections.Generic;
 using System.Linq;
+using FENBEVO.GeomAlgoWrapper;
 
 namespace FENBEVO.IDBModel.DataDefinition
 {
@@ -25,6 +26,11 @@ namespace FENBEVO.IDBModel.DataDefinition
         public int GetStoreyNo()
         {
             return StoreyNo;
+        }
+
+        public bool IsUndergroundStorey()
+        {
+            return StoreyNo < 0;
         }
 
         /// <summary>Whether <paramref name="below"/> is the storey right below this one.</summary>
@@ -77,6 +83,32 @@ namespace FENBEVO.IDBModel.DataDefinition
         public bool IsOneOf(params SpaceCategory[] categories)
         {
             return categories.Any(Is);
+        }
+
+        /// <summary>The space's outline in plan: the first loop bounds it, the others are holes.</summary>
+        public BoundarySurface2d GetSpaceBoundary()
+        {
+            var loops = GetBoundaryLoops()
+                .Select(loop => loop.Select(c => c.ToCurve2d()).Where(c => c != null).ToList())
+                .Where(loop => loop.Count > 0)
+                .ToList();
+            if (loops.Count == 0)
+            {
+                return null;
+            }
+            var boundary = ToSurface(loops[0]);
+            foreach (var hole in loops.Skip(1))
+            {
+                boundary.AddHole(ToSurface(hole));
+            }
+            return boundary;
+        }
+
+        private static BoundarySurface2d ToSurface(List<ICurve2d> loop)
+        {
+            var surface = new BoundarySurface2d();
+            loop.ForEach(surface.AppendBoundary);
+            return surface;
         }
     }
 
