@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using FENBEVO.DesignRule.AreaCalculator.UnitComponents;
 using FENBEVO.GeomAlgoWrapper;
-using FENBEVO.IDBAlgorithm.PolygonToolKit;
 
 namespace FENBEVO.IDBAlgorithm
 {

@@ -15,7 +15,7 @@ namespace FENBEVO.IDBAlgorithm
       return v;
     }
 
-    public static List<Segment3d> GetSegment3d(string input)
+    public static List<Segment3d> GetSegment3d(this string input)
     {
       List<Segment3d> retSegments = new List<Segment3d>();
 
@@ -33,7 +33,7 @@ namespace FENBEVO.IDBAlgorithm
       return retSegments;
     }
 
-    public static bool ParseBoundLine(List<ICurve3d> boundary, out List<Segment3d> boundLines)
+    public static bool ParseBoundLine(this List<ICurve3d> boundary, out List<Segment3d> boundLines)
     {
       boundLines = [];
       foreach (var b in boundary)
@@ -47,7 +47,7 @@ namespace FENBEVO.IDBAlgorithm
       return true;
     }
 
-    public static bool ParseBoundLine(List<List<ICurve3d>> boundaries, out List<List<Segment3d>> boundLinesList)
+    public static bool ParseBoundLine(this List<List<ICurve3d>> boundaries, out List<List<Segment3d>> boundLinesList)
     {
       boundLinesList = new List<List<Segment3d>>();
       foreach (var boundary in boundaries)
@@ -62,7 +62,7 @@ namespace FENBEVO.IDBAlgorithm
       return true;
     }
 
-    public static List<List<Segment3d>> SortSegment3d(List<Segment3d> unsortedLines)
+    public static List<List<Segment3d>> SortSegment3d(this List<Segment3d> unsortedLines)
     {
       var retSegments = new List<List<Segment3d>>();
 
@@ -115,7 +115,7 @@ namespace FENBEVO.IDBAlgorithm
     }
 
     // 处理3d LineSegment，获得所有环的顶点。
-    public static List<List<Point3d>> GetClockWisePoint3d(List<Segment3d> segments)
+    public static List<List<Point3d>> GetClockWisePoint3d(this List<Segment3d> segments)
     {
       List<List<Point3d>> retValue = new();
       if (segments.Count < 3)
@@ -361,7 +361,7 @@ namespace FENBEVO.IDBAlgorithm
     /// When isIncludeVertex is false, a point that equals either end of an edge skips that edge, so
     /// a point lying exactly on a vertex returns false.
     /// </summary>
-    public static bool IsPointOnPolygon(List<Point2d> vertices, Point2d pt, bool isIncludeVertex = false)
+    public static bool IsPointOnPolygon(this List<Point2d> vertices, Point2d pt, bool isIncludeVertex = false)
     {
       int n = vertices.Count;
       for (int i = 0; i < n; i++)
@@ -386,7 +386,7 @@ namespace FENBEVO.IDBAlgorithm
       return false;
     }
 
-    public static bool IsPointOnPolygon(Point3d pnt, List<Point3d> polygonPnts)
+    public static bool IsPointOnPolygon(this Point3d pnt, List<Point3d> polygonPnts)
     {
       var pt2d = pnt.To2d();
       return IsPointOnPolygon(polygonPnts.Select(x => x.To2d()).ToList(), pt2d);
@@ -633,13 +633,13 @@ namespace FENBEVO.IDBAlgorithm
       return new List<List<Point2d>>() { loop1, loop2 };
     }
 
-    public static bool IsPointInPolygon(Point3d pnt, List<Point3d> bndPnts)
+    public static bool IsPointInPolygon(this Point3d pnt, List<Point3d> bndPnts)
     {
       List<Point2d> bPts = bndPnts.Select(x => x.To2d()).ToList();
       return IsPointInPolygon2d(pnt.To2d(), bPts);
     }
 
-    public static bool IsPointInPolygon2d(Point2d pnt, List<Point2d> bndPnts)
+    public static bool IsPointInPolygon2d(this Point2d pnt, List<Point2d> bndPnts)
     {
       BoundarySurface2d boundarySurface2D = BoundarySurface2dUtils.SetBoundarySurface2d(bndPnts);
       if (!BoundarySurface2dUtils.IsValid(boundarySurface2D))
@@ -649,7 +649,7 @@ namespace FENBEVO.IDBAlgorithm
       return BoundarySurface2dUtils.IsPointInsideSurface(pnt, boundarySurface2D);
     }
 
-    public static bool IsPointInPolygon2d(Point2d pnt, IEnumerable<ICurve2d> bndCurves)
+    public static bool IsPointInPolygon2d(this Point2d pnt, IEnumerable<ICurve2d> bndCurves)
     {
       int count = bndCurves.Count();
       if (count < 2)
@@ -807,7 +807,7 @@ namespace FENBEVO.IDBAlgorithm
       return boundingBox2d;
     }
 
-    public static List<Segment3d> GetOutsideLoop(List<List<Segment3d>> Loops)
+    public static List<Segment3d> GetOutsideLoop(this List<List<Segment3d>> Loops)
     {
       var retValue = new List<Segment3d>();
 
@@ -995,7 +995,7 @@ namespace FENBEVO.IDBAlgorithm
       return pt1.Interpolate(pt2, d1 / (d1 + d2));
     }
 
-    public static List<ICurve2d> MergeCollinearSegments(List<ICurve2d> sortedLoop)
+    public static List<ICurve2d> MergeCollinearSegments(this List<ICurve2d> sortedLoop)
     {
       var ret = new List<ICurve2d>();
 
@@ -1338,7 +1338,7 @@ namespace FENBEVO.IDBAlgorithm
           IsInserted(line, arc2d) && IsInserted(line, other);
     }
 
-    public static bool IsInserted(IEnumerable<ICurve2d> curve2ds, IEnumerable<ICurve2d> other)
+    public static bool IsInserted(this IEnumerable<ICurve2d> curve2ds, IEnumerable<ICurve2d> other)
     {
       return curve2ds.Any(o => other.Any(p => o.IsInserted(p)));
     }
@@ -1665,7 +1665,7 @@ namespace FENBEVO.IDBAlgorithm
       return overlappedSegment3ds.Any();
     }
 
-    public static bool CheckSegment3dInline(Segment3d seg3d1, Segment3d seg3d2)
+    public static bool CheckSegment3dInline(this Segment3d seg3d1, Segment3d seg3d2)
     {
       if (LineUtils.IsVertical(seg3d1) || LineUtils.IsVertical(seg3d2))
       {
@@ -1675,7 +1675,7 @@ namespace FENBEVO.IDBAlgorithm
       return CheckICurve2dInline(LineUtils.To2d(seg3d1), LineUtils.To2d(seg3d2));
     }
 
-    public static bool CheckICurve2dInline(ICurve2d curve2d1, ICurve2d curve2d2, double tolerance = 1e-06)
+    public static bool CheckICurve2dInline(this ICurve2d curve2d1, ICurve2d curve2d2, double tolerance = 1e-06)
     {
       var vec1 = new Vector2d(curve2d1.GetStartPoint(), curve2d1.GetEndPoint());
       var vec2 = new Vector2d(curve2d2.GetStartPoint(), curve2d2.GetEndPoint());
@@ -2023,7 +2023,7 @@ namespace FENBEVO.IDBAlgorithm
       return minSeg;
     }
 
-    public static bool IsProjectionOverlap(Segment2d segm1, Segment2d segm2, double tolerance = 1.0)
+    public static bool IsProjectionOverlap(this Segment2d segm1, Segment2d segm2, double tolerance = 1.0)
     {
       if (segm1 == null || segm2 == null)
       {
@@ -2067,7 +2067,7 @@ namespace FENBEVO.IDBAlgorithm
       return new Arc2d(centerPt, first_pt, second_pt, true);
     }
 
-    public static List<Arc2d> GetCircle(Point2d centerPt, double radius)
+    public static List<Arc2d> GetCircle(this Point2d centerPt, double radius)
     {
       return new List<Arc2d>() {
           GetSemiCircle(centerPt,radius,new Vector2d(-1,0)),

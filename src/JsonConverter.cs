@@ -12,7 +12,7 @@ namespace FENBEVO.IDBAlgorithm
     /// Reads curve and boundary-loop geometry from JSON, and points, vectors and segments from
     /// comma-separated coordinate strings.
     /// </summary>
-    public class JsonConverter
+    public static class JsonConverter
     {
         /// <summary>
         /// Any exception while deserializing becomes a false return with output set to default(T),
@@ -42,7 +42,7 @@ namespace FENBEVO.IDBAlgorithm
         /// to null (zero-length lines, ellipses, polylines, unknown types) are dropped, so a loop
         /// can come back shorter or empty.
         /// </summary>
-        public static List<List<ICurve2d>> ConvertJsonToBoundaryLoops2d(string json)
+        public static List<List<ICurve2d>> ConvertJsonToBoundaryLoops2d(this string json)
         {
             var resultListList = new List<List<ICurve2d>>();
             if (IsEmpty(json)) return resultListList;
@@ -66,7 +66,7 @@ namespace FENBEVO.IDBAlgorithm
         /// Unlike the 2D version, null curves are kept here, so each loop keeps one entry per input
         /// object and callers must expect null items.
         /// </summary>
-        public static List<List<ICurve3d>> ConvertJsonToBoundaryLoops3d(string json)
+        public static List<List<ICurve3d>> ConvertJsonToBoundaryLoops3d(this string json)
         {
             var resultListList = new List<List<ICurve3d>>();
             if (IsEmpty(json)) return resultListList;
@@ -271,7 +271,7 @@ namespace FENBEVO.IDBAlgorithm
             return Convert.ToDouble(v.ToString());
         }
 
-        public static Point3d? ToPoint3d(string xyzString)
+        public static Point3d? ToPoint3d(this string xyzString)
         {
             var xyzList = ToPoint3ds(xyzString);
             // Returns null unless the string holds exactly one triple of values.
@@ -279,14 +279,14 @@ namespace FENBEVO.IDBAlgorithm
             return xyzList[0];
         }
 
-        public static Point2d? ToPoint2d(string xyzString)
+        public static Point2d? ToPoint2d(this string xyzString)
         {
             var xyzList = ToPoint2ds(xyzString);
             if (xyzList == null || xyzList.Length != 1) return null;
             return xyzList[0];
         }
 
-        public static Point3d[] ToPoint3ds(string xyzString)
+        public static Point3d[] ToPoint3ds(this string xyzString)
         {
             double[] xyzs = ParseString(xyzString);
             if (xyzs == null) return null;
@@ -305,7 +305,7 @@ namespace FENBEVO.IDBAlgorithm
         /// Reads the same X,Y,Z triples as ToPoint3ds and drops each Z. For example, "(1,2,3)"
         /// gives (1,2).
         /// </summary>
-        public static Point2d[] ToPoint2ds(string xyzString)
+        public static Point2d[] ToPoint2ds(this string xyzString)
         {
             double[] xyzs = ParseString(xyzString);
             if (xyzs == null) return null;
@@ -318,7 +318,7 @@ namespace FENBEVO.IDBAlgorithm
             }
             return points;
         }
-        public static Vector2d? ToVector2d(string xyzString)
+        public static Vector2d? ToVector2d(this string xyzString)
         {
             var p = ToPoint2ds(xyzString);
             if (p == null || p.Length!=1) return null;
@@ -330,7 +330,7 @@ namespace FENBEVO.IDBAlgorithm
             if (p == null || p.Length!=1) return null;
             return Point3dUtils.ToVector(p[0]);
         }
-        public static Segment3d ToSegment3d(string xyzString)
+        public static Segment3d ToSegment3d(this string xyzString)
         {
             Point3d[] points = ToPoint3ds(xyzString);
             // Needs exactly two points, for example "(0,0,0),(1,0,0)". Zero-length input is not
@@ -338,7 +338,7 @@ namespace FENBEVO.IDBAlgorithm
             if (points == null || points.Length!=2) return null;
             return new Segment3d(points[0],points[1]);
         }
-        public static Segment2d ToSegment2d(string xyzString)
+        public static Segment2d ToSegment2d(this string xyzString)
         {
             Point2d[] points = ToPoint2ds(xyzString);
             if (points == null || points.Length != 2 || Point2dUtils.IsAlmostEqualTo(points[0], points[1], 1E-6))
@@ -361,7 +361,7 @@ namespace FENBEVO.IDBAlgorithm
             return xyzs;
         }
 
-        public static double[] ParseDoubleListString(string doubeListString)
+        public static double[] ParseDoubleListString(this string doubeListString)
         {
             if (string.IsNullOrEmpty(doubeListString)) return null;
             // Square brackets are stripped the same way, so "[1,2,3]" gives {1, 2, 3}.

@@ -38,7 +38,7 @@ namespace FENBEVO.IDBAlgorithm
             return null;
         }
 
-        public static double ParallelDistance2d(Segment3d seg1, Segment3d seg2)
+        public static double ParallelDistance2d(this Segment3d seg1, Segment3d seg2)
         {
             return ParallelDistance2d(To2d(seg1), To2d(seg2));
         }
@@ -47,7 +47,7 @@ namespace FENBEVO.IDBAlgorithm
         /// Distance from seg2's start point to the line through seg1, measured along seg1's normal;
         /// only meaningful when the segments are parallel.
         /// </summary>
-        public static double ParallelDistance2d(Segment2d seg1, Segment2d seg2)
+        public static double ParallelDistance2d(this Segment2d seg1, Segment2d seg2)
         {
             var direct = seg1.UnitVector();
             // Example: seg1 along X from (0,0), seg2 starting at (3,4) gives |(0,1)·(3,4)| = 4.

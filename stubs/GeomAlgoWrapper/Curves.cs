@@ -104,9 +104,9 @@ namespace FENBEVO.GeomAlgoWrapper
 
         internal double Radius { get; }
 
-        internal double StartAngle { get; }
+        internal double StartAngle { get; private set; }
 
-        internal double Sweep { get; }
+        internal double Sweep { get; private set; }
 
         public Point2d GetCenterPoint() => Center;
 
@@ -124,6 +124,13 @@ namespace FENBEVO.GeomAlgoWrapper
         public double GetLength() => Radius * Math.Abs(Sweep);
 
         public bool IsClockwise() => Sweep < 0;
+
+        /// <summary>Runs the arc the other way: from its end to its start.</summary>
+        public void Reverse()
+        {
+            StartAngle += Sweep;
+            Sweep = -Sweep;
+        }
 
         internal Point2d PointAt(double angle) => new Point2d(Center.X + Radius * Math.Cos(angle), Center.Y + Radius * Math.Sin(angle));
 

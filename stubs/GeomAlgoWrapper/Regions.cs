@@ -7,7 +7,7 @@ using System.Linq;
 namespace FENBEVO.GeomAlgoWrapper
 {
     /// <summary>A closed loop of curves (the outer boundary) with holes.</summary>
-    public class BoundarySurface2d
+    public class BoundarySurface2d : IDisposable
     {
         private readonly List<ICurve2d> curves = new List<ICurve2d>();
 
@@ -38,6 +38,18 @@ namespace FENBEVO.GeomAlgoWrapper
         }
 
         public bool IsClockWise() => SignedArea() < 0;
+
+        /// <summary>Turns the outer loop the other way round.</summary>
+        public void Reverse()
+        {
+            var reversed = curves.Select(Geom.Reversed).Reverse().ToList();
+            curves.Clear();
+            curves.AddRange(reversed);
+        }
+
+        public void Dispose()
+        {
+        }
 
         /// <summary>Whether the point is inside the outer loop or within tolerance of it (holes are not looked at).</summary>
         public bool Contains(Point2d point, double tolerance)
