@@ -406,7 +406,7 @@ namespace FENBEVO.IDBAlgorithm
             return icon;
         }
 
-        public static IssueIcon GetSaftyExitIcon(GraphicElement saftyExit)
+        public static IssueIcon GetSaftyExitIcon(this GraphicElement saftyExit)
         {
             // Value throws if StrLocation cannot be parsed as a point.
             var pt = JsonConverter.ToPoint3d(saftyExit.StrLocation).Value;

@@ -3,6 +3,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using FENBEVO.GeomAlgoWrapper;
+using Newtonsoft.Json.Linq;
 
 namespace FENBEVO.IDBModel.DataDefinition
 {
@@ -66,6 +67,15 @@ namespace FENBEVO.IDBModel.DataDefinition
 
         /// <summary>Floor area, in square millimetres.</summary>
         public double Area { get; set; }
+
+        /// <summary>Further data of the space by the name of its type (e.g. "FirePoolInfo": {...}).</summary>
+        public Dictionary<string, JObject> ExtendProperties { get; set; } = new Dictionary<string, JObject>();
+
+        /// <summary>The space's further data of type <typeparamref name="T"/>, or null when it has none.</summary>
+        public T GetExtendProperty<T>() where T : class
+        {
+            return ExtendProperties.TryGetValue(typeof(T).Name, out var data) ? data.ToObject<T>() : null;
+        }
 
         /// <summary>The main category and the further ones, each once.</summary>
         public List<SpaceCategory> GetCategories()
