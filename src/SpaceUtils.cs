@@ -518,7 +518,7 @@ namespace FENBEVO.IDBAlgorithm
         /// </summary>
         /// <param name="staircase"></param>
         /// <returns></returns>
-        public static bool IsScissorStaircases(this Space staircase)
+        public static bool IsScissorStaircases(Space staircase)
         {
             var steps = _data.Get<Step>();
             var staircaseSteps = new List<Step>();

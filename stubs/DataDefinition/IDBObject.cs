@@ -46,6 +46,9 @@ namespace FENBEVO.IDBModel.DataDefinition
     public class IDBInformation : NonGraphicElement
     {
         public string SoftwareName { get; set; }
+
+        /// <summary>The version of the model format, e.g. "1.0.16.0".</summary>
+        public string IDBVersionNo { get; set; }
     }
 
     /// <summary>Project-wide settings.</summary>
@@ -99,7 +102,7 @@ namespace FENBEVO.IDBModel.DataDefinition
 
         public AreaUnit AreaUnit { get; set; }
 
-        public int LandBlockId { get; set; }
+        public long? LandBlockId { get; set; }
 
         public string BoundaryLoops { get; set; }
 
