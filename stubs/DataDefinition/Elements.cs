@@ -31,6 +31,12 @@ namespace FENBEVO.IDBModel.DataDefinition
         /// <summary>The id of the element's mesh, if it has one.</summary>
         public long? GeometryId { get; set; }
 
+        /// <summary>
+        /// The placement of the element's mesh: JSON array of 16 numbers, the axes x, y, z at 0-2,
+        /// 4-6, 8-10 and the translation at 12-14; none means the mesh is placed as it is.
+        /// </summary>
+        public string Transformer { get; set; }
+
         public override string GetDisplayName()
         {
             return string.IsNullOrEmpty(Name) ? UserLabel : Name;
@@ -201,6 +207,55 @@ namespace FENBEVO.IDBModel.DataDefinition
     /// <summary>An element made of other elements (a curtain wall, ...).</summary>
     public class ComplexElement : GraphicElement
     {
+        /// <summary>
+        /// The meshes of the parts, each placed by its Transformer, as one mesh. False when no
+        /// part has a mesh among <paramref name="geometries"/>.
+        /// </summary>
+        public bool GetCombinedGeometry(Dictionary<long, Geometry> geometries, IEnumerable<Proxy> parts, out GeometryMeshInfo mesh)
+        {
+            mesh = new GeometryMeshInfo
+            {
+                Vertices = new List<double>(),
+                VertexIndices = new List<int>(),
+                Normals = new List<double>(),
+                NormalIndices = new List<int>(),
+            };
+            foreach (var part in parts)
+            {
+                if (!part.GeometryId.HasValue || !geometries.TryGetValue(part.GeometryId.Value, out var geometry))
+                {
+                    continue;
+                }
+                var m = string.IsNullOrEmpty(part.Transformer)
+                    ? new double[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 }
+                    : JsonConvert.DeserializeObject<double[]>(part.Transformer);
+                int vertexOffset = mesh.Vertices.Count / 3;
+                int normalOffset = mesh.Normals.Count / 3;
+                mesh.Vertices.AddRange(Place(Read<double>(geometry.Vertices), m, true));
+                mesh.Normals.AddRange(Place(Read<double>(geometry.Normals), m, false));
+                mesh.VertexIndices.AddRange(Read<int>(geometry.VertexIndexes).Select(i => i + vertexOffset));
+                mesh.NormalIndices.AddRange(Read<int>(geometry.NormalIndexes).Select(i => i + normalOffset));
+            }
+            return mesh.VertexIndices.Count > 0;
+        }
+
+        private static List<T> Read<T>(string json)
+        {
+            return string.IsNullOrEmpty(json) ? new List<T>() : JsonConvert.DeserializeObject<List<T>>(json);
+        }
+
+        /// <summary>x, y, z triples through the matrix; vectors (normals) without the translation.</summary>
+        private static IEnumerable<double> Place(List<double> xyz, double[] m, bool translate)
+        {
+            double t = translate ? 1 : 0;
+            for (int i = 0; i + 2 < xyz.Count; i += 3)
+            {
+                double x = xyz[i], y = xyz[i + 1], z = xyz[i + 2];
+                yield return m[0] * x + m[4] * y + m[8] * z + m[12] * t;
+                yield return m[1] * x + m[5] * y + m[9] * z + m[13] * t;
+                yield return m[2] * x + m[6] * y + m[10] * z + m[14] * t;
+            }
+        }
     }
 
     /// <summary>Links a complex element to one of its parts.</summary>
