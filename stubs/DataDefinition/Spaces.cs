@@ -57,6 +57,15 @@ namespace FENBEVO.IDBModel.DataDefinition
     /// <summary>A space of a storey: a room, a corridor, a staircase, a suite, ...</summary>
     public class Space : GraphicElement
     {
+        /// <summary>Categories of spaces that gather rooms (suites, compartments, units, ...).</summary>
+        private static readonly SpaceCategory[] Aggregates =
+        {
+            SpaceCategory.SuiteType, SpaceCategory.Suite, SpaceCategory.SUITE, SpaceCategory.SuiteT,
+            SpaceCategory.ResidentialSuite, SpaceCategory.PrivateSuiteType, SpaceCategory.FireCompartment,
+            SpaceCategory.FireArea, SpaceCategory.FireProofZone, SpaceCategory.SmokeArea,
+            SpaceCategory.BuildingUnit, SpaceCategory.LandParcel, SpaceCategory.Architecture,
+        };
+
         /// <summary>The space's main category.</summary>
         public SpaceCategory SpaceCategory { get; set; }
 
@@ -93,6 +102,12 @@ namespace FENBEVO.IDBModel.DataDefinition
         public bool IsOneOf(params SpaceCategory[] categories)
         {
             return categories.Any(Is);
+        }
+
+        /// <summary>Whether the space is a room: every space is but those that gather rooms.</summary>
+        public bool IsRoom()
+        {
+            return !IsOneOf(Aggregates);
         }
 
         /// <summary>The space's outline in plan: the first loop bounds it, the others are holes.</summary>

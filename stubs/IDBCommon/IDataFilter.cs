@@ -28,15 +28,6 @@ namespace FENBEVO.IDBCommon
     /// <summary>Queries for spaces.</summary>
     public static class DataFilterExtension4Space
     {
-        /// <summary>Categories of spaces that gather rooms (suites, compartments, units, ...).</summary>
-        private static readonly SpaceCategory[] Aggregates =
-        {
-            SpaceCategory.SuiteType, SpaceCategory.Suite, SpaceCategory.SUITE, SpaceCategory.SuiteT,
-            SpaceCategory.ResidentialSuite, SpaceCategory.PrivateSuiteType, SpaceCategory.FireCompartment,
-            SpaceCategory.FireArea, SpaceCategory.FireProofZone, SpaceCategory.SmokeArea,
-            SpaceCategory.BuildingUnit, SpaceCategory.LandParcel, SpaceCategory.Architecture,
-        };
-
         /// <summary>The spaces of any of the categories; all spaces when none is given.</summary>
         public static List<Space> GetSpaces(this IDataFilter data, params SpaceCategory[] categories)
         {
@@ -44,10 +35,10 @@ namespace FENBEVO.IDBCommon
             return categories.Length == 0 ? spaces : spaces.FindAll(s => s.IsOneOf(categories));
         }
 
-        /// <summary>The spaces that are rooms: every space but those that gather rooms.</summary>
+        /// <summary>The spaces that are rooms (see <see cref="Space.IsRoom"/>).</summary>
         public static List<Space> GetRooms(this IDataFilter data)
         {
-            return data.Get<Space>().FindAll(s => !s.IsOneOf(Aggregates));
+            return data.Get<Space>().FindAll(s => s.IsRoom());
         }
     }
 
