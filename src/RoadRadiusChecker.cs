@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using FENBEVO.DesignRule;
 using FENBEVO.IDBModel.DataDefinition;
-using FENBEVO.IDBModel.FixMights;
 using FENBEVO.IDBModel.MeasureUnits;
-using FENBEVO.IDBCore.IFCLoader;
 using FENBEVO.IDBCommon;
 using System.Linq;
 

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using FENBEVO.DesignRule;
 using FENBEVO.IDBModel.DataDefinition;
-using FENBEVO.IDBModel.FixMights;
-using FENBEVO.IDBCore.IFCLoader;
 using FENBEVO.IDBCommon;
 using System.Linq;
 

@@ -4,8 +4,6 @@ using System.Linq;
 using FENBEVO.DesignRule;
 using FENBEVO.IDBCommon;
 using FENBEVO.IDBModel.DataDefinition;
-using FENBEVO.IDBModel.FixMights;
-using FENBEVO.IDBCore.IFCLoader;
 
 namespace FENBEVO.IDBAlgorithm
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using FENBEVO.IDBModel.DataDefinition;
 using FENBEVO.IDBCommon;
-using GeomAlgo;
+using FENBEVO.GeomAlgoWrapper;
 
 namespace FENBEVO.IDBAlgorithm
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using FENBEVO.IDBCommon;
-using GeomAlgo;
+using FENBEVO.GeomAlgoWrapper;
 using FENBEVO.IDBModel.DataDefinition;
 
 namespace FENBEVO.IDBAlgorithm

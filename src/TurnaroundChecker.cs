@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using FENBEVO.DesignRule;
 using FENBEVO.IDBCommon;
 using FENBEVO.IDBModel.DataDefinition;
-using FENBEVO.IDBModel.FixMights;
 using FENBEVO.IDBModel.MeasureUnits;
 
 namespace FENBEVO.IDBAlgorithm

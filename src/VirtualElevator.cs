@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using GeomAlgo;
+using FENBEVO.GeomAlgoWrapper;
 using FENBEVO.IDBModel.DataDefinition;
 
 namespace FENBEVO.IDBAlgorithm

@@ -4,7 +4,6 @@ using FENBEVO.IDBModel.DataDefinition;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ModelIntent;
 
 namespace FENBEVO.IDBAlgorithm.CJJ_37_2012 {
     /// <summary>

@@ -1,4 +1,3 @@
-using FENBEVO.IDBAlgorithm.Utils.Common;
 using FENBEVO.IDBCommon;
 using FENBEVO.IDBModel.DataDefinition;
 using System;

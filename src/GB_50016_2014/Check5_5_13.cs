@@ -4,7 +4,6 @@ using System.Linq;
 using FENBEVO.GeomAlgoWrapper;
 using FENBEVO.IDBCommon;
 using FENBEVO.IDBModel.DataDefinition;
-using FENBEVO.IDBModel.DataDefinition.Alias;
 
 namespace FENBEVO.IDBAlgorithm.GB_50016_2014
 {

@@ -1,6 +1,5 @@
 using FENBEVO.IDBCommon;
 using FENBEVO.IDBModel.DataDefinition;
-using FENBEVO.IDBModel.MeasureUnits.ValueParser;
 using System;
 using System.Collections.Generic;
 using System.Linq;

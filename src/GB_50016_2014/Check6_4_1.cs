@@ -1,5 +1,4 @@
 using FENBEVO.GeomAlgoWrapper;
-using FENBEVO.IDBAlgorithm.CheckUtils;
 using FENBEVO.IDBAlgorithm.Tools;
 using FENBEVO.IDBCommon;
 using FENBEVO.IDBModel.DataDefinition;

@@ -4,7 +4,6 @@ using System.Linq;
 using FENBEVO.IDBCommon;
 using FENBEVO.GeomAlgoWrapper;
 using FENBEVO.IDBModel.DataDefinition;
-using FENBEVO.IDBModelExtensions;
 
 namespace FENBEVO.IDBAlgorithm.GB_50016_2014
 {

@@ -1,7 +1,6 @@
 using FENBEVO.IDBCommon;
 using FENBEVO.IDBModel.DataDefinition;
 
-using Op = FENBEVO.IDBCommon.RelationOp;
 
 namespace FENBEVO.IDBAlgorithm.GB_50016_2014
 {

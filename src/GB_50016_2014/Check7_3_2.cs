@@ -1,3 +1,4 @@
+using FENBEVO.IDBCommon;
 using FENBEVO.IDBModel.DataDefinition;
 
 namespace FENBEVO.IDBAlgorithm.GB_50016_2014

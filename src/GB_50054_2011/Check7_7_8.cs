@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using FENBEVO.IDBCommon;
 using FENBEVO.IDBModel.DataDefinition;
-using FENBEVO.IDBModelExtend;
 using FENBEVO.IDBAlgorithm.GB_50054_2011;
 using FENBEVO.GeomAlgoWrapper;
 

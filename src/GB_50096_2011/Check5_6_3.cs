@@ -1,5 +1,4 @@
 using FENBEVO.IDBCommon;
-using FENBEVO.IDBModel.DataDefinition.CheckData;
 
 namespace FENBEVO.IDBAlgorithm.GB_50096_2011
 {

@@ -1,9 +1,6 @@
 using FENBEVO.GeomAlgoWrapper;
 using FENBEVO.IDBCommon;
-using FENBEVO.IDBCore;
-using FENBEVO.IDBModel.CoreAbstractions;
 using FENBEVO.IDBModel.DataDefinition;
-using FENBEVO.IDBModel.DataDefinition.Core;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using FENBEVO.GeomAlgoWrapper;
 using FENBEVO.IDBCommon;
-using FENBEVO.IDBCore;
-using FENBEVO.IDBModel.CoreAbstractions;
 using FENBEVO.IDBModel.DataDefinition;
-using FENBEVO.IDBModel.DataDefinition.Core;
 
 namespace FENBEVO.IDBAlgorithm.GB_50096_2011
 {

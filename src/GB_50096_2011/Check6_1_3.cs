@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DesignRule;
+using FENBEVO.DesignRule;
 using FENBEVO.GeomAlgoWrapper;
 using FENBEVO.IDBCommon;
 using FENBEVO.IDBModel.DataDefinition;
-using FENBEVO.IDBModelAbstractions;
-using FENBEVO.IDBModelExtensions;
 
 namespace FENBEVO.IDBAlgorithm.GB_50096_2011
 {

@@ -1,8 +1,7 @@
 using System.Linq;
 using FENBEVO.IDBCommon;
 using FENBEVO.IDBModel.DataDefinition;
-using FENBEVO.IDBModelAbstractions;
-using FENBEVO.IDBGeomAlgo;
+using FENBEVO.GeomAlgoWrapper;
 
 namespace FENBEVO.IDBAlgorithm.GB_50096_2011
 {

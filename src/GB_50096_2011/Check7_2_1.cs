@@ -5,9 +5,6 @@ using FENBEVO.IDBCommon;
 using FENBEVO.IDBModel;
 using FENBEVO.GeomAlgoWrapper;
 using FENBEVO.IDBModel.DataDefinition;
-using FENBEVO.IDBModelExtensions;
-using FENBEVO.IDBReport;
-using FENBEVO.Reports.Charts;
 
 namespace FENBEVO.IDBAlgorithm.GB_50096_2011
 {

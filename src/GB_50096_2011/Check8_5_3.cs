@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using FENBEVO.IDBModel.DataDefinition;
 using FENBEVO.IDBCommon;
 using FENBEVO.GeomAlgoWrapper;
-using FENBEVO.IDBAlgorithm.GB_50003_2011;
 
 namespace FENBEVO.IDBAlgorithm.GB_50096_2011
 {

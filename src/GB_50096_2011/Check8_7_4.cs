@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using FENBEVO.IDBAlgorithm.GB_50003_2011;
 using FENBEVO.IDBCommon;
 using FENBEVO.IDBModel.DataDefinition;
 using FENBEVO.GeomAlgoWrapper;

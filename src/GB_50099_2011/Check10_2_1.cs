@@ -1,7 +1,6 @@
 using System.Linq;
 using FENBEVO.IDBCommon;
 using FENBEVO.IDBModel.DataDefinition;
-using FENBEVO.IDBTool;
 using FENBEVO.IDBAlgorithm.Tools;
 
 namespace FENBEVO.IDBAlgorithm.GB_50099_2011

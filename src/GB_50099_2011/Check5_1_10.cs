@@ -2,10 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using FENBEVO.GeomAlgoWrapper;
 using FENBEVO.IDBCommon;
-using FENBEVO.IDBCore;
 using FENBEVO.IDBModel.DataDefinition;
-using FENBEVO.IDBModel.SemiDataDefinition;
-using FENBEVO.IDBTool;
 
 namespace FENBEVO.IDBAlgorithm.GB_50099_2011
 {

@@ -2,13 +2,8 @@ using System.Linq;
 using System.Collections.Generic;
 using FENBEVO.IDBCommon;
 using FENBEVO.IDBModel.DataDefinition;
-using FENBEVO.IDBTool;
-using FENBEVO.IDBModel.SemiDataDefinition;
-using FENBEVO.IDBCore;
 using FENBEVO.GeomAlgoWrapper;
-using FENBEVO.IDBCommon.Checker;
 using System;
-using FENBEVO.IDBCommon.Utilities;
 
 namespace FENBEVO.IDBAlgorithm.GB_50099_2011
 {

@@ -1,6 +1,5 @@
 using FENBEVO.IDBCommon;
 using FENBEVO.IDBModel.DataDefinition;
-using FENBEVO.IDBModelExtensions.DataDefinition;
 
 namespace FENBEVO.IDBAlgorithm.GB_50116_2013
 {

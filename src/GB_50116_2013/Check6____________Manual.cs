@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using FENBEVO.GeomAlgoWrapper;
 using FENBEVO.IDBAlgorithm.GB_50116_2013;
-using FENBEVO.IDBAlgorithm.GB_50368;
 using FENBEVO.IDBCommon;
 using FENBEVO.IDBModel;
 using FENBEVO.IDBModel.DataDefinition;

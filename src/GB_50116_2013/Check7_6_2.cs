@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using FENBEVO.IDBCommon;
 using FENBEVO.IDBModel.DataDefinition;
-using FENBEVO.IDBTool;
-using FENBEVO.IDBCommon.Utilities;
 
 namespace FENBEVO.IDBAlgorithm.GB_50116_2013
 {

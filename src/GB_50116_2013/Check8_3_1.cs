@@ -1,7 +1,6 @@
 using System.Linq;
 using FENBEVO.IDBCommon;
 using FENBEVO.IDBModel.DataDefinition;
-using FENBEVO.IDBTool;
 
 namespace FENBEVO.IDBAlgorithm.GB_50116_2013
 {

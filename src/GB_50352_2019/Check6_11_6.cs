@@ -1,11 +1,8 @@
 using System.Linq;
 using FENBEVO.IDBCommon;
 using FENBEVO.IDBModel.DataDefinition;
-using FENBEVO.Algo.Geometry;
 using FENBEVO.GeomAlgoWrapper;
 using Newtonsoft.Json;
-using FENBEVO.AppAbility.Geometry;
-using FENBEVO.IDBModel.AppAbility;
 
 namespace FENBEVO.IDBAlgorithm.GB_50352_2019
 {

@@ -1,9 +1,7 @@
 using FENBEVO.IDBCommon;
 using FENBEVO.IDBModel.DataDefinition;
-using FENBEVO.Algo.Geometry;
 using FENBEVO.GeomAlgoWrapper;
 using System.Collections.Generic;
-using FENBEVO.IDBAlgorithm.Common;
 using Newtonsoft.Json.Linq;
 namespace FENBEVO.IDBAlgorithm.GB_50352_2019
 {

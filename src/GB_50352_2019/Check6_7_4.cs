@@ -1,13 +1,9 @@
-using FENBEVO.Algo.Geometry;
 using FENBEVO.GeomAlgoWrapper;
 using System;
 using System.Linq;
 using FENBEVO.IDBCommon;
 using FENBEVO.IDBModel.DataDefinition;
-using FENBEVO.IDBAlgorithm.Common;
-using FENBEVO.AppAbility.Geometry;
 using Graphic = FENBEVO.IDBModel.DataDefinition.GraphicElement;
-using FENBEVO.IDBModel.AppAbility;
 
 namespace FENBEVO.IDBAlgorithm.GB_50352_2019
 {

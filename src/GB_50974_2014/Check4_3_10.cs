@@ -1,7 +1,6 @@
 using FENBEVO.GeomAlgoWrapper;
 using FENBEVO.IDBCommon;
 using FENBEVO.IDBModel.DataDefinition;
-using FENBEVO.IDBModel.DataDefinition.StoreyLogic;
 using System.Collections.Generic;
 using System.Linq;
 

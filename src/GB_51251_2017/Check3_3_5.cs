@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using System;
-using StdCheck.Extensions;
 using FENBEVO.IDBModel.DataDefinition;
 using FENBEVO.IDBCommon;
 using FENBEVO.GeomAlgoWrapper;

@@ -4,7 +4,6 @@ using FENBEVO.IDBCommon;
 using System.Collections.Generic;
 using System.Linq;
 using FENBEVO.IDBModel.DataDefinition;
-using FENBEVO.IDBCommon.Resource;
 using Newtonsoft.Json;
 
 namespace FENBEVO.IDBAlgorithm.GB_51348_2019

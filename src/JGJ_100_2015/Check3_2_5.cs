@@ -5,7 +5,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using FENBEVO.IDBCommon;
 using FENBEVO.IDBModel.DataDefinition;
-using FENBEVO.IDBModel.DataExtension;
 using FENBEVO.GeomAlgoWrapper;
 
 namespace FENBEVO.IDBAlgorithm.JGJ_100_2015

@@ -1,6 +1,5 @@
 using FENBEVO.GeomAlgoWrapper;
 using FENBEVO.IDBCommon;
-using FENBEVO.IDBModel.DataAccess;
 using FENBEVO.IDBModel.DataDefinition;
 using System.Collections.Generic;
 using System.Linq;

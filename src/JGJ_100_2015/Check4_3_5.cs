@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using FENBEVO.GeomAlgoWrapper;
 using FENBEVO.IDBCommon;
-using FENBEVO.IDBModel.DataAccess;
 using FENBEVO.IDBModel.DataDefinition;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using FENBEVO.IDBCommon;
 using FENBEVO.IDBModel.DataDefinition;
-using FENBEVO.IDBModel.DataExtension;
 
 namespace FENBEVO.IDBAlgorithm.JGJ_242_2011
 {
