@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using FENBEVO.IDBModel.DataDefinition;
 using FENBEVO.IDBCommon;
-using GeomAlgo;
 
 namespace FENBEVO.IDBAlgorithm
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using FENBEVO.IDBCommon;
-using GeomAlgo;
 using FENBEVO.IDBModel.DataDefinition;
 
 namespace FENBEVO.IDBAlgorithm

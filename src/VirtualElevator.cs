@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using GeomAlgo;
 using FENBEVO.IDBModel.DataDefinition;
 
 namespace FENBEVO.IDBAlgorithm

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using GeomAlgoWrapper;
+using FENBEVO.GeomAlgoWrapper;
 using Newtonsoft.Json;
 using FENBEVO.IDBCommon;
 using FENBEVO.IDBModel.DataDefinition;

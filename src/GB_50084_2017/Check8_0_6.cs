@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using GeomAlgoWrapper;
 using FENBEVO.IDBCommon;
 using FENBEVO.IDBModel.DataDefinition;
 

@@ -2,7 +2,6 @@ using System.Linq;
 using FENBEVO.IDBCommon;
 using FENBEVO.IDBModel.DataDefinition;
 using FENBEVO.IDBModelAbstractions;
-using FENBEVO.IDBGeomAlgo;
 
 namespace FENBEVO.IDBAlgorithm.GB_50096_2011
 {

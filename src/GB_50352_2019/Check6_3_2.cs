@@ -1,6 +1,5 @@
 using FENBEVO.IDBCommon;
 using FENBEVO.IDBModel.DataDefinition;
-using FENBEVO.Algo.Geometry;
 using FENBEVO.GeomAlgoWrapper;
 using System.Collections.Generic;
 using FENBEVO.IDBAlgorithm.Common;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using FENBEVO.IDBCommon;
 using FENBEVO.IDBModel.DataDefinition;
-using FENBEVO.Algo.Geometry;
 using FENBEVO.GeomAlgoWrapper;
 using Newtonsoft.Json;
 using FENBEVO.AppAbility.Geometry;

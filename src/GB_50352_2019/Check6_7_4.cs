@@ -1,4 +1,3 @@
-using FENBEVO.Algo.Geometry;
 using FENBEVO.GeomAlgoWrapper;
 using System;
 using System.Linq;

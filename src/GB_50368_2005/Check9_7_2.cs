@@ -1,7 +1,6 @@
 using FENBEVO.IDBCommon;
 using FENBEVO.IDBModel.DataDefinition;
 using FENBEVO.GeomAlgoWrapper;
-using FENBEVO.Algo.Geometry;
 
 namespace FENBEVO.IDBAlgorithm.GB_50368_2005
 {

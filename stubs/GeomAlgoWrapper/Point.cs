@@ -165,6 +165,11 @@ namespace FENBEVO.GeomAlgoWrapper
             Y /= d;
         }
 
+        public bool IsEqual(Vector2d v, double tolerance = Geom.Tolerance)
+        {
+            return (this - v).Length <= tolerance;
+        }
+
         public double Dot(Vector2d v) => X * v.X + Y * v.Y;
 
         /// <summary>The z of the cross product: positive when v turns counter-clockwise from this.</summary>
