@@ -231,7 +231,7 @@ namespace FENBEVO.IDBAlgorithm
         /// <summary>
         /// 获取BoundarySurface2d 得到边界点集
         /// </summary>
-        public static List<Point2d> GetVertices(BoundarySurface2d boundarySurface, bool includingInnerBoundary = false)
+        public static List<Point2d> GetVertices(this BoundarySurface2d boundarySurface, bool includingInnerBoundary = false)
         {
             var curves = GetBoundarySurface2dCurves(boundarySurface, includingInnerBoundary);
             var points = new List<Point2d>();
@@ -247,7 +247,7 @@ namespace FENBEVO.IDBAlgorithm
         /// <summary>
         /// 获取BoundarySurface2d中的ICurve集合
         /// </summary>
-        public static List<ICurve2d> GetBoundarySurface2dCurves(BoundarySurface2d bSurf,
+        public static List<ICurve2d> GetBoundarySurface2dCurves(this BoundarySurface2d bSurf,
             bool includingInnerBoundary = false)
         {
             var curves = new List<ICurve2d>();
@@ -273,7 +273,7 @@ namespace FENBEVO.IDBAlgorithm
         /// <summary>
         /// 获取BoundarySurface2d 点位依次连接线段
         /// </summary>
-        public static BoundarySurface2d SetBoundarySurface2d(List<Point2d> points)
+        public static BoundarySurface2d SetBoundarySurface2d(this List<Point2d> points)
         {
             BoundarySurface2d boundarySurface2D = new BoundarySurface2d();
             for (int i = 0; i < points.Count - 1; i++)
@@ -292,7 +292,7 @@ namespace FENBEVO.IDBAlgorithm
         /// <summary>
         /// 点是否在区域内
         /// </summary>
-        public static bool IsPointInsideSurface(Point2d pt, BoundarySurface2d surface)
+        public static bool IsPointInsideSurface(this Point2d pt, BoundarySurface2d surface)
         {
             if (!surface.Contains(pt, 1e-06))
             {
@@ -313,7 +313,7 @@ namespace FENBEVO.IDBAlgorithm
         /// The outer loop is offset by the tolerance and each hole by its negative before testing,
         /// which widens or narrows the accepted region by that amount.
         /// </summary>
-        public static bool IsPointInsideSurface(Point2d pt, BoundarySurface2d surface, double tolerance)
+        public static bool IsPointInsideSurface(this Point2d pt, BoundarySurface2d surface, double tolerance)
         {
             var offsetTool = new Geom2dOffsetTool();
             var bsf = offsetTool.Perform(surface, tolerance);
@@ -376,7 +376,7 @@ namespace FENBEVO.IDBAlgorithm
         /// <summary>
         /// 最短距离
         /// </summary>
-        public static Point2d? GetClosestPoint(Point2d pt, BoundarySurface2d boundary, out double dMin)
+        public static Point2d? GetClosestPoint(this Point2d pt, BoundarySurface2d boundary, out double dMin)
         {
             dMin = double.MaxValue;
             var ret = FindPoint(pt, boundary, ref dMin);
@@ -438,7 +438,7 @@ namespace FENBEVO.IDBAlgorithm
         /// <summary>
         /// 线段是否穿过边界轮廓，不包括始末端点碰外边线
         /// </summary>
-        public static bool CrossBoundary(BoundarySurface2d boundary, Segment2d seg)
+        public static bool CrossBoundary(this BoundarySurface2d boundary, Segment2d seg)
         {
             Geom2dIntCurve tool = new Geom2dIntCurve();
             for (int i = 0; i < boundary.NbCurves(); i++)

@@ -1297,7 +1297,7 @@ namespace FENBEVO.IDBAlgorithm
         seg2.EndPoint);
     }
 
-    public static bool IsEqual(Segment3d seg1, Segment3d seg2)
+    public static bool IsEqual(this Segment3d seg1, Segment3d seg2)
     {
       return IsEqual(
         seg1.StartPoint,

@@ -6,7 +6,7 @@ using FENBEVO.IDBModel.DataDefinition;
 
 namespace FENBEVO.IDBAlgorithm
 {
-    public class IDBGeometryUtils
+    public static class IDBGeometryUtils
     {
         public static List<Point3d> GetVertices(GraphicElement graphicElement)
         {
@@ -407,7 +407,7 @@ namespace FENBEVO.IDBAlgorithm
             return outBotSegments2d.Any();
         }
 
-        public static List<Segment2d> Point2dsToSegment2ds(List<Point2d> points, bool closure = true)
+        public static List<Segment2d> Point2dsToSegment2ds(this List<Point2d> points, bool closure = true)
         {
             var segment2Ds = new List<Segment2d>();
 

@@ -1,6 +1,7 @@
 using FENBEVO.IDBAlgorithm;
 using FENBEVO.IDBCommon;
 using FENBEVO.IDBModel.DataDefinition;
+using FENBEVO.GeomAlgoWrapper;
 using System;
 using System.Collections.Generic;
 using System.Linq;

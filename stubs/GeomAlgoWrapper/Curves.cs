@@ -40,8 +40,6 @@ namespace FENBEVO.GeomAlgoWrapper
 
         public double GetLength() => StartPoint.Distance(EndPoint);
 
-        public Point2d GetMidPoint() => StartPoint.Mid(EndPoint);
-
         public override string ToString() => $"{StartPoint},{EndPoint}";
     }
 
@@ -62,8 +60,6 @@ namespace FENBEVO.GeomAlgoWrapper
         public Point3d GetEndPoint() => EndPoint;
 
         public double GetLength() => StartPoint.Distance(EndPoint);
-
-        public Point3d GetMidPoint() => StartPoint.Mid(EndPoint);
 
         public override string ToString() => $"{StartPoint},{EndPoint}";
     }
