@@ -52,7 +52,7 @@ namespace FENBEVO.GeomAlgoWrapper
         }
 
         /// <summary>Whether the point is inside the outer loop or within tolerance of it (holes are not looked at).</summary>
-        public bool Contains(Point2d point, double tolerance)
+        public bool Contains(Point2d point, double tolerance = Geom.Tolerance)
         {
             if (curves.Any(c => Geom.Distance(c, point) <= tolerance))
             {

@@ -1,0 +1,79 @@
+using System;
+using System.Collections.Generic;
+using FENBEVO.GeomAlgoWrapper;
+using Xunit;
+
+namespace FENBEVO.IDBAlgorithm.Tests
+{
+    public class GeometryTests
+    {
+        private static BoundarySurface2d Square(double min, double max)
+        {
+            var s = new BoundarySurface2d();
+            var p = new[] { new Point2d(min, min), new Point2d(max, min), new Point2d(max, max), new Point2d(min, max) };
+            for (int i = 0; i < 4; i++)
+            {
+                s.AppendBoundary(new Segment2d(p[i], p[(i + 1) % 4]));
+            }
+            return s;
+        }
+
+        [Fact]
+        public void DistanceBetweenCurvesIsTheLeastGapNotTheNearestEnds()
+        {
+            var floor = new Segment2d(new Point2d(0, 0), new Point2d(10, 0));
+
+            Assert.Equal(4, CurveUtils.GetDistance(floor, new Segment2d(new Point2d(3, 4), new Point2d(8, 4)), out _, out _), 6);
+            Assert.Equal(0, CurveUtils.GetDistance(floor, new Segment2d(new Point2d(5, -1), new Point2d(5, 1)), out _, out _), 6);
+            // the lower half of the circle about (5,10) with radius 5 comes down to (5,5)
+            var arc = new Arc2d(new Point2d(0, 10), new Point2d(10, 10), new Point2d(5, 5));
+            Assert.Equal(5, CurveUtils.GetDistance(floor, arc, out _, out _), 6);
+        }
+
+        [Fact]
+        public void PointInsideABoundaryWithAHole()
+        {
+            var room = Square(0, 10);
+            room.AddHole(Square(4, 6));
+
+            Assert.True(BoundarySurface2dUtils.IsPointInsideSurface(new Point2d(2, 2), room));
+            Assert.False(BoundarySurface2dUtils.IsPointInsideSurface(new Point2d(5, 5), room));
+            Assert.False(BoundarySurface2dUtils.IsPointInsideSurface(new Point2d(12, 5), room));
+            // within 0.5 of the outer edge counts once the tolerance widens the room
+            Assert.True(BoundarySurface2dUtils.IsPointInsideSurface(new Point2d(10.3, 5), room, 0.5));
+            Assert.Equal(96, room.GetArea(), 6);
+        }
+
+        [Fact]
+        public void ReadsAnArcFromIdbArcJson()
+        {
+            const string json = "[[{\"CurveType\":\"IDBArc\",\"StartPoint\":{\"X\":10,\"Y\":0,\"Z\":0},"
+                + "\"EndPoint\":{\"X\":-10,\"Y\":0,\"Z\":0},\"OnArcPoint\":{\"X\":0,\"Y\":10,\"Z\":0}},"
+                + "{\"CurveType\":\"IDBLine\",\"StartPoint\":{\"X\":-10,\"Y\":0,\"Z\":0},\"EndPoint\":{\"X\":10,\"Y\":0,\"Z\":0}}]]";
+
+            var loop = json.ConvertJsonToBoundaryLoops2d()[0];
+
+            var arc = Assert.IsType<Arc2d>(loop[0]);
+            Assert.Equal(0, arc.GetCenterPoint().Distance(new Point2d(0, 0)), 6);
+            Assert.Equal(10, arc.GetRadius(), 6);
+            Assert.Equal(Math.PI * 10, arc.GetLength(), 6);
+            Assert.False(arc.IsClockwise());
+            Assert.True(new Point2d(3, 4).IsPointInPolygon2d(loop));
+            Assert.False(new Point2d(3, -4).IsPointInPolygon2d(loop));
+        }
+
+        [Fact]
+        public void ShortestPathGoesRoundAWall()
+        {
+            var wall = new Segment2d(new Point2d(5, -3), new Point2d(5, 3));
+            var graph = new Graph(new List<Point2d> { new Point2d(5, -4), new Point2d(5, 6) }, new List<Segment2d> { wall });
+            graph.AddPoints(new Point2d(0, 0), new Point2d(10, 0), out int start, out int end);
+
+            Assert.True(ShortestPath.Dijkstra(graph.GetMatirx(), start, end, out var indexes));
+            var path = graph.GetPath(indexes);
+
+            Assert.Equal(3, path.Count);
+            Assert.Equal(new Point2d(5, -4), path[1]);
+        }
+    }
+}
