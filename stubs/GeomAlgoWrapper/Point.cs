@@ -193,10 +193,11 @@ namespace FENBEVO.GeomAlgoWrapper
             return new Vector2d(-Y, X).Normalized();
         }
 
-        /// <summary>Same direction within an angular tolerance (radians); opposite ones are not parallel.</summary>
+        /// <summary>Along the same line, the same or the opposite way, within an angular tolerance (radians).</summary>
         public bool IsParallel(Vector2d v, double angularTolerance = Geom.AngularTolerance)
         {
-            return Angle(v) <= angularTolerance;
+            double a = Angle(v);
+            return a <= angularTolerance || Math.PI - a <= angularTolerance;
         }
 
         public bool IsOpposite(Vector2d v, double angularTolerance = Geom.AngularTolerance)
@@ -271,9 +272,11 @@ namespace FENBEVO.GeomAlgoWrapper
             return Math.Atan2(Crossed(v).Length, Dot(v));
         }
 
+        /// <summary>Along the same line, the same or the opposite way, within an angular tolerance (radians).</summary>
         public bool IsParallel(Vector3d v, double angularTolerance = Geom.AngularTolerance)
         {
-            return Angle(v) <= angularTolerance;
+            double a = Angle(v);
+            return a <= angularTolerance || Math.PI - a <= angularTolerance;
         }
 
         public static Vector3d operator +(Vector3d a, Vector3d b) => new Vector3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);

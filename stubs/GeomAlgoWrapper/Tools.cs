@@ -120,7 +120,12 @@ namespace FENBEVO.GeomAlgoWrapper
     {
         public BoundarySurface2d Perform(BoundarySurface2d surface, double distance)
         {
-            var paths = Clipper.InflatePaths(new PathsD { Geom.ToPath(surface) }, distance, JoinType.Miter, EndType.Polygon, 1e3, Geom.Decimals);
+            var path = Geom.ToPath(surface);
+            if (Clipper.Area(path) < 0)
+            {
+                path.Reverse();
+            }
+            var paths = Clipper.InflatePaths(new PathsD { path }, distance, JoinType.Miter, EndType.Polygon, 1e3, Geom.Decimals);
             return Geom.ToSurfaces(paths).OrderByDescending(s => s.GetArea()).FirstOrDefault() ?? new BoundarySurface2d();
         }
     }
@@ -325,7 +330,7 @@ namespace FENBEVO.GeomAlgoWrapper
     {
         public const double Tolerance = 1e-6;
 
-        public const double AngularTolerance = 1e-9;
+        public const double AngularTolerance = 1e-6;
 
         /// <summary>Decimal places Clipper keeps.</summary>
         public const int Decimals = 4;
