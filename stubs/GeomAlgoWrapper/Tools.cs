@@ -416,6 +416,17 @@ namespace FENBEVO.GeomAlgoWrapper
                 {
                     AddPoint(points, p);
                 }
+                if (points.Count == 2 && a1.Center.IsEqual(a2.Center, Tolerance) && Math.Abs(a1.Radius - a2.Radius) <= Tolerance)
+                {
+                    // one circle: the piece of a1 between the shared points is common when its middle lies on a2
+                    double t0 = ArcParameter(a1, points[0]), t1 = ArcParameter(a1, points[1]);
+                    var mid = a1.PointAt(a1.StartAngle + (t0 + t1) / 2);
+                    if (Distance(a2, mid) <= Tolerance && points[0].Distance(points[1]) > Tolerance)
+                    {
+                        overlaps.Add(new Arc2d(points[0], points[1], mid));
+                        points.Clear();
+                    }
+                }
                 return;
             }
             if (c1 is Arc2d arc || c2 is Arc2d)
@@ -458,6 +469,15 @@ namespace FENBEVO.GeomAlgoWrapper
             {
                 AddPoint(points, p1.Translated(d1 * t));
             }
+        }
+
+        /// <summary>The signed angle from the arc's start to the direction of p, taken the arc's way round.</summary>
+        private static double ArcParameter(Arc2d arc, Point2d p)
+        {
+            double t = arc.Sweep >= 0 ? Positive(arc.AngleOf(p) - arc.StartAngle) : Positive(arc.StartAngle - arc.AngleOf(p));
+            // a point at the start may come out a full turn on
+            t = t > Math.Abs(arc.Sweep) + 1e-9 ? t - 2 * Math.PI : t;
+            return arc.Sweep >= 0 ? t : -t;
         }
 
         private static bool InRange(ICurve2d c, double t, double length)
