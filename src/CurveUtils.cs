@@ -1180,8 +1180,8 @@ namespace FENBEVO.IDBAlgorithm
       // Orders points by decreasing arc length measured from the start, as in the segment version.
       pts.Sort((x, y) =>
       {
-        var xArc = new Arc2d(center, start, x);
-        var yArc = new Arc2d(center, start, y);
+        var xArc = new Arc2d(center, start, x, false);
+        var yArc = new Arc2d(center, start, y, false);
         if (xArc.GetLength() <= yArc.GetLength())
         {
           return 1;
@@ -1196,7 +1196,7 @@ namespace FENBEVO.IDBAlgorithm
       {
         if (pts[i].Distance(pts[i + 1]) > tolerance)
         {
-          ret.Add(new Arc2d(center, pts[i], pts[i + 1]));
+          ret.Add(new Arc2d(center, pts[i], pts[i + 1], false));
         }
       }
 
