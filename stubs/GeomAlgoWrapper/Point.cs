@@ -165,6 +165,11 @@ namespace FENBEVO.GeomAlgoWrapper
             Y /= d;
         }
 
+        public bool IsEqual(Vector2d v, double tolerance = Geom.Tolerance)
+        {
+            return (this - v).Length <= tolerance;
+        }
+
         public double Dot(Vector2d v) => X * v.X + Y * v.Y;
 
         /// <summary>The z of the cross product: positive when v turns counter-clockwise from this.</summary>
@@ -188,10 +193,11 @@ namespace FENBEVO.GeomAlgoWrapper
             return new Vector2d(-Y, X).Normalized();
         }
 
-        /// <summary>Same direction within an angular tolerance (radians); opposite ones are not parallel.</summary>
+        /// <summary>Along the same line, the same or the opposite way, within an angular tolerance (radians).</summary>
         public bool IsParallel(Vector2d v, double angularTolerance = Geom.AngularTolerance)
         {
-            return Angle(v) <= angularTolerance;
+            double a = Angle(v);
+            return a <= angularTolerance || Math.PI - a <= angularTolerance;
         }
 
         public bool IsOpposite(Vector2d v, double angularTolerance = Geom.AngularTolerance)
@@ -266,9 +272,11 @@ namespace FENBEVO.GeomAlgoWrapper
             return Math.Atan2(Crossed(v).Length, Dot(v));
         }
 
+        /// <summary>Along the same line, the same or the opposite way, within an angular tolerance (radians).</summary>
         public bool IsParallel(Vector3d v, double angularTolerance = Geom.AngularTolerance)
         {
-            return Angle(v) <= angularTolerance;
+            double a = Angle(v);
+            return a <= angularTolerance || Math.PI - a <= angularTolerance;
         }
 
         public static Vector3d operator +(Vector3d a, Vector3d b) => new Vector3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
