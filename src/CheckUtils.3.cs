@@ -252,17 +252,24 @@ namespace FENBEVO.IDBAlgorithm
         /// </summary>
         public static List<Door> GetEvacuationDoors()
         {
-            List<Door> doors = _data.Get<Door>();
-            List<Space> aisles = _data.GetSpaces(SpaceCategory.Corridor);
-            List<Space> outsideCorridors = _data.GetSpaces(SpaceCategory.OutsideCorridor);
-            List<Space> frontsRooms = _data.GetSpaces(SpaceCategory.NormalRoom);
-            List<Space> staircases = _data.GetSpaces(SpaceCategory.Staircase);
+            return GetEvacuationDoors(_data.Get<Door>(), _data.Get<Space>());
+        }
+
+        /// <summary>
+        /// The evacuation doors among the given doors, judged by the given spaces only.
+        /// </summary>
+        public static List<Door> GetEvacuationDoors(List<Door> doors, IEnumerable<Space> spaces)
+        {
+            List<Space> aisles = spaces.Where(x => x.Is(SpaceCategory.Corridor)).ToList();
+            List<Space> outsideCorridors = spaces.Where(x => x.Is(SpaceCategory.OutsideCorridor)).ToList();
+            List<Space> frontsRooms = spaces.Where(x => x.Is(SpaceCategory.NormalRoom)).ToList();
+            List<Space> staircases = spaces.Where(x => x.Is(SpaceCategory.Staircase)).ToList();
             // Doors into corridors or outside corridors qualify unless they also open onto a
             // staircase or a normal room, and only when both room ids are valid.
             var result = doors.FindAll(x => (x.ConnectToSpaces(aisles) || x.ConnectToSpaces(outsideCorridors)) && !x.ConnectToSpaces(staircases) && !x.ConnectToSpaces(frontsRooms) && x.RoomIdBothValid());
 
             //overlay阳台报告
-            List<Space> balconyRooms = _data.GetSpaces(SpaceCategory.BalconyRoom);
+            List<Space> balconyRooms = spaces.Where(x => x.Is(SpaceCategory.BalconyRoom)).ToList();
             // Doors between a balcony room and a normal room are added too; duplicates are skipped
             // by Id.
             foreach (Door door in doors.FindAll(x => x.ConnectToSpaces(balconyRooms) && x.ConnectToSpaces(frontsRooms)))
@@ -395,6 +402,45 @@ namespace FENBEVO.IDBAlgorithm
                         }
                     }
                 });
+            }
+        }
+
+        /// <summary>
+        /// 房间（户）内任一点至最近的直通疏散走道的疏散门（户门）的直线距离不应大于 maxDistance：
+        /// 每个能走到这些门的房间，取其最不利点至最近一个门的疏散路径
+        /// </summary>
+        public static void CheckEvacuationPathsInSpaceGraph(double maxDistance, string compoDesStr, Description issueDes, ref IssueDic issueDic)
+        {
+            List<Door> doors = compoDesStr == "户门" ? SuiteTypeUtils.GetEntranceDoors() : GetEvacuationDoors();
+            if (!doors.Any())
+            {
+                return;
+            }
+            // Corridors, staircases and front rooms lead to the doors rather than being served by
+            // them, so they are not measured; nor are rooms outside every room group, which have
+            // no place in a storey graph.
+            var rooms = _data.GetRooms().FindAll(x => !x.IsOneOf(SpaceCategory.Corridor, SpaceCategory.OutsideCorridor,
+                SpaceCategory.OpenOutsideAisle, SpaceCategory.Staircase, SpaceCategory.FrontRoom) && ModelGraph.GetSpaceGraph(x) != null);
+            foreach (var room in rooms)
+            {
+                var path = new FindMUFPath(room, doors).GetEvacuationPath(DoorLocation.VertexPoint);
+                // No such door can be reached from the room without passing another one first.
+                if (path == null)
+                {
+                    continue;
+                }
+                var storey = StoreyUtils.GetStorey(room);
+                double dis = path.Value.GetDistance(2);
+                // The limit itself passes; only a strictly longer distance fails.
+                bool pass = !(dis > maxDistance);
+                var des = new Description(storey.StoreyName + room.Name + "内任一点至最近" + compoDesStr + "的直线距离为" + UnitUtils.ToMString(dis), false);
+                des.Append((pass ? "不大于" : "大于") + UnitUtils.ToMString(maxDistance), Separator.Space);
+                var annotation = new IssueAnnotation();
+                annotation.AddIssuePolyline(IssueModelUtils.GetIssuePolyline(path.Value.GetPath3d(storey.Elevation), "D = " + UnitUtils.ToMString(dis),
+                    PolylineType.Arrow, pass ? AnnotationColor.DarkGreen : AnnotationColor.Red, 5));
+                var relatedObjs = new List<GraphicElement>() { path.Value.EndGraphicElement };
+                var comp = IssueModelUtils.GetComponent(pass ? ComponentResult.Success : ComponentResult.Failure, room, des, relatedObjs, annotation);
+                issueDic.AddComponent(new IssueCaseInfo("0", issueDes, LegendId.EvacuationDoor1, ViewType.Normal), comp);
             }
         }
 

@@ -57,6 +57,20 @@ namespace FENBEVO.IDBAlgorithm
         GreaterThanOrEqualTo,
     };
 
+    /// <summary>
+    /// (车库标准)机动车之间及机动车与墙、柱之间最小净距的审查类型
+    /// </summary>
+    public enum ParkingCheckType
+    {
+        机动车停车间距较长一侧,   // 平行式停车时机动车间纵向净距
+        机动车停车间距较短一侧,   // 垂直式、斜列式停车时机动车间纵向净距
+        机动车停车间距较长长端,   // 机动车间横向净距
+        机动车停车边线与柱,       // 机动车与柱间净距
+        机动车停车边线与墙长边侧, // 机动车与墙、护栏及其他构筑物间纵向净距
+        机动车停车边线与墙短边侧, // 机动车与墙、护栏及其他构筑物间横向净距
+        其他,
+    }
+
     public enum TupleType
     {
         Clause, // 条文

@@ -11,6 +11,30 @@ namespace FENBEVO.IDBAlgorithm
     /// </summary>
     public struct EvacuationPath
     {
+        /// <summary>
+        /// 距离的量法
+        /// </summary>
+        public enum DistanceType
+        {
+            /// <summary>
+            /// Along the path as found (the walking distance), e.g. from a staircase to the door
+            /// that leads directly outside.
+            /// </summary>
+            Direct,
+
+            /// <summary>
+            /// The straight line between the path's two ends: for a path between two doors, the
+            /// horizontal distance between their nearest edges.
+            /// </summary>
+            ConnectDoor,
+
+            /// <summary>
+            /// Along the path to the exit's entrance: the path ends where a staircase is entered,
+            /// so the width of the stair flights is not included.
+            /// </summary>
+            Tap,
+        }
+
         public GraphicElement StartGraphicElement { get; private set; }
 
         public GraphicElement EndGraphicElement { get; private set; }
@@ -57,6 +81,15 @@ namespace FENBEVO.IDBAlgorithm
         {
             // Midpoints round away from zero, so 12345 mm at 2 digits gives 12.35 m.
             return UnitUtils.Mm2MRound(Dist,digits, MidpointRounding.AwayFromZero);
+        }
+
+        public double GetDistance(DistanceType distanceType, int digits = 2)
+        {
+            if (distanceType == DistanceType.ConnectDoor)
+            {
+                return UnitUtils.Mm2MRound(Path.First().Distance(Path.Last()), digits);
+            }
+            return GetDistance(digits);
         }
 
         public List<Point3d> GetPath3d(double elavation)

@@ -90,7 +90,7 @@ namespace FENBEVO.IDBAlgorithm
         {
             // Values are per storey category and fire rating, with the pocket door value always
             // the smaller one. Any unlisted category or rating falls back to 15.
-            if (storeyCat == BuildingStoreyCategory.GroundStorey)
+            if (storeyCat == BuildingStoreyCategory.SingleMultipleStorey)
             {
                 switch (resistLevel)
                 {

@@ -30,6 +30,16 @@ namespace FENBEVO.IDBAlgorithm
         private const string NoLivingRoomStr = "强电、弱电、电井、水、风、暖、表、公变、空腔";
 
         /// <summary>
+        /// 居住用房
+        /// </summary>
+        private const string LivingRoomStr = "卧室、起居室、客厅";
+
+        /// <summary>
+        /// 通讯机房、电子计算机房
+        /// </summary>
+        private const string ComRoomStr = "通讯机房、通信机房、计算机房";
+
+        /// <summary>
         /// 获取电气房间
         /// </summary>
         /// <returns></returns>
@@ -73,6 +83,22 @@ namespace FENBEVO.IDBAlgorithm
         public static List<Space> GetNoLivingRooms()
         {
             return GetAllRoomsWithStr(NoLivingRoomStr);
+        }
+
+        /// <summary>
+        /// 获取居住用房，包括卧室、起居室等
+        /// </summary>
+        public static List<Space> GetAllLivingRooms()
+        {
+            return GetAllRoomsWithStr(LivingRoomStr);
+        }
+
+        /// <summary>
+        /// 是否是通讯机房或电子计算机房（按名称）
+        /// </summary>
+        public static bool IsComRoom(Space room)
+        {
+            return ComRoomStr.Split('、').Any(x => room.Name.Contains(x));
         }
 
         /// <summary>

@@ -293,6 +293,24 @@ namespace FENBEVO.IDBAlgorithm
             return GetPropertyInfoByDisplayName(element, displayName, false);
         }
 
+        /// <summary>
+        /// The element's property whose [DisplayName] is displayName; null when there is none.
+        /// </summary>
+        private static PropertyInfo GetPropertyInfoByDisplayName(object element, string displayName, bool ignoreCase)
+        {
+            var comparison = ignoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal;
+            return element.GetType().GetProperties().FirstOrDefault(x =>
+                string.Equals(x.GetCustomAttribute<System.ComponentModel.DisplayNameAttribute>()?.DisplayName, displayName, comparison));
+        }
+
+        /// <summary>
+        /// The value of the element's property named propName; null when it has none.
+        /// </summary>
+        internal static object GetPropertyValue(object element, string propName)
+        {
+            return element.GetType().GetProperty(propName)?.GetValue(element);
+        }
+
         //公共出入口位于的最大层高
         public static double GetEntranceStoreyHeight()
         {

@@ -5,7 +5,7 @@ namespace FENBEVO.IDBAlgorithm
     /// <summary>
     /// 单位换算工具类
     /// </summary>
-    static class UnitUtils
+    static partial class UnitUtils
     {
         public static double M2Mm(this double value)
         {
@@ -89,6 +89,14 @@ namespace FENBEVO.IDBAlgorithm
             return AppendSquareMeter(value.ToString());
         }
 
+        /// <summary>
+        /// An area in square metres, rounded to two decimals, with its unit.
+        /// </summary>
+        public static string ToAreaString(double value)
+        {
+            return ToM2String(RoundAwayFromZero(value, 2));
+        }
+
         public static string AppendSquareMeter(string value)
         {
             return value + "m2";
@@ -106,7 +114,7 @@ namespace FENBEVO.IDBAlgorithm
         /// <param name="digits"></param>
         /// <param name="midpointRounding"></param>
         /// <returns></returns>
-        public static double Mm2MRound(this double value, int digits, MidpointRounding midpointRounding = MidpointRounding.AwayFromZero)
+        public static double Mm2MRound(this double value, int digits = 2, MidpointRounding midpointRounding = MidpointRounding.AwayFromZero)
         {
             // For example 1234 mm with 1 digit gives 1.2 m, and 1250 mm with 2 digits gives 1.25.
             return Math.Round(Mm2M(value), digits, midpointRounding);
@@ -119,7 +127,7 @@ namespace FENBEVO.IDBAlgorithm
         /// <param name="digits"></param>
         /// <param name="midpointRounding"></param>
         /// <returns></returns>
-        public static string Mm2MRoundString(this double value, int digits, MidpointRounding midpointRounding = MidpointRounding.AwayFromZero)
+        public static string Mm2MRoundString(this double value, int digits = 2, MidpointRounding midpointRounding = MidpointRounding.AwayFromZero)
         {
             return ToMString(Mm2MRound(value, digits, midpointRounding));
         }

@@ -328,7 +328,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50016_2014
                             var outSafityDoorOrSpace = firstFloorStaircaseEvacuation.GetEvacuationPath(DoorLocation.VertexPoint);
                             if (outSafityDoorOrSpace != null)
                             {
-                                var directDistance = outSafityDoorOrSpace.Value.GetDistance(DistanceCaculateRule.Direct);
+                                var directDistance = outSafityDoorOrSpace.Value.GetDistance(EvacuationPath.DistanceType.Direct);
 
                                 descriptionM.Append($"直通室外的门设置在离首层楼梯间" + UnitUtils.ToMString(directDistance) + "处", Separator.Colon);
                                 ComponentResult result;

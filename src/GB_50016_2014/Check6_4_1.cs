@@ -1,5 +1,4 @@
 using FENBEVO.GeomAlgoWrapper;
-using FENBEVO.IDBAlgorithm.CheckUtils;
 using FENBEVO.IDBAlgorithm.Tools;
 using FENBEVO.IDBCommon;
 using FENBEVO.IDBModel.DataDefinition;
@@ -26,13 +25,13 @@ namespace FENBEVO.IDBAlgorithm.GB_50016_2014
             List<Door> doors = _data.Get<Door>();
             List<Window> windows = _data.Get<Window>();
             var railings = _data.Get<Railing>();
-            var outsideWindows = CheckUtils.CheckUtils.GetOutsideWindow();
-            var outsideDoors = CheckUtils.CheckUtils.GetOutsideDoor();
+            var outsideWindows = CheckUtils.GetOutsideWindow();
+            var outsideDoors = CheckUtils.GetOutsideDoor();
             // Open spaces are left out, so they can never count as forbidden rooms below.
             var rooms = _data.GetRooms().FindAll(o => !o.Is(SpaceCategory.Open));
             var walls = _data.Get<Wall>();
             var outerWalls = WallUtils.GetOuterWalls(_data.Get<Storey>(), walls, rooms);
-            var stCaseWallsDic = CheckUtils.CheckUtils.GetSpaceToWallDic();
+            var stCaseWallsDic = CheckUtils.GetSpaceToWallDic();
             var stCaseRooms = StaircaseUtils.GetStaircase();
             var fronRooms = FrontRoomUtils.GetFrontRoom();
 
@@ -199,7 +198,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50016_2014
                     var stCaseGeo = new IDBGeometry(stCase);
                     // The stair's footprint is taken from the top face of its bounding box,
                     // flattened to 2D. This is a rectangle, not the stair's exact outline.
-                    var stCaseTopCurves = CheckUtils.CheckUtils.SurfaceEckPtsToBoundary(
+                    var stCaseTopCurves = CheckUtils.SurfaceEckPtsToBoundary(
                             BoundingBox3dUtils.GetTopSurfacePoints(stCaseGeo.GetBoundingBox()))
                         .ConvertAll(o => LineUtils.To2d(o));
                     BoundarySurface2d bSurf2d = new BoundarySurface2d();

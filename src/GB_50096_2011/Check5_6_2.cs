@@ -27,7 +27,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50096_2011
             }
             IssueDic issueDic = new IssueDic();
             // The search tolerance is 200 mm, with distances in millimetres.
-            double limit = Unit.M2mm(0.2);
+            double limit = UnitUtils.M2Mm(0.2);
             List<Railing> allRailings = _data.Get<Railing>();
             List<Space> balconyRoomList = _data.GetSpaces(SpaceCategory.Balcony);
             Description caseDraw = new Description("位于阳台的栏杆，未采取防止儿童攀登的构造或垂直杆件间净距大于0.11m");
@@ -49,7 +49,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50096_2011
                     // flagged for the name.
                     if(rail.DistofVerticalBars!=null)
                     {
-                        if (rail.DistofVerticalBars> Unit.M2mm(0.11))
+                        if (rail.DistofVerticalBars> UnitUtils.M2Mm(0.11))
                         {
                             s.Append("垂直杆件间净距为" + UnitUtils.Mm2MRoundString(rail.DistofVerticalBars.Value) + "，大于0.11m", Separator.Comma);
                         }

@@ -66,5 +66,49 @@ namespace FENBEVO.IDBAlgorithm.GB_50099_2011
 
             return new IssueModel(issue);
         }
+
+        /// <summary>
+        /// 表7.2.1 主要教学用房的最小净高（mm）：普通教室、史地、美术、音乐教室小学3000、初中3050、
+        /// 高中3100；科学教室、实验室、计算机教室、劳动教室、技术教室、合班教室3100；舞蹈教室4500。
+        /// 表中没有的房间（及阶梯教室，其限值不是净高）返回false。
+        /// </summary>
+        private static bool GetHeightLimitInClassroom(Space classroom, BuildingInformation buildingInfo, out double? heightLimit)
+        {
+            heightLimit = null;
+            string name = classroom.Name ?? string.Empty;
+            if (name.Contains("阶梯"))
+            {
+                return false;
+            }
+            if (name.Contains("舞蹈"))
+            {
+                heightLimit = 4500;
+            }
+            else if (classroom.IsOneOf(SpaceCategory.NaturalScienceResearchRoom, SpaceCategory.ComputerAppliedClassroom, SpaceCategory.TechnologyClassroom)
+                || name.Contains("实验") || name.Contains("劳动") || name.Contains("合班"))
+            {
+                heightLimit = 3100;
+            }
+            else if (classroom.IsOneOf(SpaceCategory.OrdinaryClassRoom, SpaceCategory.MusicClassroom, SpaceCategory.FineArtsClassroom, SpaceCategory.ArtsStudyRoom))
+            {
+                // A school that takes several levels is held to the highest of them: a middle
+                // school to the senior figure, a nine-year school to the junior one.
+                switch (buildingInfo.SubFunctionCategory)
+                {
+                    case SubFunctionCategory.PrimarySchool:
+                        heightLimit = 3000;
+                        break;
+                    case SubFunctionCategory.JuniorSchool:
+                    case SubFunctionCategory.CommonSchool:
+                        heightLimit = 3050;
+                        break;
+                    case SubFunctionCategory.HighSchool:
+                    case SubFunctionCategory.MiddleSchool:
+                        heightLimit = 3100;
+                        break;
+                }
+            }
+            return heightLimit.HasValue;
+        }
     }
 }

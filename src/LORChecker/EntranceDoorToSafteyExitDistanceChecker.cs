@@ -53,7 +53,7 @@ namespace FENBEVO.IDBAlgorithm.LORChecker
                 if (evacuationPath.HasValue)
                 {
                     // The Tap option leaves out the width of stair flights from the distance.
-                    var dis = evacuationPath.Value.GetDistance(DistanceOption.Tap);     //除去梯段的宽度
+                    var dis = evacuationPath.Value.GetDistance(EvacuationPath.DistanceType.Tap);     //除去梯段的宽度
                     // A failed comparison leaves the result at its default and adds no
                     // description.
                     if (DoubleExtend.Compare(dis, idbMeasureValue, op.Name, 1e-6))
