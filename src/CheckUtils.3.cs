@@ -296,7 +296,7 @@ namespace FENBEVO.IDBAlgorithm
         /// <summary>
         ///《建规》第5.5.25条 室外安全出口
         /// </summary>
-        public static void CheckEvacuationPathsInAisles(double? minDoorDistance, double? minPocketDoorDistance, string compoDesStr, Description issueDes, ref IssueDic issueDic, bool hasSprinkler)
+        public static void CheckEvacuationPathsInAisles(double? minDoorDistance, double? minPocketDoorDistance, string compoDesStr, Description issueDes, ref IssueDic issueDic, bool hasSprinkler = false)
         {
             List<Door> doors = new List<Door>();
             // Any other component string leaves the door list empty, so nothing is checked.
