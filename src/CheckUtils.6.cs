@@ -6,7 +6,6 @@ using FENBEVO.IDBCommon;
 using FENBEVO.IDBModel.DataDefinition;
 using FENBEVO.IDBAlgorithm;
 using FENBEVO.IDBModel;
-using FENBEVO.IDBModel.ModelConstraints;
 using Component = FENBEVO.IDBCommon.Component;
 using Point3d = FENBEVO.GeomAlgoWrapper.Point3d;
 namespace FENBEVO.IDBAlgorithm

@@ -1,6 +1,5 @@
 using FENBEVO.IDBCommon;
 using FENBEVO.IDBModel.DataDefinition;
-using FENBEVO.IDBModel.DataDefinitionExtensions;
 using FENBEVO.IDBModel.Extensions;
 
 using System;

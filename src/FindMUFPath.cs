@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using FENBEVO.GeomAlgoWrapper;
 using FENBEVO.IDBModel.DataDefinition;
-using FENBEVO.IDBModel.DataDefinition.Building;
-using FENBEVO.IDBModel.Others;
 
 namespace FENBEVO.IDBAlgorithm
 {

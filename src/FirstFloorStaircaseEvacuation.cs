@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using FENBEVO.IDBModel.DataDefinition;
-using FENBEVO.IDBModel.DataDefinition.Building;
-using FENBEVO.IDBModel.Others;
 using FENBEVO.IDBCommon;
 
 namespace FENBEVO.IDBAlgorithm

@@ -1,4 +1,3 @@
-using FENBEVO.Building;
 
 namespace FENBEVO.IDBAlgorithm {
     public class InvalidPair : System.IEquatable<InvalidPair>

@@ -3,7 +3,6 @@ using FENBEVO.GeomAlgoWrapper;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using CompoundManager;
 
 namespace FENBEVO.IDBAlgorithm
 {

@@ -1,5 +1,4 @@
 using FENBEVO.IDBCommon;
-using FENBEVO.IDBCommon.Checker;
 using FENBEVO.IDBModel;
 using System.Collections.Generic;
 using System.Linq;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using FENBEVO.IDBCommon;
 using FENBEVO.GeomAlgoWrapper;
-using FENBEVO.IDBModel.Application.Core;
 using FENBEVO.IDBModel.DataDefinition;
 
 namespace FENBEVO.IDBAlgorithm

@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using FENBEVO.GeomAlgoWrapper;
 using FENBEVO.IDBCommon;
 using FENBEVO.IDBModel.DataDefinition;
-using FENBEVO.IDBModel.DataDefinition.AlgModel;
 using System.Collections.Generic;
 using System.Linq;
 namespace FENBEVO.IDBAlgorithm
