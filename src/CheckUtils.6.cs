@@ -405,7 +405,7 @@ namespace FENBEVO.IDBAlgorithm
             if (storey == null)
                 return false;
             //获取本层及上层的楼板
-            var storyFloors = floorList.FindAll(f => f.IsOnStorey(storey) || f.GetStorey() == storey.GetAboveStorey());
+            var storyFloors = floorList.FindAll(f => f.IsOnStorey(storey) || f.GetStorey() == StoreyUtils.GetAboveStorey(storey));
             var newloops = targetRoom.BoundaryLoops.ConvertJsonToBoundaryLoops3d();
             List<List<Segment3d>> roomLoops = new List<List<Segment3d>>();
             var isSuccess = CurveUtils.ParseBoundLine(newloops, out roomLoops);

@@ -67,7 +67,7 @@ namespace FENBEVO.IDBAlgorithm
             var stCaseWallIds = stowDic[room.Id];
             var stWalls = walls.FindAll(o => stCaseWallIds.Contains(o.Id));
 
-            var stAirTerminals = room.GetGraphicComponentsInRoom(airTerminals);
+            var stAirTerminals = RoomUtils.GetGraphicComponentsInRoom(room, airTerminals);
             var stOpenings = GetInvalidOpeningsNotForAirTerminals(GetOpeningsInSpace(room, openings, stWalls), stWalls, stAirTerminals);
             badObjects.AddRange(stOpenings);
 

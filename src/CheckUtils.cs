@@ -228,7 +228,7 @@ namespace FENBEVO.IDBAlgorithm
             {
                 // An open staircase off the first storey counts as an exit by itself, in addition
                 // to its doors.
-                if (!staircase.IsOnStorey(firstStorey) && staircase.IsOpenStaircase())
+                if (!staircase.IsOnStorey(firstStorey) && StaircaseUtils.IsOpenStaircase(staircase))
                 {
                     result.Add(staircase);
                 }
@@ -296,7 +296,7 @@ namespace FENBEVO.IDBAlgorithm
             Storey firstStorey = StoreyUtils.GetFirstStorey();//首层
             foreach (var staircase in _data.GetSpaces(SpaceCategory.Staircase))
             {
-                if (!staircase.IsOnStorey(firstStorey) && staircase.IsOpenStaircase())
+                if (!staircase.IsOnStorey(firstStorey) && StaircaseUtils.IsOpenStaircase(staircase))
                 {
                     result.Add(staircase);
                 }
@@ -320,7 +320,7 @@ namespace FENBEVO.IDBAlgorithm
                     List<Space> frontRooms = FrontRoomUtils.GetFrontRooms(staircase);
                     // A scissor staircase with exactly one front room is measured from its own
                     // doors, as if it had no front room.
-                    if (!frontRooms.Any() || (frontRooms.Count == 1 && staircase.IsScissorStaircases()))
+                    if (!frontRooms.Any() || (frontRooms.Count == 1 && StaircaseUtils.IsScissorStaircases(staircase)))
                     {
                         // 获取楼梯出入口门
                         List<Door> doorList = allDoors.FindAll(x => x.ConnectToSpace(staircase));
