@@ -116,7 +116,7 @@ namespace FENBEVO.IDBAlgorithm
         /// </summary>
         public static List<Space> GetStaircasesOnUnitStorey(Space buildingUnit, List<Space> staircases, Storey storey)
         {
-            return staircases.FindAll(x => x.IsBelongUnit(buildingUnit)).FindAll(s=>s.IsOnStorey(storey));
+            return staircases.FindAll(x => CheckUtils.IsBelongUnit(x, buildingUnit)).FindAll(s=>s.IsOnStorey(storey));
         }
 
         /// <summary>
@@ -151,7 +151,7 @@ x.Value.Count() > 1
         /// </summary>
         public static List<GraphicElement> GetUnitSafetyDoors(Space buildingUnit ,List<GraphicElement> safetyDoors)
         {
-            return safetyDoors.FindAll(x => x.IsBelongUnit(buildingUnit));
+            return safetyDoors.FindAll(x => CheckUtils.IsBelongUnit(x, buildingUnit));
         }
 
 

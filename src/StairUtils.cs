@@ -713,7 +713,7 @@ namespace FENBEVO.IDBAlgorithm
                 o.ForEach(p => seg3dsIPt3ds.Add(p.StartPoint.Mid(p.EndPoint)));
                 seg3dsIPt3ds.Add(o[o.Count - 1].EndPoint);
                 Segment2d minDisSeg2d = null;
-                seg3dsIPt3ds.ForEach(x => x.To2d().GetDisToCurve(stepPathLine.To2d(), ref minDisSeg2d));
+                seg3dsIPt3ds.ForEach(x => CheckUtils.GetDisToCurve(x.To2d(), stepPathLine.To2d(), ref minDisSeg2d));
                 // minDisSeg2d must be set by GetDisToCurve; a chain with no sample points would
                 // make this throw.
                 disToStepPathLineDic.Add(new Tuple<double, List<Segment3d>>(minDisSeg2d.GetLength(), o));

@@ -77,12 +77,12 @@ namespace FENBEVO.IDBAlgorithm.GB_50016_2014
 					// rooms; a single front room without an air terminal fails the staircase.
 					Description spaceDescirption = new Description(roomA.Name + "应设置防烟设施", true);
 					// 防烟楼梯间检查设备
-					if (!roomA.GetGraphicComponentsInRoom(airTerminalInStorey).Any())
+					if (!RoomUtils.GetGraphicComponentsInRoom(roomA, airTerminalInStorey).Any())
 					{
 						spaceDescirption.Append(roomA.Name + "未设置防烟设施", Separator.Br);
 					}
 					// 前室检查设备
-					if (!frontRooms4RoomA.All(o => o.GetGraphicComponentsInRoom(airTerminalInStorey).Any()))
+					if (!frontRooms4RoomA.All(o => RoomUtils.GetGraphicComponentsInRoom(o, airTerminalInStorey).Any()))
 					{
 						spaceDescirption.Append(roomA.Name + "的前室未设置防烟设施", Separator.Br);
 					}

@@ -163,7 +163,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50974_2014
             foreach (Space suiteType in suite.SuiteTypes)
             {
                 if (door.IsSameStorey(suiteType) && 
-                    JsonConverter.ConvertJsonToBoundaryLoops2d(suiteType.BoundaryLoops).BesideBoundaryLoop2d(door))
+                    CheckUtils.BesideBoundaryLoop2d(JsonConverter.ConvertJsonToBoundaryLoops2d(suiteType.BoundaryLoops), door))
                 {
                     return true;
                 }
