@@ -494,7 +494,7 @@ namespace FENBEVO.IDBAlgorithm
             foreach (var ent in objList)
             {
                 // Elements without a HostId property value are left out of the result.
-                var val = RuleUtils.GetPropertyValue(ent, "HostId");
+                var val = ent.GetPropertyValue("HostId");
                 if (val != null)
                 {
                     long id = Convert.ToInt64(val);

@@ -306,7 +306,7 @@ namespace FENBEVO.IDBAlgorithm
         /// <summary>
         /// The value of the element's property named propName; null when it has none.
         /// </summary>
-        internal static object GetPropertyValue(object element, string propName)
+        private static object GetPropertyValue(object element, string propName)
         {
             return element.GetType().GetProperty(propName)?.GetValue(element);
         }

@@ -144,7 +144,7 @@ namespace FENBEVO.IDBAlgorithm
                 // Reads the host through the property lookup instead of the cached map, so this
                 // scans every tread on each call; Convert.ToInt64 accepts any numeric boxed type
                 // returned.
-                var hostId = RuleUtils.GetPropertyValue(item, "HostId");
+                var hostId = item.GetPropertyValue("HostId");
                 if (hostId != null && Convert.ToInt64(hostId) == stair.Id)
                 {
                     relatedSteps.Add(item);

@@ -21,18 +21,30 @@ namespace FENBEVO.IDBAlgorithm.Tools
         }
 
         /// <summary>
-        /// Null when the element has no valid geometry.
+        /// The box of the element's mesh, or of its outline and location when it has no mesh (a
+        /// space, say); null when it has neither.
         /// </summary>
         public static MinBoundaryBoxItem GetMinBoundaryBoxItem<T>(T element, Func<T, string> getDisplay = null) where T : GraphicElement
         {
             var geometry = new IDBGeometry(element);
-            if (!geometry.IsVaild)
+            BoundingBox3d box;
+            MinBoundingBox2d ombb;
+            if (geometry.IsVaild)
             {
-                return null;
+                box = geometry.GetBoundingBox();
+                ombb = geometry.GetOMBB();
             }
-            var box = geometry.GetBoundingBox();
+            else
+            {
+                box = element.GetBoundingBox();
+                if (box == null)
+                {
+                    return null;
+                }
+                ombb = IDBGeometryUtils.ComputeOMBB(element.GetVertices().Select(x => x.To2d()));
+            }
             var display = getDisplay == null ? element.Name : getDisplay(element);
-            return new MinBoundaryBoxItem(display, box.Max.Z, box.Min.Z, geometry.GetOMBB().GetEdges(), element);
+            return new MinBoundaryBoxItem(display, box.Max.Z, box.Min.Z, ombb.GetEdges(), element);
         }
 
         /// <summary>
