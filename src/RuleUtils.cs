@@ -294,13 +294,14 @@ namespace FENBEVO.IDBAlgorithm
         }
 
         /// <summary>
-        /// The element's property whose [DisplayName] is displayName; null when there is none.
+        /// The element's property named displayName, a property being named by its [DisplayName],
+        /// else by its own name; null when there is none.
         /// </summary>
         private static PropertyInfo GetPropertyInfoByDisplayName(object element, string displayName, bool ignoreCase)
         {
             var comparison = ignoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal;
             return element.GetType().GetProperties().FirstOrDefault(x =>
-                string.Equals(x.GetCustomAttribute<System.ComponentModel.DisplayNameAttribute>()?.DisplayName, displayName, comparison));
+                string.Equals(x.GetCustomAttribute<System.ComponentModel.DisplayNameAttribute>()?.DisplayName ?? x.Name, displayName, comparison));
         }
 
         /// <summary>
