@@ -31,7 +31,7 @@ namespace FENBEVO.IDBAlgorithm
             string subEntity = eos.SubEntity.GetMainEntity();  //消防电梯
             // The expected outcome is the equality operator's truth combined with the value
             // "true", so "not equal false" also expects the elevator to be present.
-            bool designResult = op.Name.IsEqualString() == (av.Name == "true");
+            bool designResult = RuleUtils.IsEqualString(op.Name) == (av.Name == "true");
 
             if (element is BuildingInformation)
             {

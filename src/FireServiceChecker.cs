@@ -28,7 +28,7 @@ namespace FENBEVO.IDBAlgorithm
             string lorOp = eos.Op.Name; //设置 含有
             string mainEntity = eos.Entity.GetMainEntity();
             string subEntity = eos.SubEntity.GetMainEntity();
-            bool designResult = op.Name.IsEqualString() == (av.Name == "true");
+            bool designResult = RuleUtils.IsEqualString(op.Name) == (av.Name == "true");
 
             if (element is BuildingInformation && lorOp == "设置" && attrValue)
             {

@@ -37,7 +37,7 @@ namespace FENBEVO.IDBAlgorithm
 
             // The equality operator with "true" expects coverage; negating either side expects no
             // coverage.
-            bool designResult = op.Name.IsEqualString() == (av.Name == "true");
+            bool designResult = RuleUtils.IsEqualString(op.Name) == (av.Name == "true");
             string mainEntity = eos.Entity.GetMainEntity();
             string subEntity = eos.SubEntity.GetMainEntity();
             // A value that is not boolean leaves the result at its default of false with an empty

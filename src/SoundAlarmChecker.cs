@@ -33,7 +33,7 @@ namespace FENBEVO.IDBAlgorithm
                 var isBool = av.Type == "bool"; // 判断属性值是否为bool类型
                 // Expected presence: an equality operator with "true", or a non-equality operator
                 // with a value other than "true", means the feature must exist.
-                var isExpect = (op.Name.IsEqualString() == (av.Name == "true"));
+                var isExpect = (RuleUtils.IsEqualString(op.Name) == (av.Name == "true"));
                 var subEntity = eos.SubEntity.GetMainEntity();
                 // Non-bool values leave the result empty.
                 if (isBool)

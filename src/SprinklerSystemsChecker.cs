@@ -31,7 +31,7 @@ namespace FENBEVO.IDBAlgorithm
             var op_ = eos.Op.Name;
             var mainEntity = eos.Entity.GetMainEntity();
             var subEntity = eos.SubEntity.GetMainEntity();
-            var isExpect = (op.Name.IsEqualString() == (av.Name == "true"));
+            var isExpect = (RuleUtils.IsEqualString(op.Name) == (av.Name == "true"));
 
             if (element is BuildingInformation && op_ == "设置" && isBool)
             {
