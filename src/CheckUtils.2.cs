@@ -189,7 +189,7 @@ namespace FENBEVO.IDBAlgorithm
             // references whose distance ratio to the railing is below 1. Tops above the railing,
             // or missing boxes, count as 0. For example, railing top 1.1 and slab top 0.0 give a
             // clearance of 1.1.
-            double min = railingReferenceListInSameStory.Where(x => IDBGeometryUtils.DistanceRatio(railing, x, isCenter: true) < 1).Max(x =>
+            double min = railingReferenceListInSameStory.Where(x => IDBGeometryUtils.DistanceRatio(railing, x) < 1).Max(x =>
             {
                 var matBox = IDBGeometryUtils.GetBoundingBox(x);
                 if (matBox != null)

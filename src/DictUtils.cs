@@ -5,7 +5,7 @@ namespace FENBEVO.IDBAlgorithm
     /// <summary>
     /// 字典工具类
     /// </summary>
-    public class DictUtils
+    public static class DictUtils
     {
         /// <summary>
         /// 适用于一个Key对应N个Value值的二维字典
@@ -15,7 +15,7 @@ namespace FENBEVO.IDBAlgorithm
         /// <param name="dict"></param>
         /// <param name="key"></param>
         /// <param name="value"></param>
-        public static void AddToDict<TKey, TValue>(Dictionary<TKey, List<TValue>> dict, TKey key, TValue value)
+        public static void AddToDict<TKey, TValue>(this Dictionary<TKey, List<TValue>> dict, TKey key, TValue value)
         {
             // This groups values under a key: it creates the list on first use and appends to it
             // afterwards. Duplicate values are kept.
@@ -38,7 +38,7 @@ namespace FENBEVO.IDBAlgorithm
         /// <param name="dict"></param>
         /// <param name="key"></param>
         /// <param name="values"></param>
-        public static void AddToDict<TKey, TValue>(Dictionary<TKey, List<TValue>> dict, TKey key, List<TValue> values)
+        public static void AddToDict<TKey, TValue>(this Dictionary<TKey, List<TValue>> dict, TKey key, List<TValue> values)
         {
             List<TValue> list;
             if (dict.TryGetValue(key, out list))

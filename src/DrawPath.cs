@@ -57,7 +57,7 @@ namespace FENBEVO.IDBAlgorithm
         public static void SavePoints2Segs(List<Point2d> points)
         {
             var segs = IDBGeometryUtils.Point2dsToSegment2ds(points);
-            SaveSegment3ds(segs.ConvertAll(o => LineUtils.To3d(o)));
+            SaveSegment3ds(segs.ConvertAll<ICurve3d>(o => LineUtils.To3d(o)));
         }
 
         /// <summary>
@@ -70,7 +70,7 @@ namespace FENBEVO.IDBAlgorithm
             points.ForEach(p =>
             {
                 var segs = IDBGeometryUtils.Point2dsToSegment2ds(p);
-                curve3ds.Add(segs.ConvertAll(o => LineUtils.To3d(o)));
+                curve3ds.Add(segs.ConvertAll<ICurve3d>(o => LineUtils.To3d(o)));
             });
             SaveListSegment3ds(curve3ds);
         }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using FENBEVO.IDBCommon;
 using FENBEVO.IDBModel.DataDefinition;
 using FENBEVO.GeomAlgoWrapper;
 

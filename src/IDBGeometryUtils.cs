@@ -57,7 +57,7 @@ namespace FENBEVO.IDBAlgorithm
         /// <summary>
         /// The oriented box comes from IDBGeometry, and it is null for invalid geometry.
         /// </summary>
-        public static MinBoundingBox2d GetOMBB(GraphicElement graphicElement)
+        public static MinBoundingBox2d GetOMBB(this GraphicElement graphicElement)
         {
             var geometry = new IDBGeometry(graphicElement);
             if (geometry.IsVaild)
@@ -68,7 +68,7 @@ namespace FENBEVO.IDBAlgorithm
             return null;
         }
 
-        public static double CalculateDistance(List<Point2d> path)
+        public static double CalculateDistance(this List<Point2d> path)
         {
             // An empty path gives double.MaxValue, so an empty path never counts as the shortest.
             // A single point gives 0.
@@ -82,7 +82,7 @@ namespace FENBEVO.IDBAlgorithm
         }
 
 
-        public static double CalculateDistance(List<Point3d> path)
+        public static double CalculateDistance(this List<Point3d> path)
         {
             // An empty path gives double.MaxValue and a single point gives 0, the same as the 2d
             // overload.
@@ -100,7 +100,7 @@ namespace FENBEVO.IDBAlgorithm
         /// highest Z set the bottom and top centres. The in-plan direction from the bottom centre
         /// to the top centre becomes the v axis, and u is v turned clockwise by 90 degrees.
         /// </summary>
-        public static InclinedRectangle3d GetInclinedRectangle3d(List<Point3d> vertices)
+        public static InclinedRectangle3d GetInclinedRectangle3d(this List<Point3d> vertices)
         {
             var bBox3D = new BoundingBox3d(vertices);
             var zMin = bBox3D.Min.Z;
@@ -168,7 +168,7 @@ namespace FENBEVO.IDBAlgorithm
         /// <param name="e2"></param>
         /// <param name="ignoreZ"></param>
         /// <returns></returns>
-        public static double? DistanceRatio(GraphicElement e1, GraphicElement e2, bool ignoreZ = true)
+        public static double? DistanceRatio(this GraphicElement e1, GraphicElement e2, bool ignoreZ = true)
         {
             var box3D1 = GetBoundingBox(e1);
             if (box3D1 == null)
@@ -214,7 +214,7 @@ namespace FENBEVO.IDBAlgorithm
         /// 算法原理：凸包定理上存在边界的最外围顶点，这意味着与凸包共线的边是最小边界框的边。
         /// 计算方法：通过迭代凸包上的每一条边，找到一对平行/垂直的决定当前最小矩形面积可能的边，最终依次迭代得到最终的矩形边界
         /// </summary>
-        public static MinBoundingBox2d ComputeOMBB(IEnumerable<Point2d> vertices)
+        public static MinBoundingBox2d ComputeOMBB(this IEnumerable<Point2d> vertices)
         {
             MinBoundingBox2d minRect = null;
             if (!vertices.Any()) return minRect;
@@ -390,7 +390,7 @@ namespace FENBEVO.IDBAlgorithm
         /// <param name="botSegments3d"></param>
         /// <param name="outBotSegments2d"></param>
         /// <returns>线段2d数据是否非空</returns>
-        public static bool ConvertSegment3dTo2d(List<Segment3d> botSegments3d, out List<Segment2d> outBotSegments2d)
+        public static bool ConvertSegment3dTo2d(this List<Segment3d> botSegments3d, out List<Segment2d> outBotSegments2d)
         {
             List<Segment2d> botSegs = new List<Segment2d>();
             foreach (var segment3d in botSegments3d)
@@ -437,7 +437,7 @@ namespace FENBEVO.IDBAlgorithm
         /// <param name="geo3d"></param>
         /// <param name="surfaceNormal"></param>
         /// <returns>能够表征平面的面线段数据集合</returns>
-        public static List<List<Segment3d>> GetSurfaceVertices3dList(IDBGeometry geo3d, Vector3d surfaceNormal)
+        public static List<List<Segment3d>> GetSurfaceVertices3dList(this IDBGeometry geo3d, Vector3d surfaceNormal)
         {
             var res = new List<List<Segment3d>>();
             for (int i = 0; i < geo3d.Normals.Count; i++)
@@ -547,7 +547,7 @@ namespace FENBEVO.IDBAlgorithm
             return retSegment3ds;
         }
 
-        public static bool GetSpaceBoundarySegment3ds(Space space,
+        public static bool GetSpaceBoundarySegment3ds(this Space space,
             out List<Segment3d> spaceBoundary)
         {
             spaceBoundary = new List<Segment3d>();

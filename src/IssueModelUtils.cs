@@ -322,7 +322,7 @@ namespace FENBEVO.IDBAlgorithm
             return issue;
         }
 
-        public static IssuePolyline GetIssuePolyline(List<Point3d> paths, string description, PolylineType type, AnnotationColor color, int lineWidth)
+        public static IssuePolyline GetIssuePolyline(this List<Point3d> paths, string description, PolylineType type, AnnotationColor color = AnnotationColor.Red, int lineWidth = 5)
         {
             var issue = GetIssuePolyline(paths, type, color, lineWidth);
             if (issue == null) return null;

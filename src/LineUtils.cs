@@ -93,7 +93,7 @@ namespace FENBEVO.IDBAlgorithm
             return false;
         }
 
-        public static Segment3d To3d(this Segment2d seg, double z)
+        public static Segment3d To3d(this Segment2d seg, double z = 0)
         {
             return new Segment3d(seg.StartPoint.To3d(z),
                 seg.EndPoint.To3d(z));

@@ -419,7 +419,7 @@ namespace FENBEVO.IDBAlgorithm
                 return null;
             }
             // 平台上表面边界
-            List<ICurve2d> platformTopSurf2dCurves = segment3dsSortedList.First().ConvertAll(o => o.To2d()).MergeCollinearSegments();
+            List<ICurve2d> platformTopSurf2dCurves = segment3dsSortedList.First().ConvertAll<ICurve2d>(o => o.To2d()).MergeCollinearSegments();
             BoundarySurface2d platformBSurf2d = new BoundarySurface2d();
             platformTopSurf2dCurves.ForEach(o => platformBSurf2d.AppendBoundary(o));
 
@@ -1073,7 +1073,7 @@ namespace FENBEVO.IDBAlgorithm
                 return pointBeamPairs;
             }
             // 平台上表面边界
-            List<ICurve2d> platformTopSurf2dCurves = segment3dsSortedList.First().ConvertAll(o => o.To2d()).MergeCollinearSegments();
+            List<ICurve2d> platformTopSurf2dCurves = segment3dsSortedList.First().ConvertAll<ICurve2d>(o => o.To2d()).MergeCollinearSegments();
             BoundarySurface2d platformBSurf2d = new BoundarySurface2d();
             platformTopSurf2dCurves.ForEach(o => platformBSurf2d.AppendBoundary(o));
 

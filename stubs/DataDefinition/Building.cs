@@ -121,7 +121,7 @@ namespace FENBEVO.IDBModel.DataDefinition
         public double TreadHeight { get; set; }
 
         /// <summary>Clear width of the flight.</summary>
-        public double TrdClearance { get; set; }
+        public double? TrdClearance { get; set; }
 
         public double RiserThickness { get; set; }
 
@@ -178,5 +178,8 @@ namespace FENBEVO.IDBModel.DataDefinition
         public double CageLength { get; set; }
 
         public double CageWidth { get; set; }
+
+        /// <summary>The elevator's shaft room.</summary>
+        public long? RoomId { get; set; }
     }
 }

@@ -16,7 +16,7 @@ namespace FENBEVO.IDBModel.DataDefinition
     {
         public string Name { get; set; }
 
-        public long StoreyId { get; set; }
+        public long? StoreyId { get; set; }
 
         public string StoreyName { get; set; }
 

@@ -193,7 +193,7 @@ namespace FENBEVO.IDBModel.DataDefinition
         public long? RoomId { get; set; }
     }
 
-    public class AirTerminal : GraphicElement
+    public class AirTerminal : GraphicComponent
     {
         public long? MepSystemId { get; set; }
 

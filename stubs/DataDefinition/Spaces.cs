@@ -74,7 +74,7 @@ namespace FENBEVO.IDBModel.DataDefinition
 
         public string Number { get; set; }
 
-        /// <summary>Floor area, in square millimetres.</summary>
+        /// <summary>Floor area, in square metres.</summary>
         public double Area { get; set; }
 
         /// <summary>Further data of the space by the name of its type (e.g. "FirePoolInfo": {...}).</summary>
@@ -108,6 +108,25 @@ namespace FENBEVO.IDBModel.DataDefinition
         public bool IsRoom()
         {
             return !IsOneOf(Aggregates);
+        }
+
+        /// <summary>Whether the collecting well drains the space: it stands in the space's outline, on its storey.</summary>
+        public bool ConnectToDrainage(CollectingWell well)
+        {
+            return Holds(well);
+        }
+
+        /// <summary>Whether the pump serves the space: it is in the space's room, or stands in its outline on its storey.</summary>
+        public bool PumpConnectToSpace(Pump pump)
+        {
+            return pump != null && (pump.RoomId == Id || Holds(pump));
+        }
+
+        private bool Holds(GraphicElement element)
+        {
+            var location = element == null ? null : ToLocationPoints(element.StrLocation);
+            var boundary = location == null || location.Count == 0 || !IsSameStorey(element) ? null : GetSpaceBoundary();
+            return boundary != null && boundary.Contains(new Point2d(location[0].X, location[0].Y));
         }
 
         /// <summary>The space's outline in plan: the first loop bounds it, the others are holes.</summary>

@@ -61,6 +61,9 @@ namespace FENBEVO.GeomAlgoWrapper
 
         public double GetLength() => StartPoint.Distance(EndPoint);
 
+        /// <summary>The segment's plan: its projection onto the XY plane.</summary>
+        public Segment2d ToLine2d() => new Segment2d(new Point2d(StartPoint.X, StartPoint.Y), new Point2d(EndPoint.X, EndPoint.Y));
+
         public override string ToString() => $"{StartPoint},{EndPoint}";
     }
 

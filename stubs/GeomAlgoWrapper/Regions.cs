@@ -51,6 +51,12 @@ namespace FENBEVO.GeomAlgoWrapper
         {
         }
 
+        /// <summary>Whether the curve lies in the outer loop: its ends and the points that halve it are inside or on it.</summary>
+        public bool Contains(ICurve2d curve, double tolerance = Geom.Tolerance)
+        {
+            return Geom.Divide(curve, 2).All(p => Contains(p, tolerance));
+        }
+
         /// <summary>Whether the point is inside the outer loop or within tolerance of it (holes are not looked at).</summary>
         public bool Contains(Point2d point, double tolerance = Geom.Tolerance)
         {

@@ -129,6 +129,13 @@ namespace FENBEVO.IDBCommon
     public class IssuePolyline : IssueShape
     {
         public List<Point> ControlPoints { get; set; }
+
+        /// <summary>The platform's default look of a polyline: red, five units wide.</summary>
+        public void SetDefaultStyle()
+        {
+            Color = AnnotationColor.Red;
+            LineWidth = 5;
+        }
     }
 
     public class IssuePolygon : IssueShape

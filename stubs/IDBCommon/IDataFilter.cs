@@ -35,6 +35,12 @@ namespace FENBEVO.IDBCommon
             return categories.Length == 0 ? spaces : spaces.FindAll(s => s.IsOneOf(categories));
         }
 
+        /// <summary>The spaces of the category: by their main category alone, or by any of theirs.</summary>
+        public static List<Space> GetSpaces(this IDataFilter data, SpaceCategory category, bool anyCategory)
+        {
+            return anyCategory ? data.GetSpaces(category) : data.Get<Space>().FindAll(s => s.SpaceCategory == category);
+        }
+
         /// <summary>The spaces that are rooms (see <see cref="Space.IsRoom"/>).</summary>
         public static List<Space> GetRooms(this IDataFilter data)
         {
