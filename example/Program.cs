@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using FENBEVO.IDBAlgorithm;
 using FENBEVO.IDBCommon;
 using Newtonsoft.Json;
@@ -44,7 +45,7 @@ namespace FENBEVO.IDBAlgorithm.Example
         /// <summary>Runs each clause (every clause when none is named) on the model and prints its findings.</summary>
         public static void Run(IDataFilter model, InspectRule rule, IList<string> numbers, TextWriter output)
         {
-            GlobalDataFilter._data = model;
+            Use(model);
             var factory = new InspectionFactory(TupleType.Clause);
             if (numbers.Count == 0)
             {
@@ -69,6 +70,21 @@ namespace FENBEVO.IDBAlgorithm.Example
                     output.WriteLine($"error: {e.GetType().Name}: {e.Message}");
                 }
             }
+        }
+
+        /// <summary>
+        /// Makes the model the one that src's helpers read (GlobalDataFilter._data), after dropping
+        /// what they cached of the model before: every helper's static Destroy (or Destory).
+        /// </summary>
+        public static void Use(IDataFilter model)
+        {
+            const BindingFlags flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.DeclaredOnly;
+            foreach (var type in typeof(InspectionFactory).Assembly.GetTypes())
+            {
+                var destroy = type.GetMethod("Destroy", flags, Type.EmptyTypes) ?? type.GetMethod("Destory", flags, Type.EmptyTypes);
+                destroy?.Invoke(null, null);
+            }
+            GlobalDataFilter._data = model;
         }
 
         private static void Print(object result, TextWriter output)
