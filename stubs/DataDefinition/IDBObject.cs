@@ -2,6 +2,7 @@
 // objects, as the model file carries them, and the building-wide records.
 using System.Collections.Generic;
 using System.Globalization;
+using FENBEVO.IDBModel.MeasureUnits;
 
 namespace FENBEVO.IDBModel.DataDefinition
 {
@@ -49,6 +50,21 @@ namespace FENBEVO.IDBModel.DataDefinition
 
         /// <summary>The version of the model format, e.g. "1.0.16.0".</summary>
         public string IDBVersionNo { get; set; }
+
+        /// <summary>The unit of the model's coordinates and lengths.</summary>
+        public LengthCategory VerticesUnitType { get; set; }
+
+        /// <summary>The model's own default units: the length unit its VerticesUnitType names.</summary>
+        public List<MeasureUnit> GetDefaultMeasureUnits()
+        {
+            var units = new List<MeasureUnit>();
+            var length = MeasureUnitFactory.GetUnit(VerticesUnitType);
+            if (length != null)
+            {
+                units.Add(length);
+            }
+            return units;
+        }
     }
 
     /// <summary>Project-wide settings.</summary>

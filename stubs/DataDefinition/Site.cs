@@ -18,6 +18,22 @@ namespace FENBEVO.IDBModel.DataDefinition
         public string EntranceType { get; set; }
 
         public double Width { get; set; }
+
+        /// <summary>The model elements the entrance combines (e.g. its vehicle and its pedestrian way).</summary>
+        public List<EntranceElement> CombinedElements { get; set; } = new List<EntranceElement>();
+
+        public List<EntranceElement> GetEntranceType()
+        {
+            return CombinedElements ?? new List<EntranceElement>();
+        }
+    }
+
+    /// <summary>A model element that is part of a land block entrance.</summary>
+    public class EntranceElement
+    {
+        public long DbId { get; set; }
+
+        public string Name { get; set; }
     }
 
     /// <summary>A stretch of a road with its width and its smallest turning radius.</summary>
@@ -26,6 +42,14 @@ namespace FENBEVO.IDBModel.DataDefinition
         public double Width { get; set; }
 
         public double MinRadius { get; set; }
+
+        /// <summary>The road's centre line.</summary>
+        public IDBCurve CenterCurve { get; set; }
+
+        /// <summary>The road's two edges.</summary>
+        public IDBCurve Curve1 { get; set; }
+
+        public IDBCurve Curve2 { get; set; }
     }
 
     /// <summary>A slope mark on a road.</summary>

@@ -6,6 +6,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
 using FENBEVO.IDBModel.DataDefinition;
+using FENBEVO.IDBModel.MeasureUnits;
 
 namespace FENBEVO.IDBCommon
 {
@@ -51,6 +52,21 @@ namespace FENBEVO.IDBCommon
     /// <summary>Conversions the platform offers for model values.</summary>
     public static class DataFilter
     {
+        /// <summary>
+        /// The parameter type of a model property and the unit of its values, from its [Parameter];
+        /// Undefined and null when it has none.
+        /// </summary>
+        public static ParameterType GetParameterType(PropertyInfo property, ref ParameterType type, ref MeasureUnit unit)
+        {
+            var parameter = property?.GetCustomAttribute<ParameterAttribute>();
+            type = parameter?.Type ?? ParameterType.Undefined;
+            var measureType = type.ToMeasureType();
+            unit = measureType == null ? null : parameter.Unit == null
+                ? MeasureUnitFactory.GetIdbDefaultUnit(measureType.Value)
+                : MeasureUnitFactory.GetUnit(measureType.Value, parameter.Unit);
+            return type;
+        }
+
         /// <summary>
         /// The member of <paramref name="enumType"/> named <paramref name="name"/> (or so described),
         /// or null when there is none.

@@ -1,5 +1,6 @@
 // Stand-in for the model-checking platform (FENBEVO.IDBModel.MeasureUnits): measure units, values
 // with a unit, their conversion and the parsing of rule texts such as "1.1m".
+using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
@@ -43,6 +44,8 @@ namespace FENBEVO.IDBModel.MeasureUnits
         {
             new MeasureUnit(MeasureType.Length, "mm", 0.001, "毫米"),
             new MeasureUnit(MeasureType.Length, "m", 1, "米"),
+            new MeasureUnit(MeasureType.Length, "in", 0.0254, "英寸"),
+            new MeasureUnit(MeasureType.Length, "ft", 0.3048, "英尺"),
             new MeasureUnit(MeasureType.Area, "mm²", 1e-6, "mm2", "平方毫米"),
             new MeasureUnit(MeasureType.Area, "m²", 1, "m2", "㎡", "平方米"),
             new MeasureUnit(MeasureType.Volume, "mm³", 1e-9, "mm3", "立方毫米"),
@@ -60,6 +63,22 @@ namespace FENBEVO.IDBModel.MeasureUnits
         {
             var name = (text ?? string.Empty).Trim();
             return Units.FirstOrDefault(u => u.MeasureType == measureType && u.Names.Contains(name));
+        }
+
+        /// <summary>The length unit of a model whose coordinates are in <paramref name="category"/>.</summary>
+        public static MeasureUnit GetUnit(LengthCategory category)
+        {
+            switch (category)
+            {
+                case LengthCategory.MillimeterUnit:
+                    return GetUnit(MeasureType.Length, "mm");
+                case LengthCategory.InchUnit:
+                    return GetUnit(MeasureType.Length, "in");
+                case LengthCategory.FootUnit:
+                    return GetUnit(MeasureType.Length, "ft");
+                default:
+                    return null;
+            }
         }
 
         public static MeasureUnit GetIdbDefaultUnit(MeasureType measureType)
@@ -119,6 +138,55 @@ namespace FENBEVO.IDBModel.MeasureUnits
         MillimeterUnit,
         InchUnit,
         FootUnit,
+    }
+
+    /// <summary>What a model property measures; Undefined for a plain number.</summary>
+    public enum ParameterType
+    {
+        Undefined,
+        Length,
+        Area,
+        Volume,
+        Time,
+    }
+
+    public static class ParameterTypeExtension
+    {
+        /// <summary>The measure type of the parameter type; null for Undefined.</summary>
+        public static MeasureType? ToMeasureType(this ParameterType type)
+        {
+            switch (type)
+            {
+                case ParameterType.Length:
+                    return MeasureType.Length;
+                case ParameterType.Area:
+                    return MeasureType.Area;
+                case ParameterType.Volume:
+                    return MeasureType.Volume;
+                case ParameterType.Time:
+                    return MeasureType.Time;
+                default:
+                    return null;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Marks a model property as a measure: its parameter type and the unit of its stored values
+    /// (when none is given, the model's default unit of that measure).
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Property)]
+    public class ParameterAttribute : Attribute
+    {
+        public ParameterAttribute(ParameterType type, string unit = null)
+        {
+            Type = type;
+            Unit = unit;
+        }
+
+        public ParameterType Type { get; }
+
+        public string Unit { get; }
     }
 
     /// <summary>A value with its unit.</summary>
