@@ -2,7 +2,9 @@
 // architectural and structural elements (doors, windows, walls, slabs, stairs, railings, ...), as
 // the model file carries them. Lengths are in millimetres, fire resistance in seconds.
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
+using FENBEVO.IDBModel.MeasureUnits;
 
 namespace FENBEVO.IDBModel.DataDefinition
 {
@@ -85,6 +87,7 @@ namespace FENBEVO.IDBModel.DataDefinition
     {
     }
 
+    [DisplayName("屋顶")]
     public class Roof : GraphicElement
     {
         public double? FireResistanceRating { get; set; }
@@ -98,6 +101,7 @@ namespace FENBEVO.IDBModel.DataDefinition
     {
     }
 
+    [DisplayName("楼梯")]
     public class Stair : GraphicElement
     {
         public bool IsShell { get; set; }
@@ -114,8 +118,11 @@ namespace FENBEVO.IDBModel.DataDefinition
     /// <summary>A flight of steps of a stair (its host).</summary>
     public class Step : HostedElement
     {
+        [DisplayName("踏步级数")]
         public int TreadNumber { get; set; }
 
+        [DisplayName("踏步深度")]
+        [Parameter(ParameterType.Length)]
         public double TreadDepth { get; set; }
 
         public double TreadHeight { get; set; }
@@ -131,6 +138,7 @@ namespace FENBEVO.IDBModel.DataDefinition
     }
 
     /// <summary>A landing of a stair (its host).</summary>
+    [DisplayName("平台")]
     public class Platform : HostedElement
     {
         public double? FireResistanceRating { get; set; }

@@ -301,6 +301,7 @@ namespace FENBEVO.IDBModel.DataDefinition
     }
 
     /// <summary>The building's fire-resistance rating (耐火等级).</summary>
+    [Description("耐火等级")]
     public enum FireResistantLevel
     {
         NoSpecified,

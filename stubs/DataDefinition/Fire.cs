@@ -1,5 +1,7 @@
 // Stand-in for the model-checking platform (FENBEVO.IDBModel.DataDefinition): fire protection
 // devices and the fire pool data, as the model file carries them.
+using System.ComponentModel;
+
 namespace FENBEVO.IDBModel.DataDefinition
 {
     public class FireAlarm : GraphicElement
@@ -40,6 +42,7 @@ namespace FENBEVO.IDBModel.DataDefinition
         public long? RoomId { get; set; }
     }
 
+    [DisplayName("消火栓")]
     public class Hydrant : GraphicElement
     {
         public bool IsTestHydrant { get; set; }

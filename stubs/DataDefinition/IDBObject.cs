@@ -1,6 +1,7 @@
 // Stand-in for the model-checking platform (FENBEVO.IDBModel.DataDefinition): the building model's
 // objects, as the model file carries them, and the building-wide records.
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Globalization;
 using FENBEVO.IDBModel.MeasureUnits;
 
@@ -75,6 +76,7 @@ namespace FENBEVO.IDBModel.DataDefinition
     }
 
     /// <summary>The building's data: category, height, storeys, fire rating.</summary>
+    [DisplayName("建筑单体")]
     public class BuildingInformation : NonGraphicElement
     {
         public string BuildingName { get; set; }
@@ -93,11 +95,14 @@ namespace FENBEVO.IDBModel.DataDefinition
 
         public int CivilLevel { get; set; }
 
+        [DisplayName("耐火等级")]
         public FireResistantLevel OvergroundFireRating { get; set; }
 
         public bool IsImportantPublicBuilding { get; set; }
 
         /// <summary>Height in metres.</summary>
+        [DisplayName("建筑高度")]
+        [Parameter(ParameterType.Length, "m")]
         public double BuildingHeight { get; set; }
 
         /// <summary>Height of the roof in metres.</summary>

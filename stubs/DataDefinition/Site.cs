@@ -1,15 +1,18 @@
 // Stand-in for the model-checking platform (FENBEVO.IDBModel.DataDefinition): the site (land
 // blocks, roads, entrances) and parking, as the model file carries them.
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using FENBEVO.GeomAlgoWrapper;
 
 namespace FENBEVO.IDBModel.DataDefinition
 {
+    [DisplayName("地块")]
     public class LandBlock : GraphicElement
     {
     }
 
+    [DisplayName("地块出入口")]
     public class LandBlockEntrance : GraphicElement
     {
         public long? LandBlockId { get; set; }
@@ -63,6 +66,7 @@ namespace FENBEVO.IDBModel.DataDefinition
     }
 
     /// <summary>The road area of a land block: its stretches and its slope marks.</summary>
+    [DisplayName("地块道路")]
     public class LandBlockRoadArea : GraphicElement
     {
         public long? LandBlockId { get; set; }
@@ -98,6 +102,7 @@ namespace FENBEVO.IDBModel.DataDefinition
         public RoadMaterialSymbol MaterialSymbol { get; set; }
     }
 
+    [DisplayName("回车场")]
     public class RoadTurnaround : GraphicElement
     {
         public double Area { get; set; }

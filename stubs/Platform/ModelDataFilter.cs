@@ -2,8 +2,10 @@
 // object, for each entity type of FENBEVO.IDBModel.DataDefinition an array of its objects) and
 // answers the inspectors' queries from it.
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using FENBEVO.IDBModel.DataDefinition;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -60,9 +62,10 @@ namespace FENBEVO.IDBCommon
             return _objects.OfType<T>().ToDictionary(o => ((IDBObject)(object)o).Id);
         }
 
+        /// <summary>The objects whose entity type has the name or the [DisplayName] (e.g. "地块").</summary>
         public IEnumerable<object> GetModels(string typeName)
         {
-            return _objects.Where(o => o.GetType().Name == typeName);
+            return _objects.Where(o => o.GetType().Name == typeName || o.GetType().GetCustomAttribute<DisplayNameAttribute>()?.DisplayName == typeName);
         }
 
         public BuildingInfo GetDefaultBuildingInfo()
