@@ -52,5 +52,12 @@ namespace FENBEVO.IDBAlgorithm
                 dict[key] = new List<TValue>(values);
             }
         }
+
+        /// <summary>The value under the key, or defaultValue when the key is absent.</summary>
+        public static TValue GetValue<TKey, TValue>(this Dictionary<TKey, TValue> dict, TKey key, TValue defaultValue)
+        {
+            TValue value;
+            return dict.TryGetValue(key, out value) ? value : defaultValue;
+        }
     }
 }
