@@ -31,6 +31,25 @@ namespace FENBEVO.IDBAlgorithm.Tests
         }
 
         [Fact]
+        public void MinimalBoxOfARotatedRectangleFollowsItsSides()
+        {
+            // a 40 x 10 rectangle turned by 30 degrees, and its centre
+            double c = Math.Cos(Math.PI / 6), s = Math.Sin(Math.PI / 6);
+            var corners = new List<Point2d>();
+            foreach (var (u, v) in new[] { (-20.0, -5.0), (20.0, -5.0), (20.0, 5.0), (-20.0, 5.0), (0.0, 0.0) })
+            {
+                corners.Add(new Point2d(100 + u * c - v * s, 50 + u * s + v * c));
+            }
+
+            var box = corners.ComputeOMBB();
+
+            Assert.Equal(40, box.Length(), 6);
+            Assert.Equal(10, box.Width(), 6);
+            Assert.Equal(100, box.Center.X, 6);
+            Assert.Equal(50, box.Center.Y, 6);
+        }
+
+        [Fact]
         public void PointInsideABoundaryWithAHole()
         {
             var room = Square(0, 10);

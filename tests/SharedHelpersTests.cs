@@ -1,0 +1,51 @@
+using System.Linq;
+using FENBEVO.IDBModel.DataDefinition;
+using Xunit;
+
+namespace FENBEVO.IDBAlgorithm.Tests
+{
+    /// <summary>src's shared model helpers on the example building (example/models/building.json).</summary>
+    public class SharedHelpersTests
+    {
+        private readonly FENBEVO.IDBCommon.ModelDataFilter _model = ClauseRun.Load("building.json");
+
+        private Door Door(long id) => _model.Get<Door>().Single(d => d.Id == id);
+
+        private Space Space(long id) => _model.Get<Space>().Single(s => s.Id == id);
+
+        [Fact]
+        public void EvacuationPathFromAnOfficeDoorToTheExteriorDoorCrossesTheCorridor()
+        {
+            var graph = ModelGraph.GetStoreyGraph(_model.Get<Storey>().Single(s => s.Id == 1));
+            var start = graph.GetGraphicElementLocation(Door(151)).Value;
+            var end = graph.GetGraphicElementLocation(Door(154)).Value;
+
+            Assert.True(graph.Evaluate(start, end, out var path));
+            // from the office door's face on the corridor side straight to the exterior door
+            Assert.Equal(3.04, new EvacuationPath(Door(151), Door(154), path).GetDistance());
+        }
+
+        [Fact]
+        public void SafetyDoorsAreTheFirstStoreysExteriorDoorsAndTheStaircaseDoorsAbove()
+        {
+            Assert.Equal(new long[] { 154, 253 }, CheckUtils.GetSafetyDoors().Select(d => d.Id).OrderBy(i => i));
+            Assert.True(CheckUtils.IsDoorConnectOutside(Door(154)));
+            Assert.False(CheckUtils.IsDoorConnectOutside(Door(151)));
+        }
+
+        [Fact]
+        public void AStaircaseAloneInItsRoomGroupIsEnclosedAndWithoutFrontRoomNotSmokeProof()
+        {
+            Assert.True(StaircaseUtils.IsEnclosedStaircase(Space(104)));
+            Assert.False(StaircaseUtils.IsOpenStaircase(Space(104)));
+            Assert.False(StaircaseUtils.IsSmokeProofStairCase(Space(104)));
+        }
+
+        [Fact]
+        public void OnlyDoorsWithAFireProofLevelAreFireDoors()
+        {
+            Assert.True(DoorUtils.IsFireDoor(Door(153)));
+            Assert.False(DoorUtils.IsFireDoor(Door(151)));
+        }
+    }
+}
