@@ -49,7 +49,7 @@ namespace FENBEVO.IDBModel.DataDefinition
         public double Area { get; set; }
     }
 
-    public class Wall : GraphicElement
+    public class Wall : GraphicComponent
     {
         public double Thickness { get; set; }
 
@@ -74,7 +74,7 @@ namespace FENBEVO.IDBModel.DataDefinition
     {
     }
 
-    public class Slab : GraphicElement
+    public class Slab : GraphicComponent
     {
         public double Thickness { get; set; }
 
@@ -88,7 +88,7 @@ namespace FENBEVO.IDBModel.DataDefinition
     }
 
     [DisplayName("屋顶")]
-    public class Roof : GraphicElement
+    public class Roof : GraphicComponent
     {
         public double? FireResistanceRating { get; set; }
     }
