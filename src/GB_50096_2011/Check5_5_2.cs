@@ -101,7 +101,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50096_2011
                     if (heightDic.Any())
                     {
                         Description caseDescGen = new Description("卧室、起居室（厅）的", true);
-                        string suiteType = space.GetSuiteType().GetSuiteTypeName();
+                        string suiteType = SuiteTypeUtils.GetSuiteTypeName(SuiteTypeUtils.GetSuiteType(space));
                         var floor = storey.GetStoreyNo();
                         Description caseDescGen3 = new Description($"{floor}F{suiteType}套型内{space.Name}", true);
 

@@ -21,7 +21,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50096_2011
         /// </summary>
         public override object Inspect(IDataFilter _data, InspectRule _rule)
         {
-            BuildingInfo buildingInfo = BuildingInfoUtils.GetDefaultBuildingInfo(_data);
+            BuildingInformation buildingInfo = BuildingInfoUtils.GetDefaultBuildingInfo(_data);
             if (!BuildingInfoUtils.IsResidence(buildingInfo))
             {
                 return null;

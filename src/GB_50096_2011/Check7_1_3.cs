@@ -80,7 +80,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50096_2011
                     }
                     if (!parentWindow.Any((x) => room.IsBesideSpace(windowBoxDic[x.Id], tolerance)))
                     {
-                        var suitType = SuiteTypeUtils.GetSuiteTypeName(room.GetSuiteType());
+                        var suitType = SuiteTypeUtils.GetSuiteTypeName(SuiteTypeUtils.GetSuiteType(room));
                         var storeyNo = StoreyUtils.GetStoreyNo(room.GetStorey());
                         var description1 = new Description($"{storeyNo}F{suitType}套型内的{room.Name}未有直接天然采光", false);
                         Component component = room.GetComponent(description1, null, null);

@@ -85,7 +85,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50096_2011
                     if (lightingArea / area < 1.0 / 7)
                     {
                         var rate = lightingArea == 0 ? "0" : $"1/{(area / lightingArea).RoundAwayFromZero(3)}";
-                        var suitType = SuiteTypeUtils.GetSuiteTypeName(room.GetSuiteType());
+                        var suitType = SuiteTypeUtils.GetSuiteTypeName(SuiteTypeUtils.GetSuiteType(room));
                         var storeyNo = StoreyUtils.GetStoreyNo(room.GetStorey());
                         var description1 = new Description($"{storeyNo}F{suitType}套型内的{room.Name}采光窗地比为{rate}，低于规范要求", false);
                         Component component = room.GetComponent(description1, relatedGraphicElement, null);

@@ -262,6 +262,14 @@ namespace FENBEVO.GeomAlgoWrapper
             return v;
         }
 
+        /// <summary>Turns the vector to point the opposite way.</summary>
+        public void Reverse()
+        {
+            X = -X;
+            Y = -Y;
+            Z = -Z;
+        }
+
         public double Dot(Vector3d v) => X * v.X + Y * v.Y + Z * v.Z;
 
         public Vector3d Crossed(Vector3d v) => new Vector3d(Y * v.Z - Z * v.Y, Z * v.X - X * v.Z, X * v.Y - Y * v.X);
