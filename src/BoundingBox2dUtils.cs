@@ -35,7 +35,7 @@ namespace FENBEVO.IDBAlgorithm
         /// Checks every vertex of each box against every edge of the other, in both directions; it
         /// returns null when no extremum is found.
         /// </summary>
-        public static Segment2d GetMinSeg(MinBoundingBox2d box1, MinBoundingBox2d box2)
+        public static Segment2d GetMinSeg(this MinBoundingBox2d box1, MinBoundingBox2d box2)
         {
             double dMin = double.MaxValue;
             Segment2d ret = null;
@@ -82,7 +82,7 @@ namespace FENBEVO.IDBAlgorithm
         /// Normalizes dir in place, so the caller's vector changes; the result runs from pt along
         /// ±dir to the vertex whose projection is smallest in size.
         /// </summary>
-        public static Segment2d GetMinSeg(MinBoundingBox2d box, Point2d pt, Vector2d dir)
+        public static Segment2d GetMinSeg(this MinBoundingBox2d box, Point2d pt, Vector2d dir)
         {
             dir.Normalize();
             double min = double.MaxValue;

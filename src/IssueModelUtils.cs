@@ -170,7 +170,7 @@ namespace FENBEVO.IDBAlgorithm
             return GetComponent(result, mainObject, componentDescription.ToString(), relatedObject, annotation);
         }
 
-        public static IssueSegment GetIssueSegment(Segment3d dimSeg, string description)
+        public static IssueSegment GetIssueSegment(this Segment3d dimSeg, string description)
         {
             var segment = new IssueSegment()
             {
@@ -349,6 +349,15 @@ namespace FENBEVO.IDBAlgorithm
             issue.LineWidth = lineWidth;
             issue.FilledColor = filledColor;
 
+            return issue;
+        }
+
+        /// <summary>A circle marking a path's end; the colours given replace the default style's.</summary>
+        public static IssueCircle GetIssueCircle(Point3d centerPt, double radius = 300, AnnotationColor? colorNo = null, AnnotationColor? fillColorNo = null, AnnotationColor? strokeColorNo = null)
+        {
+            var issue = GetIssueCircle(centerPt, radius);
+            issue.Color = strokeColorNo ?? colorNo ?? issue.Color;
+            issue.FilledColor = fillColorNo ?? issue.FilledColor;
             return issue;
         }
 

@@ -87,7 +87,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50084_2017
                             anno.AddIssueSegment(IssueModelUtils.GetIssueSegment(annoSeg.To3d(height), string.Format("{0}宽度 = {1} m", type, omobbWidth)));
                             var description = new Description("宽度大于1.2m的" + type + "下方未设置喷头");
                             var location = new Description(StoreyUtils.GetStorey(beam).StoreyName + "层宽度大于1.2m的" + type + "下方未设置喷头");
-                            var component = IssueModelUtils.GetComponent(beam, location, anno: anno);
+                            var component = IssueModelUtils.GetComponent(beam, location, annotation: anno);
                             issueDic.AddComponent(new IssueCaseInfo("2", description, LegendId.Annotation), component);
                         }
                     }
@@ -147,7 +147,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50084_2017
                                 var description = new Description("宽度大于1.2m的成排管道下方未设置喷头");
                                 var location = new Description(StoreyUtils.GetStorey(storeyId).StoreyName + "层宽度大于1.2m的成排管道下方未设置喷头");
                                 // The issue is attached to the first pipe of the row only.
-                                var component = IssueModelUtils.GetComponent(dPipes.First(), location, anno: anno);
+                                var component = IssueModelUtils.GetComponent(dPipes.First(), location, annotation: anno);
                                 issueDic.AddComponent(new IssueCaseInfo("2", description, LegendId.Annotation), component);
                             }
                         }

@@ -40,7 +40,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50974_2014
                     }
                     // A hydrant whose insertion point falls outside the lobby still counts if any
                     // corner of its box touches the lobby boundary.
-                    if (bb2ds[hydrant.Id].GetVertices().Any(x => BoundarySurface2dUtils.IsPointBesideSurface(x, boundary)))
+                    if (bb2ds[hydrant.Id].GetVertices().Any(x => BoundarySurface2dUtils.IsPointBesideSurface(x, boundary, MathConst.Tolerance)))
                     {
                         flag = true;
                         break;

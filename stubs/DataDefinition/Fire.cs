@@ -89,6 +89,8 @@ namespace FENBEVO.IDBModel.DataDefinition
         public double HydrantDesignFlow { get; set; }
 
         public double HydrantFireDuration { get; set; }
+
+        public double ReplenishmentTime { get; set; }
     }
 
     /// <summary>Extension data of an indoor fire pool room.</summary>
@@ -103,5 +105,7 @@ namespace FENBEVO.IDBModel.DataDefinition
         public double SprinklerDesignFlow { get; set; }
 
         public double SprinklerFireDuration { get; set; }
+
+        public double FoamFireDuration { get; set; }
     }
 }

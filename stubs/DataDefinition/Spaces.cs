@@ -159,7 +159,7 @@ namespace FENBEVO.IDBModel.DataDefinition
     /// <summary>Rooms that together form one (a staircase with its front room, ...).</summary>
     public class RoomGroup : NonGraphicElement
     {
-        public long StoreyId { get; set; }
+        public long? StoreyId { get; set; }
 
         public List<long> RoomIds { get; set; } = new List<long>();
 
