@@ -144,10 +144,12 @@ namespace FENBEVO.IDBCommon
 
         public bool IsRichText { get; }
 
-        /// <summary>True when the description has text.</summary>
+        private bool _appended;
+
+        /// <summary>True when the description has text; one begun as rich text only once something was appended to its lead-in.</summary>
         public bool IsValid()
         {
-            return _text.Length > 0;
+            return IsRichText ? _appended : _text.Length > 0;
         }
 
         /// <summary>Adds <paramref name="text"/>, after <paramref name="separator"/> when there is text already.</summary>
@@ -163,6 +165,7 @@ namespace FENBEVO.IDBCommon
                 _text += separator;
             }
             _text += text;
+            _appended = true;
         }
 
         /// <summary>Starts a new line with <paramref name="text"/> followed by <paramref name="separator"/>.</summary>
