@@ -46,7 +46,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50116_2013
                         continue;
 
                     //检查可能的上层开间
-                    if (!CheckUtils.FindDownUpRooms(space, allUpperSpaces.ConvertAll(o => o), out var upperSpaces, tolerance: 0.35))
+                    if (!CheckUtils.FindDownUpRooms(space, allUpperSpaces.ConvertAll(o => o), out var upperSpaces, rejectRatio: 0.35))
                         continue;
 
                     var fireSensorInDownEleObj = detectors.FindAll(o => o.HostId == obj.Id);

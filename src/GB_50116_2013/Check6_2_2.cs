@@ -104,8 +104,8 @@ namespace FENBEVO.IDBAlgorithm.GB_50116_2013
                             annotation.AddIssueCircle(IssueModelUtils.GetIssueCircle(
                                 o.Item1,
                                 UnitUtils.M2Mm(o.Item2),
-                                circleType: CircleType.Others,
-                                strokeColor: AnnotationColor.Green));
+                                CircleType.Others,
+                                AnnotationColor.Green, 5, null));
                         });
                         Description description3 = new Description(checkRoom.Name + "内布置的点型火灾探测器的保护区域不能完全覆盖该探测区域", false);
                         Component component = IssueModelUtils.GetComponent(checkRoom, description3, errorFireSensorObjs, annotation);

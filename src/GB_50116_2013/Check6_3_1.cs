@@ -38,7 +38,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50116_2013
             foreach (var fireProtect in fireProtects)
             {
                 // A button counts for a compartment only if it lies inside it in 3D.
-                var keyReferences = manualFireAlarmButtons.FindAll(o => SpaceUtils.IsInSpace(o, fireProtect, isIn3d: true));
+                var keyReferences = manualFireAlarmButtons.FindAll(o => SpaceUtils.IsInSpace(o, fireProtect, true));
                 if (!keyReferences.Any())
                 {
                     var desF = new Description(fireProtect.Name + "内未设置至少一只" + mfab);
@@ -52,13 +52,13 @@ namespace FENBEVO.IDBAlgorithm.GB_50116_2013
                 var storey = fireProtect.GetStorey();
                 var descriptionText = "在" + fireProtect.Name + "内的任何位置到最邻近的" + mfab + "的步行距离";
                 // The result of this FindAll is discarded and has no effect on roomList.
-                data.roomList.FindAll(s => s.IsSameStorey(fireProtect) && SpaceUtils.IsInSpace(s, fireProtect, isIn3d: true));
+                data.roomList.FindAll(s => s.IsSameStorey(fireProtect) && SpaceUtils.IsInSpace(s, fireProtect, true));
                 // A room group is included when it is on the compartment's storey and at least one
                 // of its rooms lies inside the compartment.
                 var targetRoomGroup = roomGroups.FindAll(x =>
                     StoreyUtils.IsOnStorey(x.StoreyId, storey) &&
-                    SpaceUtils.GetAllRooms(x, data.roomList).Any(r => SpaceUtils.IsInSpace(r, fireProtect, isIn3d: true)));
-                doors.FindAll(x => x.IsSameStorey(fireProtect) && SpaceUtils.IsInSpace(x, fireProtect, isIn3d: true));
+                    SpaceUtils.GetAllRooms(x, data.roomList).Any(r => SpaceUtils.IsInSpace(r, fireProtect, true)));
+                doors.FindAll(x => x.IsSameStorey(fireProtect) && SpaceUtils.IsInSpace(x, fireProtect, true));
                 var targetSpaces = new List<Space>();
                 // All rooms of each matched group are added, including any that lie outside the
                 // compartment.

@@ -57,7 +57,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50116_2013
                 // outside.
                 rgList.FindAll(x =>
                 {
-                    if (x.StoreyId.IsOnStorey(storey))
+                    if (StoreyUtils.IsOnStorey(x.StoreyId, storey))
                     {
                         List<Space> rooms = x.GetAllRooms(roomList);
                         return rooms.Any(r => r.IsInSpace(fireProtect, true));

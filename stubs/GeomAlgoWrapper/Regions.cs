@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Clipper2Lib;
 
 namespace FENBEVO.GeomAlgoWrapper
 {
@@ -55,6 +56,13 @@ namespace FENBEVO.GeomAlgoWrapper
         public bool Contains(ICurve2d curve, double tolerance = Geom.Tolerance)
         {
             return Geom.Divide(curve, 2).All(p => Contains(p, tolerance));
+        }
+
+        /// <summary>Whether the other region lies in this one: what of it is outside (holes count as outside) is no wider than the tolerance.</summary>
+        public bool Contains(BoundarySurface2d surface, double tolerance = Geom.Tolerance)
+        {
+            var outside = Clipper.Difference(new PathsD { Geom.ToPath(surface) }, Geom.ToPaths(this), FillRule.EvenOdd, Geom.Decimals);
+            return outside.Sum(p => Math.Abs(Clipper.Area(p))) <= tolerance * Geom.Loop(surface).Sum(c => c.GetLength());
         }
 
         /// <summary>Whether the point is inside the outer loop or within tolerance of it (holes are not looked at).</summary>
