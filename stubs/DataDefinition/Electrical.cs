@@ -30,40 +30,28 @@ namespace FENBEVO.IDBModel.DataDefinition
         public long? RoomId { get; set; }
     }
 
-    public class Switch : GraphicElement
+    public class Switch : HostedElement
     {
         public SwitchType SwitchType { get; set; }
-
-        public long? HostId { get; set; }
-
-        public long? RoomId { get; set; }
     }
 
-    public class Broadcast : GraphicElement
+    public class Broadcast : HostedElement
     {
         public BroadcastType BroadcastType { get; set; }
 
         public DeviceErectionType DeviceErectionType { get; set; }
 
         public double Power { get; set; }
-
-        public long? RoomId { get; set; }
     }
 
-    public class Telephone : GraphicElement
+    public class Telephone : HostedElement
     {
         public TelephoneType TelephoneType { get; set; }
-
-        public long? HostId { get; set; }
-
-        public long? RoomId { get; set; }
     }
 
-    public class Monitor : GraphicElement
+    public class Monitor : HostedElement
     {
         public MonitorType MonitorType { get; set; }
-
-        public long? RoomId { get; set; }
     }
 
     public class ElectricDistributionBoard : GraphicElement

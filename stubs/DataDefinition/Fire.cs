@@ -2,17 +2,13 @@
 // devices and the fire pool data, as the model file carries them.
 namespace FENBEVO.IDBModel.DataDefinition
 {
-    public class FireAlarm : GraphicElement
+    public class FireAlarm : HostedElement
     {
         public FireAlarmType FireAlarmType { get; set; }
 
         public bool CanVoicePrompt { get; set; }
 
         public bool HasVoiceSynchronizer { get; set; }
-
-        public long? HostId { get; set; }
-
-        public long? RoomId { get; set; }
     }
 
     public class FireSensor : GraphicElement
@@ -24,15 +20,13 @@ namespace FENBEVO.IDBModel.DataDefinition
         public long? HostId { get; set; }
     }
 
-    public class FireController : GraphicElement
+    public class FireController : HostedElement
     {
         public FireControllerType FireControllerType { get; set; }
 
         public CurrentType CurrentType { get; set; }
 
         public double OutputVoltage { get; set; }
-
-        public long? RoomId { get; set; }
     }
 
     public class FireExtinguisher : GraphicElement
