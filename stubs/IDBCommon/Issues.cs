@@ -126,6 +126,9 @@ namespace FENBEVO.IDBCommon
     {
         private string _text;
 
+        /// <summary>The length of the opening words given with isRichText, which alone do not make the description valid.</summary>
+        private readonly int _lead;
+
         public Description()
             : this(string.Empty)
         {
@@ -140,14 +143,15 @@ namespace FENBEVO.IDBCommon
         {
             _text = text ?? string.Empty;
             IsRichText = isRichText;
+            _lead = isRichText ? _text.Length : 0;
         }
 
         public bool IsRichText { get; }
 
-        /// <summary>True when the description has text.</summary>
+        /// <summary>True when the description has text beyond its opening words (see isRichText).</summary>
         public bool IsValid()
         {
-            return _text.Length > 0;
+            return _text.Length > _lead;
         }
 
         /// <summary>Adds <paramref name="text"/>, after <paramref name="separator"/> when there is text already.</summary>
