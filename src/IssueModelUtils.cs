@@ -170,7 +170,7 @@ namespace FENBEVO.IDBAlgorithm
             return GetComponent(result, mainObject, componentDescription.ToString(), relatedObject, annotation);
         }
 
-        public static IssueSegment GetIssueSegment(Segment3d dimSeg, string description)
+        public static IssueSegment GetIssueSegment(this Segment3d dimSeg, string description)
         {
             var segment = new IssueSegment()
             {

@@ -107,7 +107,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50015_2019
                 WaterPipe outPipe = null;
 
                 // 找出水泵连接的进水管和出水管
-                FireProtectionUtils.FindPipe(map.PipeDic, centerpoint.Value, cntInfo, locationToPump, out inPipe, out outPipe);
+                FireProtectionUtils.FindPipe(map.PipeDic, centerpoint.Value, cntInfo, locationToPump, ref inPipe, ref outPipe);
 
                 // 获取所有的水泵支路
                 List<List<long>> branches = map.GetAllBranches(pump.Id);

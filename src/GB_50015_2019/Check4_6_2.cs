@@ -218,7 +218,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50015_2019
             {
                 var result_Std = new IssueCaseInfo("2", hDesc);
                 WaterPipe vPipe = result.UpBranchInfo.FirstVPipe;
-                Storey storey = result.StoreyId.GetStorey();
+                Storey storey = StoreyUtils.GetStorey(result.StoreyId);
                 List<GraphicElement> associateComps = new List<GraphicElement>() { result.MainPipe };
                 var description = new Description(storey.StoreyName + "层排水立管上连接排水横支管的楼层未设检查口", false);
                 Component geoCompon = IssueModelUtils.GetComponent(vPipe, description, associateComps, null);
@@ -233,7 +233,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50015_2019
             {
                 var result_Std = new IssueCaseInfo("2", bDesc);
                 WaterPipe vPipe = result.UpBranchInfo.FirstVPipe;
-                Storey storey = result.StoreyId.GetStorey();
+                Storey storey = StoreyUtils.GetStorey(result.StoreyId);
                 List<GraphicElement> associateComps = new List<GraphicElement>() { result.MainPipe };
                 var description = new Description(storey.StoreyName + "层排水立管拐弯处未设检查口；", false);
                 Component geoCompon = IssueModelUtils.GetComponent(vPipe, description, associateComps, null);
@@ -640,7 +640,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50015_2019
                 // points fall on different storeys, overriding any child flag.
                 if (finishedTagInfos.Count > 2)
                 {
-                    isMain = (minZ.GetStoreyByZ() != maxZ.GetStoreyByZ());
+                    isMain = (StoreyUtils.GetStoreyByZ(minZ) != StoreyUtils.GetStoreyByZ(maxZ));
                 }
                 elementsTree.Tag = new TagInfo(maxZ, minZ, isMain);
                 return;
