@@ -94,12 +94,13 @@ namespace FENBEVO.IDBModel.DataDefinition
         }
 
         /// <summary>
-        /// The box around the element's points. An element given only in plan reaches from its
-        /// storey's elevation to the storey's top. Null when the element has no points.
+        /// The box around the element's points and its mesh. An element given only in plan reaches
+        /// from its storey's elevation to the storey's top. Null when the element has no points.
         /// </summary>
         public BoundingBox3d GetBoundingBox()
         {
             var points = GetVertices();
+            points.AddRange(GetMeshPoints());
             if (points.Count == 0)
             {
                 return null;
@@ -112,6 +113,27 @@ namespace FENBEVO.IDBModel.DataDefinition
                 box.Add(new Point3d(box.Max.X, box.Max.Y, storey.Elevation + storey.Height));
             }
             return box;
+        }
+
+        /// <summary>The vertices of the element's mesh in the model, placed by its Transformer.</summary>
+        private List<Point3d> GetMeshPoints()
+        {
+            var points = new List<Point3d>();
+            Geometry mesh = null;
+            if (!GeometryId.HasValue || GlobalDataFilter._data?.GetDict<Geometry>().TryGetValue(GeometryId.Value, out mesh) != true || string.IsNullOrEmpty(mesh.Vertices))
+            {
+                return points;
+            }
+            var xyz = JsonConvert.DeserializeObject<List<double>>(mesh.Vertices);
+            var m = string.IsNullOrEmpty(Transformer)
+                ? new double[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 }
+                : JsonConvert.DeserializeObject<double[]>(Transformer);
+            for (int i = 0; i + 2 < xyz.Count; i += 3)
+            {
+                double x = xyz[i], y = xyz[i + 1], z = xyz[i + 2];
+                points.Add(new Point3d(m[0] * x + m[4] * y + m[8] * z + m[12], m[1] * x + m[5] * y + m[9] * z + m[13], m[2] * x + m[6] * y + m[10] * z + m[14]));
+            }
+            return points;
         }
 
         /// <summary>The points of a location string "(x,y,z),(x,y,z),...".</summary>
