@@ -1455,7 +1455,7 @@ namespace FENBEVO.IDBAlgorithm
         var curWall = curve as Segment2d;
         var vec = new Vector2d(curWall.StartPoint, curWall.EndPoint);
         vec.Normalize();
-        vec.Rotate(angle);
+        vec = vec.Rotate(angle);
         return new Segment2d(ptOnCurve, ptOnCurve.Translated(vec * length));
       }
       return null;
