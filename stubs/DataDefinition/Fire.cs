@@ -4,17 +4,13 @@ using System.ComponentModel;
 
 namespace FENBEVO.IDBModel.DataDefinition
 {
-    public class FireAlarm : GraphicElement
+    public class FireAlarm : HostedElement
     {
         public FireAlarmType FireAlarmType { get; set; }
 
         public bool CanVoicePrompt { get; set; }
 
         public bool HasVoiceSynchronizer { get; set; }
-
-        public long? HostId { get; set; }
-
-        public long? RoomId { get; set; }
     }
 
     public class FireSensor : GraphicElement
@@ -26,15 +22,13 @@ namespace FENBEVO.IDBModel.DataDefinition
         public long? HostId { get; set; }
     }
 
-    public class FireController : GraphicElement
+    public class FireController : HostedElement
     {
         public FireControllerType FireControllerType { get; set; }
 
         public CurrentType CurrentType { get; set; }
 
         public double OutputVoltage { get; set; }
-
-        public long? RoomId { get; set; }
     }
 
     public class FireExtinguisher : GraphicElement
@@ -92,6 +86,8 @@ namespace FENBEVO.IDBModel.DataDefinition
         public double HydrantDesignFlow { get; set; }
 
         public double HydrantFireDuration { get; set; }
+
+        public double ReplenishmentTime { get; set; }
     }
 
     /// <summary>Extension data of an indoor fire pool room.</summary>
@@ -106,5 +102,7 @@ namespace FENBEVO.IDBModel.DataDefinition
         public double SprinklerDesignFlow { get; set; }
 
         public double SprinklerFireDuration { get; set; }
+
+        public double FoamFireDuration { get; set; }
     }
 }
