@@ -75,6 +75,9 @@ namespace FENBEVO.IDBAlgorithm.Tests
         [InlineData("stairs.json", "台阶两侧应设置栏杆扶手，扶手高度不应小于0.9m", typeof(StepRailingHeightChecker), 1711, 171, "梯段1:True", "梯段2:False")]
         [InlineData("stairs.json", "栏杆净高不应小于1.05m", typeof(RailingHeightChecker), 1716, 1711, "栏杆1050:Hit", "栏杆1100:Hit", "栏杆850:Miss")]
         [InlineData("stairs.json", "楼层净高不应低于2.8m", typeof(StoreyHeightChecker), 1, 10, "1F:True", "2F:fail")]
+        [InlineData("spaces.json", "楼梯不应跨越起居室（厅）", typeof(ThroughSpaceCheckers), 172, 5, "楼梯1:True", "套内楼梯:False")]
+        [InlineData("spaces.json", "电梯轿厢短边净尺寸不应小于1.1m", typeof(ElevatorWidthChecker), 701, 1711, "电梯1:True", "电梯2:False")]
+        [InlineData("spaces.json", "入口平台宽度不应小于2m", typeof(EntranceExitWidthChecker), 301, 0, "入口平台A:True", "入口平台B:False")]
         public void APredefinedCheckerTakesItsLorAndJudgesTheModel(string file, string content, Type checkerType, long matchedId, long otherId, params string[] findings)
         {
             var rule = Rules(file, content);
@@ -83,7 +86,7 @@ namespace FENBEVO.IDBAlgorithm.Tests
             var lor = rule.SubItems[0].RuleItems[0].Then.Values[0];
             Assert.True(PredefLORChecker.Match(Element(matchedId), lor, out var checker));
             Assert.IsType(checkerType, checker);
-            // 0: the checker matches by the rule's entity and attribute alone (RoadSlopeChecker)
+            // 0: the checker matches by the rule's entity and attribute alone
             Assert.True(otherId == 0 || !checker.Match(Element(otherId), lor));
         }
 
