@@ -19,7 +19,7 @@ namespace FENBEVO.IDBAlgorithm.GB_51251_2017
         {
             var issues = new IssueDic();
 
-            var encloseStaircaseList = StaircaseUtils.GetEnclosedStaircase().GetStaircasesConnectingList();
+            var encloseStaircaseList = StaircaseUtils.GetStaircasesConnectingList(StaircaseUtils.GetEnclosedStaircase());
             var height = BuildingInfoUtils.GetDefaultBuildingInfo(_data).GetBuildingHeight();
             var limitHeight = 10; //10米
 

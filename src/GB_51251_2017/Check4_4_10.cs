@@ -204,7 +204,7 @@ namespace FENBEVO.IDBAlgorithm.GB_51251_2017
                 {
                     // Crossing points are where the duct's plan line meets any compartment
                     // boundary segment.
-                    if (CheckUtils.CheckOutlinesIntersection(new List<ICurve2d>() { airductInt }, boundaryList.ConvertAll(c => c.To2d()), out var intPtTrs))
+                    if (CheckUtils.CheckOutlinesIntersection(new List<ICurve2d>() { airductInt }, boundaryList.ConvertAll<ICurve2d>(c => c.To2d()), out var intPtTrs))
                     {
                         intPts.AddRange(intPtTrs.Select(c => c.Item3));
                     }

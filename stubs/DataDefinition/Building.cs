@@ -151,7 +151,7 @@ namespace FENBEVO.IDBModel.DataDefinition
         public double HandrailProjection { get; set; }
 
         /// <summary>Clear distance between the vertical bars.</summary>
-        public double DistofVerticalBars { get; set; }
+        public double? DistofVerticalBars { get; set; }
 
         public double PlacementOffset { get; set; }
 

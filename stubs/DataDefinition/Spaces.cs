@@ -69,8 +69,8 @@ namespace FENBEVO.IDBModel.DataDefinition
         /// <summary>The space's main category.</summary>
         public SpaceCategory SpaceCategory { get; set; }
 
-        /// <summary>Further categories of the space.</summary>
-        public List<SpaceCategory> SpaceCategories { get; set; } = new List<SpaceCategory>();
+        /// <summary>Further categories of the space, each by name or number.</summary>
+        public List<string> SpaceCategories { get; set; } = new List<string>();
 
         public string Number { get; set; }
 
@@ -90,7 +90,13 @@ namespace FENBEVO.IDBModel.DataDefinition
         public List<SpaceCategory> GetCategories()
         {
             var categories = new List<SpaceCategory> { SpaceCategory };
-            categories.AddRange(SpaceCategories ?? new List<SpaceCategory>());
+            foreach (var name in SpaceCategories ?? new List<string>())
+            {
+                if (System.Enum.TryParse(name, out SpaceCategory category))
+                {
+                    categories.Add(category);
+                }
+            }
             return categories.Distinct().ToList();
         }
 
