@@ -136,18 +136,19 @@ namespace FENBEVO.IDBCommon
         {
         }
 
-        public Description(string text, bool isRichText)
+        /// <summary>With <paramref name="isLead"/>, the text only leads what is appended: it is not valid until then.</summary>
+        public Description(string text, bool isLead)
         {
             _text = text ?? string.Empty;
-            IsRichText = isRichText;
+            _leadLength = isLead ? _text.Length : 0;
         }
 
-        public bool IsRichText { get; }
+        private readonly int _leadLength;
 
-        /// <summary>True when the description has text.</summary>
+        /// <summary>True when the description has text beyond its lead.</summary>
         public bool IsValid()
         {
-            return _text.Length > 0;
+            return _text.Length > _leadLength;
         }
 
         /// <summary>Adds <paramref name="text"/>, after <paramref name="separator"/> when there is text already.</summary>
