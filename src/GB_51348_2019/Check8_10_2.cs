@@ -21,8 +21,7 @@ namespace FENBEVO.IDBAlgorithm.GB_51348_2019
             }
             var rooms = _data.GetRooms();
             var horizontalObjs = CheckUtils.GetAllHorizontalObjs();
-            // This is in metres; it is converted to mm for the comparison and shown in metres in
-            // the text.
+            // This is in metres, as the distance to the ground is.
             double limitMinHeight = 2.2;
             IssueDic issueDic = new IssueDic();
             Description rule = new Description($"母线槽水平敷设时，底边距地高度不宜低于{UnitUtils.ToMString(limitMinHeight)}");
@@ -43,7 +42,7 @@ namespace FENBEVO.IDBAlgorithm.GB_51348_2019
                 }
                 double dist = CheckUtils.GetDistanceofElementToGround(ct, room, horizontalObjs, out Segment3d distLine, out GraphicElement targetElement);
                 // 检查：母线槽底边距地高度 >= 限定高度
-                bool res = (dist.IsNotLess(UnitUtils.M2Mm(limitMinHeight)));
+                bool res = (dist.IsNotLess(limitMinHeight));
                 // The displayed value comes from the measuring line's length, not from dist, so it
                 // can round differently from the value that was tested.
                 string distS = UnitUtils.Mm2MRoundString(distLine.GetLength());
