@@ -69,8 +69,15 @@ namespace FENBEVO.IDBModel.DataDefinition
         /// <summary>The space's main category.</summary>
         public SpaceCategory SpaceCategory { get; set; }
 
-        /// <summary>Further categories of the space, each by name or number.</summary>
-        public List<string> SpaceCategories { get; set; } = new List<string>();
+        private List<string> _spaceCategories = new List<string>();
+
+        /// <summary>Further categories of the space, each by its number (a name given is kept as its number).</summary>
+        [Newtonsoft.Json.JsonProperty(ObjectCreationHandling = Newtonsoft.Json.ObjectCreationHandling.Replace)]
+        public List<string> SpaceCategories
+        {
+            get => _spaceCategories;
+            set => _spaceCategories = value?.Select(c => System.Enum.TryParse(c, out SpaceCategory category) ? ((int)category).ToString() : c).ToList();
+        }
 
         public string Number { get; set; }
 
