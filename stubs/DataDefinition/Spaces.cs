@@ -70,8 +70,15 @@ namespace FENBEVO.IDBModel.DataDefinition
         /// <summary>The space's main category.</summary>
         public SpaceCategory SpaceCategory { get; set; }
 
-        /// <summary>Further categories of the space.</summary>
-        public List<SpaceCategory> SpaceCategories { get; set; } = new List<SpaceCategory>();
+        private List<string> _spaceCategories = new List<string>();
+
+        /// <summary>Further categories of the space, each by its number (a name given is kept as its number).</summary>
+        [Newtonsoft.Json.JsonProperty(ObjectCreationHandling = Newtonsoft.Json.ObjectCreationHandling.Replace)]
+        public List<string> SpaceCategories
+        {
+            get => _spaceCategories;
+            set => _spaceCategories = value?.Select(c => System.Enum.TryParse(c, out SpaceCategory category) ? ((int)category).ToString() : c).ToList();
+        }
 
         public string Number { get; set; }
 
@@ -91,7 +98,13 @@ namespace FENBEVO.IDBModel.DataDefinition
         public List<SpaceCategory> GetCategories()
         {
             var categories = new List<SpaceCategory> { SpaceCategory };
-            categories.AddRange(SpaceCategories ?? new List<SpaceCategory>());
+            foreach (var name in SpaceCategories ?? new List<string>())
+            {
+                if (System.Enum.TryParse(name, out SpaceCategory category))
+                {
+                    categories.Add(category);
+                }
+            }
             return categories.Distinct().ToList();
         }
 
