@@ -77,6 +77,7 @@ namespace FENBEVO.IDBAlgorithm.Tests
         [InlineData("stairs.json", "楼层净高不应低于2.8m", typeof(StoreyHeightChecker), 1, 10, "1F:True", "2F:fail")]
         [InlineData("spaces.json", "楼梯不应跨越起居室（厅）", typeof(ThroughSpaceCheckers), 172, 5, "楼梯1:True", "套内楼梯:False")]
         [InlineData("spaces.json", "电梯轿厢短边净尺寸不应小于1.1m", typeof(ElevatorWidthChecker), 701, 1711, "电梯1:True", "电梯2:False")]
+        [InlineData("spaces.json", "疏散走道净宽度不应小于1.1m", typeof(EvacuationAisleWidthChecker), 105, 301, "走道1:Compliant", "走道2:Violated")]
         [InlineData("spaces.json", "入口平台宽度不应小于2m", typeof(EntranceExitWidthChecker), 301, 0, "入口平台A:True", "入口平台B:False")]
         public void APredefinedCheckerTakesItsLorAndJudgesTheModel(string file, string content, Type checkerType, long matchedId, long otherId, params string[] findings)
         {
