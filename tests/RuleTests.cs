@@ -71,11 +71,13 @@ namespace FENBEVO.IDBAlgorithm.Tests
         [InlineData("fire.json", "火灾声警报器应具有语音提示功能", typeof(SoundAlarmChecker), 631, 10, "声光警报器1:True", "声光警报器2:False")]
         [InlineData("fire.json", "屋顶的耐火极限不应低于1.00h", typeof(FireResistanceLimitChecker), 801, 10, "屋顶A:True", "屋顶B:False")]
         [InlineData("fire.json", "建筑体积不应大于3000m3", typeof(VolumeChecker), 10, 1, "住宅楼:False")]
-        [InlineData("stairs.json", "套型内的楼梯不应作为疏散用楼梯", typeof(StairInSuiteTypeChecker), 172, 1711, "楼梯1:True", "套内楼梯:False")]
-        [InlineData("stairs.json", "台阶两侧应设置栏杆扶手，扶手高度不应小于0.9m", typeof(StepRailingHeightChecker), 1711, 171, "梯段1:True", "梯段2:False")]
+        [InlineData("stairs.json", "套型内的楼梯不应作为疏散用楼梯", typeof(StairInSuiteTypeChecker), 172, 1711, "楼梯1:True", "套内楼梯:False", "弧形楼梯:True")]
+        [InlineData("stairs.json", "台阶两侧应设置栏杆扶手，扶手高度不应小于0.9m", typeof(StepRailingHeightChecker), 1711, 171, "梯段1:True", "梯段2:False", "扇形梯段9级:False", "扇形梯段6级:False")]
         [InlineData("stairs.json", "栏杆净高不应小于1.05m", typeof(RailingHeightChecker), 1716, 1711, "栏杆1050:Hit", "栏杆1100:Hit", "栏杆850:Miss")]
         [InlineData("stairs.json", "楼层净高不应低于2.8m", typeof(StoreyHeightChecker), 1, 10, "1F:True", "2F:fail")]
-        [InlineData("spaces.json", "楼梯不应跨越起居室（厅）", typeof(ThroughSpaceCheckers), 172, 5, "楼梯1:True", "套内楼梯:False")]
+        [InlineData("stairs.json", "扇形踏步上下两级所形成的平面角度不应大于10°", typeof(ScallopedStepCentralAngleChecker), 1731, 171, "扇形梯段9级:True", "扇形梯段6级:False")]
+        [InlineData("stairs.json", "扇形踏步离扶手0.25m处的踏步深度不应小于0.22m", typeof(ScallopedStepWidthChecker), 1732, 171, "扇形梯段9级:False", "扇形梯段6级:True")]
+        [InlineData("spaces.json", "楼梯不应跨越起居室（厅）", typeof(ThroughSpaceCheckers), 172, 5, "楼梯1:True", "套内楼梯:False", "弧形楼梯:True")]
         [InlineData("spaces.json", "电梯轿厢短边净尺寸不应小于1.1m", typeof(ElevatorWidthChecker), 701, 1711, "电梯1:True", "电梯2:False")]
         [InlineData("spaces.json", "疏散走道净宽度不应小于1.1m", typeof(EvacuationAisleWidthChecker), 105, 301, "走道1:Compliant", "走道2:Violated")]
         [InlineData("spaces.json", "入口平台宽度不应小于2m", typeof(EntranceExitWidthChecker), 301, 0, "入口平台A:True", "入口平台B:False")]
@@ -96,7 +98,7 @@ namespace FENBEVO.IDBAlgorithm.Tests
         {
             // 建筑高度 is kept in metres, 踏步深度 in the model's millimetres
             Assert.Equal(new[] { "住宅楼:False" }, Run(Rules("default.json", "建筑高度不应大于54m")));
-            Assert.Equal(new[] { "梯段1:True", "梯段2:False" }, Run(Rules("default.json", "踏步深度不应小于0.26m")));
+            Assert.Equal(new[] { "梯段1:True", "梯段2:False", "扇形梯段9级:True", "扇形梯段6级:True" }, Run(Rules("default.json", "踏步深度不应小于0.26m")));
         }
 
         [Fact]
@@ -126,7 +128,7 @@ namespace FENBEVO.IDBAlgorithm.Tests
         public void AnAndIfStopsAtItsFirstFalseValueAndAnOrIfAtItsFirstTrueValue()
         {
             Assert.Empty(Run(Rule(TreadDepthAtLeast26, $"{{\"Values\":[{TreadNumberAtLeast(20)},{Unevaluable}]}}")));
-            Assert.Equal(new[] { "梯段1:True", "梯段2:False" },
+            Assert.Equal(new[] { "梯段1:True", "梯段2:False", "扇形梯段9级:True", "扇形梯段6级:True" },
                 Run(Rule(TreadDepthAtLeast26, $"{{\"Values\":[{TreadNumberAtLeast(1)},{Unevaluable}],\"Ops\":[\"or\"]}}")));
         }
 
@@ -134,7 +136,7 @@ namespace FENBEVO.IDBAlgorithm.Tests
         public void OnlyTheModelsThatMeetTheIfAreChecked()
         {
             Assert.Equal(new[] { "梯段2:False" }, Run(Rule(TreadDepthAtLeast26, $"{{\"Values\":[{TreadNumberAtLeast(12)}]}}")));
-            Assert.Equal(new[] { "梯段1:True", "梯段2:False" }, Run(Rule(TreadDepthAtLeast26, "{\"Values\":[]}")));
+            Assert.Equal(new[] { "梯段1:True", "梯段2:False", "扇形梯段9级:True", "扇形梯段6级:True" }, Run(Rule(TreadDepthAtLeast26, "{\"Values\":[]}")));
         }
 
         [Fact]
