@@ -1,4 +1,5 @@
 using FENBEVO.IDBModel.DataDefinition;
+using FENBEVO.IDBModel.MeasureUnits;
 using Xunit;
 
 namespace FENBEVO.IDBAlgorithm.Tests
@@ -18,6 +19,19 @@ namespace FENBEVO.IDBAlgorithm.Tests
             Assert.False(mailbox.IsBarrierGate());
             Assert.True(gate.IsBarrierGate());
             Assert.False(gate.IsCanopy());
+        }
+
+        [Fact]
+        public void TheModelsUnitsComeFromItsInformationAndConvertForDisplay()
+        {
+            ClauseRun.Load("building.json");
+
+            // the model gives lengths in millimetres; areas fall back to the platform's default
+            Assert.Equal("mm", MeasureUnitUtils.GetDefaultUnit(MeasureType.Length).EN);
+            Assert.Equal(MeasureUnitFactory.GetIdbDefaultUnit(MeasureType.Area), MeasureUnitUtils.GetDefaultUnit(MeasureType.Area));
+            // display unit 1 is the metre system, 2 the millimetre one
+            Assert.True(MeasureUnitUtils.Convert(3300, MeasureType.Length, 1, out var metres));
+            Assert.Equal(3.3, metres, 6);
         }
     }
 }
