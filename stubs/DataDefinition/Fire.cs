@@ -1,18 +1,16 @@
 // Stand-in for the model-checking platform (FENBEVO.IDBModel.DataDefinition): fire protection
 // devices and the fire pool data, as the model file carries them.
+using System.ComponentModel;
+
 namespace FENBEVO.IDBModel.DataDefinition
 {
-    public class FireAlarm : GraphicElement
+    public class FireAlarm : HostedElement
     {
         public FireAlarmType FireAlarmType { get; set; }
 
         public bool CanVoicePrompt { get; set; }
 
         public bool HasVoiceSynchronizer { get; set; }
-
-        public long? HostId { get; set; }
-
-        public long? RoomId { get; set; }
     }
 
     public class FireSensor : GraphicElement
@@ -24,15 +22,13 @@ namespace FENBEVO.IDBModel.DataDefinition
         public long? HostId { get; set; }
     }
 
-    public class FireController : GraphicElement
+    public class FireController : HostedElement
     {
         public FireControllerType FireControllerType { get; set; }
 
         public CurrentType CurrentType { get; set; }
 
         public double OutputVoltage { get; set; }
-
-        public long? RoomId { get; set; }
     }
 
     public class FireExtinguisher : GraphicElement
@@ -40,6 +36,7 @@ namespace FENBEVO.IDBModel.DataDefinition
         public long? RoomId { get; set; }
     }
 
+    [DisplayName("消火栓")]
     public class Hydrant : GraphicElement
     {
         public bool IsTestHydrant { get; set; }
@@ -89,6 +86,8 @@ namespace FENBEVO.IDBModel.DataDefinition
         public double HydrantDesignFlow { get; set; }
 
         public double HydrantFireDuration { get; set; }
+
+        public double ReplenishmentTime { get; set; }
     }
 
     /// <summary>Extension data of an indoor fire pool room.</summary>
@@ -103,5 +102,7 @@ namespace FENBEVO.IDBModel.DataDefinition
         public double SprinklerDesignFlow { get; set; }
 
         public double SprinklerFireDuration { get; set; }
+
+        public double FoamFireDuration { get; set; }
     }
 }

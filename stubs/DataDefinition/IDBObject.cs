@@ -1,7 +1,9 @@
 // Stand-in for the model-checking platform (FENBEVO.IDBModel.DataDefinition): the building model's
 // objects, as the model file carries them, and the building-wide records.
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Globalization;
+using FENBEVO.IDBModel.MeasureUnits;
 
 namespace FENBEVO.IDBModel.DataDefinition
 {
@@ -49,6 +51,21 @@ namespace FENBEVO.IDBModel.DataDefinition
 
         /// <summary>The version of the model format, e.g. "1.0.16.0".</summary>
         public string IDBVersionNo { get; set; }
+
+        /// <summary>The unit of the model's coordinates and lengths.</summary>
+        public LengthCategory VerticesUnitType { get; set; }
+
+        /// <summary>The model's own default units: the length unit its VerticesUnitType names.</summary>
+        public List<MeasureUnit> GetDefaultMeasureUnits()
+        {
+            var units = new List<MeasureUnit>();
+            var length = MeasureUnitFactory.GetUnit(VerticesUnitType);
+            if (length != null)
+            {
+                units.Add(length);
+            }
+            return units;
+        }
     }
 
     /// <summary>Project-wide settings.</summary>
@@ -59,6 +76,7 @@ namespace FENBEVO.IDBModel.DataDefinition
     }
 
     /// <summary>The building's data: category, height, storeys, fire rating.</summary>
+    [DisplayName("建筑单体")]
     public class BuildingInformation : NonGraphicElement
     {
         public string BuildingName { get; set; }
@@ -77,11 +95,14 @@ namespace FENBEVO.IDBModel.DataDefinition
 
         public int CivilLevel { get; set; }
 
+        [DisplayName("耐火等级")]
         public FireResistantLevel OvergroundFireRating { get; set; }
 
         public bool IsImportantPublicBuilding { get; set; }
 
         /// <summary>Height in metres.</summary>
+        [DisplayName("建筑高度")]
+        [Parameter(ParameterType.Length, "m")]
         public double BuildingHeight { get; set; }
 
         /// <summary>Height of the roof in metres.</summary>
