@@ -212,9 +212,11 @@ namespace FENBEVO.IDBAlgorithm.Tests
         [Fact]
         public void BalconyWithoutRailingAndWithALowRailingAreReported()
         {
+            // the staircases are enclosed by walls and stay unreported
             var findings = WaterSchool.Run("GB 50099-2011-8.1.6");
-            Assert.Contains(findings, f => f.Id == "207" && f.Description == "位于2F的阳台临空处未设置防护栏杆");
-            Assert.Contains(findings, f => f.Id == "208" && f.Description == "位于2F的阳台，防护栏杆的净高为1m，低于1.10m");
+            Assert.Equal(new[] { "207", "208" }, findings.Select(f => f.Id));
+            Assert.Equal("位于2F的阳台临空处未设置防护栏杆", findings[0].Description);
+            Assert.EndsWith("防护栏杆的净高为1m，低于1.10m", findings[1].Description);
         }
 
         [Fact]
