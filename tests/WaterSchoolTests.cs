@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using FENBEVO.GeomAlgoWrapper;
 using FENBEVO.IDBCommon;
 using Xunit;
 
@@ -126,6 +127,15 @@ namespace FENBEVO.IDBAlgorithm.Tests
         }
 
         [Fact]
+        public void PipeNetworkBranchesFromThePumpRunThroughItsValvesToTheTank()
+        {
+            ClauseRun.Load("water-school.json");
+            var branches = WaterPipeMap.GetInstance().GetAllBranches(401);
+            Assert.Equal(new[] { new long[] { 401, 3101, 431, 3103, 421 }, new long[] { 401, 3102, 432, 3104 } },
+                branches.OrderBy(b => b[1]).Select(b => b.ToArray()));
+        }
+
+        [Fact]
         public void RainPipeThroughTheOuterWallIsReportedOnlyThere()
         {
             // the outlet also crosses the 2F corridor wall, which is no outer wall
@@ -233,6 +243,15 @@ namespace FENBEVO.IDBAlgorithm.Tests
             // 1F corridor is 1.8 m clear, 2F 1.3 m
             Assert.Equal(new[] { "203" }, WaterSchool.Ids("GB 50099-2011-8.2.3"));
             Assert.Contains("最小净宽为1.3m，小于1.8m", WaterSchool.Of("GB 50099-2011-8.2.3", "203"));
+        }
+
+        [Fact]
+        public void AisleWidthProbesStartPerpendicularToTheWall()
+        {
+            var wall = new Segment2d(new Point2d(0, 0), new Point2d(4000, 0));
+            var probe = CurveUtils.GetSegmentFromCurve(wall, new Point2d(2000, 0), System.Math.PI / 2, 1500);
+            Assert.Equal(2000, probe.EndPoint.X, 6);
+            Assert.Equal(1500, probe.EndPoint.Y, 6);
         }
 
         [Fact]
