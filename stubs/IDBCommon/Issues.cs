@@ -136,18 +136,19 @@ namespace FENBEVO.IDBCommon
         {
         }
 
-        public Description(string text, bool isRichText)
+        /// <summary>With <paramref name="isHead"/> the text only leads what is appended: the description is valid once something is.</summary>
+        public Description(string text, bool isHead)
         {
             _text = text ?? string.Empty;
-            IsRichText = isRichText;
+            _isHead = isHead;
         }
 
-        public bool IsRichText { get; }
+        private bool _isHead;
 
-        /// <summary>True when the description has text.</summary>
+        /// <summary>True when the description has text (a head's: once something was appended).</summary>
         public bool IsValid()
         {
-            return _text.Length > 0;
+            return !_isHead && _text.Length > 0;
         }
 
         /// <summary>Adds <paramref name="text"/>, after <paramref name="separator"/> when there is text already.</summary>
@@ -163,6 +164,7 @@ namespace FENBEVO.IDBCommon
                 _text += separator;
             }
             _text += text;
+            _isHead = false;
         }
 
         /// <summary>Starts a new line with <paramref name="text"/> followed by <paramref name="separator"/>.</summary>
