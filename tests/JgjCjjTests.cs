@@ -1,0 +1,117 @@
+using System.Collections.Generic;
+using System.Linq;
+using FENBEVO.IDBCommon;
+using Xunit;
+
+namespace FENBEVO.IDBAlgorithm.Tests
+{
+    /// <summary>
+    /// The clauses of JGJ 100-2015 (garages), JGJ 39-2016 (nurseries), JGJ 36-2016 (dormitories),
+    /// JGJ 242-2011 (residential electrical) and the CJJ standards, run on example/models/jgj-cjj*.json.
+    /// </summary>
+    public class JgjCjjTests
+    {
+        private const string Residential = "jgj-cjj.json";
+
+        /// <summary>Each finding as "id verdict: description" (verdict "fail" when the clause sets none).</summary>
+        private static List<string> Run(string model, string number)
+        {
+            var result = ClauseRun.Inspect(model, number);
+            Assert.NotNull(result);
+            return ClauseRun.Findings(result)
+                .Select(f => $"{f.Finding.Id} {f.Finding.Result?.ToString() ?? "fail"}: {f.Finding.Description}")
+                .OrderBy(s => s, System.StringComparer.Ordinal)
+                .ToList();
+        }
+
+        [Fact]
+        public void Jgj242_4_3_2_ReportsOnlyTheTransformerOfAnotherType()
+        {
+            Assert.Equal(new[] { "402 fail: 设置在住宅建筑内的变压器为油浸式变压器，未按照规范要求设置" }, Run(Residential, "JGJ 242-2011-4.3.2"));
+        }
+
+        [Fact]
+        public void Jgj242_8_2_3_ReportsTheMachineRoomWithoutSingleSocket()
+        {
+            Assert.Equal(new[] { "502 fail: 电梯机房内未设置至少一组单相两孔、三孔电源插座" }, Run(Residential, "JGJ 242-2011-8.2.3"));
+        }
+
+        [Fact]
+        public void Jgj242_9_3_1_DescribesTheWaterTankRoomAndTheStoreyWithFormwork()
+        {
+            var findings = Run(Residential, "JGJ 242-2011-9.3.1");
+            Assert.Contains("601 fail: 避雷带和屋顶防雷设施使用金属屋面板", findings);
+            Assert.Equal(5, findings.Count(f => f.StartsWith("3 fail")));
+            Assert.Equal(6, findings.Count);
+        }
+
+        [Fact]
+        public void Jgj242_7_4_8_MeasuresShaftSocketsAndReportsTheEmptyShaft()
+        {
+            Assert.Equal(new[]
+            {
+                "1002 fail: 竖井内未设置电气照明且至少一个单相三孔电源插座",
+                "1021 NonPass: 电源插座的底边距地面高度为0.3m，不满足规范的0.5m~1m的规定",
+                "1022 Pass: 电源插座的底边距地面高度为0.7m，满足规范的0.5m~1m的规定",
+            }, Run(Residential, "JGJ 242-2011-7.4.8"));
+        }
+
+        [Fact]
+        public void Jgj242_8_4_1_MeasuresEachSuitesBoxAndReportsTheSuiteWithout()
+        {
+            Assert.Equal(new[]
+            {
+                "1103 fail: Suite 103内未设置至少一个LoadDistributionBox",
+                "1121 Pass: 配电箱的箱底距地面高度为1.8m，满足规范规定的1.6m",
+                "1122 NonPass: 配电箱的箱底距地面高度为1.4m，小于规范规定的1.6m",
+            }, Run(Residential, "JGJ 242-2011-8.4.1"));
+        }
+
+        [Fact]
+        public void Cjj169_5_3_3_ComparesEachRoadsThicknessWithItsMaterialsMinimum()
+        {
+            Assert.Equal(new[]
+            {
+                "701 Passed: 密级配沥青混合料Hf301压实厚度为40mm，符合规范要求，最小压实厚度为35mm。",
+                "702 Failed: 密级配沥青混合料Hf501压实厚度为45mm，不符合规范要求，最小压实厚度为50mm。",
+            }, Run(Residential, "CJJ 169-2012-5.3.3"));
+        }
+
+        [Fact]
+        public void Jgj100_4_2_4_ReportsNarrowOneWayAndTwoWayEntrances()
+        {
+            Assert.Equal(new[]
+            {
+                "10 fail: 单向行驶车辆出入口宽度为3.5m，小于4m",
+                "10 fail: 双向行驶车辆出入口宽度为6m，小于7m",
+            }, Run(Residential, "JGJ 100-2015-4.2.4"));
+        }
+
+        [Fact]
+        public void Jgj36_7_1_4_ChecksEachWashroomsDrainAndItsTrap()
+        {
+            Assert.Equal(new[]
+            {
+                "104 fail: 1F层Washroom 4未设置地漏",
+                "203 fail: 1F层Washroom 2地漏的水封高度为30mm，小于50mm",
+                "204 fail: 1F层Washroom 3无水封的地漏未设置存水弯",
+                "401 fail: 1F层Washroom 1无水封的地漏设置的存水弯的水封高度为40mm，小于50mm",
+            }, Run("jgj-cjj-dorm.json", "JGJ 36-2016-7.1.4"));
+        }
+
+        [Fact]
+        public void Jgj39_6_1_12_ReportsTheStoreyWithReclaimedAndTheOneWithDrinkingWater()
+        {
+            Assert.Equal(new[] { "1 fail: 1F设置了中水系统" }, Run("jgj-cjj-nursery.json", "JGJ 39-2016-6.1.12A"));
+            Assert.Equal(new[] { "2 fail: 2F设置了直饮水系统" }, Run("jgj-cjj-nursery.json", "JGJ 39-2016-6.1.12B"));
+        }
+
+        [Fact]
+        public void ResidentialClausesCheckNothingInOtherBuildings()
+        {
+            Assert.Null(ClauseRun.Inspect("jgj-cjj-dorm.json", "JGJ 242-2011-4.3.2"));
+            Assert.Null(ClauseRun.Inspect(Residential, "JGJ 36-2016-7.1.4"));
+            Assert.Null(ClauseRun.Inspect(Residential, "JGJ 39-2016-6.1.12A"));
+        }
+    }
+}
