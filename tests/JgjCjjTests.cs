@@ -107,6 +107,65 @@ namespace FENBEVO.IDBAlgorithm.Tests
         }
 
         [Fact]
+        public void Jgj100_4_2_2_ReportsOnlyThePairOfEntrancesCloserThan15m()
+        {
+            Assert.Equal(new[] { "10 fail: 车辆出入口的间距为10m，小于15m" }, Run(Residential, "JGJ 100-2015-4.2.2"));
+        }
+
+        [Fact]
+        public void Jgj100_4_2_6And4_2_7_CountLanesOfTheEntrancesAgainstTheParkingEquivalent()
+        {
+            Assert.Equal(new[] { "10 fail: 停车当量为10的机动车库，车道数量为0，不符合表4.2.6要求的数量：1" }, Run(Residential, "JGJ 100-2015-4.2.6"));
+            Assert.Equal(new[] { "10 fail: 停车当量为10的机动车库，出入口车道净宽不满足单车道的宽度要求" }, Run(Residential, "JGJ 100-2015-4.2.7"));
+        }
+
+        [Fact]
+        public void Jgj100_4_1_5_ReportsTheShortParkingAndTheParkingsTooCloseToAColumnOrWall()
+        {
+            Assert.Equal(new[]
+            {
+                "1508 fail: 小型车\n与柱之间的净距小于规范规定的0.3m",
+                "1509 fail: 垂直式小型车与相邻机动车位间\n系统计算的车位纵向间距为0.5m，小于规范规定的1.2m",
+                "1509 fail: 小型车\n与墙之间的纵向净距小于规范规定的0.5m",
+            }, Run(Residential, "JGJ 100-2015-4.1.5").Select(f => f.Replace("\r", "")).ToList());
+        }
+
+        [Fact]
+        public void Jgj100_4_3_6_ReportsTheParkingUnderTheLowBeam()
+        {
+            Assert.Equal(new[] { "1510 fail: 小型车的净高为2m，小于规定值2.2m" }, Run(Residential, "JGJ 100-2015-4.3.6"));
+        }
+
+        [Fact]
+        public void Jgj100_4_2_9_ReportsTheLevelEntranceWithTheLowerStep()
+        {
+            Assert.Equal(new[] { "1702 fail: 平入式出入口室内外地坪高差计算值为100mm，小于规范规定的限值150mm" }, Run(Residential, "JGJ 100-2015-4.2.9"));
+        }
+
+        [Fact]
+        public void Jgj100_4_1_11_ReportsTheBarrierGateOnTheRampButNotTheOneOnTheFlatSlab()
+        {
+            Assert.Equal(new[] { "1811 fail: 道闸未设置在车库出入口附近的平坡段上" }, Run(Residential, "JGJ 100-2015-4.1.11"));
+        }
+
+        [Fact]
+        public void Cjj45_5_1_3_ComparesLampSpacingWithThreeAndAHalfTimesTheMountingHeight()
+        {
+            var findings = Run(Residential, "CJJ 45-2015-5.1.3");
+            Assert.Equal(4, findings.Count);
+            Assert.Equal(2, findings.Count(f => f.Contains("Normal: 路灯的安装高度为10m，与相邻路灯间距为30m，符合")));
+            Assert.Contains(findings, f => f.StartsWith("1903 Row: 路灯的安装高度为10m，与相邻路灯间距为40m，不符合"));
+        }
+
+        [Fact]
+        public void Cjj37_5_3_2_MeasuresEachLaneBetweenTheRoadEdgesAndLaneLines()
+        {
+            var findings = Run(Residential, "CJJ 37-2012-5.3.2");
+            Assert.Equal(new[] { "702 Normal: 3.75", "702 Row: 3.25", "702 Row: 3" },
+                findings.Select(f => f.Substring(0, f.IndexOf(':') + 1) + " " + f.Split("混行车道宽度为")[1].Split('m')[0]).ToArray());
+        }
+
+        [Fact]
         public void ResidentialClausesCheckNothingInOtherBuildings()
         {
             Assert.Null(ClauseRun.Inspect("jgj-cjj-dorm.json", "JGJ 242-2011-4.3.2"));
