@@ -126,6 +126,9 @@ namespace FENBEVO.IDBCommon
     {
         private string _text;
 
+        /// <summary>The length of the opening words given with isRichText, which alone do not make the description valid.</summary>
+        private readonly int _lead;
+
         public Description()
             : this(string.Empty)
         {
@@ -136,19 +139,19 @@ namespace FENBEVO.IDBCommon
         {
         }
 
-        /// <summary>With <paramref name="isHead"/> the text only leads what is appended: the description is valid once something is.</summary>
-        public Description(string text, bool isHead)
+        public Description(string text, bool isRichText)
         {
             _text = text ?? string.Empty;
-            _isHead = isHead;
+            IsRichText = isRichText;
+            _lead = isRichText ? _text.Length : 0;
         }
 
-        private bool _isHead;
+        public bool IsRichText { get; }
 
-        /// <summary>True when the description has text (a head's: once something was appended).</summary>
+        /// <summary>True when the description has text beyond its opening words (see isRichText).</summary>
         public bool IsValid()
         {
-            return !_isHead && _text.Length > 0;
+            return _text.Length > _lead;
         }
 
         /// <summary>Adds <paramref name="text"/>, after <paramref name="separator"/> when there is text already.</summary>
@@ -164,7 +167,6 @@ namespace FENBEVO.IDBCommon
                 _text += separator;
             }
             _text += text;
-            _isHead = false;
         }
 
         /// <summary>Starts a new line with <paramref name="text"/> followed by <paramref name="separator"/>.</summary>
