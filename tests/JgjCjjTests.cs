@@ -166,6 +166,62 @@ namespace FENBEVO.IDBAlgorithm.Tests
         }
 
         [Fact]
+        public void Jgj100_3_2_5_ReportsLanesNarrowedByParkingCornersAndColumns()
+        {
+            Assert.Equal(new[]
+            {
+                "10 fail: 单向行驶的机动车道宽度为1.98m，小于4m",
+                "10 fail: 双向行驶的机动车道宽度为1.3m，小于6m",
+                "10 fail: 双向行驶的机动车道宽度为3.51m，小于6m",
+            }, Run(Residential, "JGJ 100-2015-3.2.5"));
+        }
+
+        [Fact]
+        public void Jgj100_3_2_6And4_3_5_ReportTheColumnsInsideTheBends()
+        {
+            Assert.Equal(new[]
+            {
+                "10 fail: 微型、小型车道路转弯处存在障碍物，障碍物顶点至圆心的距离为4.01，导致转弯半径小于3.5m",
+                "10 fail: 微型、小型车道路转弯处存在障碍物，障碍物顶点至圆心的距离为4.24，导致转弯半径小于3.5m",
+            }, Run(Residential, "JGJ 100-2015-3.2.6"));
+            // only the half circle turns more than 120 degrees
+            Assert.Equal(new[] { "10 fail: 微型车和小型车的环形通车道存在障碍物，障碍物顶点至圆心的距离为4.01，导致转弯半径小于3m" },
+                Run(Residential, "JGJ 100-2015-4.3.5"));
+        }
+
+        [Fact]
+        public void Jgj100_4_2_5_ReportsTheRampEntranceUnderTheLowBeam()
+        {
+            var result = ClauseRun.Inspect(Residential, "JGJ 100-2015-4.2.5");
+            var finding = Assert.Single(ClauseRun.Findings(result)).Finding;
+            Assert.Equal("2101", finding.Id);
+            Assert.Equal("含小型车的Ramp entrance 1的最小净高小于表4．2．5 规定的2.2m", finding.Description);
+            // the beam's underside is 2.12 m above the ramp at its upper edge
+            Assert.Equal(new[] { "构件最小净高 = 2.12m" }, finding.Annotation.Segments.Select(s => s.Description));
+        }
+
+        [Fact]
+        public void Jgj100_4_2_8_ReportsTheGaragesWithoutAPersonnelExit()
+        {
+            Assert.Equal(new[]
+            {
+                "1302 fail: B1的Parking room B没有设置通向楼梯间的人员出入口，因而未将人员出入口与车辆出入口分开设置",
+                "2204 fail: 1F的Garage D未设置对外的人员出入口，因而未将人员出入口与车辆出入口分开设置",
+            }, Run(Residential, "JGJ 100-2015-4.2.8"));
+        }
+
+        [Fact]
+        public void Jgj100_4_2_10_ReportsWidthSlopeAndTransitionsOfTheSteepNarrowRampOnly()
+        {
+            Assert.Equal(new[]
+            {
+                "2101 fail: 当坡道的纵向坡度为0.18时上下端未均设置缓坡坡段",
+                "2101 fail: 直线单行坡道最小净宽为3.2m，小于表4.2.10-1的规定3.5m",
+                "2101 fail: 直线坡道的最大纵向坡度为0.18，大于表4.2.10-2的规定0.12",
+            }, Run(Residential, "JGJ 100-2015-4.2.10"));
+        }
+
+        [Fact]
         public void ResidentialClausesCheckNothingInOtherBuildings()
         {
             Assert.Null(ClauseRun.Inspect("jgj-cjj-dorm.json", "JGJ 242-2011-4.3.2"));
