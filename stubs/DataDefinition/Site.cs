@@ -1,15 +1,18 @@
 // Stand-in for the model-checking platform (FENBEVO.IDBModel.DataDefinition): the site (land
 // blocks, roads, entrances) and parking, as the model file carries them.
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using FENBEVO.GeomAlgoWrapper;
 
 namespace FENBEVO.IDBModel.DataDefinition
 {
+    [DisplayName("地块")]
     public class LandBlock : GraphicElement
     {
     }
 
+    [DisplayName("地块出入口")]
     public class LandBlockEntrance : GraphicElement
     {
         public long? LandBlockId { get; set; }
@@ -18,6 +21,22 @@ namespace FENBEVO.IDBModel.DataDefinition
         public string EntranceType { get; set; }
 
         public double Width { get; set; }
+
+        /// <summary>The model elements the entrance combines (e.g. its vehicle and its pedestrian way).</summary>
+        public List<EntranceElement> CombinedElements { get; set; } = new List<EntranceElement>();
+
+        public List<EntranceElement> GetEntranceType()
+        {
+            return CombinedElements ?? new List<EntranceElement>();
+        }
+    }
+
+    /// <summary>A model element that is part of a land block entrance.</summary>
+    public class EntranceElement
+    {
+        public long DbId { get; set; }
+
+        public string Name { get; set; }
     }
 
     /// <summary>A stretch of a road with its width and its smallest turning radius.</summary>
@@ -26,6 +45,14 @@ namespace FENBEVO.IDBModel.DataDefinition
         public double Width { get; set; }
 
         public double MinRadius { get; set; }
+
+        /// <summary>The road's centre line.</summary>
+        public IDBCurve CenterCurve { get; set; }
+
+        /// <summary>The road's two edges.</summary>
+        public IDBCurve Curve1 { get; set; }
+
+        public IDBCurve Curve2 { get; set; }
     }
 
     /// <summary>A slope mark on a road.</summary>
@@ -39,6 +66,7 @@ namespace FENBEVO.IDBModel.DataDefinition
     }
 
     /// <summary>The road area of a land block: its stretches and its slope marks.</summary>
+    [DisplayName("地块道路")]
     public class LandBlockRoadArea : GraphicElement
     {
         public long? LandBlockId { get; set; }
@@ -74,6 +102,7 @@ namespace FENBEVO.IDBModel.DataDefinition
         public RoadMaterialSymbol MaterialSymbol { get; set; }
     }
 
+    [DisplayName("回车场")]
     public class RoadTurnaround : GraphicElement
     {
         public double Area { get; set; }
