@@ -222,6 +222,28 @@ namespace FENBEVO.IDBAlgorithm.Tests
         }
 
         [Fact]
+        public void GarageTablesCountLanesByWidthAndRequireMoreLanesOutsideResidences()
+        {
+            var model = ClauseRun.Load(Residential);
+            var residence = model.GetDefaultBuildingInfo();
+            var office = new FENBEVO.IDBModel.DataDefinition.BuildingInformation { BuildingCategory = FENBEVO.IDBModel.DataDefinition.BuildingCategory.公共建筑 };
+            Assert.Equal(new[] { 0, 1, 1, 2 }, new[] { 3999.0, 4000, 6999, 7000 }.Select(ParkingUtils.GetNumLanesByEntranceWidth));
+            Assert.Equal(new[] { 1, 2, 2, 3 }, new[] { 24.0, 25, 301, 1001 }.Select(n => ParkingUtils.GetMinNumLanes(residence, n)));
+            Assert.Equal(new[] { 1, 2, 3, 5 }, new[] { 24.0, 25, 301, 1001 }.Select(n => ParkingUtils.GetMinNumLanes(office, n)));
+            // the model's ten small-car parkings weigh one each
+            Assert.Equal(10, ParkingUtils.CalculateParkingEquivalent(model.Get<FENBEVO.IDBModel.DataDefinition.Parking>()));
+        }
+
+        [Fact]
+        public void PipeMapLeadsFromTheDrainThroughItsPipeToTheTrap()
+        {
+            ClauseRun.Load("jgj-cjj-dorm.json");
+            var branch = Assert.Single(WaterPipeMap.GetInstance().GetAllBranches(201));
+            Assert.Equal(new long[] { 201, 301, 401 }, branch);
+            Assert.Empty(WaterPipeMap.GetInstance().GetAllBranches(204));
+        }
+
+        [Fact]
         public void ResidentialClausesCheckNothingInOtherBuildings()
         {
             Assert.Null(ClauseRun.Inspect("jgj-cjj-dorm.json", "JGJ 242-2011-4.3.2"));
