@@ -77,6 +77,8 @@ namespace FENBEVO.IDBAlgorithm.Tests
         [InlineData("stairs.json", "楼层净高不应低于2.8m", typeof(StoreyHeightChecker), 1, 10, "1F:True", "2F:fail")]
         [InlineData("stairs.json", "扇形踏步上下两级所形成的平面角度不应大于10°", typeof(ScallopedStepCentralAngleChecker), 1731, 171, "扇形梯段9级:True", "扇形梯段6级:False")]
         [InlineData("stairs.json", "扇形踏步离扶手0.25m处的踏步深度不应小于0.22m", typeof(ScallopedStepWidthChecker), 1732, 171, "扇形梯段9级:False", "扇形梯段6级:True")]
+        [InlineData("stairs.json", "楼梯平台净宽不应小于1.2m", typeof(PlatformWidthChecker), 1715, 1711, "平台1:True", "平台2:False")]
+        [InlineData("stairs.json", "楼梯平台净宽不应小于梯段净宽", typeof(PlatformCompareStepWidthChecker), 1725, 1711, "平台1:True", "平台2:False")]
         [InlineData("spaces.json", "楼梯不应跨越起居室（厅）", typeof(ThroughSpaceCheckers), 172, 5, "楼梯1:True", "套内楼梯:False", "弧形楼梯:True")]
         [InlineData("spaces.json", "电梯轿厢短边净尺寸不应小于1.1m", typeof(ElevatorWidthChecker), 701, 1711, "电梯1:True", "电梯2:False")]
         [InlineData("spaces.json", "疏散走道净宽度不应小于1.1m", typeof(EvacuationAisleWidthChecker), 105, 301, "走道1:Compliant", "走道2:Violated")]
