@@ -111,7 +111,7 @@ namespace FENBEVO.IDBAlgorithm
             // land past the arc's true end.
             for (int i = 0; i < num; i++)
             {
-                currentDir.Rotate(sphereAngle);
+                currentDir = currentDir.Rotate(sphereAngle);
                 // 求下一个线段终止位置
                 var next = center.Translated(currentDir);
                 lineList.Add(new Segment2d(currentStart, next));

@@ -1769,7 +1769,7 @@ namespace FENBEVO.IDBAlgorithm
       var vec = new Vector2d(center, startPt);
       for (int i = 0; i < p; i++)
       {
-        vec.Rotate(quotient);
+        vec = vec.Rotate(quotient);
         var next = center.Translated(vec);
         segments.Add(new Segment2d(startPt, next));
         startPt = next;
