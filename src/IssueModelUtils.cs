@@ -352,6 +352,15 @@ namespace FENBEVO.IDBAlgorithm
             return issue;
         }
 
+        /// <summary>A circle marking a path's end; the colours given replace the default style's.</summary>
+        public static IssueCircle GetIssueCircle(Point3d centerPt, double radius = 300, AnnotationColor? colorNo = null, AnnotationColor? fillColorNo = null, AnnotationColor? strokeColorNo = null)
+        {
+            var issue = GetIssueCircle(centerPt, radius);
+            issue.Color = strokeColorNo ?? colorNo ?? issue.Color;
+            issue.FilledColor = fillColorNo ?? issue.FilledColor;
+            return issue;
+        }
+
         /// <summary>
         /// 构造圆弧图元
         /// </summary>

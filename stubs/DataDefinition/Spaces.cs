@@ -62,6 +62,7 @@ namespace FENBEVO.IDBModel.DataDefinition
         {
             SpaceCategory.SuiteType, SpaceCategory.Suite, SpaceCategory.SUITE, SpaceCategory.SuiteT,
             SpaceCategory.ResidentialSuite, SpaceCategory.PrivateSuiteType, SpaceCategory.FireCompartment,
+            SpaceCategory.FireProtect, SpaceCategory.FIREPROTECT,
             SpaceCategory.FireArea, SpaceCategory.FireProofZone, SpaceCategory.SmokeArea,
             SpaceCategory.BuildingUnit, SpaceCategory.LandParcel, SpaceCategory.Architecture,
         };
@@ -172,7 +173,7 @@ namespace FENBEVO.IDBModel.DataDefinition
     /// <summary>Rooms that together form one (a staircase with its front room, ...).</summary>
     public class RoomGroup : NonGraphicElement
     {
-        public long StoreyId { get; set; }
+        public long? StoreyId { get; set; }
 
         public List<long> RoomIds { get; set; } = new List<long>();
 

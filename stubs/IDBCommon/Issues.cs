@@ -126,6 +126,9 @@ namespace FENBEVO.IDBCommon
     {
         private string _text;
 
+        /// <summary>The length of the opening words given with isRichText, which alone do not make the description valid.</summary>
+        private readonly int _lead;
+
         public Description()
             : this(string.Empty)
         {
@@ -136,19 +139,19 @@ namespace FENBEVO.IDBCommon
         {
         }
 
-        /// <summary>With <paramref name="isLead"/>, the text only leads what is appended: it is not valid until then.</summary>
-        public Description(string text, bool isLead)
+        public Description(string text, bool isRichText)
         {
             _text = text ?? string.Empty;
-            _leadLength = isLead ? _text.Length : 0;
+            IsRichText = isRichText;
+            _lead = isRichText ? _text.Length : 0;
         }
 
-        private readonly int _leadLength;
+        public bool IsRichText { get; }
 
-        /// <summary>True when the description has text beyond its lead.</summary>
+        /// <summary>True when the description has text beyond its opening words (see isRichText).</summary>
         public bool IsValid()
         {
-            return _text.Length > _leadLength;
+            return _text.Length > _lead;
         }
 
         /// <summary>Adds <paramref name="text"/>, after <paramref name="separator"/> when there is text already.</summary>
