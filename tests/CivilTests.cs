@@ -1,0 +1,225 @@
+using System.Collections.Generic;
+using System.Linq;
+using Xunit;
+
+namespace FENBEVO.IDBAlgorithm.Tests
+{
+    /// <summary>Runs a clause on example/models/civil.json and gives its findings by element id.</summary>
+    internal static class Civil
+    {
+        /// <summary>Each finding's element id with its verdict ("fail" when it has none) and description.</summary>
+        public static Dictionary<string, (string Verdict, string Text)> Findings(string clauseNumber)
+        {
+            var result = ClauseRun.Inspect("civil.json", clauseNumber);
+            Assert.NotNull(result);
+            return ClauseRun.Findings(result)
+                .ToDictionary(f => f.Finding.Id, f => (f.Finding.Result?.ToString() ?? "fail", f.Finding.Description));
+        }
+
+        /// <summary>Asserts that exactly these elements are found, each with its verdict, and returns the findings.</summary>
+        public static Dictionary<string, (string Verdict, string Text)> Expect(string clauseNumber, params (long Id, string Verdict)[] expected)
+        {
+            var findings = Findings(clauseNumber);
+            Assert.Equal(
+                expected.Select(e => $"{e.Id}:{e.Verdict}").OrderBy(s => s),
+                findings.Select(f => $"{f.Key}:{f.Value.Verdict}").OrderBy(s => s));
+            return findings;
+        }
+    }
+
+    /// <summary>GB 50352-2019 (civil buildings) and GB 50763-2012 (accessibility).</summary>
+    public class CivilBuildingTests
+    {
+        [Fact]
+        public void SteepLongIndoorRampWithoutRailingsFailsAndTheGuardedOutdoorRampPasses()
+        {
+            var findings = ClauseRun.Findings(ClauseRun.Inspect("civil.json", "GB 50352-2019-6.7.2"));
+            // three faults of ramp 1401 (slope 1:6.67, 18 m without landing, 2.7 m high without guard); none of 1402
+            Assert.Equal(3, findings.Count(f => f.Finding.Id == "1401"));
+            Assert.DoesNotContain(findings, f => f.Finding.Id == "1402");
+            Assert.Contains(findings, f => f.Finding.Description.Contains("1：6.67"));
+            Assert.Contains(findings, f => f.Finding.Description.Contains("18m"));
+        }
+
+        [Fact]
+        public void KindergartenRailingWithBarsWiderThan011mFails()
+        {
+            var findings = Civil.Expect("GB 50352-2019-6.7.4", (1412, "fail"));
+            Assert.Contains("0.12m", findings["1412"].Text);
+        }
+
+        [Fact]
+        public void BuildingWithLiftsButNoAccessibleLiftFails()
+        {
+            var findings = Civil.Expect("GB 50763-2012-8.1.4", (10, "fail"));
+            Assert.Contains("未设置无障碍电梯", findings["10"].Text);
+        }
+    }
+
+    /// <summary>GB 51251-2017 (smoke control).</summary>
+    public class SmokeControlTests
+    {
+        [Fact]
+        public void FrontRoomWithoutAPressurizationOutletOnItsShaftWallFails()
+        {
+            Civil.Expect("GB 51251-2017-3.1.2", (213, "fail"));
+        }
+
+        [Fact]
+        public void StaircaseWithoutATopWindowFailsAndTheOtherPasses()
+        {
+            var findings = Civil.Expect("GB 51251-2017-3.2.1", (302, "Passed"), (312, "NotPassed"), (1301, "Passed"));
+            Assert.Contains("间隔为0层", findings["1301"].Text);
+        }
+
+        [Fact]
+        public void PressurizationSystemSpanningMoreThan100mFails()
+        {
+            var findings = Civil.Expect("GB 51251-2017-3.3.1", (1200, "Passed"), (1201, "NotPassed"));
+            Assert.Contains("其高度为8m", findings["1200"].Text);
+            Assert.Contains("其高度为120m", findings["1201"].Text);
+        }
+
+        [Fact]
+        public void PressurizationFanMustBeAxialOrLowOrMediumPressureCentrifugal()
+        {
+            Civil.Expect("GB 51251-2017-3.3.5", (1261, "符合规范"), (1262, "不符合规范"));
+        }
+
+        [Fact]
+        public void PressurizationDuctsBelowTheirFireResistanceFailByWhereTheyRun()
+        {
+            // 1121 stands alone in its shaft and 1123 runs above a ceiling with 0.56 h: both pass
+            var findings = Civil.Expect("GB 51251-2017-3.3.8", (1122, "fail"), (1124, "fail"), (1125, "fail"));
+            Assert.Contains("未设置在管道井内", findings["1122"].Text);
+            Assert.Contains("低于规范规定的0.50h", findings["1124"].Text);
+            Assert.Contains("未设置在吊顶内", findings["1125"].Text);
+        }
+
+        [Fact]
+        public void PressurizationShaftWallAndInspectionDoorBelowTheirLevelsFail()
+        {
+            var findings = Civil.Expect("GB 51251-2017-3.3.9", (1302, "fail"), (1071, "fail"));
+            Assert.Contains("耐火极限为0.5h", findings["1302"].Text);
+        }
+
+        [Fact]
+        public void LouvreInAPressurizedRoomFails()
+        {
+            Civil.Expect("GB 51251-2017-3.3.10", (1091, "fail"));
+        }
+
+        [Fact]
+        public void SmokeAreaAcrossTwoFireAreasAndWithoutDividingWallsFails()
+        {
+            var findings = ClauseRun.Findings(ClauseRun.Inspect("civil.json", "GB 51251-2017-4.2.1"));
+            Assert.Equal(new[] { "204", "204" }, findings.Select(f => f.Finding.Id));
+            Assert.Contains("跨越防火分区1,防火分区2", findings[0].Finding.Description);
+        }
+
+        [Fact]
+        public void SmokeExhaustFanOutsideADedicatedRoomFails()
+        {
+            Civil.Expect("GB 51251-2017-4.4.5", (1211, "PASS"), (1212, "UNPASS"));
+        }
+
+        [Fact]
+        public void SmokeDuctCrossingAFireCompartmentWithoutADamperFails()
+        {
+            Civil.Expect("GB 51251-2017-4.4.10", (1221, "fail"));
+        }
+
+        [Fact]
+        public void SmokeDuctShaftWallBelow1hFailsAndItsClassBDoorPasses()
+        {
+            var findings = Civil.Expect("GB 51251-2017-4.4.11", (1308, "fail"));
+            Assert.Contains("耐火极限为0.75h", findings["1308"].Text);
+        }
+
+        [Fact]
+        public void LargeRoomWithSmokeExhaustButNoMakeUpAirFails()
+        {
+            // 112 has make-up air; 113 is under 500 m²
+            Civil.Expect("GB 51251-2017-4.5.1", (109, "fail"));
+        }
+    }
+
+    /// <summary>GB 51348-2019 (electrical) and GB 50054-2011 (low-voltage distribution).</summary>
+    public class ElectricalTests
+    {
+        [Fact]
+        public void OnlyDryGasOrNonFlammableTransformersPass()
+        {
+            Civil.Expect("GB 51348-2019-4.3.5", (1011, "Satisfy"), (1012, "NotSatisfy"));
+        }
+
+        [Fact]
+        public void HorizontalCableTrayLowerThan22mFails()
+        {
+            var findings = Civil.Expect("GB 51348-2019-8.5.3", (1021, "ADOPT"), (1022, "DEFECT"), (1025, "ADOPT"));
+            Assert.Contains("高度为1.8m", findings["1022"].Text);
+        }
+
+        [Fact]
+        public void CableTraysCrossingAWallOrASlabFail()
+        {
+            var findings = Civil.Expect("GB 51348-2019-8.5.12", (1025, "fail"), (1026, "fail"));
+            Assert.Contains("穿过墙体", findings["1025"].Text);
+            Assert.Contains("穿过楼板", findings["1026"].Text);
+        }
+
+        [Fact]
+        public void BusbarTrunkingLowerThan22mFails()
+        {
+            var findings = Civil.Expect("GB 51348-2019-8.10.2", (1023, "Satisfy"), (1024, "NotSatisfy"));
+            Assert.Contains("高度为2.5m", findings["1023"].Text);
+        }
+
+        [Fact]
+        public void ShaftWithoutWallLightAndThreePinSocketFails()
+        {
+            var findings = Civil.Expect("GB 51348-2019-8.11.11", (102, "fail"));
+            Assert.Contains("电气照明，单相三孔电源插座", findings["102"].Text);
+        }
+
+        [Fact]
+        public void ShaftCrossedByAWaterPipeIsFlagged()
+        {
+            // src marks a shaft holding foreign pipes Right and a clear shaft Wrong
+            var findings = Civil.Expect("GB 51348-2019-8.11.13", (102, "Right"), (103, "Wrong"));
+            Assert.Contains("电井1内有与其无关的管道通过", findings["102"].Text);
+        }
+
+        [Fact]
+        public void ElectricalShaftCrossedByAWaterPipeIsFlagged()
+        {
+            Civil.Expect("GB 50054-2011-7.7.9", (102, "Right"), (103, "Wrong"));
+        }
+
+        [Fact]
+        public void PipeInFrontOfADistributionBoxCloserThan08mFails()
+        {
+            var findings = Civil.Expect("GB 50054-2011-7.7.8", (1251, "fail"));
+            Assert.Contains("前0.5m设置有障碍物给水立管1", findings["1251"].Text);
+        }
+    }
+
+    /// <summary>GB 50370-2005 (gas fire suppression).</summary>
+    public class GasSuppressionTests
+    {
+        [Fact]
+        public void HeptafluoropropaneDischargeLimitIs8sInAComputerRoomAnd10sElsewhere()
+        {
+            var findings = Civil.Expect("GB 50370-2005-3.3.7", (1051, "fail"));
+            Assert.Contains("9s，大于8s", findings["1051"].Text);
+        }
+
+        [Fact]
+        public void AerosolDischargeTimeAndVentTemperatureLimitsDependOnTheRoom()
+        {
+            var findings = Civil.Expect("GB 50370-2005-3.5.5", (1061, "fail"), (1062, "fail"));
+            Assert.Contains("160℃，大于150℃", findings["1061"].Text);
+            Assert.DoesNotContain("℃", findings["1062"].Text);
+        }
+    }
+}
