@@ -49,6 +49,14 @@ namespace FENBEVO.IDBAlgorithm.Tests
         }
 
         [Fact]
+        public void StraightStairLandingShallowerThan09mFails()
+        {
+            // 0.8 m landing plus the 20 mm riser; the 1.2 m landing of stair 1511 passes
+            var findings = Civil.Expect("GB 50352-2019-6.8.4", (1506, "fail"));
+            Assert.Contains("最小宽度为0.82m", findings["1506"].Text);
+        }
+
+        [Fact]
         public void BuildingWithLiftsButNoAccessibleLiftFails()
         {
             var findings = Civil.Expect("GB 50763-2012-8.1.4", (10, "fail"));
