@@ -230,4 +230,16 @@ namespace FENBEVO.IDBAlgorithm.Tests
             Assert.DoesNotContain("℃", findings["1062"].Text);
         }
     }
+
+    /// <summary>src's helpers that the clauses above rest on, on the civil model.</summary>
+    public class CivilHelpersTests
+    {
+        [Fact]
+        public void EnclosedStaircasesAreStackedByPlanFromTheLowestStorey()
+        {
+            ClauseRun.Load("civil.json");
+            var stacks = StaircaseUtils.GetStaircasesConnectingList(StaircaseUtils.GetEnclosedStaircase());
+            Assert.Equal(new[] { "301,302", "311,312" }, stacks.Select(s => string.Join(",", s.Select(x => x.Id))).OrderBy(s => s));
+        }
+    }
 }
