@@ -1,0 +1,155 @@
+using System.Linq;
+using FENBEVO.IDBCommon;
+using Xunit;
+
+namespace FENBEVO.IDBAlgorithm.Tests
+{
+    /// <summary>Fire water supply, sprinkler, emergency lighting and garage clauses on example/models/firewater.json.</summary>
+    public class FireWaterTests
+    {
+        private const string Model = "firewater.json";
+
+        /// <summary>The findings of the clause as "id: result: description", in report order.</summary>
+        private static string[] Run(string clause)
+        {
+            var result = ClauseRun.Inspect(Model, clause);
+            Assert.NotNull(result);
+            return ClauseRun.Findings(result).Select(f => $"{f.Finding.Id}: {f.Finding.Result}: {f.Finding.Description}").ToArray();
+        }
+
+        private static string Only(string[] findings, string id)
+        {
+            return Assert.Single(findings, f => f.StartsWith(id + ": "));
+        }
+
+        [Fact]
+        public void PoolVolumeAgainstTheWaterNeededInTheFireDuration()
+        {
+            var findings = Run("GB 50974-2014-3.6.1");
+            Assert.Contains("实际值为90m³，理论值为126m³", Assert.Single(findings));
+            Assert.StartsWith("302: ", findings[0]);
+        }
+
+        [Fact]
+        public void PoolRefillTimeAndInletDiameters()
+        {
+            var findings = Run("GB 50974-2014-4.3.3");
+            Assert.Contains("补水时间为100h", Only(findings, "301"));
+            Assert.Contains("实际值为80mm，小于100mm", Only(findings, "601"));
+            Assert.Contains("计算值为101.6mm，实际值为100mm，小于计算值", Only(findings, "603"));
+            Assert.DoesNotContain(findings, f => f.StartsWith("604: "));
+        }
+
+        [Fact]
+        public void PoolVolumeAtLeast100WhenTheWaterServesMoreThanHydrants()
+        {
+            var findings = Run("GB 50974-2014-4.3.4");
+            Assert.Contains("有效容积实际值为90m³，小于100m³", Only(findings, "302"));
+            Assert.Single(findings);
+        }
+
+        [Fact]
+        public void PoolVentAndOverflowPipes()
+        {
+            var findings = Run("GB 50974-2014-4.3.10");
+            Assert.Contains("溢流水管未采取", Only(findings, "612"));
+            Assert.Contains("未设置通气管", Only(findings, "302"));
+            Assert.Equal(2, findings.Length);
+        }
+
+        [Fact]
+        public void HighTankVolumeOfASecondClassHighRisePublicBuilding()
+        {
+            var findings = Run("GB 50974-2014-5.2.1");
+            Assert.Contains("二类高层公共建筑", Only(findings, "901"));
+            Assert.StartsWith("901: pass: ", Only(findings, "901"));
+            Assert.Contains("有效容积为12m3", Only(findings, "902"));
+            Assert.StartsWith("902: notpass: ", Only(findings, "902"));
+        }
+
+        [Fact]
+        public void JockeyPumpValves()
+        {
+            var findings = Run("GB 50974-2014-5.3.5");
+            Assert.Contains("吸水管未设置明杆闸阀", Only(findings, "634"));
+            Assert.Contains("出水管未设置明杆闸阀", Only(findings, "635"));
+            Assert.Equal(2, findings.Length);
+        }
+
+        [Fact]
+        public void HydrantSystemsNeedPumpAdapters()
+        {
+            var findings = Run("GB 50974-2014-5.4.1");
+            Assert.StartsWith("802: Yes: ", Only(findings, "802"));
+            Assert.StartsWith("803: No: ", Only(findings, "803"));
+        }
+
+        [Fact]
+        public void DrainageOfTheBasementAndTheFireLiftPits()
+        {
+            var findings = Run("GB 50974-2014-9.2.1");
+            Assert.Contains("缺少排水沟", Only(findings, "321"));
+            Assert.DoesNotContain("集水井", Only(findings, "321"));
+            Assert.Contains("缺少集水井 缺少排水泵", Only(findings, "362"));
+            Assert.Equal(2, findings.Length);
+        }
+
+        [Fact]
+        public void FireLiftPitSumpAndPump()
+        {
+            var findings = Run("GB 50974-2014-9.2.3");
+            Assert.Contains("容量为1.5m³", Only(findings, "1411"));
+            Assert.StartsWith("1411: Issue: ", Only(findings, "1411"));
+            Assert.StartsWith("1412: Pass: ", Only(findings, "1412"));
+        }
+
+        [Fact]
+        public void FireLiftLobbiesNeedAHydrant()
+        {
+            var findings = Run("GB 50974-2014-7.4.5");
+            Assert.Contains("2层消防电梯前室未布置消火栓", Only(findings, "343"));
+            Assert.Single(findings);
+        }
+
+        [Fact]
+        public void TestHydrantsOnTheRoofNeedAPressureGauge()
+        {
+            var findings = Run("GB 50974-2014-7.4.9");
+            Assert.Contains("试验消火栓未设置压力表", Only(findings, "1504"));
+            Assert.Single(findings);
+        }
+
+        [Fact]
+        public void PumpCabinetProtectionClass()
+        {
+            var findings = Run("GB 50974-2014-11.0.9");
+            Assert.Contains("IP20，低于规范要求的IP30", Only(findings, "1001"));
+            Assert.StartsWith("1002: 合规: ", Only(findings, "1002"));
+        }
+
+        [Fact]
+        public void IndoorPoolFireDurations()
+        {
+            var findings = Run("GB 50067-2014-7.1.16");
+            Assert.Contains("泡沫灭火系统火灾延续时间为1 h,未按0.5h计算", Assert.Single(findings));
+        }
+
+        [Fact]
+        public void HighTankOutletCheckValveAndDiameter()
+        {
+            var findings = Run("GB 50084-2017-10.3.4");
+            Assert.StartsWith("901: Ok: ", Only(findings, "901"));
+            Assert.StartsWith("902: Ng: ", Only(findings, "902"));
+            Assert.Contains("设置在了报警阀入口之前", Only(findings, "1311"));
+            Assert.Contains("管径为80mm，小于", Only(findings, "622"));
+        }
+
+        [Fact]
+        public void RoomsWorkingInAFireNeedAllThreeKindsOfLighting()
+        {
+            var findings = Run("GB 51309-2018-3.8.1");
+            Assert.Equal("304: NG: Fire control room没有设置疏散照明灯；疏散指示标志；不满足要求", Only(findings, "304"));
+            Assert.StartsWith("303: OK: ", Only(findings, "303"));
+        }
+    }
+}
