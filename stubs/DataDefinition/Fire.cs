@@ -40,7 +40,7 @@ namespace FENBEVO.IDBModel.DataDefinition
         public long? RoomId { get; set; }
     }
 
-    public class Hydrant : GraphicElement
+    public class Hydrant : GraphicComponent
     {
         public bool IsTestHydrant { get; set; }
 
