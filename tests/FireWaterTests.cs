@@ -151,5 +151,57 @@ namespace FENBEVO.IDBAlgorithm.Tests
             Assert.Equal("304: NG: Fire control room没有设置疏散照明灯；疏散指示标志；不满足要求", Only(findings, "304"));
             Assert.StartsWith("303: OK: ", Only(findings, "303"));
         }
+        [Fact]
+        public void FirePumpSuctionAndDischargeValves()
+        {
+            var findings = Run("GB 50974-2014-5.1.13");
+            Assert.Contains("吸水管上的蝶阀未设置自锁装置", Only(findings, "1321"));
+            Assert.Contains("出水管上未设明杆闸阀或带自锁装置的蝶阀", Only(findings, "642"));
+            Assert.DoesNotContain(findings, f => f.Contains("未设止回阀"));
+        }
+
+        [Fact]
+        public void HydrantSpacingAlongTheWalkingPath()
+        {
+            var findings = Run("GB 50974-2014-7.4.10");
+            Assert.StartsWith("1503: Pass: ", Only(findings, "1503"));
+            Assert.Contains("距最近消火栓的距离为35, 大于30m", Only(findings, "1505"));
+            Assert.StartsWith("1505: NotPass: ", Only(findings, "1505"));
+        }
+
+        [Fact]
+        public void EveryPartOfARoomReachedByTwoJets()
+        {
+            var findings = Run("GB 50974-2014-7.4.6");
+            Assert.NotEmpty(findings);
+            Assert.All(findings, f => Assert.StartsWith("371: ", f));
+            Assert.Contains(findings, f => f.Contains("仅有1支消防水枪的1股充实水柱能够到达"));
+        }
+
+        [Fact]
+        public void AlarmValveEndTestDeviceAndTestValves()
+        {
+            var findings = Run("GB 50084-2017-6.5.1");
+            Assert.Contains("最不利点洒水喷头处未设置末端试水装置", Only(findings, "1701"));
+            Assert.Contains("直径实际为20mm，不为25mm", Only(findings, "1332"));
+            Assert.Contains("B1层非最不利处的防火分区未设置试水阀", Only(findings, "1702"));
+        }
+
+        [Fact]
+        public void SprinklersUnderWideDucts()
+        {
+            var findings = Run("GB 50084-2017-7.2.3");
+            Assert.Contains("宽度大于1.2m的风管下方未设置喷头", Only(findings, "1802"));
+            Assert.DoesNotContain(findings, f => f.StartsWith("1801: "));
+        }
+
+        [Fact]
+        public void SprinklerPipesSplitByFlanges()
+        {
+            var findings = Run("GB 50084-2017-8.0.6");
+            Assert.Contains("长度为25m,大于20m", Only(findings, "656"));
+            Assert.Contains("跨越3个及以上楼层", Only(findings, "654"));
+            Assert.DoesNotContain(findings, f => f.StartsWith("655: "));
+        }
     }
 }
