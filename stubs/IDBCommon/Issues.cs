@@ -126,6 +126,9 @@ namespace FENBEVO.IDBCommon
     {
         private string _text;
 
+        /// <summary>The length of the opening words given with isRichText, which alone do not make the description valid.</summary>
+        private readonly int _lead;
+
         public Description()
             : this(string.Empty)
         {
@@ -140,16 +143,15 @@ namespace FENBEVO.IDBCommon
         {
             _text = text ?? string.Empty;
             IsRichText = isRichText;
+            _lead = isRichText ? _text.Length : 0;
         }
 
         public bool IsRichText { get; }
 
-        private bool _appended;
-
-        /// <summary>True when the description has text; one begun as rich text only once something was appended to its lead-in.</summary>
+        /// <summary>True when the description has text beyond its opening words (see isRichText).</summary>
         public bool IsValid()
         {
-            return IsRichText ? _appended : _text.Length > 0;
+            return _text.Length > _lead;
         }
 
         /// <summary>Adds <paramref name="text"/>, after <paramref name="separator"/> when there is text already.</summary>
@@ -165,7 +167,6 @@ namespace FENBEVO.IDBCommon
                 _text += separator;
             }
             _text += text;
-            _appended = true;
         }
 
         /// <summary>Starts a new line with <paramref name="text"/> followed by <paramref name="separator"/>.</summary>
