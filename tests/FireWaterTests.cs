@@ -203,5 +203,31 @@ namespace FENBEVO.IDBAlgorithm.Tests
             Assert.Contains("跨越3个及以上楼层", Only(findings, "654"));
             Assert.DoesNotContain(findings, f => f.StartsWith("655: "));
         }
+
+        [Fact]
+        public void PumpRoomPassages()
+        {
+            var findings = Run("GB 50974-2014-5.5.2");
+            Assert.Contains("水泵机组一侧的通道不满足宽度要求", Only(findings, "1901"));
+            Assert.Contains("主要通道宽度为0.8m，小于1.2m", Only(findings, "305"));
+            Assert.DoesNotContain(findings, f => f.StartsWith("1903: "));
+        }
+
+        [Fact]
+        public void DieselPumpSetsAtLeast1200Apart()
+        {
+            var findings = Run("GB 50974-2014-5.5.3");
+            Assert.Contains("净距为1m，小于1.2m", Only(findings, "1105"));
+            Assert.Single(findings);
+        }
+
+        [Fact]
+        public void BuiltInPumpRoomWallsAndExit()
+        {
+            var findings = Run("GB 50974-2014-5.5.12");
+            Assert.Contains("墙耐火极限为1h，低于2.0h", Only(findings, "11313"));
+            Assert.Contains("未设置疏散门", Only(findings, "305"));
+            Assert.Equal(2, findings.Length);
+        }
     }
 }
