@@ -229,5 +229,14 @@ namespace FENBEVO.IDBAlgorithm.Tests
             Assert.Contains("未设置疏散门", Only(findings, "305"));
             Assert.Equal(2, findings.Length);
         }
+
+        [Fact]
+        public void StairFloorSignsFaceTheFlightAt2200To2500()
+        {
+            var findings = Run("GB 51309-2018-4.5.12");
+            Assert.Equal(new[] { "2201: Right", "2202: Wrong", "2201: Right", "2202: Wrong" }, findings.Select(f => f.Substring(0, f.IndexOf(": ", 6))));
+            Assert.Contains(findings, f => f.Contains("底边距地面高度为2.4m，满足"));
+            Assert.Contains(findings, f => f.Contains("底边距地面高度为3m，不满足"));
+        }
     }
 }
