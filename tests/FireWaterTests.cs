@@ -173,9 +173,10 @@ namespace FENBEVO.IDBAlgorithm.Tests
         public void EveryPartOfARoomReachedByTwoJets()
         {
             var findings = Run("GB 50974-2014-7.4.6");
-            Assert.NotEmpty(findings);
-            Assert.All(findings, f => Assert.StartsWith("371: ", f));
-            Assert.Contains(findings, f => f.Contains("仅有1支消防水枪的1股充实水柱能够到达"));
+            Assert.All(findings, f => Assert.Matches("^37[13]: ", f));
+            Assert.Contains(findings, f => f.StartsWith("371: ") && f.Contains("仅有1支消防水枪的1股充实水柱能够到达"));
+            Assert.Contains("仅有0支消防水枪的0股充实水柱能够到达", Only(findings, "373"));
+            Assert.Contains("距离分别为29.83m，31.8m", Only(findings, "373"));
         }
 
         [Fact]
@@ -237,6 +238,16 @@ namespace FENBEVO.IDBAlgorithm.Tests
             Assert.Equal(new[] { "2201: Right", "2202: Wrong", "2201: Right", "2202: Wrong" }, findings.Select(f => f.Substring(0, f.IndexOf(": ", 6))));
             Assert.Contains(findings, f => f.Contains("底边距地面高度为2.4m，满足"));
             Assert.Contains(findings, f => f.Contains("底边距地面高度为3m，不满足"));
+        }
+
+        [Fact]
+        public void DuplexFlatReachedByOneJetAndHydrantsNearItsDoor()
+        {
+            var findings = Run("GB 50974-2014-7.4.15");
+            Assert.Contains("跃层住宅中A的Bedroom内不满足至少一股充实水柱到达任何部位，其到最近消火栓的距离最大值为29.83m", Only(findings, "373"));
+            Assert.Contains("直线距离为6.07m", Only(findings, "1503"));
+            Assert.Contains("直线距离为39.01m", Only(findings, "1505"));
+            Assert.DoesNotContain(findings, f => f.StartsWith("1504: "));
         }
     }
 }
