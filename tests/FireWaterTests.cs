@@ -1,5 +1,8 @@
+using System.Collections.Generic;
 using System.Linq;
+using FENBEVO.GeomAlgoWrapper;
 using FENBEVO.IDBCommon;
+using FENBEVO.IDBModel.DataDefinition;
 using Xunit;
 
 namespace FENBEVO.IDBAlgorithm.Tests
@@ -248,6 +251,56 @@ namespace FENBEVO.IDBAlgorithm.Tests
             Assert.Contains("直线距离为6.07m", Only(findings, "1503"));
             Assert.Contains("直线距离为39.01m", Only(findings, "1505"));
             Assert.DoesNotContain(findings, f => f.StartsWith("1504: "));
+        }
+    }
+
+    /// <summary>The pipe network and suite helpers the fire water clauses rest on, on firewater.json.</summary>
+    public class FireWaterHelperTests
+    {
+        [Fact]
+        public void BranchesFromTheAlarmValveFanOutAtTheCrossAndEndAtSprinklersAndValves()
+        {
+            ClauseRun.Load("firewater.json");
+            var branches = WaterPipeMap.GetInstance().GetAllBranches(1331);
+
+            Assert.Equal(new long[] { 1701, 1332, 1702 }.OrderBy(x => x), branches.Select(b => b.Last()).OrderBy(x => x));
+            Assert.All(branches, b => Assert.Equal(new long[] { 1331, 651, 703 }, b.Take(3)));
+        }
+
+        [Fact]
+        public void TheValveRangeOfABranchStopsAtAJointOfMoreThanTwoPipes()
+        {
+            ClauseRun.Load("firewater.json");
+            var map = WaterPipeMap.GetInstance();
+
+            Assert.Equal(new long[] { 1331, 651 }, FireProtectionUtils.GetValveRange(map, new List<long> { 1331, 651, 703, 652, 1701 }));
+            Assert.Equal(new long[] { 1104, 641, 1321, 644 }, FireProtectionUtils.GetValveRange(map, new List<long> { 1104, 641, 1321, 644 }));
+        }
+
+        [Fact]
+        public void APipeNearerTheRoomCentreThanThePumpIsItsSuctionTheFarthestOtherItsDischarge()
+        {
+            ClauseRun.Load("firewater.json");
+            var map = WaterPipeMap.GetInstance();
+            WaterPipe inPipe = null, outPipe = null;
+
+            FireProtectionUtils.FindPipe(map.PipeDic, new Point2d(46000, 4000), map.CntInfo[1104], 3000, ref inPipe, ref outPipe);
+
+            Assert.Equal(641, inPipe.Id);
+            Assert.Equal(642, outPipe.Id);
+        }
+
+        [Fact]
+        public void SuiteTypesNamedAlikeBeforeTheDashMakeOneDuplexSuiteOverTheirStoreys()
+        {
+            var model = ClauseRun.Load("firewater.json");
+            var suites = SuiteTypeUtils.GetDuplexSuite(model.GetRooms(), model.GetSpaces(SpaceCategory.OtherLivingSpace));
+
+            var suite = Assert.Single(suites);
+            Assert.Equal("A", suite.Name);
+            Assert.Equal(new long[] { 2, 3 }, suite.GetRelatedStoreyIds());
+            Assert.Contains(suite.Rooms, r => r.Id == 373);
+            Assert.Contains(suite.Rooms, r => r.Id == 374);
         }
     }
 }
