@@ -189,6 +189,7 @@ namespace FENBEVO.IDBAlgorithm.Tests
             Assert.Contains("最不利点洒水喷头处未设置末端试水装置", Only(findings, "1701"));
             Assert.Contains("直径实际为20mm，不为25mm", Only(findings, "1332"));
             Assert.Contains("B1层非最不利处的防火分区未设置试水阀", Only(findings, "1702"));
+            Assert.Equal(3, findings.Length);
         }
 
         [Fact]
