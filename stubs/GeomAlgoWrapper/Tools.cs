@@ -399,7 +399,12 @@ namespace FENBEVO.GeomAlgoWrapper
                     var chord = c.GetEndPoint() - c.GetStartPoint();
                     double side = chord.Crossed(p - c.GetStartPoint());
                     double midSide = chord.Crossed(arc.GetMidPoint() - c.GetStartPoint());
-                    if (side * midSide > 0)
+                    if (side == 0)
+                    {
+                        // on the chord the chord's half turn has no sign of its own: the arc turns away from its middle
+                        total += -Math.Sign(midSide) * Math.PI - Math.Atan2(a.Crossed(b), a.Dot(b));
+                    }
+                    else if (side * midSide > 0)
                     {
                         total += Math.Sign(arc.Sweep) * 2 * Math.PI;
                     }
