@@ -1,0 +1,141 @@
+using System.Collections.Generic;
+using System.Linq;
+using FENBEVO.IDBCommon;
+using Xunit;
+
+namespace FENBEVO.IDBAlgorithm.Tests
+{
+    /// <summary>The clauses of GB 50116-2013 (fire alarm systems) on example/models/gb50116.json.</summary>
+    public class GB50116Tests
+    {
+        private static List<(string Case, Component Finding)> Findings(string clause)
+        {
+            return ClauseRun.Findings(ClauseRun.Inspect("gb50116.json", "GB 50116-2013-" + clause));
+        }
+
+        /// <summary>Each finding as "id:verdict", in the order the clause reports them.</summary>
+        private static string Verdicts(string clause, string caseText = null)
+        {
+            return string.Join(" ", Findings(clause)
+                .Where(f => caseText == null || f.Case.Contains(caseText))
+                .Select(f => f.Finding.Id + ":" + (f.Finding.Result?.ToString() ?? "fail")));
+        }
+
+        private static string Text(string clause, long id, string caseText = null)
+        {
+            return Findings(clause).First(f => f.Finding.Id == id.ToString() && (caseText == null || f.Case.Contains(caseText))).Finding.Description;
+        }
+
+        [Fact]
+        public void FireControlRoomMissingEquipmentIsListedInTheClausesOrder()
+        {
+            Assert.Equal("201:fail", Verdicts("3.4.2"));
+            Assert.Equal("Sub fire control room内未设置FireLinkageController，FireControlRoomDisplayScreen，PBX，EmergencyPABroadcastControl，EmergencyLightingAndEvacController，FirePowerSupplyMonitor", Text("3.4.2", 201));
+        }
+
+        [Fact]
+        public void FireControlRoomNeedsAnExternalLine()
+        {
+            Assert.Equal("101:Yes 201:No", Verdicts("3.4.3"));
+        }
+
+        [Fact]
+        public void DuctsThroughTheFireControlRoomWallNeedADamperWithin1m()
+        {
+            // the fresh air duct has its damper 0.4 m from the wall, the exhaust duct none; no duct enters the 2F room
+            Assert.Equal("4132:fail", Verdicts("3.4.5"));
+        }
+
+        [Fact]
+        public void PipesCrossingTheFireControlRoomAreFound()
+        {
+            Assert.Equal("101:Right 201:Wrong", Verdicts("3.4.6"));
+            Assert.Contains("4134", Findings("3.4.6")[0].Finding.RelatedComponents.Select(c => c.Id));
+        }
+
+        [Fact]
+        public void FireControlRoomBesideADistributionRoomFails()
+        {
+            Assert.Equal("101:Issue 201:Pass", Verdicts("3.4.7"));
+        }
+
+        [Fact]
+        public void GasExtinguishingPanelsMustGive24VoltsDirectCurrent()
+        {
+            Assert.Equal("4032:fail", Verdicts("4.1.2"));
+        }
+
+        [Fact]
+        public void PointDetectorsKeepTheirDistanceToWallsObstaclesAndSupplyOutlets()
+        {
+            Assert.Equal("4141:Correct 4142:Error 4144:Correct", Verdicts("6.2.5"));
+            Assert.Contains("0.3m", Text("6.2.5", 4142));
+            // the ceiling light 0.3 m from detector A is an obstacle too
+            Assert.Equal("4141:Error 4142:Error 4144:Correct", Verdicts("6.2.6"));
+            Assert.Equal("4141:Correct 4142:Correct 4144:Error", Verdicts("6.2.8"));
+            Assert.Contains("1m", Text("6.2.8", 4144));
+        }
+
+        [Fact]
+        public void EveryCompartmentNeedsAManualAlarmButton()
+        {
+            Assert.Equal("291:fail", Verdicts("6.3.1"));
+        }
+
+        [Fact]
+        public void WallMountedDevicesAreMeasuredFromTheFloorSlab()
+        {
+            Assert.Equal("4061:Qualified 4062:Unqualified", Verdicts("6.3.2"));
+            Assert.Contains("1.65m", Text("6.3.2", 4062));
+            Assert.Equal("4071:Qualified 4072:Unqualified", Verdicts("6.4.2"));
+            Assert.Contains("1.7m", Text("6.4.2", 4072));
+            // alarms and speakers are measured at their bottom edge
+            Assert.Equal("4081:Qualified 4082:UnQualified", Verdicts("6.5.3"));
+            Assert.Contains("2m", Text("6.5.3", 4082));
+            Assert.Equal("4091:Qualified 4092:UnQualified 4093:Qualified", Verdicts("6.6.2"));
+        }
+
+        [Fact]
+        public void AlarmAndExitSignOnTheSameFaceOfAWallAreReported()
+        {
+            // alarm A and the lobby's exit sign hang on opposite faces of one wall
+            Assert.Equal("4082:fail", Verdicts("6.5.1"));
+        }
+
+        [Fact]
+        public void SpeakersPowerAndReach()
+        {
+            Assert.Equal("4091:Qualified 4092:UnQualified 4093:Qualified", Verdicts("6.6.1", "3W"));
+            Assert.Equal("105:Qualified 204:UnQualified", Verdicts("6.6.1", "12.5m"));
+            Assert.Contains("29.95m", Text("6.6.1", 204, "12.5m"));
+            // every finding of the compartment check is the only speaker of the 2F compartment
+            Assert.All(Findings("6.6.1").Where(f => f.Case.Contains("25m")), f => Assert.Equal("4093", f.Finding.Id));
+        }
+
+        [Fact]
+        public void FireDoorMonitorOutsideTheFireControlRoomFails()
+        {
+            Assert.Equal("4014:fail", Verdicts("6.11.1"));
+        }
+
+        [Fact]
+        public void DoorCloseSwitchesBesideTheFireDoor()
+        {
+            Assert.Equal("4111:Right 4112:Wrong", Verdicts("6.11.2", "0.5m"));
+            Assert.Contains("0.9m", Text("6.11.2", 4112, "0.5m"));
+            Assert.Equal("4111:Right 4112:Wrong", Verdicts("6.11.2", "0.9m～1.3m"));
+        }
+
+        [Fact]
+        public void ASpeakerStoreyMayNotBeMoreThanThreeStoreysBelowTheNext()
+        {
+            Assert.Equal("2:fail", Verdicts("7.6.2"));
+        }
+
+        [Fact]
+        public void GasControllersWithoutAControlRoomStandInAStaffedPlace()
+        {
+            Assert.Equal("4034:fail", Verdicts("8.3.1"));
+        }
+    }
+}
