@@ -1,5 +1,7 @@
 // Stand-in for the model-checking platform (FENBEVO.IDBModel.DataDefinition): fire protection
 // devices and the fire pool data, as the model file carries them.
+using System.ComponentModel;
+
 namespace FENBEVO.IDBModel.DataDefinition
 {
     public class FireAlarm : HostedElement
@@ -34,6 +36,7 @@ namespace FENBEVO.IDBModel.DataDefinition
         public long? RoomId { get; set; }
     }
 
+    [DisplayName("消火栓")]
     public class Hydrant : GraphicElement
     {
         public bool IsTestHydrant { get; set; }
@@ -83,6 +86,8 @@ namespace FENBEVO.IDBModel.DataDefinition
         public double HydrantDesignFlow { get; set; }
 
         public double HydrantFireDuration { get; set; }
+
+        public double ReplenishmentTime { get; set; }
     }
 
     /// <summary>Extension data of an indoor fire pool room.</summary>
@@ -97,5 +102,7 @@ namespace FENBEVO.IDBModel.DataDefinition
         public double SprinklerDesignFlow { get; set; }
 
         public double SprinklerFireDuration { get; set; }
+
+        public double FoamFireDuration { get; set; }
     }
 }
