@@ -60,6 +60,35 @@ namespace FENBEVO.IDBAlgorithm.Tests
         }
 
         [Fact]
+        public void FireControlRoomTelephones()
+        {
+            Assert.Equal("101:合格 201:不合格", Verdicts("6.7.2"));
+            // the fire duty room is checked for the direct alarm line as well
+            Assert.Equal("101:合格 201:不合格 202:合格", Verdicts("6.7.5"));
+        }
+
+        [Fact]
+        public void TelephoneJacksOnWallsAreMeasuredAtTheirMiddle()
+        {
+            Assert.Equal("4101:合格 4102:不合格", Verdicts("6.7.4"));
+            Assert.Contains("1m", Text("6.7.4", 4102));
+        }
+
+        [Fact]
+        public void AModuleWhoseBoxMeetsADistributionCabinetFails()
+        {
+            Assert.Equal("4042:不合格 4043:合格", Verdicts("6.8.2"));
+        }
+
+        [Fact]
+        public void HouseholdControllersInEverySuiteAndAtTheirHeight()
+        {
+            Assert.Equal("301:合格 302:不合格", Verdicts("7.4.1", "每户"));
+            Assert.Equal("4121:合格 4122:不合格", Verdicts("7.4.1", "壁挂"));
+            Assert.Contains("1.8m", Text("7.4.1", 4122, "壁挂"));
+        }
+
+        [Fact]
         public void GasExtinguishingPanelsMustGive24VoltsDirectCurrent()
         {
             Assert.Equal("4032:fail", Verdicts("4.1.2"));
