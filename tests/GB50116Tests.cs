@@ -95,13 +95,42 @@ namespace FENBEVO.IDBAlgorithm.Tests
         }
 
         [Fact]
+        public void EveryRoomOfTheCoreTubeIsCoveredByItsDetectorsCircles()
+        {
+            // room A's one detector covers it (radius 6.7 m); room B's sits in a corner; room C has none
+            Assert.Equal("413:fail", Verdicts("6.2.2", "至少设置"));
+            Assert.Equal("412:fail", Verdicts("6.2.2", "完全覆盖"));
+        }
+
+        [Fact]
+        public void CorridorDetectorsSpacingAndCentring()
+        {
+            Assert.Equal("4172:fail", Verdicts("6.2.4", "间距"));
+            Assert.Contains("11.002m", Text("6.2.4", 4172));
+            Assert.Equal("4173:fail", Verdicts("6.2.4", "居中"));
+        }
+
+        [Fact]
+        public void DetectorsOnSlopedCeilingsTiltAtMost45Degrees()
+        {
+            Assert.Equal("4152:fail", Verdicts("6.2.11"));
+            Assert.Contains("50°", Text("6.2.11", 4152));
+        }
+
+        [Fact]
+        public void ALiftShaftWithoutADetectorUnderTheMachineRoomIsReported()
+        {
+            Assert.Equal("502:fail", Verdicts("6.2.12"));
+        }
+
+        [Fact]
         public void PointDetectorsKeepTheirDistanceToWallsObstaclesAndSupplyOutlets()
         {
-            Assert.Equal("4141:Correct 4142:Error 4144:Correct", Verdicts("6.2.5"));
+            Assert.Equal("4141:Correct 4142:Error 4144:Correct 4151:Correct 4152:Correct", Verdicts("6.2.5"));
             Assert.Contains("0.3m", Text("6.2.5", 4142));
             // the ceiling light 0.3 m from detector A is an obstacle too
-            Assert.Equal("4141:Error 4142:Error 4144:Correct", Verdicts("6.2.6"));
-            Assert.Equal("4141:Correct 4142:Correct 4144:Error", Verdicts("6.2.8"));
+            Assert.Equal("4141:Error 4142:Error 4144:Correct 4151:Correct 4152:Correct", Verdicts("6.2.6"));
+            Assert.Equal("4141:Correct 4142:Correct 4144:Error 4151:Correct 4152:Correct", Verdicts("6.2.8"));
             Assert.Contains("1m", Text("6.2.8", 4144));
         }
 

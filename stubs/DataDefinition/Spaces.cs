@@ -62,7 +62,7 @@ namespace FENBEVO.IDBModel.DataDefinition
         {
             SpaceCategory.SuiteType, SpaceCategory.Suite, SpaceCategory.SUITE, SpaceCategory.SuiteT,
             SpaceCategory.ResidentialSuite, SpaceCategory.PrivateSuiteType, SpaceCategory.FireCompartment,
-            SpaceCategory.FireProtect, SpaceCategory.FIREPROTECT,
+            SpaceCategory.FireProtect, SpaceCategory.FIREPROTECT, SpaceCategory.CoreTubeTemp,
             SpaceCategory.FireArea, SpaceCategory.FireProofZone, SpaceCategory.SmokeArea,
             SpaceCategory.BuildingUnit, SpaceCategory.LandParcel, SpaceCategory.Architecture,
         };
