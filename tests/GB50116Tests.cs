@@ -30,7 +30,7 @@ namespace FENBEVO.IDBAlgorithm.Tests
         public void FireControlRoomMissingEquipmentIsListedInTheClausesOrder()
         {
             Assert.Equal("201:fail", Verdicts("3.4.2"));
-            Assert.Equal("Sub fire control room内未设置FireLinkageController，FireControlRoomDisplayScreen，PBX，EmergencyPABroadcastControl，EmergencyLightingAndEvacController，FirePowerSupplyMonitor", Text("3.4.2", 201));
+            Assert.Equal("Sub fire control room内未设置消防联动控制器，消防控制室图形显示装置，消防专用电话总机，消防应急广播控制装置，消防应急照明和疏散指示系统控制装置，消防电源监控器", Text("3.4.2", 201));
         }
 
         [Fact]
@@ -143,6 +143,7 @@ namespace FENBEVO.IDBAlgorithm.Tests
         [Fact]
         public void WallMountedDevicesAreMeasuredFromTheFloorSlab()
         {
+            // the button on a post (4063) is not wall-mounted and not measured
             Assert.Equal("4061:Qualified 4062:Unqualified", Verdicts("6.3.2"));
             Assert.Contains("1.65m", Text("6.3.2", 4062));
             Assert.Equal("4071:Qualified 4072:Unqualified", Verdicts("6.4.2"));
@@ -179,15 +180,18 @@ namespace FENBEVO.IDBAlgorithm.Tests
         [Fact]
         public void DoorCloseSwitchesBesideTheFireDoor()
         {
-            Assert.Equal("4111:Right 4112:Wrong", Verdicts("6.11.2", "0.5m"));
+            // the corridor's switch is near the fire control room's door but on its outer side
+            Assert.Equal("4111:Right 4112:Right 4113:Wrong", Verdicts("6.11.2", "内侧"));
+            Assert.Equal("4111:Right 4112:Wrong 4113:Right", Verdicts("6.11.2", "0.5m"));
             Assert.Contains("0.9m", Text("6.11.2", 4112, "0.5m"));
-            Assert.Equal("4111:Right 4112:Wrong", Verdicts("6.11.2", "0.9m～1.3m"));
+            Assert.Equal("4111:Right 4112:Wrong 4113:Right", Verdicts("6.11.2", "0.9m～1.3m"));
         }
 
         [Fact]
         public void ASpeakerStoreyMayNotBeMoreThanThreeStoreysBelowTheNext()
         {
             Assert.Equal("2:fail", Verdicts("7.6.2"));
+            Assert.Contains("6F", Text("7.6.2", 2));
         }
 
         [Fact]

@@ -1,5 +1,7 @@
 // Stand-in for the model-checking platform (FENBEVO.IDBModel.DataDefinition): the kinds of the
 // MEP, fire, electrical, site and furniture elements, as the model file carries them.
+using System.ComponentModel;
+
 namespace FENBEVO.IDBModel.DataDefinition
 {
     public enum MEPSystemType
@@ -159,10 +161,12 @@ namespace FENBEVO.IDBModel.DataDefinition
     public enum SensorDetectionType
     {
         None,
+        [Description("感烟")]
         SMOKE,
         SmokeIonic,
         SmokeOptical,
         SmokeSensitive,
+        [Description("感温")]
         TEMPERATURE,
     }
 
@@ -180,6 +184,7 @@ namespace FENBEVO.IDBModel.DataDefinition
         None,
         BroadcastSpeakers,
         FireAlarm,
+        [Description("火灾声光警报器")]
         FireAlarmSpeakers,
         Sirens,
     }
@@ -187,11 +192,17 @@ namespace FENBEVO.IDBModel.DataDefinition
     public enum FireControllerType
     {
         None,
+        [Description("消防应急照明和疏散指示系统控制装置")]
         EmergencyLightingAndEvacController,
+        [Description("消防应急广播控制装置")]
         EmergencyPABroadcastControl,
+        [Description("可燃气体报警控制器")]
         FGAC,
+        [Description("火灾报警控制器")]
         FireControlUnit,
+        [Description("消防联动控制器")]
         FireLinkageController,
+        [Description("气体灭火控制器")]
         GasExtinguishControlPanel,
         家用型火灾报警控制器,
     }
@@ -199,7 +210,9 @@ namespace FENBEVO.IDBModel.DataDefinition
     public enum CurrentType
     {
         None,
+        [Description("直流")]
         DirectCurrent,
+        [Description("交流")]
         AlternatingCurrent,
     }
 
@@ -207,9 +220,13 @@ namespace FENBEVO.IDBModel.DataDefinition
     {
         None,
         FireAlarmElectronicDisplayBoard,
+        [Description("消防控制室图形显示装置")]
         FireControlRoomDisplayScreen,
+        [Description("防火门监控器")]
         FireDoorMonitor,
+        [Description("消防电源监控器")]
         FirePowerSupplyMonitor,
+        [Description("区域显示器")]
         ZoneMonitor,
     }
 
@@ -280,14 +297,18 @@ namespace FENBEVO.IDBModel.DataDefinition
     public enum SwitchType
     {
         None,
+        [Description("电动开门器的手动控制按钮")]
         DoorCloseSwitch,
+        [Description("手动火灾报警按钮")]
         ManualFireAlarmButton,
     }
 
     public enum TelephoneType
     {
         None,
+        [Description("外线电话")]
         ExternalLine,
+        [Description("消防专用电话总机")]
         PBX,
         消防电话总机,
         火灾报警直通外线电话,
