@@ -37,7 +37,7 @@ namespace FENBEVO.IDBModel.DataDefinition
     }
 
     [DisplayName("消火栓")]
-    public class Hydrant : GraphicElement
+    public class Hydrant : GraphicComponent
     {
         public bool IsTestHydrant { get; set; }
 
