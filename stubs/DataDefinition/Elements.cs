@@ -178,7 +178,7 @@ namespace FENBEVO.IDBModel.DataDefinition
     }
 
     /// <summary>An element that lies between two rooms (doors, windows, ...).</summary>
-    public class RoomSideGraphicElement : GraphicElement
+    public class RoomSideGraphicElement : GraphicComponent
     {
         public long? FromRoomId { get; set; }
 
