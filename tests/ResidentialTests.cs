@@ -1,0 +1,110 @@
+using System.Collections.Generic;
+using System.Linq;
+using FENBEVO.IDBCommon;
+using Xunit;
+
+namespace FENBEVO.IDBAlgorithm.Tests
+{
+    /// <summary>GB 50096-2011 and GB 50368-2005 clauses on example/models/residential.json.</summary>
+    public class ResidentialTests
+    {
+        private const string Model = "residential.json";
+
+        /// <summary>The ids of the elements the clause reports, with what it says of each.</summary>
+        private static Dictionary<string, string> Found(string clause)
+        {
+            var result = ClauseRun.Inspect(Model, clause);
+            Assert.NotNull(result);
+            return ClauseRun.Findings(result).ToDictionary(f => f.Finding.Id, f => f.Finding.Description);
+        }
+
+        [Fact]
+        public void KitchenWithoutItsEquipmentFails()
+        {
+            var found = Found("GB 50096-2011-5.3.3");
+            Assert.Equal(new[] { "204" }, found.Keys);
+            Assert.Contains("洗涤池、案台、炉灶、排油烟机、热水器、排烟井", found["204"]);
+        }
+
+        [Fact]
+        public void BalconyRailingWithoutClimbGuardOrWithWideBarsFails()
+        {
+            var found = Found("GB 50096-2011-5.6.2");
+            Assert.Equal(new[] { "191" }, found.Keys);
+            Assert.Contains("0.13m", found["191"]);
+        }
+
+        [Fact]
+        public void RoomsBelowGroundAreReportedAsBasementOrSemiBasement()
+        {
+            var found = Found("GB 50096-2011-6.9.1");
+            Assert.Equal(new[] { "301", "302" }, found.Keys.OrderBy(k => k));
+            Assert.Contains("布置在地下室", found["301"]);
+            Assert.Contains("布置在半地下室", found["302"]);
+        }
+
+        [Fact]
+        public void BasementLiftLobbyDoorBelowClassBFails()
+        {
+            Assert.Equal(new[] { "351" }, Found("GB 50096-2011-6.9.6").Keys);
+        }
+
+        [Fact]
+        public void RoomsWithoutOutsideWindowHaveNoDaylight()
+        {
+            var found = Found("GB 50096-2011-7.1.3");
+            Assert.Equal(new[] { "202", "203", "204", "206" }, found.Keys.OrderBy(k => k));
+        }
+
+        [Fact]
+        public void WindowToFloorRatioBelowOneSeventhFails()
+        {
+            var found = Found("GB 50096-2011-7.1.5");
+            Assert.Contains("106", found.Keys);
+            Assert.Contains("1/17.361", found["106"]);
+            Assert.DoesNotContain("102", found.Keys);
+            Assert.DoesNotContain("104", found.Keys);
+        }
+
+        [Fact]
+        public void RoomWhoseOnlyWindowDoesNotOpenHasNoVentilation()
+        {
+            var found = Found("GB 50096-2011-7.2.1");
+            Assert.Contains("106", found.Keys);
+            Assert.Contains("202", found.Keys);
+            Assert.DoesNotContain("102", found.Keys);
+        }
+
+        [Fact]
+        public void ShowerAndWashingMachineNeedAFloorDrain()
+        {
+            var found = Found("GB 50096-2011-8.2.9");
+            Assert.Equal(new[] { "107", "212" }, found.Keys.OrderBy(k => k));
+        }
+
+        [Fact]
+        public void WaterSealBelow50mmOrDrainWithoutTrapFails()
+        {
+            var found = Found("GB 50096-2011-8.2.10");
+            Assert.Equal(new[] { "212", "231" }, found.Keys.OrderBy(k => k));
+            Assert.Contains("40mm", found["231"]);
+        }
+
+        [Fact]
+        public void DarkBathroomWithoutExtractFanFails()
+        {
+            Assert.Equal(new[] { "205" }, Found("GB 50096-2011-8.5.3").Keys);
+        }
+
+        [Fact]
+        public void SocketCountsPerRoom()
+        {
+            var result = ClauseRun.Inspect(Model, "GB 50096-2011-8.7.6");
+            var byId = ClauseRun.Findings(result).Select(f => f.Finding).ToDictionary(f => f.Id);
+            Assert.Equal(ComponentResult.Ok, byId["102"].Result);
+            Assert.Contains("个数为2", byId["102"].Description);
+            Assert.Equal(ComponentResult.Ng, byId["106"].Result);
+            Assert.Equal(ComponentResult.Ng, byId["101"].Result);
+        }
+    }
+}
