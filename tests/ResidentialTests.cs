@@ -106,5 +106,42 @@ namespace FENBEVO.IDBAlgorithm.Tests
             Assert.Equal(ComponentResult.Ng, byId["106"].Result);
             Assert.Equal(ComponentResult.Ng, byId["101"].Result);
         }
+
+        [Fact]
+        public void LowBeamMakesTheBedroomTooLowAndTheLivingRoomPasses()
+        {
+            var found = Found("GB 50096-2011-5.5.2");
+            Assert.Equal(new[] { "102" }, found.Keys);
+            Assert.Contains("室内净高为2m", found["102"]);
+        }
+
+        [Fact]
+        public void EntrancePlatformShallowerThan1_5mFails()
+        {
+            var found = Found("GB 50096-2011-6.6.3");
+            Assert.Equal(new[] { "121" }, found.Keys);
+            Assert.Contains("宽度为1.2m", found["121"]);
+        }
+
+        [Fact]
+        public void HazardousAndNoisyRoomsAreReported()
+        {
+            Assert.Equal(new[] { "307", "308" }, Found("GB 50096-2011-6.10.1").Keys.OrderBy(k => k));
+        }
+
+        [Fact]
+        public void DoorBetweenShopAndResidentsHallIsReported()
+        {
+            Assert.Equal(new[] { "361" }, Found("GB 50096-2011-6.10.4").Keys);
+        }
+
+        [Fact]
+        public void SocketsBelow1_8mMustBeSafetySockets()
+        {
+            var result = ClauseRun.Inspect(Model, "GB 50096-2011-8.7.4");
+            var byId = ClauseRun.Findings(result).Select(f => f.Finding).ToDictionary(f => f.Id);
+            Assert.Equal(ComponentResult.Error, byId["181"].Result);
+            Assert.Equal(ComponentResult.Right, byId["182"].Result);
+        }
     }
 }
