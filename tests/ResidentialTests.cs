@@ -143,5 +143,20 @@ namespace FENBEVO.IDBAlgorithm.Tests
             Assert.Equal(ComponentResult.Error, byId["181"].Result);
             Assert.Equal(ComponentResult.Right, byId["182"].Result);
         }
+
+        [Fact]
+        public void BalconyRailingWithBarsWiderThan0_1mFails()
+        {
+            var found = Found("GB 50096-2011-6.1.3");
+            Assert.Equal(new[] { "191" }, found.Keys);
+            Assert.Contains("垂直杆件净间距为0.13m", found["191"]);
+        }
+
+        [Fact]
+        public void FirstFloorStaircaseWithoutAWayOutIsReported()
+        {
+            var found = Found("GB 50368-2005-9.5.3");
+            Assert.Equal(new[] { "109" }, found.Keys);
+        }
     }
 }
