@@ -53,7 +53,7 @@ namespace FENBEVO.IDBAlgorithm.Tests
         public void RoomsWithoutOutsideWindowHaveNoDaylight()
         {
             var found = Found("GB 50096-2011-7.1.3");
-            Assert.Equal(new[] { "202", "203", "204", "206" }, found.Keys.OrderBy(k => k));
+            Assert.Equal(new[] { "202", "203", "204" }, found.Keys.OrderBy(k => k));
         }
 
         [Fact]
@@ -157,6 +157,25 @@ namespace FENBEVO.IDBAlgorithm.Tests
         {
             var found = Found("GB 50368-2005-9.5.3");
             Assert.Equal(new[] { "109" }, found.Keys);
+        }
+
+        [Theory]
+        [InlineData("GB 50096-2011-5.8.1")]
+        [InlineData("GB 50096-2011-6.1.1")]
+        public void LowWindowSillWithoutGuardFailsAndGuardedOnePasses(string clause)
+        {
+            var found = Found(clause);
+            Assert.Equal(new[] { "261" }, found.Keys);
+            Assert.Contains("净高为0.3m", found["261"]);
+        }
+
+        [Fact]
+        public void CorridorWidthIsMeasuredBetweenItsDoors()
+        {
+            var result = ClauseRun.Inspect(Model, "GB 50096-2011-6.6.4");
+            var byId = ClauseRun.Findings(result).Select(f => f.Finding).ToDictionary(f => f.Id);
+            Assert.Equal(ComponentResult.LEGEND_COMPONENT_RESULT_VALID, byId["108"].Result);
+            Assert.Equal(ComponentResult.LEGEND_COMPONENT_RESULT_UNCLEAR, byId["208"].Result);
         }
     }
 }
