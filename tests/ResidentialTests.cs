@@ -177,5 +177,13 @@ namespace FENBEVO.IDBAlgorithm.Tests
             Assert.Equal(ComponentResult.LEGEND_COMPONENT_RESULT_VALID, byId["108"].Result);
             Assert.Equal(ComponentResult.LEGEND_COMPONENT_RESULT_UNCLEAR, byId["208"].Result);
         }
+
+        [Fact]
+        public void BedroomUnderALowPitchedRoofFailsAndTheLivingRoomUnderAHighOnePasses()
+        {
+            var found = Found("GB 50096-2011-5.5.3");
+            Assert.Equal(new[] { "202" }, found.Keys);
+            Assert.Contains("低于2.1m的面积为9.26平方米", found["202"]);
+        }
     }
 }
