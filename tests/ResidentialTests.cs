@@ -185,5 +185,19 @@ namespace FENBEVO.IDBAlgorithm.Tests
             Assert.Equal(new[] { "202" }, found.Keys);
             Assert.Contains("低于2.1m的面积为9.26平方米", found["202"]);
         }
+
+        [Fact]
+        public void DrainPipeThroughABedroomFails()
+        {
+            Assert.Equal(new[] { "281" }, Found("GB 50096-2011-8.2.6").Keys);
+        }
+
+        [Fact]
+        public void VentStackLessThan2mAboveTheRoofFails()
+        {
+            var found = Found("GB 50096-2011-8.2.13");
+            Assert.Equal(new[] { "283" }, found.Keys);
+            Assert.Contains("高度为0.7m", found["283"]);
+        }
     }
 }
