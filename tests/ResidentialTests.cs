@@ -199,5 +199,13 @@ namespace FENBEVO.IDBAlgorithm.Tests
             Assert.Equal(new[] { "283" }, found.Keys);
             Assert.Contains("高度为0.7m", found["283"]);
         }
+
+        [Fact]
+        public void StairWellWiderThan0_11mWithoutClimbGuardFails()
+        {
+            var found = Found("GB 50096-2011-6.3.5");
+            Assert.Equal(new[] { "410" }, found.Keys);
+            Assert.Contains("楼梯井净宽为0.2m", found["410"]);
+        }
     }
 }
