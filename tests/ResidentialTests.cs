@@ -207,5 +207,11 @@ namespace FENBEVO.IDBAlgorithm.Tests
             Assert.Equal(new[] { "410" }, found.Keys);
             Assert.Contains("楼梯井净宽为0.2m", found["410"]);
         }
+
+        [Fact]
+        public void HighEntranceStepsOpenAtTheSidesWithoutRailsFail()
+        {
+            Assert.Equal(new[] { "431" }, Found("GB 50096-2011-6.1.2").Keys);
+        }
     }
 }
