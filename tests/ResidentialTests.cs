@@ -213,5 +213,14 @@ namespace FENBEVO.IDBAlgorithm.Tests
         {
             Assert.Equal(new[] { "431" }, Found("GB 50096-2011-6.1.2").Keys);
         }
+
+        [Fact]
+        public void SteepRampWithoutRailAndNarrowWheelchairDoorFail()
+        {
+            var found = Found("GB 50096-2011-6.6.2");
+            Assert.Equal(new[] { "373", "443" }, found.Keys.OrderBy(k => k));
+            Assert.Contains("坡道坡度为0.125", found["443"]);
+            Assert.Contains("门宽度为0.7m", found["373"]);
+        }
     }
 }
