@@ -222,5 +222,16 @@ namespace FENBEVO.IDBAlgorithm.Tests
             Assert.Contains("坡道坡度为0.125", found["443"]);
             Assert.Contains("门宽度为0.7m", found["373"]);
         }
+
+        [Fact]
+        public void StoreyWithoutAStaircaseDoorHasTooFewExits()
+        {
+            var result = ClauseRun.Inspect(Model, "GB 50096-2011-6.2.1");
+            var byId = ClauseRun.Findings(result).Select(f => f.Finding).ToDictionary(f => f.Id);
+            Assert.Equal(ComponentResult.Pass, byId["1"].Result);
+            Assert.Contains("安全出口数量为2个", byId["1"].Description);
+            Assert.Equal(ComponentResult.Issue, byId["2"].Result);
+            Assert.Contains("安全出口数量为0个", byId["2"].Description);
+        }
     }
 }
