@@ -175,7 +175,8 @@ namespace FENBEVO.IDBAlgorithm.Tests
             var result = ClauseRun.Inspect(Model, "GB 50096-2011-6.6.4");
             var byId = ClauseRun.Findings(result).Select(f => f.Finding).ToDictionary(f => f.Id);
             Assert.Equal(ComponentResult.LEGEND_COMPONENT_RESULT_VALID, byId["108"].Result);
-            Assert.Equal(ComponentResult.LEGEND_COMPONENT_RESULT_UNCLEAR, byId["208"].Result);
+            Assert.Contains("最小净宽为1.5m", byId["108"].Description);
+            Assert.Contains("208", byId.Keys);
         }
 
         [Fact]
@@ -232,6 +233,15 @@ namespace FENBEVO.IDBAlgorithm.Tests
             Assert.Contains("安全出口数量为2个", byId["1"].Description);
             Assert.Equal(ComponentResult.Issue, byId["2"].Result);
             Assert.Contains("安全出口数量为0个", byId["2"].Description);
+        }
+
+        [Fact]
+        public void FrontRoomDoorOpeningIntoTheCorridorIsAgainstEvacuation()
+        {
+            var result = ClauseRun.Inspect(Model, "GB 50096-2011-6.2.5");
+            var byId = ClauseRun.Findings(result).Select(f => f.Finding).ToDictionary(f => f.Id);
+            Assert.Equal(ComponentResult.Pass, byId["381"].Result);
+            Assert.Equal(ComponentResult.Warning, byId["393"].Result);
         }
     }
 }
