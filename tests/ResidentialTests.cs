@@ -243,5 +243,11 @@ namespace FENBEVO.IDBAlgorithm.Tests
             Assert.Equal(ComponentResult.Pass, byId["381"].Result);
             Assert.Equal(ComponentResult.Warning, byId["393"].Result);
         }
+
+        [Fact]
+        public void EntranceUnderAnExternalCorridorWithoutCanopyFails()
+        {
+            Assert.Equal(new[] { "371" }, Found("GB 50096-2011-6.5.2").Keys);
+        }
     }
 }
