@@ -28,7 +28,7 @@ namespace FENBEVO.IDBAlgorithm.Tests
 
             // the model gives lengths in millimetres; areas fall back to the platform's default
             Assert.Equal("mm", MeasureUnitUtils.GetDefaultUnit(MeasureType.Length).EN);
-            Assert.Equal(MeasureUnitFactory.GetIdbDefaultUnit(MeasureType.Area), MeasureUnitUtils.GetDefaultUnit(MeasureType.Area));
+            Assert.Equal("m²", MeasureUnitUtils.GetDefaultUnit(MeasureType.Area).EN);
             // display unit 1 is the metre system, 2 the millimetre one
             Assert.True(MeasureUnitUtils.Convert(3300, MeasureType.Length, 1, out var metres));
             Assert.Equal(3.3, metres, 6);

@@ -113,7 +113,7 @@ namespace FENBEVO.IDBAlgorithm.Tools
         {
             return box.Boundaries.Any(x => CurveUtils.IsPointInPolygon2d(x.StartPoint, other.Boundaries))
                 || other.Boundaries.Any(x => CurveUtils.IsPointInPolygon2d(x.StartPoint, box.Boundaries))
-                || box.Boundaries.Any(x => other.Boundaries.Any(y => CurveUtils.GetInsertPoints(x, y, out _)));
+                || box.Boundaries.IsInserted(other.Boundaries);
         }
     }
 }

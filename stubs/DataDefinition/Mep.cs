@@ -2,33 +2,9 @@
 // fittings and the plumbing and HVAC equipment, as the model file carries them.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
-using System.Linq;
-using System.Text.RegularExpressions;
 
 namespace FENBEVO.IDBModel.DataDefinition
 {
-    /// <summary>Reads the points of a location text such as "(x,y,z)" or "(x1,y1,z1),(x2,y2,z2)".</summary>
-    internal static class LocationText
-    {
-        private static readonly Regex Number = new Regex(@"-?\d+(\.\d+)?([eE][-+]?\d+)?");
-
-        public static List<double[]> Points(string text)
-        {
-            var result = new List<double[]>();
-            if (string.IsNullOrEmpty(text))
-            {
-                return result;
-            }
-            var values = Number.Matches(text).Select(m => double.Parse(m.Value, CultureInfo.InvariantCulture)).ToList();
-            for (var i = 0; i + 2 < values.Count; i += 3)
-            {
-                result.Add(new[] { values[i], values[i + 1], values[i + 2] });
-            }
-            return result;
-        }
-    }
-
     /// <summary>A run of pipe, duct, cable tray or conduit between two connected elements.</summary>
     public class DistributionFlowElement : GraphicElement
     {
@@ -94,8 +70,8 @@ namespace FENBEVO.IDBModel.DataDefinition
         /// <summary>True when both ends lie at the same height.</summary>
         public bool IsHorizontalPipe()
         {
-            var points = LocationText.Points(StrLocation);
-            return points.Count >= 2 && Math.Abs(points[0][2] - points[1][2]) < 1e-6;
+            var points = ToLocationPoints(StrLocation);
+            return points.Count >= 2 && Math.Abs(points[0].Z - points[1].Z) < 1e-6;
         }
     }
 
