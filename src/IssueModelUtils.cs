@@ -182,7 +182,7 @@ namespace FENBEVO.IDBAlgorithm
             return segment;
         }
 
-        public static IssueSegment GetIssueSegment(Segment3d dimSeg, string description, SegmentType type, AnnotationColor color, int lineWidth)
+        public static IssueSegment GetIssueSegment(this Segment3d dimSeg, string description, SegmentType type, AnnotationColor color, int lineWidth)
         {
             var segment = GetIssueSegment(dimSeg, description);
             // Type, colour and width set here override the defaults applied inside the base

@@ -74,7 +74,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50016_2014
                     }
                 }
 
-                List<Room> allRoom = _data.GetRooms();
+                List<Space> allRoom = _data.GetRooms();
                 List<Door> allDoor = _data.Get<Door>();
                 List<Wall> allWall = _data.Get<Wall>();
                 List<Space> aislesList = _data.GetSpaces(SpaceCategory.疏散走道);

@@ -49,7 +49,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50016_2014
                     var fpone = item.Item2;
                     var isFireWall = wall.IsFireWall;
                     // Doors only count when their fire-resistance level is specified.
-                    var doors = doorList.FindAll(d => d.HostId == wall.Id && d.FireProofLevel != FireResistantLevel.NoSpecified);
+                    var doors = doorList.FindAll(d => d.HostId == wall.Id && d.FireProofLevel != FireProofLevel.unspecified);
                     var hasDoor = doors.Any();
 
                     var relatedObj = new List<IDBObject>();

@@ -507,7 +507,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50016_2014
                         }
                     }
 
-                    var eleFaceCurves = WallUtils.GetWallFaceLine(ele).ConvertAll(o => o.To2d());
+                    var eleFaceCurves = WallUtils.GetWallFaceLine(ele).ConvertAll<ICurve2d>(o => o.To2d());
                     foreach (var value in stepLines)
                     {
                         // Walls ending at or below a level's floor height cannot obstruct that

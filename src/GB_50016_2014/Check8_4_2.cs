@@ -111,8 +111,8 @@ namespace FENBEVO.IDBAlgorithm.GB_50016_2014
                 // Broadcasts are fetched again from the data source on every storey rather than
                 // once before the loop.
                 var broadcast_order = _data.Get<Broadcast>().FindAll(b => b.BroadcastType == BroadcastType.EmergencyBroadcast && b.IsOnStorey(storey));
-                var hasFirealarmVoice = firealarms_voice.Any(f => f.IsInPublicArea());
-                var hasBroadcast = broadcast_order.Any(f => f.IsInPublicArea());
+                var hasFirealarmVoice = firealarms_voice.Any(f => SuiteTypeUtils.IsInPublicArea(f));
+                var hasBroadcast = broadcast_order.Any(f => SuiteTypeUtils.IsInPublicArea(f));
                 Description compoDes2 = new Description("高层住宅建筑" + storey.StoreyName + "的公共部位内应设置具有语音功能的火灾声警报装置或应急广播", true);
                 var flag2 = hasFirealarmVoice || hasBroadcast;
                 var componentResult4 = flag2 == true ? ComponentResult.Pass : ComponentResult.NotPass;
@@ -147,7 +147,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50016_2014
         {
             // Treats any sprinkler in a public area on this storey as linked-control equipment;
             // other equipment types are not considered.
-            return sprinklers.Any(a => a.IsOnStorey(storey) && a.IsInPublicArea());
+            return sprinklers.Any(a => a.IsOnStorey(storey) && SuiteTypeUtils.IsInPublicArea(a));
         }
 
         /// <summary>
@@ -159,8 +159,8 @@ namespace FENBEVO.IDBAlgorithm.GB_50016_2014
         private void CheckFireAlarmSystemIsInPublicArea(List<FireAlarm> fireAlarms, List<FireSensor> fireSensors, Storey storey, Description compoDes2_1, Description issueDes2_1, string issueLevel, ref IssueDic issueDic)
         {
             // Only public-area devices count, so devices inside suites do not satisfy this check.
-            var hasFirealarm = fireAlarms.Any(a => a.IsInPublicArea());
-            var hasFiresensor = fireSensors.Any(a => a.IsInPublicArea());
+            var hasFirealarm = fireAlarms.Any(a => SuiteTypeUtils.IsInPublicArea(a));
+            var hasFiresensor = fireSensors.Any(a => SuiteTypeUtils.IsInPublicArea(a));
 
             SetFireAlarmSystemIssueDic(hasFirealarm, hasFiresensor, storey, compoDes2_1, issueDes2_1, issueLevel, ref issueDic);
         }

@@ -2,6 +2,7 @@
 // objects, as the model file carries them, and the building-wide records.
 using System.Collections.Generic;
 using System.Globalization;
+using FENBEVO.IDBModel.MeasureUnits;
 
 namespace FENBEVO.IDBModel.DataDefinition
 {
@@ -49,6 +50,20 @@ namespace FENBEVO.IDBModel.DataDefinition
 
         /// <summary>The version of the model format, e.g. "1.0.16.0".</summary>
         public string IDBVersionNo { get; set; }
+
+        /// <summary>The unit of the model's coordinates.</summary>
+        public LengthCategory VerticesUnitType { get; set; }
+
+        /// <summary>The model's own default units: the unit of its coordinates, when the platform knows it.</summary>
+        public List<MeasureUnit> GetDefaultMeasureUnits()
+        {
+            var units = new List<MeasureUnit>();
+            if (VerticesUnitType == LengthCategory.MillimeterUnit)
+            {
+                units.Add(MeasureUnitFactory.GetUnit(MeasureType.Length, "mm"));
+            }
+            return units;
+        }
     }
 
     /// <summary>Project-wide settings.</summary>
@@ -67,9 +82,9 @@ namespace FENBEVO.IDBModel.DataDefinition
 
         public string MajorCategory { get; set; }
 
-        public MainFunctionCategory MainFunctionCategory { get; set; }
+        public MainFunctionCategory? MainFunctionCategory { get; set; }
 
-        public SubFunctionCategory SubFunctionCategory { get; set; }
+        public SubFunctionCategory? SubFunctionCategory { get; set; }
 
         public OccupancyCategory OccupancyCategory { get; set; }
 

@@ -108,6 +108,7 @@ namespace FENBEVO.IDBModel.DataDefinition
 
     public class GasPipe : DistributionFlowElement
     {
+        public MaterialType MaterialType { get; set; }
     }
 
     public class CableTray : DistributionFlowElement

@@ -100,6 +100,13 @@ namespace FENBEVO.IDBModel.DataDefinition
         FireDamper,
     }
 
+    /// <summary>What a pipe is made of.</summary>
+    public enum MaterialType
+    {
+        None,
+        Metal,
+    }
+
     public enum PumpType
     {
         None,
