@@ -1,0 +1,71 @@
+using System.Linq;
+using FENBEVO.IDBCommon;
+using Xunit;
+
+namespace FENBEVO.IDBAlgorithm.Tests
+{
+    /// <summary>GB 50016-2014 clauses on the 101 m residential tower of example/models/gb50016.json.</summary>
+    public class GB50016Tests
+    {
+        private const string Model = "gb50016.json";
+
+        /// <summary>The verdicts of the clause's findings, as "id verdict" in finding order.</summary>
+        private static string[] Verdicts(string number)
+        {
+            var result = ClauseRun.Inspect(Model, number);
+            return ClauseRun.Findings(result).Select(f => $"{f.Finding.Id} {f.Finding.Result}").ToArray();
+        }
+
+        private static string Description(string number, string id)
+        {
+            var result = ClauseRun.Inspect(Model, number);
+            return ClauseRun.Findings(result).First(f => f.Finding.Id == id).Finding.Description;
+        }
+
+        [Fact]
+        public void EmergencyLightsOfABuildingOver100mNeedOneAndAHalfHours()
+        {
+            Assert.Equal(new[] { "501 False", "502 True" }, Verdicts("GB 50016-2014-10.1.5"));
+            Assert.Contains("为1h，小于规范规定的1.5h", Description("GB 50016-2014-10.1.5", "501"));
+        }
+
+        [Fact]
+        public void ResidenceOver54mWithoutEvacuationSignsFails()
+        {
+            Assert.Equal(new[] { "10 " }, Verdicts("GB 50016-2014-10.3.5"));
+        }
+
+        [Fact]
+        public void EvacuationDoorsOfARoomMustBeMoreThan5mApart()
+        {
+            Assert.Equal(new[] { "103 FAIL", "103 FAIL", "103 PASS", "203 FAIL" }, Verdicts("GB 50016-2014-5.5.2"));
+            var findings = ClauseRun.Findings(ClauseRun.Inspect(Model, "GB 50016-2014-5.5.2"));
+            Assert.Contains("水平距离为2.405m", findings[1].Finding.Description);
+            Assert.Contains("水平距离为8.401m", findings[2].Finding.Description);
+        }
+
+        [Fact]
+        public void ResidenceOver33mWithoutFireElevatorFails()
+        {
+            Assert.Contains("建筑高度为101m的住宅建筑未设置消防电梯", Description("GB 50016-2014-7.3.1", "10"));
+        }
+
+        [Fact]
+        public void StoreysWithoutExtinguishersInTheirPublicPartFail()
+        {
+            Assert.Equal(new[] { "1 InvalidMeasure", "2 OK" }, Verdicts("GB 50016-2014-8.1.10"));
+        }
+
+        [Fact]
+        public void ResidenceOver100mNeedsSprinklersOnEveryStorey()
+        {
+            Assert.Equal(new[] { "1 " }, Verdicts("GB 50016-2014-8.3.3"));
+        }
+
+        [Fact]
+        public void ResidenceOver100mNeedsAlarmsAndSensorsOnEveryStorey()
+        {
+            Assert.Equal(new[] { "1 NotPass", "2 Pass", "1 NotPass", "2 Pass" }, Verdicts("GB 50016-2014-8.4.2"));
+        }
+    }
+}
