@@ -25,8 +25,72 @@ namespace FENBEVO.IDBAlgorithm.Tests
         [Fact]
         public void EmergencyLightsOfABuildingOver100mNeedOneAndAHalfHours()
         {
-            Assert.Equal(new[] { "501 False", "502 True" }, Verdicts("GB 50016-2014-10.1.5"));
+            Assert.Equal(new[] { "501 False", "503 True", "504 True", "505 True", "502 True" }, Verdicts("GB 50016-2014-10.1.5"));
             Assert.Contains("为1h，小于规范规定的1.5h", Description("GB 50016-2014-10.1.5", "501"));
+        }
+
+        [Fact]
+        public void EnclosedStaircasesNeedEvacuationLighting()
+        {
+            Assert.Equal(new[] { "104 True", "203 False" }, Verdicts("GB 50016-2014-10.3.1"));
+        }
+
+        [Fact]
+        public void FirefightingLightsBelongHighOnAWallOrOnTheirHost()
+        {
+            Assert.Equal(new[] { "504 True", "505 False" }, Verdicts("GB 50016-2014-10.3.4"));
+        }
+
+        [Fact]
+        public void StaircaseOpenToItsCorridorIsNotEnclosed()
+        {
+            Assert.Equal(new[] { "204 ", "204 " }, Verdicts("GB 50016-2014-5.5.13"));
+            Assert.Contains("位于2F的Stair 1未采用封闭楼梯间", Description("GB 50016-2014-5.5.13", "204"));
+        }
+
+        [Fact]
+        public void ResidenceOver33mNeedsSmokeProofStaircases()
+        {
+            Assert.Equal(new[] { "204 " }, Verdicts("GB 50016-2014-5.5.27"));
+        }
+
+        [Fact]
+        public void StoreysWhoseDoorsReachNoStaircaseFailTheScissorStairRule()
+        {
+            Assert.Equal(new[] { "1 Unfit", "2 Unfit" }, Verdicts("GB 50016-2014-5.5.28"));
+        }
+
+        [Fact]
+        public void EnclosedStaircasesWithoutOutsideWindowsFailDaylighting()
+        {
+            var findings = ClauseRun.Findings(ClauseRun.Inspect(Model, "GB 50016-2014-6.4.1"));
+            Assert.Equal(10, findings.Count);
+            Assert.Equal(new[] { "104 NG", "204 NG" }, findings.Where(f => f.Case.Contains("天然采光")).Select(f => $"{f.Finding.Id} {f.Finding.Result}"));
+            Assert.All(findings.Where(f => !f.Case.Contains("天然采光")), f => Assert.Equal(ComponentResult.Pass, f.Finding.Result));
+        }
+
+        [Fact]
+        public void EnclosedStaircaseWithAPlainDoorIsUnqualified()
+        {
+            Assert.Equal(new[] { "104 Pass", "104 Unqualified" }, Verdicts("GB 50016-2014-6.4.2"));
+        }
+
+        [Fact]
+        public void FirePumpRoomDoorsMustLeadOutOrToASafetyExit()
+        {
+            Assert.Equal(new[] { "101 Pass", "201 Issue" }, Verdicts("GB 50016-2014-8.1.6"));
+        }
+
+        [Fact]
+        public void BuildingWithAlarmsButNoFireControlRoomFails()
+        {
+            Assert.Equal(new[] { "10 InvalidMeasure" }, Verdicts("GB 50016-2014-8.1.7"));
+        }
+
+        [Fact]
+        public void WorkshopInACivilBuildingIsReported()
+        {
+            Assert.Equal(new[] { "202 " }, Verdicts("GB 50016-2014-5.4.2"));
         }
 
         [Fact]

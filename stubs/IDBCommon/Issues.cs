@@ -126,6 +126,9 @@ namespace FENBEVO.IDBCommon
     {
         private string _text;
 
+        /// <summary>The length of a rich text's head: the text it was made with.</summary>
+        private readonly int _headLength;
+
         public Description()
             : this(string.Empty)
         {
@@ -140,14 +143,15 @@ namespace FENBEVO.IDBCommon
         {
             _text = text ?? string.Empty;
             IsRichText = isRichText;
+            _headLength = isRichText ? _text.Length : 0;
         }
 
         public bool IsRichText { get; }
 
-        /// <summary>True when the description has text.</summary>
+        /// <summary>True when the description has text: for a rich text, text added after its head.</summary>
         public bool IsValid()
         {
-            return _text.Length > 0;
+            return _text.Length > _headLength;
         }
 
         /// <summary>Adds <paramref name="text"/>, after <paramref name="separator"/> when there is text already.</summary>
