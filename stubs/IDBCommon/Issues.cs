@@ -126,8 +126,8 @@ namespace FENBEVO.IDBCommon
     {
         private string _text;
 
-        /// <summary>The length of a rich text's head: the text it was made with.</summary>
-        private readonly int _headLength;
+        /// <summary>The length of the opening words given with isRichText, which alone do not make the description valid.</summary>
+        private readonly int _lead;
 
         public Description()
             : this(string.Empty)
@@ -143,15 +143,15 @@ namespace FENBEVO.IDBCommon
         {
             _text = text ?? string.Empty;
             IsRichText = isRichText;
-            _headLength = isRichText ? _text.Length : 0;
+            _lead = isRichText ? _text.Length : 0;
         }
 
         public bool IsRichText { get; }
 
-        /// <summary>True when the description has text: for a rich text, text added after its head.</summary>
+        /// <summary>True when the description has text beyond its opening words (see isRichText).</summary>
         public bool IsValid()
         {
-            return _text.Length > _headLength;
+            return _text.Length > _lead;
         }
 
         /// <summary>Adds <paramref name="text"/>, after <paramref name="separator"/> when there is text already.</summary>
