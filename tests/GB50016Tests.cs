@@ -32,7 +32,7 @@ namespace FENBEVO.IDBAlgorithm.Tests
         [Fact]
         public void EnclosedStaircasesNeedEvacuationLighting()
         {
-            Assert.Equal(new[] { "104 True", "203 False" }, Verdicts("GB 50016-2014-10.3.1"));
+            Assert.Equal(new[] { "104 True", "204 False", "206 False", "203 False" }, Verdicts("GB 50016-2014-10.3.1"));
         }
 
         [Fact]
@@ -49,9 +49,9 @@ namespace FENBEVO.IDBAlgorithm.Tests
         }
 
         [Fact]
-        public void ResidenceOver33mNeedsSmokeProofStaircases()
+        public void SmokeProofStaircaseWhoseLobbyTakesNoFlatDoorIsSupported()
         {
-            Assert.Equal(new[] { "204 " }, Verdicts("GB 50016-2014-5.5.27"));
+            Assert.Equal(new[] { "206 Support" }, Verdicts("GB 50016-2014-5.5.27"));
         }
 
         [Fact]
@@ -64,9 +64,36 @@ namespace FENBEVO.IDBAlgorithm.Tests
         public void EnclosedStaircasesWithoutOutsideWindowsFailDaylighting()
         {
             var findings = ClauseRun.Findings(ClauseRun.Inspect(Model, "GB 50016-2014-6.4.1"));
-            Assert.Equal(10, findings.Count);
-            Assert.Equal(new[] { "104 NG", "204 NG" }, findings.Where(f => f.Case.Contains("天然采光")).Select(f => $"{f.Finding.Id} {f.Finding.Result}"));
+            Assert.Equal(new[] { "104 NG", "204 NG", "206 NG" }, findings.Where(f => f.Case.Contains("天然采光")).Select(f => $"{f.Finding.Id} {f.Finding.Result}"));
             Assert.All(findings.Where(f => !f.Case.Contains("天然采光")), f => Assert.Equal(ComponentResult.Pass, f.Finding.Result));
+        }
+
+        [Fact]
+        public void SmokeProofStaircaseWithoutSmokeControlFailsAndItsLobbyPasses()
+        {
+            Assert.Equal(new[] { "204 Fail", "204 Pass", "256 Pass", "206 Pass" }, Verdicts("GB 50016-2014-6.4.3"));
+            Assert.Contains("使用面积为5.3m2，不应小于4.5m2", Description("GB 50016-2014-6.4.3", "206"));
+        }
+
+        [Fact]
+        public void FireLiftLobbyIsTooSmallButItsDoorsAreClassB()
+        {
+            Assert.Equal(new[] { "206 Valid", "206 NotChecked", "206 Pass", "255 Valid", "256 Valid" }, Verdicts("GB 50016-2014-7.3.5"));
+            var findings = ClauseRun.Findings(ClauseRun.Inspect(Model, "GB 50016-2014-7.3.5"));
+            Assert.Contains("使用面积为5.3m2小于6m2前室的短边为2.3m，小于2.4m", findings[1].Finding.Description);
+        }
+
+        [Fact]
+        public void LiftMachineRoomBesideAShaftWithoutFireWallFails()
+        {
+            Assert.Equal(new[] { "105 " }, Verdicts("GB 50016-2014-7.3.6"));
+            Assert.Contains("与相邻Lift shaft之间并未设置防火隔墙", Description("GB 50016-2014-7.3.6", "105"));
+        }
+
+        [Fact]
+        public void EverySuiteNeedsARoomOnTheOuterWallWithAWindowAndAClassBDoor()
+        {
+            Assert.Equal(new[] { "191 Satisfy", "291 NotSatisfy" }, Verdicts("GB 50016-2014-5.5.32"));
         }
 
         [Fact]
