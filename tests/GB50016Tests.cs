@@ -1,5 +1,8 @@
+using System;
+using System.IO;
 using System.Linq;
 using FENBEVO.IDBCommon;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace FENBEVO.IDBAlgorithm.Tests
@@ -14,6 +17,19 @@ namespace FENBEVO.IDBAlgorithm.Tests
         {
             var result = ClauseRun.Inspect(Model, number);
             return ClauseRun.Findings(result).Select(f => $"{f.Finding.Id} {f.Finding.Result}").ToArray();
+        }
+
+        /// <summary>The findings of the clause run with the rule of example/rules/<paramref name="file"/>.</summary>
+        private static string[] VerdictsWithRule(string number, string file)
+        {
+            var dir = new DirectoryInfo(AppContext.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "IDBAlgorithm.sln")))
+            {
+                dir = dir.Parent;
+            }
+            var rule = JsonConvert.DeserializeObject<InspectRule>(File.ReadAllText(Path.Combine(dir.FullName, "example", "rules", file)));
+            var result = ClauseRun.Inspect(Model, number, rule);
+            return ClauseRun.Findings(result).Select(f => $"{f.Finding.Id} {f.Finding.Result} {f.Finding.Description}").ToArray();
         }
 
         private static string Description(string number, string id)
@@ -112,6 +128,32 @@ namespace FENBEVO.IDBAlgorithm.Tests
         public void BuildingWithAlarmsButNoFireControlRoomFails()
         {
             Assert.Equal(new[] { "10 InvalidMeasure" }, Verdicts("GB 50016-2014-8.1.7"));
+        }
+
+        [Fact]
+        public void ResidenceWhoseRatingNamesNoClassFails()
+        {
+            Assert.Equal(new[] { "10 False" }, Verdicts("GB 50016-2014-5.1.1"));
+            Assert.Contains("住宅建筑, 建筑高度为101m，不符合规范要求", Description("GB 50016-2014-5.1.1", "10"));
+        }
+
+        [Fact]
+        public void DistancesToExitsTakeTheRuleLimitsRaisedByAQuarterOver100m()
+        {
+            Assert.Null(ClauseRun.Inspect(Model, "GB 50016-2014-5.5.17"));
+            var findings = VerdictsWithRule("GB 50016-2014-5.5.17", "gb50016-5.5.17.json");
+            Assert.Equal(9, findings.Length);
+            Assert.StartsWith("151  1F直通疏散走道的房间疏散门无法直通安全出口", findings[0]);
+            Assert.Equal("101 Success 1FFire pump room内任一点至最近疏散门的直线距离为5.37m 不大于7.5m", findings[5]);
+        }
+
+        [Fact]
+        public void FlatDoorDistancesTakeTheRuleLimitsAndStaircasesMustLeadOut()
+        {
+            Assert.Null(ClauseRun.Inspect(Model, "GB 50016-2014-5.5.29"));
+            var findings = VerdictsWithRule("GB 50016-2014-5.5.29", "gb50016-5.5.29.json");
+            Assert.StartsWith("104  2层建筑楼梯间在首层未直通室外", findings[4]);
+            Assert.Contains("101 Success 1FFire pump room内任一点至最近户门的直线距离为5.37m 不大于7.5m", findings);
         }
 
         [Fact]
