@@ -157,6 +157,26 @@ namespace FENBEVO.IDBAlgorithm.Tests
         }
 
         [Fact]
+        public void FireZonesMustBeSplitByAFireWall()
+        {
+            Assert.Equal(new[] { "281 NOT_PASS", "381 PASS" }, Verdicts("GB 50016-2014-5.3.3"));
+        }
+
+        [Fact]
+        public void FlameRetardantPartitionBelowHalfAnHourFails()
+        {
+            Assert.Equal(new[] { "2306 " }, Verdicts("GB 50016-2014-5.1.6"));
+            Assert.Contains("耐火极限为0.25h，低于0.5h", Description("GB 50016-2014-5.1.6", "2306"));
+        }
+
+        [Fact]
+        public void FirePumpRoomWithoutWaterThresholdFails()
+        {
+            Assert.Equal(new[] { "201 " }, Verdicts("GB 50016-2014-8.1.8"));
+            Assert.Contains("未设置挡水门槛", Description("GB 50016-2014-8.1.8", "201"));
+        }
+
+        [Fact]
         public void WorkshopInACivilBuildingIsReported()
         {
             Assert.Equal(new[] { "202 " }, Verdicts("GB 50016-2014-5.4.2"));
