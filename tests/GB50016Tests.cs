@@ -177,6 +177,19 @@ namespace FENBEVO.IDBAlgorithm.Tests
         }
 
         [Fact]
+        public void CorridorDoorOnAFireCompartmentEdgeMustBeClassA()
+        {
+            Assert.Equal(new[] { "154 " }, Verdicts("GB 50016-2014-6.4.10"));
+        }
+
+        [Fact]
+        public void FireLiftSumpIsTooSmallButItsPumpIsStrongEnough()
+        {
+            Assert.Equal(new[] { "521 Issue", "522 Pass" }, Verdicts("GB 50016-2014-7.3.7"));
+            Assert.Contains("排水井的容量为1.5m³", Description("GB 50016-2014-7.3.7", "521"));
+        }
+
+        [Fact]
         public void WorkshopInACivilBuildingIsReported()
         {
             Assert.Equal(new[] { "202 " }, Verdicts("GB 50016-2014-5.4.2"));
