@@ -190,6 +190,14 @@ namespace FENBEVO.IDBAlgorithm.Tests
         }
 
         [Fact]
+        public void BuildingsOfAPlotKeepTheirFireSeparation()
+        {
+            Assert.Equal(new[] { "20 PASS", "12 " }, Verdicts("GB 50016-2014-5.2.2"));
+            Assert.Contains("(Two vs Two)间防火间距 4.00m < 6m", Description("GB 50016-2014-5.2.2", "12"));
+            Assert.Contains("最小防火间距 12.00m", Description("GB 50016-2014-5.2.2", "20"));
+        }
+
+        [Fact]
         public void WorkshopInACivilBuildingIsReported()
         {
             Assert.Equal(new[] { "202 " }, Verdicts("GB 50016-2014-5.4.2"));
