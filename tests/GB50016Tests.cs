@@ -198,6 +198,13 @@ namespace FENBEVO.IDBAlgorithm.Tests
         }
 
         [Fact]
+        public void OutdoorStairWithARailingBelow1100mmFails()
+        {
+            Assert.Equal(new[] { "172 " }, Verdicts("GB 50016-2014-6.4.5"));
+            Assert.Contains("栏杆扶手的高度为1.05m", Description("GB 50016-2014-6.4.5", "172"));
+        }
+
+        [Fact]
         public void WorkshopInACivilBuildingIsReported()
         {
             Assert.Equal(new[] { "202 " }, Verdicts("GB 50016-2014-5.4.2"));
