@@ -142,9 +142,9 @@ namespace FENBEVO.IDBAlgorithm.Tests
         {
             Assert.Null(ClauseRun.Inspect(Model, "GB 50016-2014-5.5.17"));
             var findings = VerdictsWithRule("GB 50016-2014-5.5.17", "gb50016-5.5.17.json");
-            Assert.Equal(9, findings.Length);
+            Assert.Equal(10, findings.Length);
             Assert.StartsWith("151  1F直通疏散走道的房间疏散门无法直通安全出口", findings[0]);
-            Assert.Equal("101 Success 1FFire pump room内任一点至最近疏散门的直线距离为5.37m 不大于7.5m", findings[5]);
+            Assert.Equal("101 Success 1FFire pump room内任一点至最近疏散门的直线距离为5.37m 不大于7.5m", findings[6]);
         }
 
         [Fact]
@@ -152,7 +152,7 @@ namespace FENBEVO.IDBAlgorithm.Tests
         {
             Assert.Null(ClauseRun.Inspect(Model, "GB 50016-2014-5.5.29"));
             var findings = VerdictsWithRule("GB 50016-2014-5.5.29", "gb50016-5.5.29.json");
-            Assert.StartsWith("104  2层建筑楼梯间在首层未直通室外", findings[4]);
+            Assert.StartsWith("104  2层建筑楼梯间在首层未直通室外", findings[5]);
             Assert.Contains("101 Success 1FFire pump room内任一点至最近户门的直线距离为5.37m 不大于7.5m", findings);
         }
 
@@ -205,6 +205,12 @@ namespace FENBEVO.IDBAlgorithm.Tests
         }
 
         [Fact]
+        public void FlatDoorWhoseOutlineMeetsItsNeighboursObstructsIt()
+        {
+            Assert.Equal(new[] { "151 NotIssue", "152 NotIssue", "251 Issue", "252 NotIssue" }, Verdicts("GB 50096-2011-5.8.5"));
+        }
+
+        [Fact]
         public void WorkshopInACivilBuildingIsReported()
         {
             Assert.Equal(new[] { "202 " }, Verdicts("GB 50016-2014-5.4.2"));
@@ -219,7 +225,7 @@ namespace FENBEVO.IDBAlgorithm.Tests
         [Fact]
         public void EvacuationDoorsOfARoomMustBeMoreThan5mApart()
         {
-            Assert.Equal(new[] { "103 FAIL", "103 FAIL", "103 PASS", "203 FAIL" }, Verdicts("GB 50016-2014-5.5.2"));
+            Assert.Equal(new[] { "103 FAIL", "103 FAIL", "103 PASS", "201 FAIL", "203 FAIL", "203 FAIL", "203 FAIL" }, Verdicts("GB 50016-2014-5.5.2"));
             var findings = ClauseRun.Findings(ClauseRun.Inspect(Model, "GB 50016-2014-5.5.2"));
             Assert.Contains("水平距离为2.405m", findings[1].Finding.Description);
             Assert.Contains("水平距离为8.401m", findings[2].Finding.Description);
