@@ -217,9 +217,11 @@ namespace FENBEVO.IDBAlgorithm.Tests
         }
 
         [Fact]
-        public void ResidenceOver54mWithoutEvacuationSignsFails()
+        public void SafetyExitWithoutASignAboveItFails()
         {
-            Assert.Equal(new[] { "10 " }, Verdicts("GB 50016-2014-10.3.5"));
+            // The exterior door 154 has a sign above it; the fire lift's door 255 has none.
+            Assert.Equal(new[] { "255 " }, Verdicts("GB 50016-2014-10.3.5"));
+            Assert.Contains("出口指示灯未设置在疏散门的正上方", Description("GB 50016-2014-10.3.5", "255"));
         }
 
         [Fact]
