@@ -257,4 +257,27 @@ namespace FENBEVO.IDBAlgorithm.Tests
             Assert.Equal(new[] { "1 NotPass", "2 Pass", "1 NotPass", "2 Pass" }, Verdicts("GB 50016-2014-8.4.2"));
         }
     }
+
+    /// <summary>The building gates of the GB 50016-2014 clauses, on the two-storey office of example/models/building.json.</summary>
+    public class GB50016GateTests
+    {
+        [Theory]
+        [InlineData("GB 50016-2014-5.5.32")]
+        [InlineData("GB 50016-2014-8.4.2")]
+        [InlineData("GB 50016-2014-8.3.3")]
+        [InlineData("GB 50016-2014-10.3.5")]
+        [InlineData("GB 50016-2014-5.5.28")]
+        public void ClausesForHighRisesOrResidencesHaveNothingToCheckOnALowOffice(string number)
+        {
+            Assert.Null(ClauseRun.Inspect("building.json", number));
+        }
+
+        [Fact]
+        public void PublicBuildingIsCheckedForExtinguishersOnEveryStorey()
+        {
+            var findings = ClauseRun.Findings(ClauseRun.Inspect("building.json", "GB 50016-2014-8.1.10"));
+            Assert.Equal("公共建筑内应设置灭火器", findings.Select(f => f.Case).Distinct().Single());
+            Assert.All(findings, f => Assert.Equal(ComponentResult.InvalidMeasure, f.Finding.Result));
+        }
+    }
 }
