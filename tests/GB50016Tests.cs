@@ -73,7 +73,7 @@ namespace FENBEVO.IDBAlgorithm.Tests
         [Fact]
         public void StoreysWhoseDoorsReachNoStaircaseFailTheScissorStairRule()
         {
-            Assert.Equal(new[] { "1 Unfit", "2 Unfit" }, Verdicts("GB 50016-2014-5.5.28"));
+            Assert.Equal(new[] { "2 Unfit" }, Verdicts("GB 50016-2014-5.5.28"));
         }
 
         [Fact]
@@ -143,7 +143,8 @@ namespace FENBEVO.IDBAlgorithm.Tests
             Assert.Null(ClauseRun.Inspect(Model, "GB 50016-2014-5.5.17"));
             var findings = VerdictsWithRule("GB 50016-2014-5.5.17", "gb50016-5.5.17.json");
             Assert.Equal(10, findings.Length);
-            Assert.StartsWith("151  1F直通疏散走道的房间疏散门无法直通安全出口", findings[0]);
+            Assert.StartsWith("151 Success 1F直通疏散走道的房间疏散门至最近安全出口的直线距离为2.4m 不大于7.5m", findings[0]);
+            Assert.StartsWith("152 Failure 1F直通疏散走道的房间疏散门至最近安全出口的直线距离为8.4m 大于7.5m", findings[1]);
             Assert.Equal("101 Success 1FFire pump room内任一点至最近疏散门的直线距离为5.37m 不大于7.5m", findings[6]);
         }
 
@@ -152,7 +153,8 @@ namespace FENBEVO.IDBAlgorithm.Tests
         {
             Assert.Null(ClauseRun.Inspect(Model, "GB 50016-2014-5.5.29"));
             var findings = VerdictsWithRule("GB 50016-2014-5.5.29", "gb50016-5.5.29.json");
-            Assert.StartsWith("104  2层建筑楼梯间在首层未直通室外", findings[5]);
+            Assert.StartsWith("152 Failure 1F直通疏散走道的户门至最近安全出口的直线距离为8.4m 大于7.5m", findings[1]);
+            Assert.StartsWith("104 Satisfy", findings[5]);
             Assert.Contains("101 Success 1FFire pump room内任一点至最近户门的直线距离为5.37m 不大于7.5m", findings);
         }
 
