@@ -5,7 +5,7 @@ namespace FENBEVO.IDBAlgorithm
     /// <summary>
     /// 单位换算工具类
     /// </summary>
-    static partial class UnitUtils
+    static class UnitUtils
     {
         public static double M2Mm(this double value)
         {
@@ -87,14 +87,6 @@ namespace FENBEVO.IDBAlgorithm
         public static string ToM2String(this double value)
         {
             return AppendSquareMeter(value.ToString());
-        }
-
-        /// <summary>
-        /// An area in square metres, rounded to two decimals, with its unit.
-        /// </summary>
-        public static string ToAreaString(double value)
-        {
-            return ToM2String(RoundAwayFromZero(value, 2));
         }
 
         public static string AppendSquareMeter(string value)

@@ -392,7 +392,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50016_2014
                 if (Point2dUtils.IsAlmostEqualTo(
                         handrailEnds.OrderBy(o => o.Distance(ekPt)).First(), firstLine.GetEndPoint()))
                 {
-                    normalVector.Rotate(Math.PI);
+                    normalVector = normalVector.Rotate(Math.PI);
                 }
 
                 var semiCircle = CurveUtils.GetSemiCircle(ekPt, autoWidth.Value, normalVector);

@@ -290,16 +290,6 @@ namespace FENBEVO.IDBModel.DataDefinition
         R86,
     }
 
-    /// <summary>Occupancy class of the building.</summary>
-    public enum OccupancyCategory
-    {
-        A,
-        B,
-        C,
-        D,
-        H,
-    }
-
     /// <summary>The building's fire-resistance rating (耐火等级).</summary>
     [Description("耐火等级")]
     public enum FireResistantLevel
@@ -386,12 +376,6 @@ namespace FENBEVO.IDBModel.DataDefinition
         Normal,
         [Description("百叶窗")]
         BladeWindow,
-    }
-
-    /// <summary>Unit of the areas the building information states.</summary>
-    public enum AreaUnit
-    {
-        SM,
     }
 
     /// <summary>Kinds of buildings a clause applies to.</summary>

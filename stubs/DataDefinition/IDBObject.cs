@@ -89,11 +89,7 @@ namespace FENBEVO.IDBModel.DataDefinition
 
         public SubFunctionCategory? SubFunctionCategory { get; set; }
 
-        public OccupancyCategory OccupancyCategory { get; set; }
-
         public CivilBuildingCategory CivilRating { get; set; }
-
-        public int CivilLevel { get; set; }
 
         [DisplayName("耐火等级")]
         public FireResistantLevel OvergroundFireRating { get; set; }
@@ -120,8 +116,6 @@ namespace FENBEVO.IDBModel.DataDefinition
         public long? UndergroundFloor { get; set; }
 
         public int? TotalArea { get; set; }
-
-        public AreaUnit AreaUnit { get; set; }
 
         public long? LandBlockId { get; set; }
 

@@ -93,16 +93,12 @@ namespace FENBEVO.DesignRule
     {
     }
 
-    /// <summary>A named part of a rule.</summary>
-    public class NamedObject
-    {
-        public string Name { get; set; }
-    }
-
     /// <summary>An operator: a comparison (">=", "=", "contains") or a relation ("属于", "设置", "至..垂直高度").</summary>
     [JsonConverter(typeof(RuleJsonConverter))]
-    public class Op : NamedObject
+    public class Op
     {
+        public string Name { get; set; }
+
         /// <summary>Kind of the op, e.g. "compare_op", "belongTo", "take".</summary>
         public string Type { get; set; }
 

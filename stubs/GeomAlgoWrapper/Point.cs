@@ -235,8 +235,6 @@ namespace FENBEVO.GeomAlgoWrapper
 
         public static Vector3d BasisX => new Vector3d(1, 0, 0);
 
-        public static Vector3d BasisY => new Vector3d(0, 1, 0);
-
         public static Vector3d BasisZ => new Vector3d(0, 0, 1);
 
         public double X { get; set; }

@@ -250,20 +250,4 @@ namespace FENBEVO.IDBCommon
     {
         None,
     }
-
-    /// <summary>A rectangle of the model that a room's fittings must keep clear.</summary>
-    public class StandardRectConstraint
-    {
-        public List<Point3d> Boundary { get; set; }
-
-        public Point3d LeftBottom { get; set; }
-
-        public Point3d RightTop { get; set; }
-
-        public double Length { get; set; }
-
-        public double Width { get; set; }
-
-        public double Height { get; set; }
-    }
 }

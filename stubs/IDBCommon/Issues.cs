@@ -282,14 +282,9 @@ namespace FENBEVO.IDBCommon
 
         public string Description { get; set; }
 
-        public Description Statement { get; set; }
-
         public ComponentResult? Result { get; set; }
 
         public ComponentType Type { get; set; }
-
-        /// <summary>The model object that the platform shows as the finding's legend.</summary>
-        public object Legend { get; set; }
 
         public IssueAnnotation Annotation { get; set; }
 
