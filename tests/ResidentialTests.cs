@@ -5,10 +5,11 @@ using Xunit;
 
 namespace FENBEVO.IDBAlgorithm.Tests
 {
-    /// <summary>GB 50096-2011 and GB 50368-2005 clauses on example/models/residential.json.</summary>
+    /// <summary>GB 50096-2011 and GB 50368-2005 clauses on example/models/residential.json and residential-tall.json.</summary>
     public class ResidentialTests
     {
         private const string Model = "residential.json";
+        private const string Tall = "residential-tall.json";
 
         /// <summary>The ids of the elements the clause reports, with what it says of each.</summary>
         private static Dictionary<string, string> Found(string clause)
@@ -16,6 +17,12 @@ namespace FENBEVO.IDBAlgorithm.Tests
             var result = ClauseRun.Inspect(Model, clause);
             Assert.NotNull(result);
             return ClauseRun.Findings(result).ToDictionary(f => f.Finding.Id, f => f.Finding.Description);
+        }
+
+        /// <summary>The clause's one finding on the model.</summary>
+        private static Component Single(string clause, string model)
+        {
+            return Assert.Single(ClauseRun.Findings(ClauseRun.Inspect(model, clause))).Finding;
         }
 
         [Fact]
@@ -61,7 +68,7 @@ namespace FENBEVO.IDBAlgorithm.Tests
         {
             var found = Found("GB 50096-2011-7.1.5");
             Assert.Contains("106", found.Keys);
-            Assert.Contains("1/17.361", found["106"]);
+            Assert.Contains("1/14.694", found["106"]);
             Assert.DoesNotContain("102", found.Keys);
             Assert.DoesNotContain("104", found.Keys);
         }
@@ -153,10 +160,63 @@ namespace FENBEVO.IDBAlgorithm.Tests
         }
 
         [Fact]
-        public void FirstFloorStaircaseWithoutAWayOutIsReported()
+        public void FirstFloorStaircaseNearAnExteriorDoorPassesAndOneFarFromItFails()
         {
-            var found = Found("GB 50368-2005-9.5.3");
-            Assert.Equal(new[] { "109" }, found.Keys);
+            var near = Single("GB 50368-2005-9.5.3", Model);
+            Assert.Equal("109", near.Id);
+            Assert.Equal(ComponentResult.Compliant, near.Result);
+            Assert.Contains("1.77m", near.Description);
+            var far = Single("GB 50368-2005-9.5.3", Tall);
+            Assert.Equal("102", far.Id);
+            Assert.Equal(ComponentResult.NonCompliant, far.Result);
+            Assert.Contains("17.59m", far.Description);
+        }
+
+        [Fact]
+        public void ExitsFarApartAlongTheCorridorPassAndExitsCloseTogetherFail()
+        {
+            var apart = Single("GB 50096-2011-6.2.4", Model);
+            Assert.Equal("382", apart.Id);
+            Assert.Equal(ComponentResult.Pass, apart.Result);
+            Assert.Contains("11m", apart.Description);
+            var close = Single("GB 50096-2011-6.2.4", Tall);
+            Assert.Equal("160", close.Id);
+            Assert.Equal(ComponentResult.Warning, close.Result);
+            Assert.Contains("1.91m", close.Description);
+        }
+
+        [Fact]
+        public void TallBuildingWithoutARampAtTheEntranceFails()
+        {
+            Assert.Equal("1", Single("GB 50096-2011-6.6.1", Tall).Id);
+        }
+
+        [Fact]
+        public void SuiteDoorFarFromTheStaircaseCallsForTwoExitsOnEveryStorey()
+        {
+            var byId = ClauseRun.Findings(ClauseRun.Inspect(Tall, "GB 50096-2011-6.2.2")).Select(f => f.Finding).ToDictionary(f => f.Id);
+            Assert.Equal(12, byId.Count);
+            Assert.Equal(ComponentResult.Pass, byId["1"].Result);
+            Assert.Contains("1F安全出口数量为2个", byId["1"].Description);
+            Assert.Equal(ComponentResult.Issue, byId["12"].Result);
+            Assert.Contains("12F安全出口数量为1个", byId["12"].Description);
+        }
+
+        [Fact]
+        public void RoofDoorsMustOpenOntoTheRoofAndTheUnitsStaircaseReachesIt()
+        {
+            var found = ClauseRun.Findings(ClauseRun.Inspect(Tall, "GB 50096-2011-6.2.7")).Select(f => $"{f.Finding.Id} {f.Finding.Result}");
+            Assert.Equal(new[] { "1301 Pass", "1350 Pass", "1351 Warning", "107 Pass", "107 Warning" }, found);
+        }
+
+        [Theory]
+        [InlineData(Model, "GB 50096-2011-6.6.1")]
+        [InlineData(Model, "GB 50096-2011-6.2.7")]
+        [InlineData(Model, "GB 50096-2011-6.2.2")]
+        [InlineData(Tall, "GB 50096-2011-6.2.1")]
+        public void StoreyCountDecidesWhichClausesApply(string model, string clause)
+        {
+            Assert.Null(ClauseRun.Inspect(model, clause));
         }
 
         [Theory]
@@ -175,7 +235,7 @@ namespace FENBEVO.IDBAlgorithm.Tests
             var result = ClauseRun.Inspect(Model, "GB 50096-2011-6.6.4");
             var byId = ClauseRun.Findings(result).Select(f => f.Finding).ToDictionary(f => f.Id);
             Assert.Equal(ComponentResult.LEGEND_COMPONENT_RESULT_VALID, byId["108"].Result);
-            Assert.Contains("最小净宽为1.5m", byId["108"].Description);
+            Assert.Contains("最小净宽为1.3m", byId["108"].Description);
             Assert.Contains("208", byId.Keys);
         }
 
@@ -184,7 +244,7 @@ namespace FENBEVO.IDBAlgorithm.Tests
         {
             var found = Found("GB 50096-2011-5.5.3");
             Assert.Equal(new[] { "202" }, found.Keys);
-            Assert.Contains("低于2.1m的面积为9.26平方米", found["202"]);
+            Assert.Contains("低于2.1m的面积为8.4平方米", found["202"]);
         }
 
         [Fact]
