@@ -85,9 +85,9 @@ namespace FENBEVO.IDBModel.DataDefinition
 
         public string MajorCategory { get; set; }
 
-        public MainFunctionCategory MainFunctionCategory { get; set; }
+        public MainFunctionCategory? MainFunctionCategory { get; set; }
 
-        public SubFunctionCategory SubFunctionCategory { get; set; }
+        public SubFunctionCategory? SubFunctionCategory { get; set; }
 
         public OccupancyCategory OccupancyCategory { get; set; }
 
