@@ -84,6 +84,7 @@ namespace FENBEVO.IDBAlgorithm.Tests
         [InlineData("spaces.json", "电梯轿厢短边净尺寸不应小于1.1m", typeof(ElevatorWidthChecker), 701, 1711, "电梯1:True", "电梯2:False")]
         [InlineData("spaces.json", "疏散走道净宽度不应小于1.1m", typeof(EvacuationAisleWidthChecker), 105, 301, "走道1:Compliant", "走道2:Violated")]
         [InlineData("spaces.json", "入口平台宽度不应小于2m", typeof(EntranceExitWidthChecker), 301, 0, "入口平台A:True", "入口平台B:False")]
+        [InlineData("exits.json", "户门至最近安全出口的距离不应大于15m", typeof(EntranceDoorToSafteyExitDistanceChecker), 1071, 107, "户门B:True")]
         public void APredefinedCheckerTakesItsLorAndJudgesTheModel(string file, string content, Type checkerType, long matchedId, long otherId, params string[] findings)
         {
             var rule = Rules(file, content);
@@ -94,6 +95,17 @@ namespace FENBEVO.IDBAlgorithm.Tests
             Assert.IsType(checkerType, checker);
             // 0: the checker matches by the rule's entity and attribute alone
             Assert.True(otherId == 0 || !checker.Match(Element(otherId), lor));
+        }
+
+        [Fact]
+        public void AnEntranceDoorIsMeasuredAlongTheCorridorToTheExteriorDoor()
+        {
+            var lor = Rules("exits.json", "户门至最近安全出口的距离不应大于15m").SubItems[0].RuleItems[0].Then.Values[0];
+            ClauseRun.Load(Model);
+            // 户门B: from its corner on the corridor side to the exterior door's; 户门C, 17 m away, fails (without a description, so no finding)
+            Assert.True(CheckByRule.CheckLOR(Element(1071), lor, CheckOptions.Then, out var near));
+            Assert.Equal("户门1071到安全出口1073的距离为2.43m", near.Description);
+            Assert.False(CheckByRule.CheckLOR(Element(1072), lor, CheckOptions.Then, out _));
         }
 
         [Fact]
