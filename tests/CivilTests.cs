@@ -4,13 +4,13 @@ using Xunit;
 
 namespace FENBEVO.IDBAlgorithm.Tests
 {
-    /// <summary>Runs a clause on example/models/civil.json and gives its findings by element id.</summary>
+    /// <summary>Runs a clause on example/models/civil-smoke-electric.json and gives its findings by element id.</summary>
     internal static class Civil
     {
         /// <summary>Each finding's element id with its verdict ("fail" when it has none) and description.</summary>
         public static Dictionary<string, (string Verdict, string Text)> Findings(string clauseNumber)
         {
-            var result = ClauseRun.Inspect("civil.json", clauseNumber);
+            var result = ClauseRun.Inspect("civil-smoke-electric.json", clauseNumber);
             Assert.NotNull(result);
             return ClauseRun.Findings(result)
                 .ToDictionary(f => f.Finding.Id, f => (f.Finding.Result?.ToString() ?? "fail", f.Finding.Description));
@@ -33,7 +33,7 @@ namespace FENBEVO.IDBAlgorithm.Tests
         [Fact]
         public void SteepLongIndoorRampWithoutRailingsFailsAndTheGuardedOutdoorRampPasses()
         {
-            var findings = ClauseRun.Findings(ClauseRun.Inspect("civil.json", "GB 50352-2019-6.7.2"));
+            var findings = ClauseRun.Findings(ClauseRun.Inspect("civil-smoke-electric.json", "GB 50352-2019-6.7.2"));
             // three faults of ramp 1401 (slope 1:6.67, 18 m without landing, 2.7 m high without guard); none of 1402
             Assert.Equal(3, findings.Count(f => f.Finding.Id == "1401"));
             Assert.DoesNotContain(findings, f => f.Finding.Id == "1402");
@@ -120,7 +120,7 @@ namespace FENBEVO.IDBAlgorithm.Tests
         [Fact]
         public void SmokeAreaAcrossTwoFireAreasAndWithoutDividingWallsFails()
         {
-            var findings = ClauseRun.Findings(ClauseRun.Inspect("civil.json", "GB 51251-2017-4.2.1"));
+            var findings = ClauseRun.Findings(ClauseRun.Inspect("civil-smoke-electric.json", "GB 51251-2017-4.2.1"));
             Assert.Equal(new[] { "204", "204" }, findings.Select(f => f.Finding.Id));
             Assert.Contains("跨越防火分区1,防火分区2", findings[0].Finding.Description);
         }
@@ -237,7 +237,7 @@ namespace FENBEVO.IDBAlgorithm.Tests
         [Fact]
         public void EnclosedStaircasesAreStackedByPlanFromTheLowestStorey()
         {
-            ClauseRun.Load("civil.json");
+            ClauseRun.Load("civil-smoke-electric.json");
             var stacks = StaircaseUtils.GetStaircasesConnectingList(StaircaseUtils.GetEnclosedStaircase());
             Assert.Equal(new[] { "301,302", "311,312" }, stacks.Select(s => string.Join(",", s.Select(x => x.Id))).OrderBy(s => s));
         }
