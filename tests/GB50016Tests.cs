@@ -213,6 +213,19 @@ namespace FENBEVO.IDBAlgorithm.Tests
         }
 
         [Fact]
+        public void MidRiseResidenceWithOneStaircaseNeedsClassBFlatDoorsAndTwoExits()
+        {
+            Assert.Null(ClauseRun.Inspect(Model, "GB 50016-2014-5.5.26"));
+
+            // The 36 m residence: its unit's one staircase reaches the roof but meets no other unit there.
+            // Of its flat doors only 12F's unrated second door fails; 1F has two exits, 2F to 12F one.
+            var findings = ClauseRun.Findings(ClauseRun.Inspect("residential-tall.json", "GB 50016-2014-5.5.26"));
+            Assert.Equal(new[] { "1253 ", "107 " }, findings.Select(f => $"{f.Finding.Id} {f.Finding.Result}"));
+            Assert.Contains("36m的住宅建筑，单元设置一座疏散楼梯时，户门未采用乙级防火门", findings[0].Finding.Description);
+            Assert.Equal(Enumerable.Range(2, 11).Select(n => n.ToString()), findings[1].Finding.RelatedComponents.Select(c => c.Id));
+        }
+
+        [Fact]
         public void WorkshopInACivilBuildingIsReported()
         {
             Assert.Equal(new[] { "202 " }, Verdicts("GB 50016-2014-5.4.2"));
