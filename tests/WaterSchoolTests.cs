@@ -90,6 +90,17 @@ namespace FENBEVO.IDBAlgorithm.Tests
         }
 
         [Fact]
+        public void ToiletBranchJoiningTheKitchenStackIsReportedAndSeparateStacksAreNot()
+        {
+            // residential.json: on 1F the toilet's branch 2802 joins the kitchen stack at its tee; on 2F
+            // kitchen (2806) and toilet (2807) drain into stacks of their own
+            var findings = ClauseRun.Findings(ClauseRun.Inspect("residential.json", "GB 50015-2019-4.4.3"));
+            var (issue, finding) = Assert.Single(findings);
+            Assert.Equal(("厨房和卫生间共用排水立管", "2802", "1F层厨房和卫生间共用排水立管"), (issue, finding.Id, finding.Description));
+            Assert.Null(finding.Result);   // the clause reports failures only, with no verdict of their own
+        }
+
+        [Fact]
         public void OffsetWithoutCleanoutAboveIsReportedAndTheOneWithItIsNot()
         {
             Assert.Equal(new[] { "3202" }, WaterSchool.Ids("GB 50015-2019-4.6.2"));
