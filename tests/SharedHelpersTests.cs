@@ -11,8 +11,6 @@ namespace FENBEVO.IDBAlgorithm.Tests
 
         private Door Door(long id) => _model.Get<Door>().Single(d => d.Id == id);
 
-        private Space Space(long id) => _model.Get<Space>().Single(s => s.Id == id);
-
         [Fact]
         public void EvacuationPathFromAnOfficeDoorToTheExteriorDoorCrossesTheCorridor()
         {
@@ -34,18 +32,31 @@ namespace FENBEVO.IDBAlgorithm.Tests
         }
 
         [Fact]
-        public void AStaircaseAloneInItsRoomGroupIsEnclosedAndWithoutFrontRoomNotSmokeProof()
-        {
-            Assert.True(StaircaseUtils.IsEnclosedStaircase(Space(104)));
-            Assert.False(StaircaseUtils.IsOpenStaircase(Space(104)));
-            Assert.False(StaircaseUtils.IsSmokeProofStairCase(Space(104)));
-        }
-
-        [Fact]
         public void OnlyDoorsWithAFireProofLevelAreFireDoors()
         {
             Assert.True(DoorUtils.IsFireDoor(Door(153)));
             Assert.False(DoorUtils.IsFireDoor(Door(151)));
+        }
+    }
+
+    /// <summary>Staircases and their front rooms on the GB 50016 tower (example/models/gb50016.json).</summary>
+    public class StaircaseAndFrontRoomTests
+    {
+        private readonly FENBEVO.IDBCommon.ModelDataFilter _model = ClauseRun.Load("gb50016.json");
+
+        private Space Space(long id) => _model.Get<Space>().Single(s => s.Id == id);
+
+        [Fact]
+        public void ALiftLobbyBesideAStaircaseIsItsFrontRoomAndMakesItSmokeProof()
+        {
+            Assert.Equal(new long[] { 206 }, FrontRoomUtils.GetFrontRooms(Space(204)).Select(s => s.Id));
+            Assert.True(FrontRoomUtils.IsFireElevatorFrontRoom(Space(206)));
+            Assert.True(StaircaseUtils.IsSmokeProofStairCase(Space(204)));
+            // grouped with its corridor, the 2F staircase is open; the 1F one, alone, is enclosed
+            Assert.True(StaircaseUtils.IsOpenStaircase(Space(204)));
+            Assert.True(StaircaseUtils.IsEnclosedStaircase(Space(104)));
+            Assert.Empty(FrontRoomUtils.GetFrontRooms(Space(104)));
+            Assert.False(StaircaseUtils.IsSmokeProofStairCase(Space(104)));
         }
     }
 }
