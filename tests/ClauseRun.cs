@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using FENBEVO.IDBAlgorithm.Example;
 using FENBEVO.IDBCommon;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 // src's helpers read the model from one static (GlobalDataFilter._data): tests run one at a time.
@@ -16,12 +17,27 @@ namespace FENBEVO.IDBAlgorithm.Tests
         /// <summary>Loads example/models/<paramref name="modelFile"/> and makes it the model src reads.</summary>
         public static ModelDataFilter Load(string modelFile)
         {
+            var model = ModelDataFilter.Load(Path.Combine(Root(), "example", "models", modelFile));
+            Program.Use(model);
+            return model;
+        }
+
+        private static string Root()
+        {
             var dir = new DirectoryInfo(System.AppContext.BaseDirectory);
             while (!File.Exists(Path.Combine(dir.FullName, "IDBAlgorithm.sln")))
             {
                 dir = dir.Parent;
             }
-            var model = ModelDataFilter.Load(Path.Combine(dir.FullName, "example", "models", modelFile));
+            return dir.FullName;
+        }
+
+        /// <summary>Loads example/models/<paramref name="modelFile"/> changed by <paramref name="edit"/> and makes it the model src reads.</summary>
+        public static ModelDataFilter LoadVariant(string modelFile, System.Action<JObject> edit)
+        {
+            var json = JObject.Parse(File.ReadAllText(Path.Combine(Root(), "example", "models", modelFile)));
+            edit(json);
+            var model = ModelDataFilter.Parse(json.ToString());
             Program.Use(model);
             return model;
         }
@@ -29,7 +45,12 @@ namespace FENBEVO.IDBAlgorithm.Tests
         /// <summary>The clause's result on the model: an IssueModel, or null when it had nothing to check.</summary>
         public static IssueModel Inspect(string modelFile, string clauseNumber, InspectRule rule = null)
         {
-            var model = Load(modelFile);
+            return Inspect(Load(modelFile), clauseNumber, rule);
+        }
+
+        /// <summary>The clause's result on a model that is already loaded.</summary>
+        public static IssueModel Inspect(ModelDataFilter model, string clauseNumber, InspectRule rule = null)
+        {
             var inspector = new InspectionFactory(TupleType.Clause).GetItemInspection(clauseNumber);
             return (IssueModel)inspector.Inspect(model, rule ?? new InspectRule());
         }
