@@ -92,11 +92,11 @@ namespace FENBEVO.IDBAlgorithm.Tests
         }
 
         [Fact]
-        public void FireLiftLobbyIsTooSmallButItsDoorsAreClassB()
+        public void FireLiftHasALobbyTooSmallWithAClassBDoor()
         {
-            Assert.Equal(new[] { "206 Valid", "206 NotChecked", "206 Pass", "255 Valid", "256 Valid" }, Verdicts("GB 50016-2014-7.3.5"));
+            Assert.Equal(new[] { "205 Valid", "206 Valid", "206 NotChecked", "206 Pass", "256 Valid" }, Verdicts("GB 50016-2014-7.3.5"));
             var findings = ClauseRun.Findings(ClauseRun.Inspect(Model, "GB 50016-2014-7.3.5"));
-            Assert.Contains("使用面积为5.3m2小于6m2前室的短边为2.3m，小于2.4m", findings[1].Finding.Description);
+            Assert.Contains("使用面积为5.3m2小于6m2前室的短边为2.3m，小于2.4m", findings[2].Finding.Description);
         }
 
         [Fact]
@@ -249,9 +249,12 @@ namespace FENBEVO.IDBAlgorithm.Tests
         }
 
         [Fact]
-        public void ResidenceOver33mWithoutFireElevatorFails()
+        public void ResidenceOver33mFailsOnlyWithoutItsFireElevator()
         {
-            Assert.Contains("建筑高度为101m的住宅建筑未设置消防电梯", Description("GB 50016-2014-7.3.1", "10"));
+            Assert.Empty(ClauseRun.Findings(ClauseRun.Inspect(Model, "GB 50016-2014-7.3.1")));
+            var withoutLift = ClauseRun.LoadVariant(Model, m => m["Space"].First(s => (long)s["Id"] == 205).Remove());
+            var finding = Assert.Single(ClauseRun.Findings(ClauseRun.Inspect(withoutLift, "GB 50016-2014-7.3.1")));
+            Assert.Contains("建筑高度为101m的住宅建筑未设置消防电梯", finding.Finding.Description);
         }
 
         [Fact]
