@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace FENBEVO.IDBAlgorithm.Tests
@@ -135,6 +136,31 @@ namespace FENBEVO.IDBAlgorithm.Tests
         public void SmokeDuctCrossingAFireCompartmentWithoutADamperFails()
         {
             Civil.Expect("GB 51251-2017-4.4.10", (1221, "fail"));
+        }
+
+        [Fact]
+        public void SmokeBranchReachingItsStoreysFanThroughTwoFittingsNeedsNoDamper()
+        {
+            // 1F: fans 1211 and 1212 blow into ducts 1241 and 1242, which tee 1251 joins to riser 1243;
+            // elbow 1252 turns the riser into branch 1244, which has no damper
+            var model = ClauseRun.LoadVariant("civil-smoke-electric.json", j =>
+            {
+                foreach (var duct in JArray.Parse(@"[
+                    { Id: 1241, Name: '排烟风机出风管1', StoreyId: 1, StrLocation: '(27000,3000,500),(29500,3000,500)', FromId: 1211 },
+                    { Id: 1242, Name: '排烟风机出风管2', StoreyId: 1, StrLocation: '(32000,3000,500),(29500,3000,500)', FromId: 1212 },
+                    { Id: 1243, Name: '排烟竖管', StoreyId: 1, StrLocation: '(29500,3000,500),(29500,3000,3500)' },
+                    { Id: 1244, Name: '排烟支管', StoreyId: 1, StrLocation: '(29500,3000,3500),(29500,12000,3500)' }]"))
+                {
+                    duct["MepSystemType"] = "MechanismSmokeExhaustSystem";
+                    duct["MepSystemId"] = 1210;
+                    ((JArray)j["AirDuct"]).Add(duct);
+                }
+                j["DuctFitting"] = JArray.Parse(@"[
+                    { Id: 1251, StoreyId: 1, MepSystemType: 'MechanismSmokeExhaustSystem', ConnectedIds: [1241, 1242, 1243] },
+                    { Id: 1252, StoreyId: 1, MepSystemType: 'MechanismSmokeExhaustSystem', ConnectedIds: [1243, 1244] }]");
+            });
+            var findings = ClauseRun.Findings(ClauseRun.Inspect(model, "GB 51251-2017-4.4.10"));
+            Assert.Equal(new[] { "1221" }, findings.Select(f => f.Finding.Id));
         }
 
         [Fact]

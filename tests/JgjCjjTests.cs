@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using FENBEVO.IDBCommon;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace FENBEVO.IDBAlgorithm.Tests
@@ -134,6 +135,20 @@ namespace FENBEVO.IDBAlgorithm.Tests
         public void Jgj100_4_3_6_ReportsTheParkingUnderTheLowBeam()
         {
             Assert.Equal(new[] { "1510 fail: 小型车的净高为2m，小于规定值2.2m" }, Run(Residential, "JGJ 100-2015-4.3.6"));
+        }
+
+        [Fact]
+        public void Jgj100_4_3_6_PassesTheParkingUnderABeamLeaving2_4m()
+        {
+            // the low beam 1601 raised by 400 mm, to 2.4 m above the bay
+            var model = ClauseRun.LoadVariant(Residential, j =>
+            {
+                var beam = j["Beam"].Single(b => (long)b["Id"] == 1601);
+                beam["BoundaryLoops"] = ((string)beam["BoundaryLoops"]).Replace("-1600", "-1200");
+                var mesh = j["Geometry"].Single(g => (long)g["Id"] == 9016);
+                mesh["Vertices"] = ((string)mesh["Vertices"]).Replace("-1600", "-1200");
+            });
+            Assert.Empty(ClauseRun.Findings(ClauseRun.Inspect(model, "JGJ 100-2015-4.3.6")));
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using FENBEVO.IDBCommon;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace FENBEVO.IDBAlgorithm.Tests
@@ -251,6 +252,21 @@ namespace FENBEVO.IDBAlgorithm.Tests
         public void DrainPipeThroughABedroomFails()
         {
             Assert.Equal(new[] { "281" }, Found("GB 50096-2011-8.2.6").Keys);
+        }
+
+        [Fact]
+        public void ToiletBranchJoiningTheKitchenStackFailsBesideAnUnjoinedDrainPipe()
+        {
+            // the waste pipes made drain pipes: the bathroom's first pipe is then drain pipe 282, which joins no kitchen pipe
+            var model = ClauseRun.LoadVariant(Model, j =>
+            {
+                foreach (var pipe in j["WaterPipe"].Where(p => (string)p["MepSystemType"] == "WASTE"))
+                {
+                    pipe["MepSystemType"] = "PipeDrain";
+                }
+            });
+            var findings = ClauseRun.Findings(ClauseRun.Inspect(model, "GB 50096-2011-8.2.6"));
+            Assert.Contains(findings, f => f.Finding.Id == "2802" && f.Finding.Description == "1F层厨房和卫生间共用排水立管");
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using FENBEVO.GeomAlgoWrapper;
 using FENBEVO.IDBCommon;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace FENBEVO.IDBAlgorithm.Tests
@@ -48,6 +49,15 @@ namespace FENBEVO.IDBAlgorithm.Tests
             Assert.Contains(findings, f => f.Id == "1015" && f.Description == "1F层生活水池毗邻低压配电房");
             Assert.Contains(findings, f => f.Id == "107" && f.Description == "1F层生活水池位于值班卧室下方");
             Assert.DoesNotContain(findings, f => f.Id == "1014");   // the wall to the pump room
+        }
+
+        [Fact]
+        public void TankBelowASwitchRoomIsNotReportedAsBelowALivingRoom()
+        {
+            // water-school.json with the bedroom over the tank made a transformer room: only the walls to the switch room are left
+            var model = ClauseRun.LoadVariant("water-school.json", j => j["Space"].Single(s => (long)s["Id"] == 206)["Name"] = "变压器房");
+            var findings = ClauseRun.Findings(ClauseRun.Inspect(model, "GB 50015-2019-3.8.1"));
+            Assert.Equal(new[] { "1011", "1013", "1015" }, findings.Select(f => f.Finding.Id));
         }
 
         [Fact]
@@ -98,6 +108,15 @@ namespace FENBEVO.IDBAlgorithm.Tests
             var (issue, finding) = Assert.Single(findings);
             Assert.Equal(("厨房和卫生间共用排水立管", "2802", "1F层厨房和卫生间共用排水立管"), (issue, finding.Id, finding.Description));
             Assert.Null(finding.Result);   // the clause reports failures only, with no verdict of their own
+        }
+
+        [Fact]
+        public void ToiletBranchJoiningTheKitchenStackIsReportedWhateverThePipeOrder()
+        {
+            // residential.json with the toilet's own stack 2805 listed first
+            var model = ClauseRun.LoadVariant("residential.json", j => j["WaterPipe"] = new JArray(j["WaterPipe"].OrderByDescending(p => (long)p["Id"] == 2805)));
+            var (_, finding) = Assert.Single(ClauseRun.Findings(ClauseRun.Inspect(model, "GB 50015-2019-4.4.3")));
+            Assert.Equal("2802", finding.Id);
         }
 
         [Fact]

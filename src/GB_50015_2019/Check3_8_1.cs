@@ -53,7 +53,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50015_2019
 
             var waterDesc2 = new Description("建筑物内的水池（箱）毗邻配变电所上方");
             //水池上方毗邻电气用房
-            foreach (var item in CheckLivingWaterRoomUpDown(sumpRms, sideRms, true, estimateSegments, eps))
+            foreach (var item in CheckLivingWaterRoomUpDown(sumpRms, elecRms, true, estimateSegments, eps))
             {
                 var livingWaterRoom = item.Item1;
                 var storey = StoreyUtils.GetStorey(livingWaterRoom);
@@ -67,7 +67,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50015_2019
             }
 
             var waterDesc3 = new Description("建筑物内的水池（箱）毗邻居住用房下方");
-			foreach (var item in CheckLivingWaterRoomUpDown(sumpRms, sideRms, false, estimateSegments, eps))
+			foreach (var item in CheckLivingWaterRoomUpDown(sumpRms, livingRms, false, estimateSegments, eps))
 			{
 				var livingWaterRoom = item.Item1;
 				var storey = StoreyUtils.GetStorey(livingWaterRoom);

@@ -106,10 +106,11 @@ namespace FENBEVO.IDBAlgorithm.GB_50015_2019
                             }
                         }
                     }
-                    // This return sits inside both loops, so only the first kitchen pipe and the
-                    // first bathroom pipe are ever compared. It yields the first known connected
-                    // pipe, or null when there is none.
-                    return pipeIds.Where(x => map.PipeDic.ContainsKey(x)).Select(x => map.PipeDic[x]).FirstOrDefault();
+                    WaterPipe connectedPipe = pipeIds.Where(x => map.PipeDic.ContainsKey(x)).Select(x => map.PipeDic[x]).FirstOrDefault();
+                    if (connectedPipe != null)
+                    {
+                        return connectedPipe;
+                    }
                 }
             }
             return null;

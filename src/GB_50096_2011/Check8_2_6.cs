@@ -133,12 +133,13 @@ namespace FENBEVO.IDBAlgorithm.GB_50096_2011
 							}
 						}
 					}
-					// This return sits inside both loops, so only the first kitchen pipe and the
-					// first bathroom pipe are ever compared. Any connected pipe is then returned
-					// as the offending one.
-					return (from x in connectedRange
+					WaterPipe connectedPipe = (from x in connectedRange
 					where map.PipeDic.ContainsKey(x)
 					select map.PipeDic[x]).FirstOrDefault<WaterPipe>();
+					if (connectedPipe != null)
+					{
+						return connectedPipe;
+					}
 				}
 			}
 			return null;

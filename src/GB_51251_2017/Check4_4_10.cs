@@ -171,12 +171,7 @@ namespace FENBEVO.IDBAlgorithm.GB_51251_2017
             }
             
             checkedIds.AddRange(newCheckIds);
-            // The results of the recursive calls are discarded, so only a direct hit at the first
-            // level returns true.
-            newCheckIds.ForEach(o=> {
-                CheckCntInfo(o, findId, cntInfo, ref checkedIds);
-            });
-            return false;
+            return newCheckIds.Any(o => CheckCntInfo(o, findId, cntInfo, ref checkedIds));
         }
 
         private void SetIssueDic(AirDuct airduct, ref IssueDic issueDic)

@@ -72,9 +72,6 @@ namespace FENBEVO.IDBAlgorithm.JGJ_100_2015
                             {
                                 continue;
                             }
-                            // Any overlapping element marks the parking as an issue, even when it
-                            // is higher than the limit.
-                            isFound = true; // 找到出现问题的图元
                             double height = 0;
                             // An element starting below the floor keeps height 0, so it becomes
                             // the lowest one, e.g. floor at 0 and element bottom at -100 gives 0
@@ -83,6 +80,7 @@ namespace FENBEVO.IDBAlgorithm.JGJ_100_2015
                             {
                                 height = eBounding.Min.Z - parkSpaceBounding.Min.Z;
                             }
+                            isFound |= height < limitHeight; // 找到出现问题的图元
                             if (height < minHeight)
                             {
                                 minHeight = height;
