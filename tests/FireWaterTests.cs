@@ -3,6 +3,7 @@ using System.Linq;
 using FENBEVO.GeomAlgoWrapper;
 using FENBEVO.IDBCommon;
 using FENBEVO.IDBModel.DataDefinition;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace FENBEVO.IDBAlgorithm.Tests
@@ -12,10 +13,10 @@ namespace FENBEVO.IDBAlgorithm.Tests
     {
         private const string Model = "firewater.json";
 
-        /// <summary>The findings of the clause as "id: result: description", in report order.</summary>
-        private static string[] Run(string clause)
+        /// <summary>The findings of the clause (on the variant <paramref name="edit"/> makes, if given) as "id: result: description", in report order.</summary>
+        private static string[] Run(string clause, System.Action<JObject> edit = null)
         {
-            var result = ClauseRun.Inspect(Model, clause);
+            var result = ClauseRun.Inspect(edit == null ? ClauseRun.Load(Model) : ClauseRun.LoadVariant(Model, edit), clause);
             Assert.NotNull(result);
             return ClauseRun.Findings(result).Select(f => $"{f.Finding.Id}: {f.Finding.Result}: {f.Finding.Description}").ToArray();
         }
@@ -176,10 +177,20 @@ namespace FENBEVO.IDBAlgorithm.Tests
         public void EveryPartOfARoomReachedByTwoJets()
         {
             var findings = Run("GB 50974-2014-7.4.6");
-            Assert.All(findings, f => Assert.Matches("^37[13]: ", f));
+            // 1F has one hydrant, so its fire lift (332) and lobby (342) are reached by one jet at most
+            Assert.All(findings, f => Assert.Matches("^(37[13]|332|342): ", f));
             Assert.Contains(findings, f => f.StartsWith("371: ") && f.Contains("仅有1支消防水枪的1股充实水柱能够到达"));
             Assert.Contains("仅有0支消防水枪的0股充实水柱能够到达", Only(findings, "373"));
             Assert.Contains("距离分别为29.83m，31.8m", Only(findings, "373"));
+        }
+
+        [Fact]
+        public void WithOneHydrantOnTheStoreyNoPointIsReachedByTwoJets()
+        {
+            // only hydrant 1503 is left on 2F
+            var findings = Run("GB 50974-2014-7.4.6", j => j["Hydrant"].Where(h => (long)h["Id"] == 1504 || (long)h["Id"] == 1505).ToList().ForEach(h => h.Remove()));
+            Assert.Contains(findings, f => f.Contains("仅有1支消防水枪的1股充实水柱能够到达") && f.Contains("最近的消火栓距离为10.05m"));
+            Assert.Contains(findings, f => f.Contains("仅有0支消防水枪的0股充实水柱能够到达") && f.Contains("最近的消火栓距离为50.01m"));
         }
 
         [Fact]
@@ -190,6 +201,18 @@ namespace FENBEVO.IDBAlgorithm.Tests
             Assert.Contains("直径实际为20mm，不为25mm", Only(findings, "1332"));
             Assert.Contains("B1层非最不利处的防火分区未设置试水阀", Only(findings, "1702"));
             Assert.Equal(3, findings.Length);
+        }
+
+        [Fact]
+        public void TheWorstSprinklerWeighsItsRootHeightInMetresLikeItsPipeLength()
+        {
+            // the branch to sprinkler 1701 lowered 100 mm: still 18 m longer than the one to test valve 1332
+            var findings = Run("GB 50084-2017-6.5.1", j =>
+            {
+                var branch = j["WaterPipe"].First(p => (long)p["Id"] == 652);
+                branch["StrLocation"] = ((string)branch["StrLocation"]).Replace(",7500)", ",7400)");
+            });
+            Assert.Contains("最不利点洒水喷头处未设置末端试水装置", Only(findings, "1701"));
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using FENBEVO.IDBCommon;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace FENBEVO.IDBAlgorithm.Tests
@@ -8,9 +9,11 @@ namespace FENBEVO.IDBAlgorithm.Tests
     /// <summary>The clauses of GB 50116-2013 (fire alarm systems) on example/models/gb50116.json.</summary>
     public class GB50116Tests
     {
-        private static List<(string Case, Component Finding)> Findings(string clause)
+        /// <summary>The findings on gb50116.json, or on the variant <paramref name="edit"/> makes of it.</summary>
+        private static List<(string Case, Component Finding)> Findings(string clause, System.Action<JObject> edit = null)
         {
-            return ClauseRun.Findings(ClauseRun.Inspect("gb50116.json", "GB 50116-2013-" + clause));
+            var model = edit == null ? ClauseRun.Load("gb50116.json") : ClauseRun.LoadVariant("gb50116.json", edit);
+            return ClauseRun.Findings(ClauseRun.Inspect(model, "GB 50116-2013-" + clause));
         }
 
         /// <summary>Each finding as "id:verdict", in the order the clause reports them.</summary>
@@ -44,6 +47,14 @@ namespace FENBEVO.IDBAlgorithm.Tests
         {
             // the fresh air duct has its damper 0.4 m from the wall, the exhaust duct none; no duct enters the 2F room
             Assert.Equal("4132:fail", Verdicts("3.4.5"));
+        }
+
+        [Fact]
+        public void AFireControlRoomWithNoDuctNearItsStoreyDoesNotEndTheDamperCheck()
+        {
+            // without the 2F duct the 2F room is skipped, and the 1F room's finding stays
+            var findings = Findings("3.4.5", j => j["AirDuct"].First(d => (long)d["Id"] == 4135).Remove());
+            Assert.Equal("4132", Assert.Single(findings).Finding.Id);
         }
 
         [Fact]
@@ -124,6 +135,20 @@ namespace FENBEVO.IDBAlgorithm.Tests
         }
 
         [Fact]
+        public void AMachineRoomWithNoSlabNearItsFloorDoesNotEndTheShaftCheck()
+        {
+            // a roof machine room, listed first, 3.3 m above the 6F slab is skipped; the 6F one is still checked
+            var findings = Findings("6.2.12", j =>
+            {
+                var roofRoom = j["Space"].First(s => (long)s["Id"] == 601).DeepClone();
+                roofRoom["Id"] = 701;
+                roofRoom["BoundaryLoops"] = ((string)roofRoom["BoundaryLoops"]).Replace("16500", "19800");
+                ((JArray)j["Space"]).AddFirst(roofRoom);
+            });
+            Assert.Equal("502", Assert.Single(findings).Finding.Id);
+        }
+
+        [Fact]
         public void PointDetectorsKeepTheirDistanceToWallsObstaclesAndSupplyOutlets()
         {
             Assert.Equal("4141:Correct 4142:Error 4144:Correct 4151:Correct 4152:Correct", Verdicts("6.2.5"));
@@ -192,6 +217,15 @@ namespace FENBEVO.IDBAlgorithm.Tests
         {
             Assert.Equal("2:fail", Verdicts("7.6.2"));
             Assert.Contains("6F", Text("7.6.2", 2));
+        }
+
+        [Fact]
+        public void TheLowestSpeakerStoreyIsComparedWithTheNextSpeakerStoreyUp()
+        {
+            // speakers on 1F and 6F only
+            var finding = Assert.Single(Findings("7.6.2", j => j["Broadcast"].First(b => (long)b["Id"] == 4052).Remove())).Finding;
+            Assert.Equal("1", finding.Id);
+            Assert.Contains("上方最近的扬声器楼层为6F", finding.Description);
         }
 
         [Fact]

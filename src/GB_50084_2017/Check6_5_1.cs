@@ -97,9 +97,9 @@ namespace FENBEVO.IDBAlgorithm.GB_50084_2017
                         lastObj = vavleDic[lastId];
                     }
 
-                    double height1 = segs.Last().StrLocation.ToPoint3ds().Max(x => x.Z); // 末端试水装置的根部标高
-                    // Horizontal pipe length is added, converted by 0.001 (millimetres to metres).
-                    // Example: root at 3.0 and 12000 total length gives 3.0 + 12.0 = 15.0.
+                    double height1 = segs.Last().StrLocation.ToPoint3ds().Max(x => x.Z) * 0.001; // 末端试水装置的根部标高
+                    // Root height and horizontal pipe length are both converted by 0.001 (mm to m).
+                    // Example: root at 3000 and 12000 total length gives 3.0 + 12.0 = 15.0.
                     double height2 = segs.Sum(x => x.StrLocation.ToSegment3d().GetLength()) * 0.001;
                     double sumHeight = height1 + height2;
 

@@ -38,10 +38,9 @@ namespace FENBEVO.IDBAlgorithm.GB_50116_2013
                 {
                     double bottomHeight = StoreyUtils.GetStorey(fireControlRoom.StoreyId).Height;
                     // Only ducts whose elevation falls within the room's storey band, using the
-                    // 1500 argument, are kept; if this filter fails, the whole inspection returns
-                    // false instead of an issue model.
+                    // 1500 argument, are kept; if this filter finds none, the room is skipped.
                     if (CheckUtils.CheckObjsElevationInSpace(spaceBoundary.First().StartPoint.Z, 0, bottomHeight, allExchangeAirDucts.ConvertAll(o => o as GraphicElement), out var allAirDucts, 1500, false) == false)
-                        return false;
+                        continue;
                     var insideOrOverlapAirDucts = allAirDucts.FindAll(o => CheckUtils.CheckGraphicElementsInSpaceOrOverlap(o, spaceBoundary));
                     if (!insideOrOverlapAirDucts.Any())
                         continue;

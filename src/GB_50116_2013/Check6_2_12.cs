@@ -37,7 +37,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50116_2013
                 {
                     //检查房间高度1500mm范围内的构件
                     if (!CheckUtils.CheckObjsElevationInSpace(segment3ds.First().StartPoint.Z, 0, 0, allHorizontalObjs, out List<GraphicElement> eleObjsInSpace))
-                        return false;
+                        continue;
 
                     if (!CheckUtils.GetElevationObjsInSpace(segment3ds, eleObjsInSpace, out List<GraphicElement> downEleObjsInSpace))
                         continue;

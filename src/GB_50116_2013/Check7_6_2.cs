@@ -42,18 +42,18 @@ namespace FENBEVO.IDBAlgorithm.GB_50116_2013
                         description.Append($"{storeyNo}F的扬声器未覆盖首层{StoreyUtils.GetFirstStorey().StoreyName}");
                     }
                 }
-                else if (i == maxIndex - 1)
+                if (i > 0 && i == maxIndex - 1)
                 {
-                    // The highest speaker storey is only compared against the top storey, so a gap
-                    // to the storey below it is never checked here.
+                    // The highest speaker storey is compared against the top storey; the gap to
+                    // the speaker storey below it is checked from that storey.
                     if (maxStorey.StoreyNo - storeyNo > 2)
                     {
                         description.Append($"{storeyNo}F的扬声器未覆盖顶层{maxStorey.StoreyName}");
                     }
                 }
-                else
+                else if (i < maxIndex - 1)
                 {
-                    // A middle entry is compared with the next speaker storey above; e.g. 2F and
+                    // All but the last are compared with the next speaker storey above; e.g. 2F and
                     // 6F differ by 4 > 3, which is flagged.
                     int upStoreyNo = StoreyUtils.GetStoreyNo(targetStoreys[i + 1]);
                     if (upStoreyNo - storeyNo > 3)

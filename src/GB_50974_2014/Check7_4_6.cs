@@ -191,15 +191,15 @@ namespace FENBEVO.IDBAlgorithm.GB_50974_2014
                             }
                         }
 
-                        // With only one placed hydrant, se1 stays invalid and only se can count
-                        // towards cnt.
+                        // A second hydrant not found leaves se1 at double.MaxValue, so once se is
+                        // found it counts towards cnt like one beyond 27 m.
                         if (flag) continue;
                         var cnt = 0;
                         if (se.IsVaild())
                         {
                             if (se.distance > 27) cnt++;
                         }
-                        if (se1.IsVaild())
+                        if (se.IsVaild())
                         {
                             if (se1.distance > 27) cnt++;
                         }
