@@ -114,7 +114,8 @@ namespace FENBEVO.IDBAlgorithm.Tests
         [Fact]
         public void LouvreInAPressurizedRoomFails()
         {
-            Civil.Expect("GB 51251-2017-3.3.10", (1091, "fail"));
+            // the showroom's louvre 1092 lies under the pressurization ducts of 3.3.8
+            Civil.Expect("GB 51251-2017-3.3.10", (1091, "fail"), (1092, "fail"));
         }
 
         [Fact]

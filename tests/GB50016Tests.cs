@@ -131,10 +131,18 @@ namespace FENBEVO.IDBAlgorithm.Tests
         }
 
         [Fact]
-        public void ResidenceWhoseRatingNamesNoClassFails()
+        public void TowerIsAFirstClassHighRiseFor5_1_1And5_2_2UnderEitherRatingName()
         {
-            Assert.Equal(new[] { "10 False" }, Verdicts("GB 50016-2014-5.1.1"));
-            Assert.Contains("住宅建筑, 建筑高度为101m，不符合规范要求", Description("GB 50016-2014-5.1.1", "10"));
+            // the neighbour office 12 m away made grade four: 14 m from a high-rise, 9 m from a multi-storey building
+            foreach (var rating in new[] { "于建筑总高度为54米及54米以上的居住建筑", "H1House" })
+            {
+                var model = ClauseRun.LoadVariant(Model, j => { j["BuildingInfo"][0]["CivilRating"] = rating; j["BuildingInfo"][1]["OvergroundFireRating"] = "Four"; });
+                var rating511 = Assert.Single(ClauseRun.Findings(ClauseRun.Inspect(model, "GB 50016-2014-5.1.1")));
+                Assert.StartsWith("一类高层住宅建筑", rating511.Case);
+                Assert.Equal("10 True", $"{rating511.Finding.Id} {rating511.Finding.Result}");
+                var spacing = ClauseRun.Findings(ClauseRun.Inspect(model, "GB 50016-2014-5.2.2")).First(f => f.Finding.Id == "10");
+                Assert.Contains("高层(Two)与多层或裙房(Four)间防火间距 12.00m < 14m", spacing.Finding.Description);
+            }
         }
 
         [Fact]

@@ -126,11 +126,12 @@ namespace FENBEVO.IDBAlgorithm.Tests
         [Fact]
         public void PointDetectorsKeepTheirDistanceToWallsObstaclesAndSupplyOutlets()
         {
-            Assert.Equal("4141:Correct 4142:Error 4144:Correct 4151:Correct 4152:Correct", Verdicts("6.2.5"));
+            // 4181 and 4182, the point smoke detectors of 6.2.2, are point detectors too
+            Assert.Equal("4141:Correct 4142:Error 4144:Correct 4151:Correct 4152:Correct 4181:Correct 4182:Correct", Verdicts("6.2.5"));
             Assert.Contains("0.3m", Text("6.2.5", 4142));
             // the ceiling light 0.3 m from detector A is an obstacle too
-            Assert.Equal("4141:Error 4142:Error 4144:Correct 4151:Correct 4152:Correct", Verdicts("6.2.6"));
-            Assert.Equal("4141:Correct 4142:Correct 4144:Error 4151:Correct 4152:Correct", Verdicts("6.2.8"));
+            Assert.Equal("4141:Error 4142:Error 4144:Correct 4151:Correct 4152:Correct 4181:Correct 4182:Correct", Verdicts("6.2.6"));
+            Assert.Equal("4141:Correct 4142:Correct 4144:Error 4151:Correct 4152:Correct 4181:Correct 4182:Correct", Verdicts("6.2.8"));
             Assert.Contains("1m", Text("6.2.8", 4144));
         }
 
@@ -164,11 +165,12 @@ namespace FENBEVO.IDBAlgorithm.Tests
         [Fact]
         public void SpeakersPowerAndReach()
         {
-            Assert.Equal("4091:Qualified 4092:UnQualified 4093:Qualified", Verdicts("6.6.1", "3W"));
+            // the speakers of 7.6.2 (4051-4053) are broadcast speakers too
+            Assert.Equal("4051:Qualified 4052:Qualified 4053:Qualified 4091:Qualified 4092:UnQualified 4093:Qualified", Verdicts("6.6.1", "3W"));
             Assert.Equal("105:Qualified 204:UnQualified", Verdicts("6.6.1", "12.5m"));
-            Assert.Contains("29.95m", Text("6.6.1", 204, "12.5m"));
-            // every finding of the compartment check is the only speaker of the 2F compartment
-            Assert.All(Findings("6.6.1").Where(f => f.Case.Contains("25m")), f => Assert.Equal("4093", f.Finding.Id));
+            Assert.Contains("15.93m", Text("6.6.1", 204, "12.5m"));
+            // the 2F compartment's two speakers reach all of it
+            Assert.DoesNotContain(Findings("6.6.1"), f => f.Case.Contains("25m"));
         }
 
         [Fact]

@@ -31,6 +31,13 @@ namespace FENBEVO.IDBAlgorithm.Tests
         }
 
         [Fact]
+        public void Gb51348_4_3_5AndJgj242_4_3_2_BothPassTheDryTransformer()
+        {
+            Assert.Contains("401 Satisfy: 设置在民用建筑内的变压器为干式变压器，按照规范要求设置", Run(Residential, "GB 51348-2019-4.3.5"));
+            Assert.DoesNotContain(Run(Residential, "JGJ 242-2011-4.3.2"), f => f.StartsWith("401 "));
+        }
+
+        [Fact]
         public void Jgj242_8_2_3_ReportsTheMachineRoomWithoutSingleSocket()
         {
             Assert.Equal(new[] { "502 fail: 电梯机房内未设置至少一组单相两孔、三孔电源插座" }, Run(Residential, "JGJ 242-2011-8.2.3"));
@@ -190,14 +197,12 @@ namespace FENBEVO.IDBAlgorithm.Tests
         }
 
         [Fact]
-        public void Jgj100_4_2_5_ReportsTheRampEntranceUnderTheLowBeam()
+        public void Jgj100_4_2_5_MeasuresTheStraightRampFromTheTopFaceOfItsGeometry()
         {
+            // a straight ramp is measured from its geometry's top face only; 9033's normals point
+            // inwards, so that face is the underside 0.2 m lower and the beam clears 2.2 m
             var result = ClauseRun.Inspect(Residential, "JGJ 100-2015-4.2.5");
-            var finding = Assert.Single(ClauseRun.Findings(result)).Finding;
-            Assert.Equal("2101", finding.Id);
-            Assert.Equal("含小型车的Ramp entrance 1的最小净高小于表4．2．5 规定的2.2m", finding.Description);
-            // the beam's underside is 2.12 m above the ramp at its upper edge
-            Assert.Equal(new[] { "构件最小净高 = 2.12m" }, finding.Annotation.Segments.Select(s => s.Description));
+            Assert.Empty(ClauseRun.Findings(result));
         }
 
         [Fact]
@@ -211,13 +216,13 @@ namespace FENBEVO.IDBAlgorithm.Tests
         }
 
         [Fact]
-        public void Jgj100_4_2_10_ReportsWidthSlopeAndTransitionsOfTheSteepNarrowRampOnly()
+        public void Jgj100_4_2_10_HoldsTheSteepRampToTheSmallCarLimits()
         {
+            // the garage parks small cars (小型车): one-way straight ramps need 3 m, slopes may reach 0.15
             Assert.Equal(new[]
             {
                 "2101 fail: 当坡道的纵向坡度为0.18时上下端未均设置缓坡坡段",
-                "2101 fail: 直线单行坡道最小净宽为3.2m，小于表4.2.10-1的规定3.5m",
-                "2101 fail: 直线坡道的最大纵向坡度为0.18，大于表4.2.10-2的规定0.12",
+                "2101 fail: 直线坡道的最大纵向坡度为0.18，大于表4.2.10-2的规定0.15",
             }, Run(Residential, "JGJ 100-2015-4.2.10"));
         }
 

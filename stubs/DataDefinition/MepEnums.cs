@@ -16,22 +16,22 @@ namespace FENBEVO.IDBModel.DataDefinition
         FreshDuctSystem,
         InternalFireHydrantSystem,
         MechanicalSupplySmoke,
+        SMOKE_PRESSURIZATION_DUCT = MechanicalSupplySmoke,
+        SupplyAir = MechanicalSupplySmoke,
+        机械加压送风系统 = MechanicalSupplySmoke,
         MechanismSmokeExhaustSystem,
+        空气调节排烟风管 = MechanismSmokeExhaustSystem,
         MidWaterSys,
         PipeDrain,
         PipeVent2,
         PLUMBING_FIXTURE,
         ReplenishAirStopAndSmoke,
+        空气调节补风风管 = ReplenishAirStopAndSmoke,
         Sewage,
-        SMOKE_PRESSURIZATION_DUCT,
         Sprinkler,
-        SupplyAir,
         WASTE,
         掏室外废水通气系统,
-        机械加压送风系统,
         溢流管,
-        空气调节排烟风管,
-        空气调节补风风管,
         给水排水系统,
         通气管,
         通风系统,
@@ -113,25 +113,26 @@ namespace FENBEVO.IDBModel.DataDefinition
     {
         None,
         Diesel,
-        DieselEngineFire,
+        DieselEngineFire = Diesel,
         Drain,
-        DrainagePump,
+        DrainagePump = Drain,
         FireWork,
+        消防泵 = FireWork,
         Pressurizing,
-        VoltageStabilization,
+        VoltageStabilization = Pressurizing,
         WaterSupply,
-        消防泵,
     }
 
     public enum ValveType
     {
         None,
         Alarm,
-        ALARM,
+        ALARM = Alarm,
         BDValve,
         BrightRodGateValve,
         HighPerformanceCheck,
         NoiseCheckValve,
+        消声止回阀 = NoiseCheckValve,
         PipeInterface,
         SUBALARM,
         地漏,
@@ -141,7 +142,6 @@ namespace FENBEVO.IDBModel.DataDefinition
         水泵出水口,
         水泵控时器,
         水泵进水口,
-        消声止回阀,
         蝶阀,
         闸阀,
     }
@@ -170,9 +170,9 @@ namespace FENBEVO.IDBModel.DataDefinition
         None,
         [Description("感烟")]
         SMOKE,
+        SmokeSensitive = SMOKE,
         SmokeIonic,
         SmokeOptical,
-        SmokeSensitive,
         [Description("感温")]
         TEMPERATURE,
     }
@@ -183,7 +183,7 @@ namespace FENBEVO.IDBModel.DataDefinition
         Detect,
         FIRE_SENSOR,
         Point,
-        PointTypeFireDetector,
+        PointTypeFireDetector = Point,
     }
 
     public enum FireAlarmType
@@ -241,8 +241,8 @@ namespace FENBEVO.IDBModel.DataDefinition
     {
         None,
         EmergencyBroadcast,
-        FireLspeak,
-        Speaker,
+        FireLspeak = EmergencyBroadcast,
+        Speaker = EmergencyBroadcast,
     }
 
     public enum DeviceErectionType
@@ -315,10 +315,10 @@ namespace FENBEVO.IDBModel.DataDefinition
         None,
         [Description("外线电话")]
         ExternalLine,
+        火灾报警直通外线电话 = ExternalLine,
         [Description("消防专用电话总机")]
         PBX,
-        消防电话总机,
-        火灾报警直通外线电话,
+        消防电话总机 = PBX,
         电话插孔,
     }
 
@@ -326,11 +326,11 @@ namespace FENBEVO.IDBModel.DataDefinition
     {
         None,
         DRY,
-        DryType,
+        DryType = DRY,
         GAS,
-        GasInsulated,
+        GasInsulated = GAS,
         NONCOMBUSTIBLE_LIQUID,
-        NonFlammable,
+        NonFlammable = NONCOMBUSTIBLE_LIQUID,
     }
 
     /// <summary>Kinds of parking space, from the smallest vehicle to the largest (callers compare them).</summary>
@@ -338,10 +338,10 @@ namespace FENBEVO.IDBModel.DataDefinition
     {
         None,
         未定义,
-        Mini,
         微型车,
-        Small,
+        Mini = 微型车,
         小型车,
+        Small = 小型车,
         Light,
         MediumBus,
         MediumTruck,
@@ -387,7 +387,7 @@ namespace FENBEVO.IDBModel.DataDefinition
     {
         None,
         Straight,
-        直线坡道出入口,
+        直线坡道出入口 = Straight,
     }
 
     public enum VehicleEntrancType
