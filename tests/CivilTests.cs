@@ -143,7 +143,8 @@ namespace FENBEVO.IDBAlgorithm.Tests
         public void SmokeBranchReachingItsStoreysFanThroughTwoFittingsNeedsNoDamper()
         {
             // 1F: fans 1211 and 1212 blow into ducts 1241 and 1242, which tee 1251 joins to riser 1243;
-            // elbow 1252 turns the riser into branch 1244, which has no damper
+            // elbow 1252 turns the riser into branch 1244, which has no damper; listed first, as the
+            // clause takes the fans of the first smoke duct's system
             var model = ClauseRun.LoadVariant("civil-smoke-electric.json", j =>
             {
                 foreach (var duct in JArray.Parse(@"[
@@ -154,7 +155,7 @@ namespace FENBEVO.IDBAlgorithm.Tests
                 {
                     duct["MepSystemType"] = "MechanismSmokeExhaustSystem";
                     duct["MepSystemId"] = 1210;
-                    ((JArray)j["AirDuct"]).Add(duct);
+                    ((JArray)j["AirDuct"]).Insert(0, duct);
                 }
                 j["DuctFitting"] = JArray.Parse(@"[
                     { Id: 1251, StoreyId: 1, MepSystemType: 'MechanismSmokeExhaustSystem', ConnectedIds: [1241, 1242, 1243] },

@@ -225,7 +225,7 @@ namespace FENBEVO.IDBAlgorithm.Tests
         public void TheLowestSpeakerStoreyIsComparedWithTheNextSpeakerStoreyUp()
         {
             // speakers on 1F and 6F only
-            var finding = Assert.Single(Findings("7.6.2", j => j["Broadcast"].First(b => (long)b["Id"] == 4052).Remove())).Finding;
+            var finding = Assert.Single(Findings("7.6.2", j => j["Broadcast"].Where(b => (long)b["StoreyId"] == 2).ToList().ForEach(b => b.Remove()))).Finding;
             Assert.Equal("1", finding.Id);
             Assert.Contains("上方最近的扬声器楼层为6F", finding.Description);
         }

@@ -212,12 +212,15 @@ namespace FENBEVO.IDBAlgorithm.Tests
         }
 
         [Fact]
-        public void Jgj100_4_2_5_MeasuresTheStraightRampFromTheTopFaceOfItsGeometry()
+        public void Jgj100_4_2_5_ReportsTheRampEntranceUnderTheLowBeam()
         {
-            // a straight ramp is measured from its geometry's top face only; 9033's normals point
-            // inwards, so that face is the underside 0.2 m lower and the beam clears 2.2 m
             var result = ClauseRun.Inspect(Residential, "JGJ 100-2015-4.2.5");
-            Assert.Empty(ClauseRun.Findings(result));
+            var finding = Assert.Single(ClauseRun.Findings(result)).Finding;
+            Assert.Equal("2101", finding.Id);
+            Assert.Equal("含小型车的Ramp entrance 1的最小净高小于表4．2．5 规定的2.2m", finding.Description);
+            // the straight ramp is measured from the top face of its geometry: the beam's underside
+            // is 2.12 m above it at its upper edge
+            Assert.Equal(new[] { "构件最小净高 = 2.12m" }, finding.Annotation.Segments.Select(s => s.Description));
         }
 
         [Fact]
