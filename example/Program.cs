@@ -42,10 +42,14 @@ namespace FENBEVO.IDBAlgorithm.Example
             return 0;
         }
 
-        /// <summary>Runs each clause (every clause when none is named) on the model and prints its findings.</summary>
+        /// <summary>Maps the rule items' values as the platform does (an enum value becomes its number), then runs each clause (every clause when none is named) on the model and prints its findings.</summary>
         public static void Run(IDataFilter model, InspectRule rule, IList<string> numbers, TextWriter output)
         {
             Use(model);
+            foreach (var item in rule.SubItems.SelectMany(s => s.RuleItems))
+            {
+                new RuleValueMapping(RuleOps.GetModelDef()).MapValue(item);
+            }
             var factory = new InspectionFactory(TupleType.Clause);
             if (numbers.Count == 0)
             {

@@ -158,12 +158,11 @@ namespace FENBEVO.IDBAlgorithm
                             // are treated as if joined by that one op.
                             string op = If.GetFirstOrDefaultOp();
                             // Evaluation short-circuits on the first clause that decides the whole
-                            // If under its joining op. If no clause decides it, checkResult stays
-                            // true, so an If with no deciding clause lets the model through to
-                            // Then.
+                            // If under its joining op. If no clause decides it, the last clause's
+                            // result stands: true for "and", false for "or".
+                            checkResult = result;
                             if ((result && op == "or") || (!result && op == "and"))
                             {
-                                checkResult = result;
                                 break;
                             }
                         }

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using FENBEVO.DesignRule;
+using FENBEVO.IDBAlgorithm.Example;
 using FENBEVO.IDBAlgorithm.LORChecker;
 using FENBEVO.IDBCommon;
 using FENBEVO.IDBModel.DataDefinition;
@@ -84,7 +85,7 @@ namespace FENBEVO.IDBAlgorithm.Tests
         [InlineData("spaces.json", "电梯轿厢短边净尺寸不应小于1.1m", typeof(ElevatorWidthChecker), 701, 1711, "电梯1:True", "电梯2:False")]
         [InlineData("spaces.json", "疏散走道净宽度不应小于1.1m", typeof(EvacuationAisleWidthChecker), 105, 301, "走道1:Compliant", "走道2:Violated")]
         [InlineData("spaces.json", "入口平台宽度不应小于2m", typeof(EntranceExitWidthChecker), 301, 0, "入口平台A:True", "入口平台B:False")]
-        [InlineData("exits.json", "户门至最近安全出口的距离不应大于15m", typeof(EntranceDoorToSafteyExitDistanceChecker), 1071, 107, "户门B:True")]
+        [InlineData("exits.json", "户门至最近安全出口的距离不应大于15m", typeof(EntranceDoorToSafteyExitDistanceChecker), 1071, 107, "户门B:True", "户门C:False")]
         public void APredefinedCheckerTakesItsLorAndJudgesTheModel(string file, string content, Type checkerType, long matchedId, long otherId, params string[] findings)
         {
             var rule = Rules(file, content);
@@ -102,10 +103,11 @@ namespace FENBEVO.IDBAlgorithm.Tests
         {
             var lor = Rules("exits.json", "户门至最近安全出口的距离不应大于15m").SubItems[0].RuleItems[0].Then.Values[0];
             ClauseRun.Load(Model);
-            // 户门B: from its corner on the corridor side to the exterior door's; 户门C, 17 m away, fails (without a description, so no finding)
+            // 户门B: from its corner on the corridor side to the exterior door's; 户门C, 17.4 m away, fails
             Assert.True(CheckByRule.CheckLOR(Element(1071), lor, CheckOptions.Then, out var near));
-            Assert.Equal("户门1071到安全出口1073的距离为2.43m", near.Description);
-            Assert.False(CheckByRule.CheckLOR(Element(1072), lor, CheckOptions.Then, out _));
+            Assert.Equal("户门1071到安全出口1073的距离为2.43m，满足<=15m的要求", near.Description);
+            Assert.False(CheckByRule.CheckLOR(Element(1072), lor, CheckOptions.Then, out var far));
+            Assert.Equal("户门1072到安全出口1073的距离为17.4m，不满足<=15m的要求", far.Description);
         }
 
         [Fact]
@@ -148,6 +150,12 @@ namespace FENBEVO.IDBAlgorithm.Tests
         }
 
         [Fact]
+        public void AnOrIfWhoseValuesAllFailLetsNoModelThrough()
+        {
+            Assert.Empty(Run(Rule(TreadDepthAtLeast26, $"{{\"Values\":[{TreadNumberAtLeast(20)},{TreadNumberAtLeast(30)}],\"Ops\":[\"or\"]}}")));
+        }
+
+        [Fact]
         public void OnlyTheModelsThatMeetTheIfAreChecked()
         {
             Assert.Equal(new[] { "梯段2:False" }, Run(Rule(TreadDepthAtLeast26, $"{{\"Values\":[{TreadNumberAtLeast(12)}]}}")));
@@ -172,6 +180,34 @@ namespace FENBEVO.IDBAlgorithm.Tests
             var value = (AttributeValue)rule.Then.Values[0].Right;
             Assert.Equal(("2", "number"), (value.Name, value.Type));
             Assert.True(CheckByRule.CheckLOR(Element(10), rule.Then.Values[0], CheckOptions.If, out _));
+        }
+
+        [Fact]
+        public void TheStartMapsAnEnumValueOfTheRuleToItsNumber()
+        {
+            var output = new StringWriter();
+            Program.Run(ClauseRun.Load(Model), Rules("default.json", "建筑单体的耐火等级不应低于二级"), new[] { Clause }, output);
+            Assert.Contains("True  住宅楼 (#10): 建筑单体的耐火等级为2，满足<=2的要求", output.ToString());
+        }
+
+        [Fact]
+        public void AFireResistanceRatingIsInSecondsTheModelsTimeUnit()
+        {
+            // a value without a unit is in the model's unit: 3600 s; 屋顶A is rated 5400 s, 屋顶B 1800 s
+            Assert.Equal(new[] { "屋顶A:True", "屋顶B:False" }, Run(Rule("{\"Values\":[{\"Left\":{\"Entity\":\"屋顶\",\"Attribute\":\"耐火极限\"},\"Op\":\">=\",\"Right\":{\"Name\":\"3600\",\"Type\":\"number\"}}]}")));
+        }
+
+        [Fact]
+        public void ABalconyIsABalconySpace()
+        {
+            Assert.Equal(new[] { "阳台1:True" }, Run(Rule("{\"Values\":[{\"Left\":{\"Entity\":\"阳台\",\"Attribute\":\"Area\"},\"Op\":\">=\",\"Right\":{\"Name\":\"3\",\"Type\":\"number\",\"Unit\":\"m2\"}}]}")));
+        }
+
+        [Fact]
+        public void AMisspeltEntityIsNotInTheModel()
+        {
+            var error = Assert.Throws<Exception>(() => Run(Rule(TreadDepthAtLeast26.Replace("\"踏步\"", "\"踏歩\""))));
+            Assert.Equal("实体(踏歩)在模型中不存在！", error.Message);
         }
     }
 }

@@ -53,13 +53,8 @@ namespace FENBEVO.IDBAlgorithm.LORChecker
                 {
                     // The Tap option leaves out the width of stair flights from the distance.
                     var dis = evacuationPath.Value.GetDistance(EvacuationPath.DistanceType.Tap);     //除去梯段的宽度
-                    // A failed comparison leaves the result at its default and adds no
-                    // description.
-                    if (DoubleExtend.Compare(dis, idbMeasureValue, op.Name, 1e-6))
-                    {
-                        checkResult.Result = true;
-                        checkResult.Description = mainEntity + evacuationPath.Value.StartGraphicElement.GetComponentId()  + "到安全出口" + evacuationPath.Value.EndGraphicElement.GetComponentId()+ "的距离为" + dis.ToMString();
-                    }
+                    checkResult.Result = DoubleExtend.Compare(dis, idbMeasureValue, op.Name, 1e-6);
+                    checkResult.Description = mainEntity + evacuationPath.Value.StartGraphicElement.GetComponentId()  + "到安全出口" + evacuationPath.Value.EndGraphicElement.GetComponentId()+ "的距离为" + dis.ToMString() + "，" + (checkResult.Result ? "满足" : "不满足") + op.Name + sMeasureValue + "的要求";
                 }
                 else
                 {

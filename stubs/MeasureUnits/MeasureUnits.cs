@@ -55,8 +55,8 @@ namespace FENBEVO.IDBModel.MeasureUnits
             new MeasureUnit(MeasureType.Time, "h", 3600, "小时"),
         };
 
-        /// <summary>The model's units: lengths in mm, areas in m², volumes in m³, times in h.</summary>
-        private static readonly string[] IdbDefaults = { "mm", "m²", "m³", "h" };
+        /// <summary>The model's units: lengths in mm, areas in m², volumes in m³, times in s.</summary>
+        private static readonly string[] IdbDefaults = { "mm", "m²", "m³", "s" };
 
         /// <summary>The unit of <paramref name="measureType"/> that <paramref name="text"/> names; null when none.</summary>
         public static MeasureUnit GetUnit(MeasureType measureType, string text)

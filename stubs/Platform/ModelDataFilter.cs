@@ -62,9 +62,25 @@ namespace FENBEVO.IDBCommon
             return _objects.OfType<T>().ToDictionary(o => ((IDBObject)(object)o).Id);
         }
 
-        /// <summary>The objects whose entity type has the name or the [DisplayName] (e.g. "地块").</summary>
+        /// <summary>
+        /// The objects whose entity type has the name or the [DisplayName] (e.g. "地块"), or the
+        /// spaces that 阳台空间 (balconies) and 屋顶空间 (roofs) name; a name of no entity type throws.
+        /// </summary>
         public IEnumerable<object> GetModels(string typeName)
         {
+            if (typeName == "阳台空间")
+            {
+                return this.GetSpaces(SpaceCategory.Balcony, SpaceCategory.BalconyRoom, SpaceCategory.BalconySpace);
+            }
+            if (typeName == "屋顶空间")
+            {
+                return this.GetSpaces(SpaceCategory.Roof, SpaceCategory.RoofWalkableArea);
+            }
+            if (!typeof(IDBObject).Assembly.GetExportedTypes().Any(t => t.IsClass && t.FullName == EntityNamespace + t.Name && typeof(IDBObject).IsAssignableFrom(t)
+                && (t.Name == typeName || t.GetCustomAttribute<DisplayNameAttribute>()?.DisplayName == typeName)))
+            {
+                throw new KeyNotFoundException($"No entity type is named '{typeName}'.");
+            }
             return _objects.Where(o => o.GetType().Name == typeName || o.GetType().GetCustomAttribute<DisplayNameAttribute>()?.DisplayName == typeName);
         }
 
