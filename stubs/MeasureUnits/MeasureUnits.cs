@@ -94,13 +94,14 @@ namespace FENBEVO.IDBModel.MeasureUnits
 
         /// <summary>
         /// The unit that a unit-system code names for <paramref name="measureType"/>: 1 the metre
-        /// system (m, m², m³), 2 the millimetre system (mm, mm², mm³); time has the model's unit.
+        /// system (m, m², m³), 2 the millimetre system (mm, mm², mm³); for time, 3 hours (the unit
+        /// src prints a converted time in).
         /// </summary>
         internal static MeasureUnit GetUnit(MeasureType measureType, int unitCode)
         {
             if (measureType == MeasureType.Time)
             {
-                return GetIdbDefaultUnit(measureType);
+                return unitCode == 3 ? GetUnit(measureType, "h") : null;
             }
             var power = measureType == MeasureType.Length ? string.Empty : measureType == MeasureType.Area ? "²" : "³";
             switch (unitCode)
