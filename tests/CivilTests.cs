@@ -145,7 +145,7 @@ namespace FENBEVO.IDBAlgorithm.Tests
             // 1F: fans 1211 and 1212 blow into ducts 1241 and 1242, which tee 1251 joins to riser 1243;
             // elbow 1252 turns the riser into branch 1244, which has no damper; listed first, as the
             // clause takes the fans of the first smoke duct's system
-            var model = ClauseRun.LoadVariant("civil-smoke-electric.json", j =>
+            var model = ClauseRun.Load("civil-smoke-electric.json", j =>
             {
                 foreach (var duct in JArray.Parse(@"[
                     { Id: 1241, Name: '排烟风机出风管1', StoreyId: 1, StrLocation: '(27000,3000,500),(29500,3000,500)', FromId: 1211 },

@@ -14,30 +14,22 @@ namespace FENBEVO.IDBAlgorithm.Tests
     /// <summary>Runs a clause on a model of example/models as the start does.</summary>
     internal static class ClauseRun
     {
-        /// <summary>Loads example/models/<paramref name="modelFile"/> and makes it the model src reads.</summary>
-        public static ModelDataFilter Load(string modelFile)
-        {
-            var model = ModelDataFilter.Load(Path.Combine(Root(), "example", "models", modelFile));
-            Program.Use(model);
-            return model;
-        }
-
-        private static string Root()
+        /// <summary>Loads example/models/<paramref name="modelFile"/>, changed by <paramref name="edit"/> when one is given, and makes it the model src reads.</summary>
+        public static ModelDataFilter Load(string modelFile, System.Action<JObject> edit = null)
         {
             var dir = new DirectoryInfo(System.AppContext.BaseDirectory);
             while (!File.Exists(Path.Combine(dir.FullName, "IDBAlgorithm.sln")))
             {
                 dir = dir.Parent;
             }
-            return dir.FullName;
-        }
-
-        /// <summary>Loads example/models/<paramref name="modelFile"/> changed by <paramref name="edit"/> and makes it the model src reads.</summary>
-        public static ModelDataFilter LoadVariant(string modelFile, System.Action<JObject> edit)
-        {
-            var json = JObject.Parse(File.ReadAllText(Path.Combine(Root(), "example", "models", modelFile)));
-            edit(json);
-            var model = ModelDataFilter.Parse(json.ToString());
+            var text = File.ReadAllText(Path.Combine(dir.FullName, "example", "models", modelFile));
+            if (edit != null)
+            {
+                var json = JObject.Parse(text);
+                edit(json);
+                text = json.ToString();
+            }
+            var model = ModelDataFilter.Parse(text);
             Program.Use(model);
             return model;
         }

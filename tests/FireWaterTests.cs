@@ -16,7 +16,7 @@ namespace FENBEVO.IDBAlgorithm.Tests
         /// <summary>The findings of the clause (on the variant <paramref name="edit"/> makes, if given) as "id: result: description", in report order.</summary>
         private static string[] Run(string clause, System.Action<JObject> edit = null)
         {
-            var result = ClauseRun.Inspect(edit == null ? ClauseRun.Load(Model) : ClauseRun.LoadVariant(Model, edit), clause);
+            var result = ClauseRun.Inspect(ClauseRun.Load(Model, edit), clause);
             Assert.NotNull(result);
             return ClauseRun.Findings(result).Select(f => $"{f.Finding.Id}: {f.Finding.Result}: {f.Finding.Description}").ToArray();
         }

@@ -136,7 +136,7 @@ namespace FENBEVO.IDBAlgorithm.Tests
             // the neighbour office 12 m away made grade four: 14 m from a high-rise, 9 m from a multi-storey building
             foreach (var rating in new[] { "于建筑总高度为54米及54米以上的居住建筑", "H1House" })
             {
-                var model = ClauseRun.LoadVariant(Model, j => { j["BuildingInfo"][0]["CivilRating"] = rating; j["BuildingInfo"][1]["OvergroundFireRating"] = "Four"; });
+                var model = ClauseRun.Load(Model, j => { j["BuildingInfo"][0]["CivilRating"] = rating; j["BuildingInfo"][1]["OvergroundFireRating"] = "Four"; });
                 var rating511 = Assert.Single(ClauseRun.Findings(ClauseRun.Inspect(model, "GB 50016-2014-5.1.1")));
                 Assert.StartsWith("一类高层住宅建筑", rating511.Case);
                 Assert.Equal("10 True", $"{rating511.Finding.Id} {rating511.Finding.Result}");
@@ -260,7 +260,7 @@ namespace FENBEVO.IDBAlgorithm.Tests
         public void ResidenceOver33mFailsOnlyWithoutItsFireElevator()
         {
             Assert.Empty(ClauseRun.Findings(ClauseRun.Inspect(Model, "GB 50016-2014-7.3.1")));
-            var withoutLift = ClauseRun.LoadVariant(Model, m => m["Space"].First(s => (long)s["Id"] == 205).Remove());
+            var withoutLift = ClauseRun.Load(Model, m => m["Space"].First(s => (long)s["Id"] == 205).Remove());
             var finding = Assert.Single(ClauseRun.Findings(ClauseRun.Inspect(withoutLift, "GB 50016-2014-7.3.1")));
             Assert.Contains("建筑高度为101m的住宅建筑未设置消防电梯", finding.Finding.Description);
         }

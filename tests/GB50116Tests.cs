@@ -12,7 +12,7 @@ namespace FENBEVO.IDBAlgorithm.Tests
         /// <summary>The findings on gb50116.json, or on the variant <paramref name="edit"/> makes of it.</summary>
         private static List<(string Case, Component Finding)> Findings(string clause, System.Action<JObject> edit = null)
         {
-            var model = edit == null ? ClauseRun.Load("gb50116.json") : ClauseRun.LoadVariant("gb50116.json", edit);
+            var model = ClauseRun.Load("gb50116.json", edit);
             return ClauseRun.Findings(ClauseRun.Inspect(model, "GB 50116-2013-" + clause));
         }
 

@@ -148,7 +148,7 @@ namespace FENBEVO.IDBAlgorithm.Tests
         public void Jgj100_4_3_6_PassesTheParkingUnderABeamLeaving2_4m()
         {
             // the low beam 1601 raised by 400 mm, to 2.4 m above the bay
-            var model = ClauseRun.LoadVariant(Residential, j =>
+            var model = ClauseRun.Load(Residential, j =>
             {
                 var beam = j["Beam"].Single(b => (long)b["Id"] == 1601);
                 beam["BoundaryLoops"] = ((string)beam["BoundaryLoops"]).Replace("-1600", "-1200");

@@ -258,7 +258,7 @@ namespace FENBEVO.IDBAlgorithm.Tests
         public void ToiletBranchJoiningTheKitchenStackFailsBesideAnUnjoinedDrainPipe()
         {
             // the waste pipes made drain pipes: the bathroom's first pipe is then drain pipe 282, which joins no kitchen pipe
-            var model = ClauseRun.LoadVariant(Model, j =>
+            var model = ClauseRun.Load(Model, j =>
             {
                 foreach (var pipe in j["WaterPipe"].Where(p => (string)p["MepSystemType"] == "WASTE"))
                 {

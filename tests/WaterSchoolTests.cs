@@ -55,7 +55,7 @@ namespace FENBEVO.IDBAlgorithm.Tests
         public void TankBelowASwitchRoomIsNotReportedAsBelowALivingRoom()
         {
             // water-school.json with the bedroom over the tank made a transformer room: only the walls to the switch room are left
-            var model = ClauseRun.LoadVariant("water-school.json", j => j["Space"].Single(s => (long)s["Id"] == 206)["Name"] = "变压器房");
+            var model = ClauseRun.Load("water-school.json", j => j["Space"].Single(s => (long)s["Id"] == 206)["Name"] = "变压器房");
             var findings = ClauseRun.Findings(ClauseRun.Inspect(model, "GB 50015-2019-3.8.1"));
             Assert.Equal(new[] { "1011", "1013", "1015" }, findings.Select(f => f.Finding.Id));
         }
@@ -114,7 +114,7 @@ namespace FENBEVO.IDBAlgorithm.Tests
         public void ToiletBranchJoiningTheKitchenStackIsReportedWhateverThePipeOrder()
         {
             // residential.json with the toilet's own stack 2805 listed first
-            var model = ClauseRun.LoadVariant("residential.json", j => j["WaterPipe"] = new JArray(j["WaterPipe"].OrderByDescending(p => (long)p["Id"] == 2805)));
+            var model = ClauseRun.Load("residential.json", j => j["WaterPipe"] = new JArray(j["WaterPipe"].OrderByDescending(p => (long)p["Id"] == 2805)));
             var (_, finding) = Assert.Single(ClauseRun.Findings(ClauseRun.Inspect(model, "GB 50015-2019-4.4.3")));
             Assert.Equal("2802", finding.Id);
         }
