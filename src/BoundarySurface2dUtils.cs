@@ -100,7 +100,8 @@ namespace FENBEVO.IDBAlgorithm
             var sphereAngle = arc.GetCentralAngle() / num;
             // Reversed to counter-clockwise so a positive rotation of the radius walks from start
             // toward end; this reverses the caller's arc object in place.
-            if (arc.IsClockwise())
+            var wasClockwise = arc.IsClockwise();
+            if (wasClockwise)
             {
                 arc.Reverse();
             }
@@ -116,6 +117,10 @@ namespace FENBEVO.IDBAlgorithm
                 var next = center.Translated(currentDir);
                 lineList.Add(new Segment2d(currentStart, next));
                 currentStart = next;
+            }
+            if (wasClockwise)
+            {
+                lineList = lineList.Select(s => new Segment2d(s.EndPoint, s.StartPoint)).Reverse().ToList();
             }
             return lineList;
         }
@@ -165,7 +170,7 @@ namespace FENBEVO.IDBAlgorithm
                 }
                 // Every inner surface becomes a hole, so a boundary with no outer loop would have
                 // no surface to add holes to.
-                for (int i = 0; i < gstool.NbSurface(); i++)
+                for (int i = 0; spaceBoundary != null && i < gstool.NbSurface(); i++)
                 {
                     var hole = gstool.Surface(i);
                     // 保持为逆时针
