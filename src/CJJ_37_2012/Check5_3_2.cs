@@ -41,8 +41,8 @@ namespace FENBEVO.IDBAlgorithm.CJJ_37_2012 {
                 if (occupiedLaneLine != null) {
                     var ombb = occupiedLaneLine.GetOMBB();
                     // Takes the first edge whose endpoints lie on opposite sides of the line
-                    // through the box centre along VAxis. First throws if no edge does.
-                    var seg = (dashedInfo.ContainsKey(occupiedLaneLine.Id) ? dashedInfo[occupiedLaneLine.Id] : solidInfo[occupiedLaneLine.Id]).First(s => {
+                    // through the box centre along VAxis. The road is skipped if no edge does.
+                    var seg = (dashedInfo.ContainsKey(occupiedLaneLine.Id) ? dashedInfo[occupiedLaneLine.Id] : solidInfo[occupiedLaneLine.Id]).FirstOrDefault(s => {
                         Vector2d v1 = new Vector2d(ombb.Center, s.StartPoint.To2d());
                         Vector2d v2 = new Vector2d(ombb.Center, s.EndPoint.To2d());
                         return v1.Crossed(ombb.VAxis) * v2.Crossed(ombb.VAxis) < 0;
@@ -67,14 +67,14 @@ namespace FENBEVO.IDBAlgorithm.CJJ_37_2012 {
                                 // A lane line crossed twice adds the midpoint of its two crossings
                                 // as a lane divider.
                                 var inter = IntersectWithLane(pt, dir, laneBoundary);
-                                if (inter.Count == 2) {
+                                if (inter.Count == 2 && CurveUtils.IsPointInPolygon2d(inter[0].Mid(inter[1]), surface2d)) {
                                     mids.Add(inter[0].Mid(inter[1]));
                                 }
                             }
                             foreach (var laneLine in solidLaneLines) {
                                 var laneBoundary = solidInfo[laneLine.Id];
                                 var inter = IntersectWithLane(pt, dir, laneBoundary);
-                                if (inter.Count == 2) {
+                                if (inter.Count == 2 && CurveUtils.IsPointInPolygon2d(inter[0].Mid(inter[1]), surface2d)) {
                                     mids.Add(inter[0].Mid(inter[1]));
                                 }
                             }
@@ -136,7 +136,8 @@ namespace FENBEVO.IDBAlgorithm.CJJ_37_2012 {
                 var p = v1.Crossed(vec) * v2.Crossed(vec);
                 if (!(p > 0)) {
                     Vector2d dir = surface.To2d().UnitVector();
-                    var a = v1.Dot(dir);
+                    var den = dir.Crossed(vec);
+                    var a = den != 0 ? v1.Crossed(vec) / den : v1.Dot(dir);
                     pts.Add(surface.StartPoint.To2d().Translated(dir * -a).To3d(z));
                 }
             }
@@ -158,7 +159,8 @@ namespace FENBEVO.IDBAlgorithm.CJJ_37_2012 {
                 var p = v1.Crossed(vec) * v2.Crossed(vec);
                 if (!(p > 0)) {
                     Vector2d dir = surface.To2d().UnitVector();
-                    var a = v1.Dot(dir);
+                    var den = dir.Crossed(vec);
+                    var a = den != 0 ? v1.Crossed(vec) / den : v1.Dot(dir);
                     pts.Add(surface.StartPoint.To2d().Translated(dir * -a));
                 }
             }
