@@ -200,11 +200,14 @@ namespace FENBEVO.IDBAlgorithm {
                     CheckGraphicElementsInSpaceUnderLimitHeight(deObjsTSVerticesDic[downGE.Id], tgObjsBSVerticesDic[upGE.Id], spaceBoundary, limitHeight, ref minValue, false);
                     // Each upper element is annotated at most once, with the first lower element
                     // that produced a gap.
-                    if (minValue == null || bsLimitGraphics.Contains(upGE)) {
+                    if (minValue == null) {
                         continue;
                     }
                     if (!minLength.HasValue || (minLength > minValue.GetLength())) {
                         minLength = minValue.GetLength();
+                    }
+                    if (bsLimitGraphics.Contains(upGE)) {
+                        continue;
                     }
                     bsLimitGraphics.Add(upGE);
                     var segment = IssueModelUtils.GetIssueSegment(minValue, $"构件最小净高 = {UnitUtils.Mm2MRoundString(minValue.GetLength(), 3)}");
