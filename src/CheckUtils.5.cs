@@ -86,9 +86,8 @@ namespace FENBEVO.IDBAlgorithm
                 IDBGeometry roofGeo = new IDBGeometry(x);
                 var topSegs = roofGeo.GetTopSurface();
                 var ptsList = CurveUtils.SortSegment3d(topSegs);
-                // An element with no sorted top outline ends the whole check with false,
-                // discarding any match found so far.
-                if (!ptsList.Any()) { return false; }
+                // An element with no sorted top outline is skipped.
+                if (!ptsList.Any()) { continue; }
                 var topPts = ptsList.First();
                 //判断检测原点是否在范围中
                 if (!CurveUtils.IsPointInPolygon(targetPt, topPts.Select(o => o.StartPoint).ToList())) { continue; }
