@@ -326,6 +326,8 @@ namespace FENBEVO.IDBAlgorithm
                 List<EvacuationPath> disPaths = new List<EvacuationPath>();
                 for (int i = 0; i < gtlLocationCnt; i++)
                 {
+                    if (!gtLocations[i].HasValue)
+                        continue;
                     Point2d endPt = gtLocations[i].Value;
                     if (!storeyGraph.Evaluate(pt2d, endPt, out var ptList))
                         continue;
