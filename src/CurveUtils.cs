@@ -1755,9 +1755,9 @@ namespace FENBEVO.IDBAlgorithm
         return segments;
       }
       // Uses at least 2π/stepAngle steps, which is 12 by default, or more if the length divided by
-      // maxLength is larger. Because p is fractional, the loop runs ceil(p) times, and a
-      // fractional p makes the last step pass the arc's end.
-      double p = Math.Max(2.0 * Math.PI / stepAngle, arc.GetLength() / maxLength);
+      // maxLength is larger. p is rounded up to a whole number of steps, so the last step ends
+      // on the arc's end.
+      double p = Math.Ceiling(Math.Max(2.0 * Math.PI / stepAngle, arc.GetLength() / maxLength));
       double quotient = arc.GetCentralAngle() / p;
       if (arc.IsClockwise())
       {
