@@ -61,7 +61,7 @@ namespace FENBEVO.IDBAlgorithm
             }
 
             // 门是开向前室的，要继续判断前室开向哪个房间，直到满足“从开向楼梯间的前室出发”
-            if (checkFromRoom.IsGivenSpace(SpaceCategory.StaircaseEntrance) && checkToRoom.IsGivenSpace(SpaceCategory.StaircaseEntrance))
+            if (checkToRoom.IsGivenSpace(SpaceCategory.StaircaseEntrance))
             {
                 // 获取该前室的所有门
                 var doorsInToRoom = doors.FindAll(d => d.IsToSpace(checkToRoom) || d.IsFromSpace(checkToRoom));
