@@ -109,7 +109,7 @@ namespace FENBEVO.IDBAlgorithm
         {
             // Zero tolerance makes the integer comparisons exact, since any nonzero int difference
             // is at least 1.
-            return Compare(left, right, compare_op, 0);
+            return compare_op == "=" ? left == right : Compare(left, right, compare_op, 0);
         }
 
         public static double Square(this double d)
