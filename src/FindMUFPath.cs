@@ -16,7 +16,7 @@ namespace FENBEVO.IDBAlgorithm
         private readonly List<Door> _evacuationDoors;
 
         //疏散目标及其坐标
-        private static Dictionary<GraphicElement, Point2d> targetElementLocDic;
+        private Dictionary<GraphicElement, Point2d> targetElementLocDic;
 
         /// <summary>
         /// Builds the storey graph from the room's storey itself; the other constructor takes a
@@ -34,9 +34,8 @@ namespace FENBEVO.IDBAlgorithm
             // empty result makes GetOriginalEvacuationPath return null.
             var effectiveEvacuationDoors = FindEffectiveEvacuationDoors(spaceGraph, evacuationDoors);
 
-            // targetElementLocDic is static, so every new FindMUFPath replaces the targets of all
-            // earlier instances; a path computed later uses the doors of the most recently built
-            // room.
+            // targetElementLocDic belongs to this instance, so paths are computed against the
+            // doors of this room.
             targetElementLocDic = _storeyGraph.
                 GetGraphicElementLocationDictionary(effectiveEvacuationDoors.Select(x => x as GraphicElement).ToList());
         }
@@ -269,8 +268,10 @@ namespace FENBEVO.IDBAlgorithm
                 }
 
                 //根据细分的点再次计算最不利疏散路径
-                if (evacuationPoints.Any())
-                    EvaluateEvacuationPath(evacuationPoints, targetElementLocDic, out unfavorableEvacuationPath);
+                if (evacuationPoints.Any() &&
+                    EvaluateEvacuationPath(evacuationPoints, targetElementLocDic, out var rEvacuationPath) &&
+                    rEvacuationPath > unfavorableEvacuationPath)
+                    unfavorableEvacuationPath = rEvacuationPath;
             }
 
             return unfavorableEvacuationPath;
