@@ -125,9 +125,11 @@ namespace FENBEVO.IDBAlgorithm.GB_50015_2019
                 {
                     List<Point2d> insertPoints;
 
-                    // Only the first crossing point is tested against the valve boxes, at height
-                    // 0; a crossing with a valve box there is not reported.
-                    if (CurveUtils.GetInsertPoints(wallSeg, pipeSeg.Key, out insertPoints) && MinBoundaryBoxItemUtils.GetBoxItemAtPoint(valveBoxs, Point2dUtils.To3d(insertPoints.First(), 0)) == null)
+                    // Only the first crossing point is tested against the valve boxes, at the
+                    // height of the pipe's start point; a crossing with a valve box there is not reported.
+                    double pipeZ = JsonConverter.ToSegment3d(pipeSeg.Value.StrLocation).StartPoint.Z;
+
+                    if (CurveUtils.GetInsertPoints(wallSeg, pipeSeg.Key, out insertPoints) && MinBoundaryBoxItemUtils.GetBoxItemAtPoint(valveBoxs, Point2dUtils.To3d(insertPoints.First(), pipeZ)) == null)
                     {
                         crossWallPipes.Add(new Tuple<WaterPipe, Wall>(pipeSeg.Value, wall));
                     }
