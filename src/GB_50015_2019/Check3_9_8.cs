@@ -146,8 +146,9 @@ namespace FENBEVO.IDBAlgorithm.GB_50015_2019
                     List<long> excludeCnt = GetExcludeCnt(map, branches, pressureMeter);
                     //获取出水管的所有支路
                     var outBranches = branches.FindAll(x => x.Contains(outPipe.Id));
-                    // Branches that end at a pressure gauge are dropped here and are used only to
-                    // highlight related pipes. The gauge check below uses the unfiltered branches,
+                    // Branches that end at a pressure gauge are dropped here; the rest are used to
+                    // highlight related pipes and for the valve checks. The gauge check below uses
+                    // the unfiltered branches,
                     // so a gauge at the end of a branch still counts.
                     var outPipeBranches = outBranches
                                                     .Where(x => !pressureMeter.ContainsKey(x.Last()))
@@ -165,7 +166,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50015_2019
                     }
 
                     //如果在支路上找不到检修阀就说明未设置
-                    if (!FindInBranches(outBranches, ValveOfGate))
+                    if (!FindInBranches(outPipeBranches, ValveOfGate))
                     {
                         Description desc = new Description($"{storey.StoreyName}层生活水泵的出水管上未设置检修阀门");
                         Component component = IssueModelUtils.GetComponent(outPipe, desc, relatedObj);
@@ -173,7 +174,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50015_2019
                     }
 
                     //如果在支路上找不到止回阀或水泵多功能阀就说明未设置
-                    if (!FindInBranches(outBranches, ValueOfGateCheck))
+                    if (!FindInBranches(outPipeBranches, ValueOfGateCheck))
                     {
                         Description desc = new Description($"{storey.StoreyName}层生活水泵的出水管上未设置止回阀或水泵多功能控阀");
                         Component component = IssueModelUtils.GetComponent(outPipe, desc, relatedObj);
