@@ -53,8 +53,8 @@ namespace FENBEVO.IDBAlgorithm.GB_50015_2019
         private List<Tuple<WaterPipe, Wall>> CheckPipeAndWall(List<Wall> walls, List<WaterPipe> pipes, List<MinBoundaryBoxItem> valveBoxs)
         {
             List<Tuple<WaterPipe, Wall>> results = new List<Tuple<WaterPipe, Wall>>();
-            // ToDictionary throws if two pipes resolve to equal plan segments.
-            Dictionary<Segment2d, WaterPipe> dics = pipes.ToDictionary(t => JsonConverter.ToSegment2d(t.StrLocation), t => t);
+            // Each pipe is paired with its plan segment; equal segments are kept.
+            List<KeyValuePair<Segment2d, WaterPipe>> dics = pipes.Select(t => new KeyValuePair<Segment2d, WaterPipe>(JsonConverter.ToSegment2d(t.StrLocation), t)).ToList();
             foreach (var wall in walls)
             {
                 Segment2d seWall = JsonConverter.ToSegment2d(wall.StrLocation);
