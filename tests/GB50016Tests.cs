@@ -242,8 +242,8 @@ namespace FENBEVO.IDBAlgorithm.Tests
         [Fact]
         public void SafetyExitWithoutASignAboveItFails()
         {
-            // The exterior door 154 has a sign above it; the fire lift's door 255 has none.
-            Assert.Equal(new[] { "255 " }, Verdicts("GB 50016-2014-10.3.5"));
+            // Above the exterior door 154 is an evacuation sign light, not an exit light; the fire lift's door 255 has none.
+            Assert.Equal(new[] { "154 ", "255 " }, Verdicts("GB 50016-2014-10.3.5"));
             Assert.Contains("出口指示灯未设置在疏散门的正上方", Description("GB 50016-2014-10.3.5", "255"));
         }
 
@@ -291,11 +291,17 @@ namespace FENBEVO.IDBAlgorithm.Tests
         [InlineData("GB 50016-2014-5.5.32")]
         [InlineData("GB 50016-2014-8.4.2")]
         [InlineData("GB 50016-2014-8.3.3")]
-        [InlineData("GB 50016-2014-10.3.5")]
         [InlineData("GB 50016-2014-5.5.28")]
         public void ClausesForHighRisesOrResidencesHaveNothingToCheckOnALowOffice(string number)
         {
             Assert.Null(ClauseRun.Inspect("building.json", number));
+        }
+
+        [Fact]
+        public void PublicBuildingOfAnyHeightNeedsEvacuationSigns()
+        {
+            var finding = Assert.Single(ClauseRun.Findings(ClauseRun.Inspect("building.json", "GB 50016-2014-10.3.5")));
+            Assert.Equal("10 该建筑未设置疏散指示灯", $"{finding.Finding.Id} {finding.Finding.Description}");
         }
 
         [Fact]

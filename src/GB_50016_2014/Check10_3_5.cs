@@ -24,7 +24,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50016_2014
         {
             FENBEVO.IDBModel.DataDefinition.BuildingInformation info = BuildingInfoUtils.GetDefaultBuildingInfo(_data);
             //非5、6、7（72）
-            if (BuildingInfoUtils.GetBuildingHeight(info) < 54.0 && (BuildingInfoUtils.IsResidence(info) || BuildingInfoUtils.IsPublic(info)))
+            if (BuildingInfoUtils.GetBuildingHeight(info) < 54.0 && BuildingInfoUtils.IsResidence(info) && !BuildingInfoUtils.IsPublic(info))
             { return null; }
 
             IssueDic issueDic = new IssueDic();
@@ -65,7 +65,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50016_2014
 
                 foreach (Door safetyDoor in safetyDoors)
                 {
-                    if (!evacLightingList.Any() || !evacLightingList.Any(x => DoorUtils.IsDoorHasUpperGraphicElement(safetyDoor, x)))//找不到就报错
+                    if (!evacExitLightingList.Any() || !evacExitLightingList.Any(x => DoorUtils.IsDoorHasUpperGraphicElement(safetyDoor, x)))//找不到就报错
                     {
                         Component component = null;
 
@@ -97,7 +97,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50016_2014
 
                     //获取走道内的灯光疏散指示标志
                     List<Tuple<long, Point2d, GraphicElement>> aisleEvacLightsLocationTuple = new List<Tuple<long, Point2d, GraphicElement>>();
-                    foreach (var light in evacExitLightingList)
+                    foreach (var light in evacLightingList)
                     {
                         if (light.IsInSpace(aisle, true))
                         {
@@ -121,7 +121,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50016_2014
                         // ground.
                         if (!CheckUtils.CheckObjsElevationInSpace(segsZ.First().StartPoint.Z, 0, 0, allHorizontalObjs, out var betweenElems, 1500, true))
                         {
-                            return false;
+                            continue;
                         }
 
                         if (CheckUtils.GetElevationObjsInSpace(segsZ, betweenElems, out var elevationObjs))
