@@ -256,7 +256,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50016_2014
                     break;
 
                 case LengthCategory.InchUnit:
-                    dist *= 1000;
+                    dist *= 0.0254;
                     break;
 
                 case LengthCategory.FootUnit:
