@@ -60,8 +60,12 @@ namespace FENBEVO.IDBAlgorithm.Tests
         [Fact]
         public void StaircaseOpenToItsCorridorIsNotEnclosed()
         {
-            Assert.Equal(new[] { "204 ", "204 " }, Verdicts("GB 50016-2014-5.5.13"));
-            Assert.Contains("位于2F的Stair 1未采用封闭楼梯间", Description("GB 50016-2014-5.5.13", "204"));
+            // The clause covers multi-storey public buildings only: the residential tower has nothing to check.
+            Assert.Null(ClauseRun.Inspect(Model, "GB 50016-2014-5.5.13"));
+            var model = ClauseRun.Load(Model, j => { j["BuildingInfo"][0]["CivilRating"] = "Public"; j["BuildingInfo"][0]["BuildingCategory"] = "公共建筑"; });
+            var findings = ClauseRun.Findings(ClauseRun.Inspect(model, "GB 50016-2014-5.5.13"));
+            Assert.Equal(new[] { "204 ", "204 " }, findings.Select(f => $"{f.Finding.Id} {f.Finding.Result}"));
+            Assert.Contains("位于2F的Stair 1未采用封闭楼梯间", findings[0].Finding.Description);
         }
 
         [Fact]

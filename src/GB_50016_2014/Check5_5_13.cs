@@ -17,12 +17,11 @@ namespace FENBEVO.IDBAlgorithm.GB_50016_2014
         // 多层建筑的疏散楼梯应采用封闭楼梯间
         public override object Inspect(IDataFilter _data, InspectRule _rule)
         {
-            // The gate returns null only when the building is both non-public and below two
-            // overground floors; a public single-storey or a non-public multi-storey building
-            // still proceeds.
+            // The gate returns null when the building is non-public or below two overground
+            // floors; only a public multi-storey building proceeds.
             BuildingInformation buildingInfo = BuildingInfoUtils.GetDefaultBuildingInfo(_data);
             // 多层公共建筑
-            if (buildingInfo.CivilRating != CivilBuildingCategory.Public && buildingInfo.OvergroundFloor < 2)
+            if (buildingInfo.CivilRating != CivilBuildingCategory.Public || buildingInfo.OvergroundFloor < 2)
                 return null;
 
             List<MainFunctionCategory> mainList = new List<MainFunctionCategory> { MainFunctionCategory.R8 };
