@@ -192,13 +192,13 @@ namespace FENBEVO.IDBAlgorithm.GB_50016_2014
                                         }
                                         else
                                         {
-                                            // Two-way D multiplies twice by 1.5625, four 25% steps
-                                            // in all; 20 m gives 31.25 m in the aisle and about
-                                            // 48.83 m for the others.
+                                            // Two-way D multiplies by 1.5625, then by 1.25 for the
+                                            // others, three 25% steps in all; 20 m gives 31.25 m in
+                                            // the aisle and about 39.06 m for the others.
                                             var tempVal = val1 * 1.5625;
                                             maxDistanceInAisle = Math.Max(tempVal, maxDistanceInAisle);
-                                            maxDistanceInSafetyExitArea = Math.Max(tempVal * 1.5625, maxDistanceInSafetyExitArea);
-                                            maxDistanceInPocketAisle = Math.Max(tempVal * 1.5625, maxDistanceInPocketAisle);
+                                            maxDistanceInSafetyExitArea = Math.Max(tempVal * 1.25, maxDistanceInSafetyExitArea);
+                                            maxDistanceInPocketAisle = Math.Max(tempVal * 1.25, maxDistanceInPocketAisle);
                                         }
                                     }
                                 }
