@@ -252,9 +252,10 @@ namespace FENBEVO.IDBAlgorithm.Tests
         }
 
         [Fact]
-        public void EvacuationDoorsOfARoomMustBeMoreThan5mApart()
+        public void EvacuationDoorsOfARoomMustBeAtLeast5mApart()
         {
-            Assert.Equal(new[] { "103 FAIL", "103 FAIL", "103 PASS", "201 FAIL", "203 FAIL", "203 FAIL", "203 FAIL" }, Verdicts("GB 50016-2014-5.5.2"));
+            // Doors exactly 5 m apart pass: the clause asks for no less than 5 m.
+            Assert.Equal(new[] { "103 PASS", "103 FAIL", "103 PASS", "201 FAIL", "203 PASS", "203 FAIL", "203 FAIL" }, Verdicts("GB 50016-2014-5.5.2"));
             var findings = ClauseRun.Findings(ClauseRun.Inspect(Model, "GB 50016-2014-5.5.2"));
             Assert.Contains("水平距离为2.405m", findings[1].Finding.Description);
             Assert.Contains("水平距离为8.401m", findings[2].Finding.Description);

@@ -79,9 +79,8 @@ namespace FENBEVO.IDBAlgorithm.GB_50016_2014
                             // Graph lengths are in millimetres, converted to metres rounded to
                             // three places; 4999.6 mm becomes 5.0 m.
                             var dis = UnitUtils.Mm2MRound(line.GetLength(), 3);
-                            // The door check needs strictly more than 5 m, so exactly 5 m fails,
-                            // while the exit check below accepts 5 m.
-                            bool isGreater = DoubleExtend.IsGreater(dis, distance);
+                            // The door check accepts 5 m or more, as does the exit check below.
+                            bool isGreater = DoubleExtend.IsNotLess(dis, distance);
                             ComponentResult result = isGreater ? ComponentResult.PASS : ComponentResult.FAIL;
                             string flag = isGreater ? "" : "不";
                             Description dec = new Description(spaceItem.Name + "相邻两个疏散门最近边缘之间的水平距离为" + UnitUtils.ToMString(dis) + "，不应小于" + UnitUtils.ToMString(distance) + "，" + flag + "满足要求");
