@@ -15,9 +15,9 @@ namespace FENBEVO.IDBAlgorithm.GB_50016_2014
             var issueDic = new IssueDic();
             var buildingInfo = BuildingInfoUtils.GetDefaultBuildingInfo(_data);
             double buildingHeight = buildingInfo.BuildingHeight;
-            // Only heights from 27 up to but not including 54 are checked: 27.0 is inspected, 54.0
-            // returns null with no issues.
-            if (buildingHeight < 27 || buildingHeight >= 54)
+            // Only heights above 27 up to and including 54 are checked: 27.0 returns null with no
+            // issues, 54.0 is inspected.
+            if (buildingHeight <= 27 || buildingHeight > 54)
             {//不适合该条文检查
                 return null;
             }
