@@ -129,11 +129,12 @@ namespace FENBEVO.IDBAlgorithm.GB_50016_2014
                                 else
                                 {
                                     // The stored rating is divided by 3600 to report hours, e.g.
-                                    // 3600 becomes 1 and 5400 becomes 1.5; the value is only
-                                    // reported, not compared with 1.00 h.
+                                    // 3600 becomes 1 and 5400 becomes 1.5; the value is then
+                                    // compared with 1.00 h.
                                     fireResistanceRating /= 3600;
                                     var desc = new Description($"梯段之间的隔墙的耐火极限为{fireResistanceRating}");
-                                    var component = IssueModelUtils.GetComponent(wall, desc, new List<IDBObject> { scissorStaircase });
+                                    var wallResult = fireResistanceRating < 1 ? ComponentResult.Unfit : ComponentResult.Fit;
+                                    var component = IssueModelUtils.GetComponent(wallResult, wall, desc, new List<IDBObject> { scissorStaircase });
 
                                     result.AddComponent(issueCaseInfo, component);
                                 }
