@@ -15,9 +15,9 @@ namespace FENBEVO.IDBAlgorithm.GB_50016_2014
     public class Check5_5_29 : ClauseInspector
     {
         /// <summary>
-        /// Cached across calls on this instance: LoadRule only fills a field while it is still
-        /// null, so a second Inspect on the same object keeps the first rule's value, and the 1.25
-        /// factor in Inspect is applied again on top of it.
+        /// Cleared at the start of each Inspect; LoadRule only fills a field while it is still
+        /// null, so the first matching rule's value is kept, and the 1.25 factor in Inspect is
+        /// applied once per call.
         /// </summary>
         double? minDoorDistance = null;
         /// <summary>
@@ -225,6 +225,8 @@ namespace FENBEVO.IDBAlgorithm.GB_50016_2014
         public override object Inspect(IDataFilter _data, InspectRule _rule)
         {
             //加载规则，由于需要构件的筛选数据交给条文的规则，故需要规则加载交给算法，而不直接用option提供的判定方式
+            minDoorDistance = null;
+            minPocketDoorDistance = null;
             var loadStatus = LoadRule(_data, _rule);
             if (!loadStatus)
             {
