@@ -161,9 +161,9 @@ namespace FENBEVO.IDBAlgorithm.GB_50016_2014
                                                               {
                                                                   islengthSatisfied = false;
                                                               }
-                                                              // A negative X difference, meaning the points run
-                                                              // the other way, also fails the 900 test.
-                                                              if (p1.X - p2.X < 900)
+                                                              // A window spanning less than 900 along Y also
+                                                              // fails on length.
+                                                              if (Math.Abs(p1.Y - p2.Y) < 900)
                                                               {
                                                                   islengthSatisfied = false;
                                                               }
@@ -175,7 +175,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50016_2014
                                                               {
                                                                   iswidthSatisfied = false;
                                                               }
-                                                              if (p1.Y - p2.Y < 1350)
+                                                              if (Math.Abs(p1.X - p2.X) < 1350)
                                                               {
                                                                   iswidthSatisfied = false;
                                                               }
@@ -305,13 +305,13 @@ namespace FENBEVO.IDBAlgorithm.GB_50016_2014
 
                                                       }
 
-                                                      if (p1.X - p2.X < 900)
+                                                      if (Math.Abs(p1.Y - p2.Y) < 900)
                                                       {
                                                           // A window span under 900 is forgiven when adding
                                                           // the neighbour's area gives at least 1600; for
                                                           // example, a span of 700 with a neighbour area of
                                                           // 900 comes to exactly 1600.
-                                                          if (neighborRoom != null && p1.X - p2.X + neighborRoom.Boundary.Area() >= 1600)
+                                                          if (neighborRoom != null && Math.Abs(p1.Y - p2.Y) + neighborRoom.Boundary.Area() >= 1600)
                                                           {
 
                                                           }
@@ -337,12 +337,12 @@ namespace FENBEVO.IDBAlgorithm.GB_50016_2014
                                                       {
                                                           lengthOver = true;
                                                       }
-                                                      if (p1.Y - p2.Y < 1350)
+                                                      if (Math.Abs(p1.X - p2.X) < 1350)
                                                       {
                                                           {
                                                               // The horizontal case uses 1350 and 2550 in place of
                                                               // 900 and 1600.
-                                                              if (neighborRoom != null && p1.Y - p2.Y + neighborRoom.Boundary.Area() >= 2550)
+                                                              if (neighborRoom != null && Math.Abs(p1.X - p2.X) + neighborRoom.Boundary.Area() >= 2550)
                                                               {
 
                                                               }
@@ -527,7 +527,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50016_2014
                                                           {
                                                               islengthSatisfied = false;
                                                           }
-                                                          if (p1.Y - p2.Y < 1350)
+                                                          if (Math.Abs(p1.X - p2.X) < 1350)
                                                           {
                                                               iswidthSatisfied = false;
                                                           }
@@ -581,9 +581,12 @@ namespace FENBEVO.IDBAlgorithm.GB_50016_2014
                            {
                                {
                                    // Keeps the sub-spaces that contain a point of any constraint.
-                                   // subs[0] is then read without a check, so an empty result
-                                   // throws.
+                                   // A washroom with no such sub-space is skipped.
                                    var subs = _data.GetSubByLogical<SubSpace>(sanitation).FindAll(c => sanitationConstraints.Any(t => t.Boundary.ToPointF().Select(p => p.ToPoint()).Any(c.Boundary.Contains)));
+                                   if (subs.Count == 0)
+                                   {
+                                       return;
+                                   }
                                    var rect = subs[0].Boundary.ToPointList()[0];
                                    var leftWall = subs[0].Boundary.GetLeftWall();
                                    var rightWall = subs[0].Boundary.GetRightWall();
@@ -613,7 +616,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50016_2014
                                                    // exists.
                                                    var rect2 = sanitationConstraints.Find(t => sanitations.FindAll(o => o.Id != sanitation.Id).Any(c => c.Boundary.ToRegion().ToPolygon().Intersects(t.LeftBottom, t.RightTop)));
                                                    var neighborRoomSpace = _data.GetNeighborSpace(rect2.LeftBottom, rect2.RightTop).FindAll(x => sanitations.All(o => o.Id != x.Id));
-                                                   var distance = GeometryUtils.GetDistanceFromLineToPoints(upWall.Boundary, new List<Point3d> { rect2.LeftBottom, rect2.RightTop });
+                                                   var distance = upWall != null ? GeometryUtils.GetDistanceFromLineToPoints(upWall.Boundary, new List<Point3d> { rect2.LeftBottom, rect2.RightTop }) : 0;
                                                    // Also passes when the neighbouring non-washroom
                                                    // space is larger than 9 (3 × 3), or is further than
                                                    // the constraint's width and larger than 3.
@@ -642,7 +645,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50016_2014
                                                {
                                                    var rect2 = sanitationConstraints.Find(t => sanitations.FindAll(o => o.Id != sanitation.Id).Any(c => c.Boundary.ToRegion().ToPolygon().Intersects(t.LeftBottom, t.RightTop)));
                                                    var neighborRoomSpace = _data.GetNeighborSpace(rect2.LeftBottom, rect2.RightTop).FindAll(x => sanitations.All(o => o.Id != x.Id));
-                                                   var distance = GeometryUtils.GetDistanceFromLineToPoints(rightWall.Boundary, new List<Point3d> { rect2.LeftBottom, rect2.RightTop });
+                                                   var distance = rightWall != null ? GeometryUtils.GetDistanceFromLineToPoints(rightWall.Boundary, new List<Point3d> { rect2.LeftBottom, rect2.RightTop }) : 0;
                                                    if (neighborRoomSpace != null && neighborRoomSpace.Count > 0 && (UnitUtils.AreaUnitConvert((from subComponent in _data.GetSubByLogical<SubSpace>(neighborRoomSpace[0]) select (from p3d in subComponent.Boundary.ToPointList() select new IDBModel.DataDefinition.Point2d() { X = p3d.X, Y = p3d.Y })), AreaUnit.SM, buildingInfo.AreaUnit) > (MaxSanitationLengthNew - 1) * (MaxSanitationLengthNew - 1)
 
                                                             || (distance > rect2.Height - 1 && UnitUtils.AreaUnitConvert((from subComponent in _data.GetSubByLogical<SubSpace>(neighborRoomSpace[0]) select (from p3d in subComponent.Boundary.ToPointList() select new IDBModel.DataDefinition.Point2d() { X = p3d.X, Y = p3d.Y })), AreaUnit.SM, buildingInfo.AreaUnit) > MaxSanitationLengthNew - 1)
