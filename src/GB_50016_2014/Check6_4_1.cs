@@ -272,8 +272,11 @@ namespace FENBEVO.IDBAlgorithm.GB_50016_2014
                 Description roomDesc = new Description(checkRoom.Name + "内", false);
                 var result = ComponentResult.Pass;
                 var relObj = new List<GraphicElement>();
+                var spCheckResults = check4SpaceResult.FindAll(o => o.Item2.Entity == checkRoom);
                 var spCheckResult =
-                    check4SpaceResult.Find(o => o.Item2.Entity == checkRoom);
+                    spCheckResults.Find(o => !(o.Item1 is GasPipe g && g.MaterialType == MaterialType.Metal &&
+                                               FireProtectionUtils.ConnectValves(g, valves).Any())) ??
+                    spCheckResults.FirstOrDefault();
                 if (spCheckResult == null)
                 {
                     roomDesc.Append("没有穿过或设置可燃气体管道，满足要求");
@@ -460,9 +463,9 @@ namespace FENBEVO.IDBAlgorithm.GB_50016_2014
 
                 //判断与同楼层是否相交
                 var firstStorey = StoreyUtils.GetFirstStorey();
-                Dictionary<double, List<Point2d>> stepGeoDic = new Dictionary<double, List<Point2d>>();
+                List<KeyValuePair<double, List<Point2d>>> stepGeoDic = new List<KeyValuePair<double, List<Point2d>>>();
                 // Step tops are collected only for a stair on the first storey. Elsewhere the
-                // dictionary stays empty and no wall is exempted.
+                // list stays empty and no wall is exempted.
                 if (stair.IsOnStorey(firstStorey))
                 {
                     foreach (var step in relatedSteps)
@@ -471,7 +474,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50016_2014
                         var stepBox = stepGeo.GetBoundingBox();
                         var stepTopLine = BoundingBox3dUtils.GetTopSurfacePoints(stepBox)
                             .ConvertAll(o => o.To2d());
-                        stepGeoDic.Add(stepBox.Max.Z, stepTopLine);
+                        stepGeoDic.Add(new KeyValuePair<double, List<Point2d>>(stepBox.Max.Z, stepTopLine));
                     }
                 }
 
