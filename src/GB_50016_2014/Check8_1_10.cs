@@ -42,9 +42,9 @@ namespace FENBEVO.IDBAlgorithm.GB_50016_2014
                 {
                     var roomsInStorey = allRooms.FindAll(r => r.StoreyId == storey.Id);
                     var suitInstorey = suitableInstorey.FindAll(s => s.StoreyId == storey.Id);
-                    // Keeps the rooms that lie in none of this storey's public-area spaces. With
-                    // no public-area space on the storey, All is true, so every room is kept.
-                    var roomsInPublicArea = roomsInStorey.FindAll(r => suitInstorey.All(st => { return !SpaceUtils.IsInSpace(r, st, true); }));
+                    // Keeps the rooms that lie in at least one of this storey's public-area spaces. With
+                    // no public-area space on the storey, every room is kept.
+                    var roomsInPublicArea = roomsInStorey.FindAll(r => suitInstorey.Count == 0 || suitInstorey.Any(st => { return SpaceUtils.IsInSpace(r, st, true); }));
                     // An extinguisher counts only when its RoomId matches one of those rooms; one
                     // with no room is never counted.
                     var fires = fireExtinguishers.FindAll(e => roomsInPublicArea.Any(r => r.Id == e.RoomId));
