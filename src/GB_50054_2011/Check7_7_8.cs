@@ -197,9 +197,14 @@ namespace FENBEVO.IDBAlgorithm.GB_50054_2011
                 var midPt2d = o.GetMidPoint().Value;
                 roomBLoop.ForEach(p =>
                 {
-                    // The cast assumes the merged boundary holds only straight segments; an arc
-                    // would give null here.
-                    var vecPoly = (p as Segment2d).UnitVector();
+                    // Only straight segments of the merged boundary are compared; arcs are
+                    // skipped.
+                    var polySeg = p as Segment2d;
+                    if (polySeg == null)
+                    {
+                        return;
+                    }
+                    var vecPoly = polySeg.UnitVector();
                     double dis;
                     if (GetParallelEleDis(vecEdge, vecPoly, angleLimit, midPt2d, p, out dis))
                     {
