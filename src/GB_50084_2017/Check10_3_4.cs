@@ -143,9 +143,9 @@ namespace FENBEVO.IDBAlgorithm.GB_50084_2017
                         var tank2Description = new Description("高位消防水箱的出水管上的止回阀", false);
                         tank2Description.Append(isCheck2Ok ? "设置在了" : "未设置在", "");
                         tank2Description.Append("报警阀入口之前的管道上", "");
-                        // When no pair is ordered correctly, the reported components are the blank
-                        // Valve objects created above.
-                        var tank2Component = IssueModelUtils.GetComponent(isCheck2Ok ? ComponentResult.Ok : ComponentResult.Ng, willCheckComponent, tank2Description, new List<IDBObject> { notYetGetComponent });
+                        // When no pair is ordered correctly, the reported components are the tank
+                        // and the check and alarm valves found downstream.
+                        var tank2Component = IssueModelUtils.GetComponent(isCheck2Ok ? ComponentResult.Ok : ComponentResult.Ng, isCheck2Ok ? (IDBObject)willCheckComponent : highFireTank, tank2Description, isCheck2Ok ? new List<IDBObject> { notYetGetComponent } : downCheckValves.Concat<IDBObject>(downAlarmValves).ToList());
                         iDic.AddComponent(new IssueCaseInfo("0", clauseTwoDescription), tank2Component);
                     }
 
