@@ -104,7 +104,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50084_2017
                     double sumHeight = height1 + height2;
 
                     //  获取访问当前枝干的所在的防火分区
-                    var space = spaceDic.Values.FirstOrDefault(x => x.StoreyId == lastObj.StoreyId
+                    var space = spaceDic.Values.FirstOrDefault(x => x.StoreyId != null && x.StoreyId == lastObj.StoreyId
                         && lastObj.IsInSpace(x, true));
                     if (space != null)
                     {
@@ -195,7 +195,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50084_2017
                         {
                             // Sprinkler ends found through a zone are labelled with that zone's
                             // storey. This requires the space's StoreyId to have a value, which
-                            // holds because it was matched against lastObj.StoreyId.
+                            // holds because spaces without one are never matched above.
                             CheckEndType(ref diGetter, spriDic[invalidId], issueCase2, validIds, spaceDic[spaceId].StoreyId.Value);
                         }
                     }
