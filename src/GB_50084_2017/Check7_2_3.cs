@@ -22,8 +22,8 @@ namespace FENBEVO.IDBAlgorithm.GB_50084_2017
                 beams.AddRange(_data.Get<Beam>());
                 beams.AddRange(_data.Get<AirDuct>());
                 beams.AddRange(_data.Get<CableTray>());
-                // Sprinklers are tested by their 2D location only, so a sprinkler anywhere inside
-                // the footprint counts, whatever its height.
+                // Sprinklers of a beam's or pipe row's storey are tested by their 2D location, so a
+                // sprinkler anywhere inside the footprint counts, whatever its height.
                 var cnts = _data.Get<Sprinkler>();
 
                 foreach (var beam in beams)
@@ -57,7 +57,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50084_2017
                         var flag = false;//下面是否有喷头
                         foreach (var cnt in cnts)
                         {
-                            if (omobb.IsPointInside(cnt.StrLocation.ToPoint2d().Value))
+                            if (cnt.StoreyId == beam.StoreyId && omobb.IsPointInside(cnt.StrLocation.ToPoint2d().Value))
                             {
                                 flag = true;
                                 break;
@@ -130,7 +130,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50084_2017
                             var flag = false;//下面是否有喷头
                             foreach (var cnt in cnts)
                             {
-                                if (omobb.IsPointInside(cnt.StrLocation.ToPoint2d().Value))
+                                if (cnt.StoreyId == storeyId && omobb.IsPointInside(cnt.StrLocation.ToPoint2d().Value))
                                 {
                                     flag = true;
                                     break;
@@ -226,20 +226,13 @@ namespace FENBEVO.IDBAlgorithm.GB_50084_2017
 
                     var dirRow = dir.Rotated(Math.PI / 2);
                     // Pipes are ordered by their start point's offset across the run direction, so
-                    // neighbours in the list are neighbours across the row. Equal offsets return
-                    // -1 both ways, so the comparer is not consistent for ties.
+                    // neighbours in the list are neighbours across the row. Equal offsets compare
+                    // as equal.
                     dPipes.Sort((x, y) =>
                     {
                         var point1 = segDic[x.Id].StartPoint.To2d().ToVector();
                         var point2 = segDic[y.Id].StartPoint.To2d().ToVector();
-                        if (point1.Dot(dirRow) > point2.Dot(dirRow))
-                        {
-                            return 1;
-                        }
-                        else
-                        {
-                            return -1;
-                        }
+                        return point1.Dot(dirRow).CompareTo(point2.Dot(dirRow));
                     });
 
                     // 分成排
@@ -318,12 +311,12 @@ namespace FENBEVO.IDBAlgorithm.GB_50084_2017
 
             /// <summary>
             /// The midpoint offset along the run direction must be below the average of the two
-            /// lengths. Because the offset is signed, any seg2 lying behind seg1 always passes.
+            /// lengths, whichever side seg2 lies on.
             /// </summary>
             private bool IsSameRow(Segment2d seg1, Segment2d seg2, Vector2d dir)
             {
                 var vec = new Vector2d(seg1.GetMidPoint().Value, seg2.GetMidPoint().Value);
-                return vec.Dot(dir) < (seg1.GetLength() + seg2.GetLength()) / 2.0;
+                return Math.Abs(vec.Dot(dir)) < (seg1.GetLength() + seg2.GetLength()) / 2.0;
             }
 
 
