@@ -93,9 +93,9 @@ namespace FENBEVO.IDBAlgorithm.GB_50096_2011
                         foreach (Space room in underneathRoomList)
                         {
                             
-                            // Non-segment curves become null entries here, so room loops are
+                            // Non-segment curves are dropped here, so room loops are
                             // assumed to hold straight segments only.
-                            List<List<Segment3d>> roomBoundaries = JsonConverter.ConvertJsonToBoundaryLoops3d(room.BoundaryLoops).Select(x => x.Select(y => (y as Segment3d)).ToList()).ToList();
+                            List<List<Segment3d>> roomBoundaries = JsonConverter.ConvertJsonToBoundaryLoops3d(room.BoundaryLoops).Select(x => x.OfType<Segment3d>().ToList()).ToList();
                             if(!roomBoundaries.Any())
                             {
                                 continue;
