@@ -169,6 +169,10 @@ namespace FENBEVO.IDBAlgorithm.GB_50096_2011
 				foreach (Space space3 in buildingUnits)
 				{
 					long id2 = space3.Id;
+					if (!dictionary.ContainsKey(id2))
+					{
+						continue;
+					}
 					bool flag5 = false;
 					List<Storey> list10 = new List<Storey>();
 					// Units that the filter drops pass directly, without any safety door check.
