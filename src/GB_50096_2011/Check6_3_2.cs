@@ -19,8 +19,8 @@ namespace FENBEVO.IDBAlgorithm.GB_50096_2011
 			{
 				foreach (GeomAlgoWrapper.Segment3d segment3d in CurveUtils.GetSegment3d(railing.PathLoops))
 				{
-					// Only horizontal segments (equal Z within 1E-06) are tested, so sloped stair
-					// segments never trigger a height issue.
+					// Horizontal segments (equal Z within 1E-06) get the length-based test, and
+					// sloped stair segments need a 900 mm handrail.
 					if (Math.Abs(segment3d.StartPoint.Z - segment3d.EndPoint.Z) <= 1E-06)
 					{
 						// Segments of 500 mm or shorter need a 900 mm handrail, and longer ones
@@ -41,6 +41,12 @@ namespace FENBEVO.IDBAlgorithm.GB_50096_2011
 							return true;
 						}
 					}
+					else if (CheckUtils.CheckDimension(railing.HandrailHeight, 900.0, RelationOption.LessThan, 3.0))
+					{
+						issue = "扶手高度小于0．90m";
+						componentSeg = "扶手高度为" + UnitUtils.Mm2MRoundString(railing.HandrailHeight, 3, MidpointRounding.AwayFromZero);
+						return true;
+					}
 				}
 			}
 			return false;
@@ -52,9 +58,9 @@ namespace FENBEVO.IDBAlgorithm.GB_50096_2011
 			componentSeg = string.Empty;
 			foreach (Railing railing in railings)
 			{
-				// Value is read without a HasValue test, so a railing whose spacing is null throws
-				// here. A gap of 112 mm passes within tolerance, while 114 mm is flagged.
-				if (CheckUtils.CheckDimension(railing.DistofVerticalBars.Value, 110.0, RelationOption.GreaterThan, 3.0))
+				// A railing whose spacing is null is skipped. A gap of 112 mm passes within
+				// tolerance, while 114 mm is flagged.
+				if (railing.DistofVerticalBars.HasValue && CheckUtils.CheckDimension(railing.DistofVerticalBars.Value, 110.0, RelationOption.GreaterThan, 3.0))
 				{
 					issue = "栏杆垂直杆件间净空大于0．11m";
 					componentSeg = "栏杆垂直杆件间净距为" + UnitUtils.Mm2MRoundString(railing.DistofVerticalBars.Value, 3, MidpointRounding.AwayFromZero);
