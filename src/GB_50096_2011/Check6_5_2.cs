@@ -43,7 +43,8 @@ namespace FENBEVO.IDBAlgorithm.GB_50096_2011
             });
             if (firstSlab == null)
             {
-                ++levelIndex;
+                if (++levelIndex >= storeyList.Count)
+                    return null;
                 firstSlab = allSlabs.Find(c => c.StoreyId == storeyList[levelIndex].Id);
             }
             if (firstSlab == null)
@@ -64,8 +65,9 @@ namespace FENBEVO.IDBAlgorithm.GB_50096_2011
                 return null;
             // Balconies and outdoor corridors are looked for one storey above the slab's storey,
             // which is the level that can overhang the entrance.
-            List<Space> roomList = _data.GetRooms().FindAll(c => c.StoreyId == storeyList[levelIndex + 1].Id && (c.Name.Contains("外廊") || c.Name.Contains("阳台")));
-            var stairList = _data.Get<Stair>().FindAll(c => c.StoreyId == storeyList[levelIndex + 1].Id || c.StoreyId == storeyList[levelIndex].Id);
+            var upperStorey = storeyList.ElementAtOrDefault(levelIndex + 1);
+            List<Space> roomList = _data.GetRooms().FindAll(c => upperStorey != null && c.StoreyId == upperStorey.Id && (c.Name.Contains("外廊") || c.Name.Contains("阳台")));
+            var stairList = _data.Get<Stair>().FindAll(c => (upperStorey != null && c.StoreyId == upperStorey.Id) || c.StoreyId == storeyList[levelIndex].Id);
             var stairDic = stairList.ToDictionary(x => x.Id);
             var platforms = _data.Get<Platform>().FindAll(c => c.HostId != null && stairDic.ContainsKey(c.HostId.Value));
             var validPlatformList = new List<GraphicElement>();
@@ -152,7 +154,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50096_2011
                         foreach (var j in proxys)
                         {
                             var bounding = j.GetBoundingBox();
-                            if (bounding != null && !bounding.IsOut(tp))
+                            if (bounding != null && !bounding.IsOut(new Point3d(tp.X, tp.Y, (bounding.Min.Z + bounding.Max.Z) / 2)))
                             {
                                 result = true;
                                 break;
