@@ -104,9 +104,9 @@ namespace FENBEVO.IDBAlgorithm.GB_50096_2011
 
             var entranceList = _data.Get<Platform>()
                 .FindAll(s => s.Name.Contains("建筑入口平台"));
-            // StoreyId.Value throws for a slab without a storey id; only slabs on storey number 1
+            // A slab without a storey id is skipped; only slabs on storey number 1
             // are kept.
-            var slabsOnFirstStorey = _data.Get<Slab>().FindAll(s => storeyDic.ContainsKey(s.StoreyId.Value) && StoreyUtils.GetStoreyNo(storeyDic[s.StoreyId.Value]) == 1);
+            var slabsOnFirstStorey = _data.Get<Slab>().FindAll(s => s.StoreyId.HasValue && storeyDic.ContainsKey(s.StoreyId.Value) && StoreyUtils.GetStoreyNo(storeyDic[s.StoreyId.Value]) == 1);
 
             if (entranceList.Any())
             {
