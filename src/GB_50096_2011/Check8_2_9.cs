@@ -31,7 +31,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50096_2011
 				Storey storey = StoreyUtils.GetStorey(space);
 				if (!list.Any((FloorDrain x) => x.IsInSpace(space, true)))
 				{
-					Description subject3 = new Description(storey.StoreyName + "层设置淋浴器的部位未设置地漏", false);
+					Description subject3 = new Description((storey != null ? storey.StoreyName : string.Empty) + "层设置淋浴器的部位未设置地漏", false);
 					Component component = IssueModelUtils.GetComponent(space, subject3, null, null);
 					issueDic.AddComponent(new IssueCaseInfo("2", subject, LegendId.LID_ERROR, ViewType.DEFAULT_VIEW), component);
 				}
@@ -46,7 +46,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50096_2011
 				// machine.
 				if (space2 != null && !list.Any((FloorDrain x) => x.IsInSpace(space2, true)))
 				{
-					Description subject4 = new Description(storey2.StoreyName + "层设置洗衣机的部位未设置地漏", false);
+					Description subject4 = new Description((storey2 != null ? storey2.StoreyName : string.Empty) + "层设置洗衣机的部位未设置地漏", false);
 					Component component2 = IssueModelUtils.GetComponent(space2, subject4, new List<GraphicElement>
 					{
 						washingMachine
