@@ -177,8 +177,8 @@ namespace FENBEVO.IDBAlgorithm.GB_50099_2011
                 }
 
                 /// 取得最小值
-                var posMin = dadoHeights.Find(o => o > 0);
-                var negMin = Math.Abs(dadoHeights.Find(o => o < 0));
+                var posMin = dadoHeights.Where(o => o > 0).DefaultIfEmpty(0).Min();
+                var negMin = Math.Abs(dadoHeights.Where(o => o < 0).DefaultIfEmpty(0).Max());
 
                 // The positive dado is used for the room's side and the negative one for the other
                 // side.
