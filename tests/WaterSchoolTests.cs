@@ -201,7 +201,8 @@ namespace FENBEVO.IDBAlgorithm.Tests
         public void BlackboardsAndPodiumsOutOfSizeAreReported()
         {
             var findings = WaterSchool.Run("GB 50099-2011-5.1.15");
-            Assert.Contains(findings, f => f.Id == "1080" && f.Description == "小学内设置的黑板高度为0.9m，小于1.00m");
+            // blackboard 1080 is 1.2 m tall, its bottom edge 0.9 m above the floor
+            Assert.DoesNotContain(findings, f => f.Id == "1080" && f.Description.StartsWith("小学内设置的黑板高度"));
             Assert.Contains(findings, f => f.Id == "1080" && f.Description == "小学内设置的黑板讲台面（站台）的垂直距离为0.7m");
             Assert.Contains(findings, f => f.Id == "1081" && f.Description == "小学内设置的黑板宽度为3m，小于3.6m");
             Assert.Contains(findings, f => f.Id == "1086" && f.Description == "小学内设置的讲台宽度为0.6m，小于0.8m");

@@ -59,6 +59,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50099_2011
             Description description4 = new Description(string.Format("{0}内设置的讲台长度小于黑板长度", elementName), false);
             Description description5 = new Description(string.Format("{0}内设置的讲台宽度小于0.8m", elementName), false);
             Description description6 = new Description(string.Format("{0}内设置的讲台两端边缘与黑板两端边缘的水平距离分别不应小于0.40m", elementName), false);
+            Description description7 = new Description(string.Format("{0}内设置的讲台深度小于1.0m", elementName), false);
 
 
             foreach (var room in classroomList)
@@ -96,9 +97,9 @@ namespace FENBEVO.IDBAlgorithm.GB_50099_2011
 
 
                         var bbBounding3d = item.Item3;
-                        // The height is measured from the floor to the bottom of the blackboard's
+                        // The height is measured from the bottom to the top of the blackboard's
                         // 3D box.
-                        var heightValue = UnitUtils.Mm2MRound(bbBounding3d.Min.Z - floor);
+                        var heightValue = UnitUtils.Mm2MRound(bbBounding3d.Max.Z - bbBounding3d.Min.Z);
                         if (heightValue < 1)
                         {
                             Description tipDesc = new Description(string.Format("{0}内设置的黑板高度为{1}m，小于1.00m", elementName, heightValue), false);
@@ -156,6 +157,13 @@ namespace FENBEVO.IDBAlgorithm.GB_50099_2011
                                     Description tipDesc = new Description(string.Format("{0}内设置的讲台宽度为{1}m，小于0.8m", elementName, podiumWidthValue), false);
                                     var comp = IssueModelUtils.GetComponent(podium, tipDesc);
                                     issueDic.AddComponent(new IssueCaseInfo("0", description5), comp);
+                                }
+
+                                if (!IsPrimarySchool && podiumWidthValue < 1)
+                                {
+                                    Description tipDesc = new Description(string.Format("{0}内设置的讲台深度为{1}m，小于1.0m", elementName, podiumWidthValue), false);
+                                    var comp = IssueModelUtils.GetComponent(podium, tipDesc);
+                                    issueDic.AddComponent(new IssueCaseInfo("0", description7), comp);
                                 }
 
                                 // Offset is the podium centre's shift along the blackboard's long
