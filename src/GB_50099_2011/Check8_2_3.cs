@@ -93,10 +93,10 @@ namespace FENBEVO.IDBAlgorithm.GB_50099_2011
             }
 
             var curves = new List<ICurve2d>();
-            // The closing edge from the last vertex back to the first is not added here.
-            for (int i = 0; i < vertices2.Count - 1; i++)
+            // The closing edge from the last vertex back to the first is included.
+            for (int i = 0; i < vertices2.Count; i++)
             {
-                curves.Add(new Segment2d(vertices2[i], vertices2[i + 1]));
+                curves.Add(new Segment2d(vertices2[i], vertices2[(i + 1) % vertices2.Count]));
             }
             var segments = CurveUtils.MergeCollinearSegments(curves);
             var polyVertices = segments.Select(x => x.GetStartPoint()).ToList();
