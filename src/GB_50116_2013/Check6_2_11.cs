@@ -83,10 +83,12 @@ namespace FENBEVO.IDBAlgorithm.GB_50116_2013
         }
 
         /// <summary>
-        /// Gives the slope of the face holding the point, using its top three vertices by Z. The
-        /// highest vertex is projected in plan onto the line through the next two, and the angle is
-        /// asin of the drop over the 3D distance. Example: a drop of 1 over a distance of 2 gives
-        /// 30°. Returns false when the point is outside the face or the projection fails.
+        /// Gives the slope of the face holding the point from three of its vertices by Z: the highest
+        /// and the two lowest, or, when the two highest are nearer in height than the two lowest,
+        /// the lowest and the two highest. The lone vertex is projected in plan onto the line
+        /// through the pair, and the angle is asin of the height difference over the 3D distance.
+        /// Example: a drop of 1 over a distance of 2 gives 30°. Returns false when the point is
+        /// outside the face or the projection fails.
         /// </summary>
         private bool GetPointInVertice3dSlopeAngle(Point3d targetPt, List<Segment3d> verticeSeg3ds, out double angle)
         {
@@ -101,6 +103,9 @@ namespace FENBEVO.IDBAlgorithm.GB_50116_2013
             }
 
             var temps = vertice3dPts.OrderByDescending(x => x.Z).ToList();
+            temps = temps[0].Z - temps[1].Z < temps[temps.Count - 2].Z - temps[temps.Count - 1].Z
+                ? new List<Point3d> { temps[temps.Count - 1], temps[0], temps[1] }
+                : new List<Point3d> { temps[0], temps[temps.Count - 2], temps[temps.Count - 1] };
 
             var minDisProjectVerticeV2d = new Extrema2dPoint2Curve(LineUtils.To2d(new Segment3d(temps[1], temps[2])));
             minDisProjectVerticeV2d.Perform(Point3dUtils.To2d(temps[0]));
@@ -115,14 +120,14 @@ namespace FENBEVO.IDBAlgorithm.GB_50116_2013
             var disV2d = ptV2d.Distance(Point3dUtils.To2d(temps[1]));
             var disV2d2 = ptV2d.Distance(Point3dUtils.To2d(temps[2]));
 
-            // The Z of the projected point is interpolated between the two lower vertices in
+            // The Z of the projected point is interpolated between the pair's two vertices in
             // proportion to the plan distances.
             var disToPtV3d = disV2d / (disV2d + disV2d2) * (temps[1].Z - temps[2].Z) + temps[2].Z;
 
             var targetProjectPt = Point2dUtils.To3d(ptV2d, disToPtV3d);
             var dis = temps[0].Distance(targetProjectPt);
 
-            var verticalDis = temps[0].Z - targetProjectPt.Z;
+            var verticalDis = Math.Abs(temps[0].Z - targetProjectPt.Z);
             angle = UnitUtils.RoundAwayFromZero(Math.Asin(verticalDis / dis) / Math.PI * 180, 1);
             return true;
         }
