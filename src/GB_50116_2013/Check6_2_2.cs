@@ -163,7 +163,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50116_2013
         /// <summary>
         /// Looks up the protection area (m²) and horizontal radius (m) of one sensor from room
         /// area, height and roof slope. Returns false when no band matches, for example a
-        /// smoke-optical sensor in a room over 12 m high, or an ionic sensor over 8 m, or any other
+        /// smoke-optical or ionic sensor in a room over 12 m high, or any other
         /// sensor type.
         /// </summary>
         public static bool GetFireSensorProtectAreaAndRadius(SensorDetectionType fireSensorDetectionType, double spaceArea, double spaceHeight, double roofSlopeAngle, out Tuple<double, double> fireSensorProtectAreaAndRadius)
@@ -225,6 +225,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50116_2013
                     }
                     break;
                 case SensorDetectionType.SmokeIonic:
+                    goto case SensorDetectionType.SmokeOptical;
                     if (spaceArea <= 30 && spaceHeight <= 8)
                     {
                         if (roofSlopeAngle <= 15)
