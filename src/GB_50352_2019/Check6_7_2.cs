@@ -79,7 +79,10 @@ namespace FENBEVO.IDBAlgorithm.GB_50352_2019
                 {
                     var relatedRailings = railings.FindAll(r => r.HostId!=null && r.HostId == ramp.Id);
 
-                    // StoreyId.Value throws when a ramp has no storey.
+                    // A ramp without a storey has no walls to look up, so its guard check is
+                    // skipped.
+                    if (!ramp.StoreyId.HasValue)
+                        continue;
                     var leftWall = CheckUtils.GetWallAtLine(inclined.Left, ramp.StoreyId.Value,walls);
                     var rightWall = CheckUtils.GetWallAtLine(inclined.Right, ramp.StoreyId.Value, walls);
                     //如果排除了墙作为临空面防护之后，剩下的临空面如果没有防护
