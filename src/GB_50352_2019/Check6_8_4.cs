@@ -213,7 +213,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50352_2019
                             vec.Normalize();
 
                             //计算线到线的最短距离
-                            dist = Math.Abs(vec.Dot(new Vector2d(Point3dUtils.To2d(stepPlatformOverlappedBoundary[i].StartPoint), Point3dUtils.To2d(stepSegMidPoint))) + stepRiserThickness); //两条线之间的最短距离
+                            dist = Math.Abs(vec.Dot(new Vector2d(Point3dUtils.To2d(stepPlatformOverlappedBoundary[i].StartPoint), Point3dUtils.To2d(stepSegMidPoint)))) + stepRiserThickness; //两条线之间的最短距离
                             Geom2dIntCurve geom2dIntCurve = new Geom2dIntCurve();
                             point3d = stepSegMidPoint.Translated(new Vector3d(vec.X * dist, vec.Y * dist, 0));
                             Segment3d extLine = new Segment3d(stepSegMidPoint, point3d);
