@@ -31,7 +31,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50352_2019
             var stepUpTrianglesDict = new Dictionary<long, List<Triangle>>();
             var platformUpTrianglesDict = new Dictionary<long, List<Triangle>>();
 
-            List<InclinedRectangle3d> rects = new List<InclinedRectangle3d>();
+            var rects = new Dictionary<long, List<InclinedRectangle3d>>();
             List<Segment3d> splitSegs = new List<Segment3d>();
             foreach (var step in steps)
             {
@@ -41,9 +41,13 @@ namespace FENBEVO.IDBAlgorithm.GB_50352_2019
                     var ig = new IDBGeometry(step);
                     if (ig.IsVaild)
                     {
-                        // Every valid step's rectangle goes into one list for all stairs, so
-                        // landings are split by steps of any stair, not only their own.
-                        rects.Add(IDBGeometryUtils.GetInclinedRectangle3d(ig.Vertices));
+                        // Every valid step's rectangle is kept under its host stair, so
+                        // landings are split only by steps of their own stair.
+                        if (!rects.ContainsKey(step.HostId.Value))
+                        {
+                            rects[step.HostId.Value] = new List<InclinedRectangle3d>();
+                        }
+                        rects[step.HostId.Value].Add(IDBGeometryUtils.GetInclinedRectangle3d(ig.Vertices));
                         var downTriangle = ig.GetDownwardTriangles();
                         DictUtils.AddToDict(stepDownTrianglesDict, step.HostId.Value, downTriangle);
                         var upTriangle = ig.GetUpwardTriangles();
@@ -61,7 +65,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50352_2019
                         // Lines lying 300 mm beyond the first and last step edges that fall within
                         // the landing's height range; they divide the landing top into an area
                         // judged as flight and an area judged as landing.
-                        var segments = GetSplitSegment(ig, rects);
+                        var segments = GetSplitSegment(ig, rects.ContainsKey(platform.HostId.Value) ? rects[platform.HostId.Value] : new List<InclinedRectangle3d>());
                         var triangle = ig.GetDownwardTriangles();
                         // Landing undersides join the step undersides as ceilings for the
                         // clear-height search, keyed by host stair id.
