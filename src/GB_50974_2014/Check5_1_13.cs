@@ -40,8 +40,8 @@ namespace FENBEVO.IDBAlgorithm.GB_50974_2014
                 var space = useSpaceCategories.Where(x => StoreyUtils.IsSameStorey(x, pump)).FirstOrDefault();
                 if (space == null) { continue; }
                 var point = IDBGeometryUtils.GetBoundingBox(space).Center.To2d();
-                // The indexer throws if the pump has no entry in the connection map, so every fire
-                // pump must appear in CntInfo.
+                // A pump with no entry in the connection map has no attached pipes and is skipped.
+                if (!waterPipeMap.CntInfo.ContainsKey(pump.Id)) { continue; }
                 var pipeIds = waterPipeMap.CntInfo[pump.Id];
                 // Value throws if the location string does not parse to a point.
                 var pumpLocation = pump.StrLocation.ToPoint2d().Value;
