@@ -132,10 +132,10 @@ namespace FENBEVO.IDBAlgorithm.GB_50974_2014
                     }
                     var tuple = slabUpFacesDic[slab.Id];
                     var bbox = tuple.Item2;
-                    // A slab is skipped when its bounding box lies wholly below the storey base or
-                    // wholly above the storey top. The 1e-6 tolerance keeps slabs that just touch
-                    // either bound.
-                    if (bbox.Max.Z - storey.Elevation < -1e-6 || bbox.Min.Z - (storey.Elevation + storey.Height) > 1e-6)
+                    // A slab is skipped when the room has no storey, or when its bounding box lies
+                    // wholly below the storey base or wholly above the storey top. The 1e-6
+                    // tolerance keeps slabs that just touch either bound.
+                    if (storey == null || bbox.Max.Z - storey.Elevation < -1e-6 || bbox.Min.Z - (storey.Elevation + storey.Height) > 1e-6)
                     {
                         continue;
                     }
