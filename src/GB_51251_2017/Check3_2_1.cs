@@ -79,7 +79,9 @@ namespace FENBEVO.IDBAlgorithm.GB_51251_2017
                     var ckStoreys = new List<Storey>();
                     for (var j = i; j < i + 5; j++)
                     {
-                        var storey = storeys.FirstOrDefault(o => StoreyUtils.GetStoreyNo(o) == j);
+                        var storey = j == topStoreyNo && topStaircase.IsOnStorey(roofStorey)
+                            ? roofStorey
+                            : storeys.FirstOrDefault(o => StoreyUtils.GetStoreyNo(o) == j);
                         if (storey is null)
                         {
                             // Storey numbers with no matching storey are skipped, so a window near
@@ -87,7 +89,7 @@ namespace FENBEVO.IDBAlgorithm.GB_51251_2017
                             continue;
                         }
 
-                        if (i == topStoreyNo)
+                        if (j == topStoreyNo && topStaircase.IsOnStorey(roofStorey))
                         {
                             storey = roofStorey;
                         }
