@@ -30,6 +30,10 @@ namespace FENBEVO.IDBAlgorithm.GB_51251_2017
             foreach (var mepSys in mepSystems)
             {
                 var airDuctsOfCurSystem = allAirDucts.FindAll(x => x.MepSystemId == mepSys.Id);
+                if (airDuctsOfCurSystem.Count == 0)
+                {
+                    continue;
+                }
                 var systemHeight = GetAirductSystemHeight(airDuctsOfCurSystem, out var airDucts);
                 
                 var result = systemHeight.IsNotGreater(height) ? ComponentResult.Passed : ComponentResult.NotPassed;
