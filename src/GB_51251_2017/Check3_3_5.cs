@@ -50,7 +50,8 @@ namespace FENBEVO.IDBAlgorithm.GB_51251_2017
             List<AirTerminal> supplyAirATs = airTerminals.FindAll(
                 a => a.MepSystemType == MEPSystemType.机械加压送风系统);
             List<AirTerminal> smokeATs = airTerminals.FindAll(
-                d => d.MepSystemType == MEPSystemType.通风系统);
+                d => smokeExhaustSystem.Exists(
+                    s => s.Id == d.MepSystemId));
             // Only terminals on outer walls are used for the intake height and same-face checks.
             // Fans are checked on their type alone.
             List<AirTerminal> outerSupplyAts = GetATOnWall(supplyAirATs, outerWalls);
