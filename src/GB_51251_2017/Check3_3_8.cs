@@ -30,7 +30,7 @@ namespace FENBEVO.IDBAlgorithm.GB_51251_2017 {
                 return null;
             }
             var rooms = new List<Space>();
-            rooms.AddRange(_data.GetSpaces(SpaceCategory.ROOM, SpaceCategory.SHAFT));
+            rooms.AddRange(_data.GetSpaces(SpaceCategory.SHAFT));
             var ceils = _data.Get<Ceiling>();
             var scopedRooms = _data.GetRooms();
             IssueDic issueDic = new IssueDic();
