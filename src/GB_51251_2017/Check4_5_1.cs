@@ -29,19 +29,19 @@ namespace FENBEVO.IDBAlgorithm.GB_51251_2017
             Description des = new Description("除地上建筑的走道或建筑面积小于500m2的房间外，设置排烟系统的场所应设置补风系统");
 
 
-            //跳过走道、建筑面积小于maxRoomArea的房间以及地下楼层的房间
+            //跳过地上建筑的走道以及地上建筑面积小于maxRoomArea的房间
             foreach (Space tempRoom in rooms)
             {
-                // Corridors are exempt whatever their area or storey.
-                if (tempRoom.Is(SpaceCategory.Corridor))
+                // Above-ground corridors are exempt whatever their area.
+                if (tempRoom.Is(SpaceCategory.Corridor) && !StoreyUtils.IsUndergroundStorey(tempRoom))
                 {
 
                     continue;
                 }
                 // IsLess keeps a room of exactly 500 m² in the check. Underground rooms are
-                // skipped here as well.
+                // not exempt.
                 if (tempRoom.Area.IsLess(maxRoomArea)
-                     || StoreyUtils.IsUndergroundStorey(tempRoom)
+                     && !StoreyUtils.IsUndergroundStorey(tempRoom)
                 )
                 {
 
