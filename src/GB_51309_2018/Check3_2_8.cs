@@ -47,9 +47,9 @@ namespace FENBEVO.IDBAlgorithm.GB_51309_2018
                 List<List<ICurve2d>> bloops = JsonConverter.ConvertJsonToBoundaryLoops2d(roof.BoundaryLoops);
                 if (!bloops.Any())
                 {
-                    // Returning here ends the whole check, so roofs after one without a boundary
-                    // loop are never checked.
-                    return;
+                    // A roof without a boundary loop is skipped and the remaining roofs are
+                    // still checked.
+                    continue;
                 }
 
                 List<Space> staircases = staircaseS.FindAll(st =>
@@ -97,9 +97,9 @@ namespace FENBEVO.IDBAlgorithm.GB_51309_2018
             {
                 List<Door> checkedDoor = doors.FindAll(d => d.ConnectToSpace(ckSpace) &&
                                                           !noLivingRooms.Any(nl => d.ConnectToSpace(nl)));
-                Space notInSpace = ckSpace;
                 foreach (Door outDr in checkedDoor)
                 {
+                    Space notInSpace = ckSpace;
                     // A door joining two checked spaces is judged only once, under the first space
                     // that reaches it.
                     if (!doorIds.Contains(outDr.Id))
@@ -124,7 +124,7 @@ namespace FENBEVO.IDBAlgorithm.GB_51309_2018
                     if (spDr.Any(sp => sp.IsOneOf(SpaceCategory.Elevator)) &&
                         outDr.RoomIdBothValid())
                     {
-                        // notInSpace keeps this value for later doors of the same space.
+                        // notInSpace keeps this value for this door only.
                         notInSpace = spDr.Find(sp => sp.IsOneOf(SpaceCategory.Elevator));
                         // On the first and roof storeys the rule is reversed: the sign must sit
                         // outside the other room.
