@@ -70,7 +70,7 @@ namespace FENBEVO.IDBAlgorithm.GB_51309_2018
                     return wallVec2d.Dot(stepVec2d) == 0d;
                 });
                 if (!CheckUtils.CheckObjsElevationInSpace(sCase.GetStorey().Elevation, 0, 0, allObjs, out List<GraphicElement> _, 1500))
-                    return false;
+                    continue;
 
                 // 校验构件
                 foreach (var floorSignLight in emergencyLights.FindAll(o => o.IsInSpace(sCase)))
