@@ -162,12 +162,12 @@ namespace FENBEVO.IDBAlgorithm
 
 		/// <summary>
 		/// The integer part picks the segment and the fraction is the local t; parameter 2.25 uses
-		/// segment 2 at t = 0.25. The parameter equal to the last point index floors past the last
-		/// segment and throws.
+		/// segment 2 at t = 0.25. The parameter equal to the last point index is taken as the end
+		/// of the last segment.
 		/// </summary>
 		public Point3d Evaluate(double parameter)
 		{
-			var left = (int)Math.Floor(parameter);
+			var left = Math.Min((int)Math.Floor(parameter), CurveSegments.Count - 1);
 			var t = parameter - left;
 			return Evaluate(left, t);
 		}
@@ -182,7 +182,7 @@ namespace FENBEVO.IDBAlgorithm
 		public Vector3d ComputeDerivative(double normalizedParameter)
 		{
 			var parameter = normalizedParameter * (ControlPoints.Count - 1);
-			var left = (int)Math.Floor(parameter);
+			var left = Math.Min((int)Math.Floor(parameter), CurveSegments.Count - 1);
 			var t = parameter - left;
 			return ComputeDerivative(left, t);
 		}
