@@ -108,7 +108,10 @@ namespace FENBEVO.IDBAlgorithm.JGJ_100_2015
             // slab can cover ramp points without its own vertices lying above the ramp.
             if (re.EntranceType != RampEntranceType.直线坡道出入口 && ge is Slab)
             {
+                Segment3d downMinValue = minValue;
                 Check4_2_5.CheckGraphicElementsProjectionUnderLimitHeight(reTopVertices3dListList, geBotVertices3dListList, limitHeight, ref minValue, false, false);
+                if (downMinValue != null)
+                    CheckUtils.ControlMinValueInHeight(downMinValue.StartPoint, downMinValue.EndPoint, RelationOption.LessThan, ref minValue);
             }
             if (minValue != null)
             {
