@@ -78,9 +78,10 @@ namespace FENBEVO.IDBAlgorithm.JGJ_100_2015
                 Storey storey = StoreyUtils.GetStorey(lane.StoreyId);
                 if (storey != null)
                 {
-                    // The indexer throws if the lane's storey has no parkings or obstacles. The
-                    // Any check below only covers a storey that has an empty list.
-                    List<Point2d> points = storeyToLanePoints[(long)lane.StoreyId];
+                    // A storey with no parkings or obstacles has no entry and is treated as an
+                    // empty list, which the Any check below skips.
+                    List<Point2d> points;
+                    if (!storeyToLanePoints.TryGetValue((long)lane.StoreyId, out points)) points = new List<Point2d>();
                     if (points.Any())
                     {
                         ICurve2d centerLine = JsonConverter.ConvertJTokenToCurve2d((JToken)JsonConvert.DeserializeObject(lane.Centerline));
