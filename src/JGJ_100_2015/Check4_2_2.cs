@@ -70,6 +70,10 @@ namespace FENBEVO.IDBAlgorithm.JGJ_100_2015
             seg = null;
             Segment3d ep1 = JsonConverter.ToSegment3d(ent1.StrLocation);
             Segment3d ep2 = JsonConverter.ToSegment3d(end2.StrLocation);
+            if (ep1 == null || ep2 == null)
+            {
+                return double.MaxValue;
+            }
 
             double minDistance = double.MaxValue;
 
