@@ -50,10 +50,10 @@ namespace FENBEVO.IDBAlgorithm.JGJ_242_2011
             {
                 if (formworkConstruction.StoreyId.HasValue)
                 {
-                    // Dictionary.Add throws when two formwork constructions share a storey, so at
-                    // most one is allowed per storey.
-                    storeyId2FormworkConstruction.Add(formworkConstruction.StoreyId.Value,
-                        formworkConstruction.Outline);
+                    // Several formwork constructions may share a storey; a non-null outline is kept
+                    // for that storey.
+                    storeyId2FormworkConstruction[formworkConstruction.StoreyId.Value] =
+                        formworkConstruction.Outline ?? storeyId2FormworkConstruction.GetValue(formworkConstruction.StoreyId.Value, null);
                 }
             }
 
