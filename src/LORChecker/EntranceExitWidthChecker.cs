@@ -47,6 +47,10 @@ namespace FENBEVO.IDBAlgorithm.LORChecker
             {
                 //获取入口门
                 var entranceExit = GlobalDataFilter._data.Get<FENBEVO.IDBModel.DataDefinition.Door>().Find(d => d.ConnectToSpace(entrance));
+                if (entranceExit == null)
+                {
+                    return checkResult;
+                }
                 var location = JsonConverter.ToPoint2d(entranceExit.StrLocation).Value;
                 var orient = JsonConverter.ToVector2d(entranceExit.FacingOrientation).Value;
                 // The line runs from the door location along its facing direction and is
