@@ -95,7 +95,7 @@ namespace FENBEVO.IDBAlgorithm.LORChecker
                 }
 
                 var opName = eos.Op.Name;
-                var result = DoubleExtend.Compare(lenmin, idbMeasureValue, opName, 1e-6);
+                var result = DoubleExtend.Compare(lenmin, idbMeasureValue, op.Name, 1e-6);
                 var resultString = result ? "满足" : "不满足";
 
                 var splitEOSOpName = RuleUtils.SplitEOSOpName(opName, eos.SubEntity.GetMainEntity(), "的");
