@@ -268,7 +268,7 @@ namespace FENBEVO.IDBAlgorithm
                 return true;
             }
 
-            var count = _storeys.Count;
+            var count = _cnts.Count + _storeys.Count;
             var newGraphMap = GraphMap.CopyGraphMap(count + 2);
 
             // The start and end points take indices count and count+1 in the copied map, so the
