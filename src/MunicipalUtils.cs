@@ -53,11 +53,11 @@ namespace FENBEVO.IDBAlgorithm
             double interval = 0.2;
             int count = hs.ControlPoints.Count;
             var sPoint = hs.Evaluate(0);
-            // Floating-point steps can build up error, so the last sample near count - 1 may be
-            // skipped and the final piece left short of the spline's end.
-            for (double i = interval; i <= count-1; i+=interval)
+            // Floating-point steps can build up error, so the loop allows half a step of slack and
+            // the last sample is clamped to count - 1, reaching the spline's end.
+            for (double i = interval; i <= count-1 + interval/2; i+=interval)
             {
-                var ePoint = hs.Evaluate(i);
+                var ePoint = hs.Evaluate(System.Math.Min(i, count-1));
                 segments.Add(new Segment3d(sPoint,ePoint));
                 sPoint = ePoint;
             }
