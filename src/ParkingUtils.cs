@@ -477,9 +477,9 @@ namespace FENBEVO.IDBAlgorithm
             List<ICurve3d> straighParts = GetRampStraightPart(re);
             if (straighParts.Any())
             {
-                // The cast gives null for any non-segment straight part, so the loop below assumes
-                // every straight part is a Segment3d.
-                List<Segment3d> lines = straighParts.Select(x => x as Segment3d).ToList();
+                // Only straight parts that are Segment3d are measured here; other curves are
+                // skipped.
+                List<Segment3d> lines = straighParts.OfType<Segment3d>().ToList();
                 foreach (Segment3d line in lines)
                 {
                     // A vertical segment has zero plan length and gives an infinite or NaN slope.
