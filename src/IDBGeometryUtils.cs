@@ -306,8 +306,8 @@ namespace FENBEVO.IDBAlgorithm
             }
 
             var convexHullVertices = new List<Point2d>();
-            // Exact duplicates are dropped first. Otherwise the walk could step between identical
-            // points and never close.
+            // Duplicates, equal within tolerance, are dropped first. Otherwise the walk could step
+            // between identical points and never close.
             var distinctVertices = vertices.Distinct(new Point2dComparer()).ToList();
             var mostLeftPoint = distinctVertices
                 .First(p => p.X ==

@@ -12,13 +12,12 @@ namespace FENBEVO.IDBAlgorithm
         }
 
         /// <summary>
-        /// The hash uses exact coordinates while Equals uses tolerance, so nearly equal points can
-        /// hash differently and a hash set may keep both.
+        /// The hash is constant because Equals uses tolerance, so nearly equal points must
+        /// share a hash for a hash set to treat them as one.
         /// </summary>
         public int GetHashCode(Point2d obj)
         {
-            return obj.X.GetHashCode() * obj.Y.GetHashCode()
-                + obj.X.GetHashCode() + obj.Y.GetHashCode();
+            return 0;
         }
     }
 }
