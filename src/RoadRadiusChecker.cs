@@ -74,7 +74,7 @@ namespace FENBEVO.IDBAlgorithm
                 IssueAnnotation annotation = null;
                 if (!isMatch)
                 {
-                    res.Description = $"{ea.Entity}的{ea.Attribute}为{radius:0.##}m，{flag}{op.Name}{originVal:0.##}m的要求";
+                    res.Description = $"{ea.Entity}的{ea.Attribute}为{radius.Mm2M():0.##}m，{flag}{op.Name}{originVal.Mm2M():0.##}m的要求";
                     var componentResult = ComponentResult.Error;
                     annotation = AnnotationUtils.GetRoadRadiusAnnotation(road_);
                     var component = IssueModelUtils.GetComponent(componentResult, block, res.Description, null, annotation);
