@@ -36,15 +36,20 @@ namespace FENBEVO.IDBAlgorithm
             if (road != null)
             {
                 var block = GlobalDataFilter._data.Get<LandBlock>().Find(c => c.Id == road.LandBlockId);
-                // Number and unit are joined so a full-width percent sign written in either one is
-                // found; for example Name "8" and Unit "％" become "8", keeping "％" as the unit
-                // sign.
+                // Number and unit are joined so a percent sign, full- or half-width, written in
+                // either one is found; for example Name "8" and Unit "％" become "8", keeping "％"
+                // as the unit sign.
                 var avName = $"{av.Name}{av.Unit}";
                 var unitSign = av.Unit;
                 if (avName.Contains("％"))
                 {
                     avName = avName.Replace("％", "");
                     unitSign = "％";
+                }
+                else if (avName.Contains("%"))
+                {
+                    avName = avName.Replace("%", "");
+                    unitSign = "%";
                 }
 
                 double value;
@@ -57,6 +62,7 @@ namespace FENBEVO.IDBAlgorithm
                     return res;
                 }
 
+                var allMatch = true;
                 foreach (var slope in road.GetSlopes())
                 {
                     // The rule value is compared as written, with no unit conversion, so slope
@@ -74,10 +80,11 @@ namespace FENBEVO.IDBAlgorithm
                         res.Components.Add(component);
                     }
 
-                    // Result is overwritten on each slope, so it reflects only the last slope,
+                    // Result is set on each slope and stays false once any slope has failed,
                     // while every failing slope still adds a component; with no slopes Result is
                     // never set.
-                    res.Result = isMatch;
+                    allMatch = allMatch && isMatch;
+                    res.Result = allMatch;
                 }
             }
 
