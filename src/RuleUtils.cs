@@ -1084,7 +1084,7 @@ namespace FENBEVO.IDBAlgorithm
             {
                 // RPT1_CS-R9_016 宿舍中每4层设置1处公共活动空间
                 string setObjectName = mainEntity;
-                IEnumerable<object> relatedObjects = null;
+                IEnumerable<object> relatedObjects = Enumerable.Empty<object>();
 
                 // Branches are tried in this order: storey, room, land parcel, pump, suite, step,
                 // MEP system, virtual elevator, and finally the whole model. The first kind of
@@ -1422,7 +1422,7 @@ namespace FENBEVO.IDBAlgorithm
                     // For "满足", the target name is taken from the sub-entity text by removing "的"
                     // and the first of "通向" or "通至" that it contains, so "通向屋面" becomes "屋面".
                     var targetString = targetStrings.Find(o => subEntity.Contains(o));
-                    var value = subEntity.Replace("的", "").Replace(targetString, "");
+                    var value = targetString == null ? subEntity.Replace("的", "") : subEntity.Replace("的", "").Replace(targetString, "");
                     opList = GetModels(value).ToList();
                 }
                 else
