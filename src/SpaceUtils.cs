@@ -302,10 +302,10 @@ namespace FENBEVO.IDBAlgorithm
                 // Value throws when a space has no single-point location, so every space passed in
                 // needs one.
                 var pt = JsonConverter.ToPoint2d(space.StrLocation).Value;
-                // A space is kept when no other space's storey puts it inside or below that space
-                // at this point, i.e. nothing else stacks on its location at its storey or lower.
+                // A space is kept when no other space on its storey or on the storey directly below
+                // contains its location, i.e. nothing else lies under it.
                 if (!spaces.Any(x => x.Id != space.Id &&
-                                     IsInsideOrBelowRoom(space, StoreyUtils.GetStorey(x), pt)
+                                     IsInsideOrAboveRoom(x, StoreyUtils.GetStorey(space), pt)
                                     )
                     )
                 {
