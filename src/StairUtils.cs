@@ -403,9 +403,8 @@ namespace FENBEVO.IDBAlgorithm
             List<Stair> stairList = _data.Get<Stair>().ToList();
             Stair hostStair = StairUtils.GetStair(platform, stairList);
             List<Step> stepsInStair = StairUtils.GetRelatedSteps(hostStair);
-            // hostStair is read here without a null check, so a landing with no host stair throws
-            // at this line.
-            List<Railing> railings = _data.Get<Railing>().FindAll(o => o.HostId == hostStair.Id);
+            // A landing with no host stair gets no railings here.
+            List<Railing> railings = _data.Get<Railing>().FindAll(o => hostStair != null && o.HostId == hostStair.Id);
 
             //平台的边界及高度
             IDBGeometry platformGeo = new IDBGeometry(platform);
