@@ -76,7 +76,7 @@ namespace FENBEVO.IDBAlgorithm
                 {
                     // Each room is checked even after a failure, so all issues are collected into
                     // storeyIssueDic; any room returning true turns isMatch false.
-                    isMatch = isMatch && !CheckUtils.CheckSpacesLimitHeight(checkSpace, allBeamsAndSlabs, netHeightBeamsAndSlabs, allDownSurfaceVertices3ds, netAllSurfaceVertices3ds, originHeight, (int)UnitDecimalLength.DecimalMillimeter, desc, ea.Entity, ref storeyIssueDic);
+                    isMatch = !CheckUtils.CheckSpacesLimitHeight(checkSpace, allBeamsAndSlabs, netHeightBeamsAndSlabs, allDownSurfaceVertices3ds, netAllSurfaceVertices3ds, originHeight, (int)UnitDecimalLength.DecimalMillimeter, desc, ea.Entity, ref storeyIssueDic) && isMatch;
                 }
                 foreach (var issueCase in storeyIssueDic.GetIssueCases(null))
                 {
