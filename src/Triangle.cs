@@ -431,7 +431,7 @@ namespace FENBEVO.IDBAlgorithm
                 {
                     triangles.Add(new Triangle(pt1, pt2, pt3));
                     triangles.Add(new Triangle(pt1, pt2, this.pt1));
-                    triangles.Add(new Triangle(pt2, this.pt1, this.pt2));
+                    triangles.Add(new Triangle(pt1, this.pt1, this.pt2));
                     return true;
                 }
                 if (vec1.Crossed(vec3).Dot(vec1.Crossed(vec4)) > 0)
