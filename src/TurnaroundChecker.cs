@@ -97,9 +97,10 @@ namespace FENBEVO.IDBAlgorithm
                 var isMatch = turnaround.Area.Compare(originArea, op.Name);
                 // Reported as a square of equal sides taken from the square root of the area, for
                 // example 144 is shown as 12×12, whatever the real shape.
-                var side = Math.Sqrt(turnaround.Area);
+                var areaInSquareMetres = turnaround.Area / 1000000.0;
+                var side = Math.Sqrt(areaInSquareMetres);
                 var sideStr = side.ToString("0.##");
-                var areaStr = $"{sideStr}×{sideStr}={turnaround.Area:0.##}";
+                var areaStr = $"{sideStr}×{sideStr}={areaInSquareMetres:0.##}";
                 var flag = isMatch ? "满足" : "不满足";
                 var attrVal = av.Name + av.Unit;
                 res.Description = $"{ea.Entity}的{ea.Attribute}为{areaStr}㎡，{flag}{op.Name}{attrVal}的要求";
