@@ -33,10 +33,15 @@ namespace FENBEVO.IDBAlgorithm
         /// <returns>Hash 值</returns>
         public int GetHashCode(Vector2d obj)
         {
-            // The hash is taken from coordinates rounded to 3 decimals, yet Equals treats v and -v
-            // as equal; those two hash differently unless a caller normalises the sign.
+            // The hash is taken from coordinates rounded to 3 decimals, with the sign normalised
+            // so that v and -v, which Equals treats as equal, hash the same.
             var x = UnitUtils.RoundAwayFromZero(obj.X, 3);
             var y = UnitUtils.RoundAwayFromZero(obj.Y, 3);
+            if (x < 0 || (x == 0 && y < 0))
+            {
+                x = -x;
+                y = -y;
+            }
             return x.GetHashCode() * y.GetHashCode() + x.GetHashCode() + y.GetHashCode();
         }
     }

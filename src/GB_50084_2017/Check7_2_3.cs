@@ -212,9 +212,9 @@ namespace FENBEVO.IDBAlgorithm.GB_50084_2017
                         var vec = unitVector.To2d();
                         vec.Normalize();
 
-                        // Pipes that are parallel or antiparallel to dir are gathered. Since
-                        // directions may repeat in opposite senses, the same pipes can be gathered
-                        // again under another dir.
+                        // Pipes that are parallel or antiparallel to dir are gathered. Directions
+                        // that differ only in sense were merged by the distinct step above, so
+                        // such pipes are gathered under one dir.
                         if (1 - Math.Abs(vec.Dot(dir)) < 1e-06)
                         {
                             dPipes.Add(pipe);
