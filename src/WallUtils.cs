@@ -239,6 +239,10 @@ namespace FENBEVO.IDBAlgorithm
             Line2d roomLineGeometry = new Line2d(segm.StartPoint, segm.EndPoint);
             Extrema2dPoint2Curve distance = new Extrema2dPoint2Curve(roomLineGeometry);
             Segment3d wallCenterLine = GetWallCenterLine(wall);
+            if (wallCenterLine == null)
+            {
+                return false;
+            }
             distance.Perform(wallCenterLine.StartPoint.To2d());
             // For a thickness of 200 and tolerance 1, an end point farther than 101 from the
             // edge's line rejects the edge.
