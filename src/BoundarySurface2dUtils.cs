@@ -96,7 +96,7 @@ namespace FENBEVO.IDBAlgorithm
             // Segment count is the larger of the fixed angular split and the length split; with
             // the defaults a 1200-long arc gives max(12, 4) = 12, so the step is the arc's central
             // angle / 12.
-            var num = Math.Max(2 * Math.PI / stepAngle, arc.GetLength() / maxLength);
+            var num = Math.Ceiling(Math.Max(2 * Math.PI / stepAngle, arc.GetLength() / maxLength));
             var sphereAngle = arc.GetCentralAngle() / num;
             // Reversed to counter-clockwise so a positive rotation of the radius walks from start
             // toward end; this reverses the caller's arc object in place.
@@ -108,8 +108,8 @@ namespace FENBEVO.IDBAlgorithm
             var center = arc.GetCenterPoint();
             var currentStart = arc.GetStartPoint();
             var currentDir = new Vector2d(center, currentStart);
-            // num may be fractional, so the loop runs ceil(num) times and the last end point can
-            // land past the arc's true end.
+            // num is rounded up to a whole number of steps, so the last end point lands on the
+            // arc's end.
             for (int i = 0; i < num; i++)
             {
                 currentDir = currentDir.Rotate(sphereAngle);
