@@ -449,9 +449,9 @@ namespace FENBEVO.IDBAlgorithm.GB_50016_2014
             StoreyGraph graph = ModelGraph.GetStoreyGraph(storey);
 
             //轮廓和构件的距离
-            List<Point2d> points = graEleList.Select(x => graph.GetGraphicElementLocation(x).Value).ToList();
+            List<Point2d?> points = graEleList.Select(x => graph.GetGraphicElementLocation(x)).ToList();
             // The matrices are square in the element count. The diagonal stays 0, and the path
-            // stays null there and for any pair without a graph path.
+            // stays null there and for any pair without a graph path or without a location.
             int count = graEleList.Count;
             distMat = new double[count, count];
             pathMat = new List<Point2d>[count, count];
@@ -463,7 +463,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50016_2014
                 {
                     var startPoint = points[i];
                     var endPoint = points[j];
-                    if (graph.Evaluate(startPoint, endPoint, out var path))
+                    if (startPoint.HasValue && endPoint.HasValue && graph.Evaluate(startPoint.Value, endPoint.Value, out var path))
                     {
                         // Path lengths are rounded metres, so all spacing comparisons and labels
                         // work in metres.
