@@ -188,6 +188,19 @@ namespace FENBEVO.IDBAlgorithm.Tests
         }
 
         [Fact]
+        public void Cjj37_5_3_2_MeasuresALaneToASlantedRoadEdgeAlongTheCastLine()
+        {
+            // Road 702's top edge now runs from (80000,-40000) to (0,-36000): the cast line at x = 40000 meets it at y = -38000.
+            var model = ClauseRun.Load(Residential, j =>
+            {
+                var road = j["Road"].First(r => (long)r["Id"] == 702);
+                road["BoundaryLoops"] = road["BoundaryLoops"].ToString().Replace("\"X\":0,\"Y\":-40000", "\"X\":0,\"Y\":-36000");
+            });
+            var findings = ClauseRun.Findings(ClauseRun.Inspect(model, "CJJ 37-2012-5.3.2"));
+            Assert.Contains(findings, f => f.Finding.Description.ToString().Contains("混行车道宽度为5m"));
+        }
+
+        [Fact]
         public void Jgj100_3_2_5_ReportsLanesNarrowedByParkingCornersAndColumns()
         {
             Assert.Equal(new[]
