@@ -66,7 +66,8 @@ namespace FENBEVO.IDBAlgorithm.GB_50015_2019
                     if (CurveUtils.GetInsertPoints(seWall, sePipe, out var crossPoint))
                     {
                         //可能有管子在阀门上
-                        var point = Point2dUtils.To3d(crossPoint.First());
+                        // The valve is looked for at the crossing, at the height of the pipe's start point.
+                        var point = Point2dUtils.To3d(crossPoint.First(), JsonConverter.ToSegment3d(pair.Value.StrLocation).StartPoint.Z);
                         var valveBoxItem = valveBoxs.GetBoxItemAtPoint(point);
                         if (valveBoxItem == null)
                         {
