@@ -114,8 +114,8 @@ namespace FENBEVO.IDBAlgorithm.GB_50015_2019
         {
             List<Tuple<WaterPipe, Wall>> crossWallPipes = new List<Tuple<WaterPipe, Wall>>();
 
-            // ToDictionary throws if two pipes give equal segments.
-            Dictionary<Segment2d, WaterPipe> pipeSegs = pipes.ToDictionary(t => JsonConverter.ToSegment2d(t.StrLocation));
+            // Each pipe is paired with its plan segment; equal segments are kept.
+            List<KeyValuePair<Segment2d, WaterPipe>> pipeSegs = pipes.Select(t => new KeyValuePair<Segment2d, WaterPipe>(JsonConverter.ToSegment2d(t.StrLocation), t)).ToList();
 
             foreach (Wall wall in walls)
             {
@@ -143,8 +143,8 @@ namespace FENBEVO.IDBAlgorithm.GB_50015_2019
         {
             List<Tuple<WaterPipe, MinBoundaryBoxItem>> crossSlabPipes = new List<Tuple<WaterPipe, MinBoundaryBoxItem>>();
 
-            // ToDictionary throws if two pipes give equal segments.
-            Dictionary<Segment3d, WaterPipe> pipeSegs = pipes.ToDictionary(t => JsonConverter.ToSegment3d(t.StrLocation));
+            // Each pipe is paired with its segment; equal segments are kept.
+            List<KeyValuePair<Segment3d, WaterPipe>> pipeSegs = pipes.Select(t => new KeyValuePair<Segment3d, WaterPipe>(JsonConverter.ToSegment3d(t.StrLocation), t)).ToList();
 
             foreach (MinBoundaryBoxItem boundaryBoxItem in slabBoxs)
             {
