@@ -17,9 +17,9 @@ namespace FENBEVO.IDBAlgorithm.GB_50016_2014
             var issueDic = new IssueDic();
             BuildingInformation buildingInfo = BuildingInfoUtils.GetDefaultBuildingInfo(_data);
             double buildingHeight = BuildingInfoUtils.GetBuildingHeight(buildingInfo);
-            // Buildings that are not residential, or are lower than 54, return null, so no report
-            // is made for them.
-            if (!BuildingInfoUtils.IsResidence(buildingInfo) || buildingHeight.IsLess(54))
+            // Buildings that are not residential, or are not higher than 54, return null, so no
+            // report is made for them.
+            if (!BuildingInfoUtils.IsResidence(buildingInfo) || buildingHeight.IsNotGreater(54))
             {
                 return null;
             }
