@@ -24,7 +24,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50016_2014
         {
             FENBEVO.IDBModel.DataDefinition.BuildingInformation info = BuildingInfoUtils.GetDefaultBuildingInfo(_data);
             //非5、6、7（72）
-            if (BuildingInfoUtils.GetBuildingHeight(info) < 54.0 && BuildingInfoUtils.IsResidence(info) && !BuildingInfoUtils.IsPublic(info))
+            if (BuildingInfoUtils.GetBuildingHeight(info) <= 54.0 && BuildingInfoUtils.IsResidence(info) && !BuildingInfoUtils.IsPublic(info))
             { return null; }
 
             IssueDic issueDic = new IssueDic();
