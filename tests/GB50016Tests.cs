@@ -252,6 +252,14 @@ namespace FENBEVO.IDBAlgorithm.Tests
         }
 
         [Fact]
+        public void ExitLightAboveASafetyExitPasses()
+        {
+            var model = ClauseRun.Load(Model, j => j["Lighting"].First(l => (long)l["Id"] == 506)["LightingType"] = "疏散口指示灯");
+            var findings = ClauseRun.Findings(ClauseRun.Inspect(model, "GB 50016-2014-10.3.5"));
+            Assert.Equal(new[] { "255 " }, findings.Select(f => $"{f.Finding.Id} {f.Finding.Result}"));
+        }
+
+        [Fact]
         public void EvacuationDoorsOfARoomMustBeAtLeast5mApart()
         {
             // Doors exactly 5 m apart pass: the clause asks for no less than 5 m.
