@@ -47,7 +47,7 @@ namespace FENBEVO.IDBAlgorithm
                 return false;
             }
 
-            var spaceSegs = cells.Select(x => x.Select(y => y as Segment3d).ToList()).ToList();
+            var spaceSegs = cells.Select(x => x.OfType<Segment3d>().ToList()).ToList();
             List<Segment3d> targetLoop = new List<Segment3d>();
             spaceSegs.ForEach(x => targetLoop.AddRange(x));
 
