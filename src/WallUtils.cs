@@ -120,10 +120,10 @@ namespace FENBEVO.IDBAlgorithm
                     {
                         break;
                     }
-                    // Only each room's outer loop is compared; inner loops such as holes are
-                    // ignored.
+                    // Only each room's outer loop is compared, without its arcs; inner loops such
+                    // as holes are ignored.
                     List<Segment3d> roomLines = JsonConverter.ConvertJsonToBoundaryLoops3d(room.BoundaryLoops)
-                      .Select(x => x.Select(y => y as Segment3d).ToList()).ToList().GetOutsideLoop();
+                      .Select(x => x.OfType<Segment3d>().ToList()).ToList().GetOutsideLoop();
                     if (roomLines.Any())
                     {
                         foreach (var rl in roomLines)
