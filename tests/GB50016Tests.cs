@@ -285,6 +285,14 @@ namespace FENBEVO.IDBAlgorithm.Tests
         }
 
         [Fact]
+        public void ExtinguisherInTheSpaceMarkedPublicAreaCounts()
+        {
+            var model = ClauseRun.Load(Model, m => ((Newtonsoft.Json.Linq.JArray)m["Space"].First(s => (long)s["Id"] == 203)["SpaceCategories"]).Add("PubicArea"));
+            var found = ClauseRun.Findings(ClauseRun.Inspect(model, "GB 50016-2014-8.1.10")).Select(f => $"{f.Finding.Id} {f.Finding.Result}");
+            Assert.Equal(new[] { "1 InvalidMeasure", "2 OK" }, found);
+        }
+
+        [Fact]
         public void ResidenceOver100mNeedsSprinklersOnEveryStorey()
         {
             Assert.Equal(new[] { "1 " }, Verdicts("GB 50016-2014-8.3.3"));
