@@ -224,6 +224,14 @@ namespace FENBEVO.IDBAlgorithm.Tests
         }
 
         [Fact]
+        public void ASprinklerOfAnotherStoreyDoesNotServeTheDuct()
+        {
+            // B1's sprinkler 1702 moved under duct 1802 of 2F, in plan
+            var findings = Run("GB 50084-2017-7.2.3", j => j["Sprinkler"].First(s => (long)s["Id"] == 1702)["StrLocation"] = "(50000,29000,-1000)");
+            Assert.Contains("宽度大于1.2m的风管下方未设置喷头", Only(findings, "1802"));
+        }
+
+        [Fact]
         public void SprinklerPipesSplitByFlanges()
         {
             var findings = Run("GB 50084-2017-8.0.6");
