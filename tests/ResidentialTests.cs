@@ -325,5 +325,20 @@ namespace FENBEVO.IDBAlgorithm.Tests
         {
             Assert.Equal(new[] { "371" }, Found("GB 50096-2011-6.5.2").Keys);
         }
+
+        [Fact]
+        public void EntranceUnderACanopyAboveTheDoorPasses()
+        {
+            // a canopy 2.7-2.8 m high over the spot outside entrance 371
+            var model = ClauseRun.Load(Model, j => ((JArray)j["Proxy"]).Add(new JObject
+            {
+                ["Id"] = 374, ["Name"] = "雨棚", ["StoreyId"] = 1, ["StrLocation"] = "(7000,8600,2800)",
+                ["BoundaryLoops"] = "[[{\"CurveType\":\"IDBLine\",\"StartPoint\":{\"X\":6000,\"Y\":8000,\"Z\":2700},\"EndPoint\":{\"X\":8000,\"Y\":8000,\"Z\":2700}},"
+                    + "{\"CurveType\":\"IDBLine\",\"StartPoint\":{\"X\":8000,\"Y\":8000,\"Z\":2700},\"EndPoint\":{\"X\":8000,\"Y\":9200,\"Z\":2700}},"
+                    + "{\"CurveType\":\"IDBLine\",\"StartPoint\":{\"X\":8000,\"Y\":9200,\"Z\":2700},\"EndPoint\":{\"X\":6000,\"Y\":9200,\"Z\":2700}},"
+                    + "{\"CurveType\":\"IDBLine\",\"StartPoint\":{\"X\":6000,\"Y\":9200,\"Z\":2700},\"EndPoint\":{\"X\":6000,\"Y\":8000,\"Z\":2700}}]]",
+            }));
+            Assert.Empty(ClauseRun.Findings(ClauseRun.Inspect(model, "GB 50096-2011-6.5.2")));
+        }
     }
 }
