@@ -277,6 +277,23 @@ namespace FENBEVO.IDBAlgorithm.Tests
         }
 
         [Fact]
+        public void CorridorWithDoorsOnOneSideIsSingleSidedWhereverItsOutlineStarts()
+        {
+            // the 1F corridor (1.8 m clear, doors on one side) with its outline starting at another corner
+            var model = ClauseRun.Load("water-school.json", j =>
+            {
+                var corridor = j["Space"].Single(s => (long)s["Id"] == 103);
+                var loop = JArray.Parse((string)corridor["BoundaryLoops"])[0];
+                var last = loop.Last;
+                last.Remove();
+                ((JArray)loop).AddFirst(last);
+                corridor["BoundaryLoops"] = new JArray(loop).ToString();
+            });
+            var findings = ClauseRun.Findings(ClauseRun.Inspect(model, "GB 50099-2011-8.2.3"));
+            Assert.Equal(new[] { "203" }, findings.Select(f => f.Finding.Id));
+        }
+
+        [Fact]
         public void AisleWidthProbesStartPerpendicularToTheWall()
         {
             var wall = new Segment2d(new Point2d(0, 0), new Point2d(4000, 0));
