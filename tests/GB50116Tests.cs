@@ -114,6 +114,14 @@ namespace FENBEVO.IDBAlgorithm.Tests
         }
 
         [Fact]
+        public void IonisationSmokeDetectorsCoverAsMuchAsOpticalOnes()
+        {
+            // room A's detector made an ionisation smoke detector still covers it (radius 6.7 m)
+            var findings = Findings("6.2.2", j => j["FireSensor"].First(f => (long)f["Id"] == 4181)["SensorDetectionType"] = "SmokeIonic");
+            Assert.Equal(new[] { "412" }, findings.Where(f => f.Case.Contains("完全覆盖")).Select(f => f.Finding.Id));
+        }
+
+        [Fact]
         public void CorridorDetectorsSpacingAndCentring()
         {
             Assert.Equal("4172:fail", Verdicts("6.2.4", "间距"));
