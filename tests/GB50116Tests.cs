@@ -137,6 +137,19 @@ namespace FENBEVO.IDBAlgorithm.Tests
         }
 
         [Fact]
+        public void ACeilingFaceWithItsTwoUpperCornersLevelGivesItsFullTilt()
+        {
+            // the 50° ceiling turned round: its lower face now has two corners at the top, one at the bottom
+            var findings = Findings("6.2.11", j =>
+            {
+                var mesh = j["Geometry"].First(g => (long)g["Id"] == 900090);
+                mesh["Vertices"] = "[6000.0, 9000.0, 6287.630388891315, 6000.0, 13000.0, 6287.630388891315, 7500.0, 11000.0, 4500.0, 6000.0, 9000.0, 6387.630388891315, 6000.0, 13000.0, 6387.630388891315, 7500.0, 11000.0, 4600.0]";
+                mesh["Normals"] = ((string)mesh["Normals"]).Replace("[0.766044443, 0.0, -0.64278761, -0.766044443, -0.0, 0.64278761,", "[-0.766044443, 0.0, -0.64278761, 0.766044443, -0.0, 0.64278761,");
+            });
+            Assert.Contains("50°", Assert.Single(findings, f => f.Finding.Id == "4152").Finding.Description);
+        }
+
+        [Fact]
         public void ALiftShaftWithoutADetectorUnderTheMachineRoomIsReported()
         {
             Assert.Equal("502:fail", Verdicts("6.2.12"));
