@@ -198,6 +198,15 @@ namespace FENBEVO.IDBAlgorithm.Tests
         }
 
         [Fact]
+        public void TheLowestOfAWallsDadosIsChecked()
+        {
+            // the 1F corridor wall with a 1.8 m dado listed after its 2.1 m one
+            var model = ClauseRun.Load("water-school.json", j => j["Wall"].Single(w => (long)w["Id"] == 1003)["DadoHeights"] = "[2100, 1800]");
+            var findings = ClauseRun.Findings(ClauseRun.Inspect(model, "GB 50099-2011-5.1.14"));
+            Assert.Equal("PrimarySchool内Corridor 1F的墙裙高度为1.8m，低于规范规定的2.1m", Assert.Single(findings, f => f.Finding.Id == "1003").Finding.Description);
+        }
+
+        [Fact]
         public void BlackboardsAndPodiumsOutOfSizeAreReported()
         {
             var findings = WaterSchool.Run("GB 50099-2011-5.1.15");
