@@ -178,6 +178,15 @@ namespace FENBEVO.IDBAlgorithm.Tests
             // 112 has make-up air; 113 is under 500 m²
             Civil.Expect("GB 51251-2017-4.5.1", (109, "fail"));
         }
+
+        [Fact]
+        public void UndergroundRoomUnder500m2WithSmokeExhaustButNoMakeUpAirFails()
+        {
+            // storey 1 as a basement: only above-ground rooms under 500 m² are exempt, so 113 fails too
+            var model = ClauseRun.Load("civil-smoke-electric.json", m => m["Storey"].First(s => (long)s["Id"] == 1)["StoreyNo"] = -1);
+            var findings = ClauseRun.Findings(ClauseRun.Inspect(model, "GB 51251-2017-4.5.1"));
+            Assert.Equal(new[] { "109", "113" }, findings.Select(f => f.Finding.Id).OrderBy(id => id));
+        }
     }
 
     /// <summary>GB 51348-2019 (electrical) and GB 50054-2011 (low-voltage distribution).</summary>
