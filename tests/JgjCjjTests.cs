@@ -54,6 +54,20 @@ namespace FENBEVO.IDBAlgorithm.Tests
         }
 
         [Fact]
+        public void Jgj242_9_3_1_TakesTwoFormworksOnOneStoreyAsOne()
+        {
+            var model = ClauseRun.Load(Residential, m =>
+            {
+                var second = m["FormworkConstruction"][0].DeepClone();
+                second["Id"] = 622;
+                second["Guid"] = "fw-622";
+                ((JArray)m["FormworkConstruction"]).Add(second);
+            });
+            var findings = ClauseRun.Findings(ClauseRun.Inspect(model, "JGJ 242-2011-9.3.1"));
+            Assert.Equal(5, findings.Count(f => f.Finding.Id == "3"));
+        }
+
+        [Fact]
         public void Jgj242_7_4_8_MeasuresShaftSocketsAndReportsTheEmptyShaft()
         {
             Assert.Equal(new[]
