@@ -226,6 +226,15 @@ namespace FENBEVO.IDBAlgorithm.Tests
         }
 
         [Fact]
+        public void Jgj100_3_2_5_PassesOverALaneOnAStoreyWithoutParkingsOrObstacles()
+        {
+            // the bend and ring lanes of B3 keep no column beside them
+            var model = ClauseRun.Load(Residential, m => ((JArray)m["Column"]).Where(c => (long)c["StoreyId"] == 4).ToList().ForEach(c => c.Remove()));
+            var finding = Assert.Single(ClauseRun.Findings(ClauseRun.Inspect(model, "JGJ 100-2015-3.2.5"))).Finding;
+            Assert.Equal("双向行驶的机动车道宽度为1.3m，小于6m", finding.Description);
+        }
+
+        [Fact]
         public void Jgj100_3_2_6And4_3_5_ReportTheColumnsInsideTheBends()
         {
             Assert.Equal(new[]
