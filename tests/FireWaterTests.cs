@@ -284,6 +284,22 @@ namespace FENBEVO.IDBAlgorithm.Tests
             Assert.Contains("直线距离为39.01m", Only(findings, "1505"));
             Assert.DoesNotContain(findings, f => f.StartsWith("1504: "));
         }
+
+        [Fact]
+        public void DuplexFlatWithAStairThroughEveryStoreyGivesTheSameFindings()
+        {
+            // one stair box from B1 to above 2F links all three storeys
+            var findings = Run("GB 50974-2014-7.4.15", m =>
+            {
+                ((JArray)m["Geometry"]).Add(JObject.Parse(@"{ Id: 990001,
+                    Vertices: '[1000,1000,-4500, 3000,1000,-4500, 3000,4000,-4500, 1000,4000,-4500, 1000,1000,8000, 3000,1000,8000, 3000,4000,8000, 1000,4000,8000]',
+                    VertexIndexes: '[0,2,1, 0,3,2, 4,5,6, 4,6,7, 0,1,5, 0,5,4, 1,2,6, 1,6,5, 2,3,7, 2,7,6, 3,0,4, 3,4,7]' }"));
+                m["Stair"] = JArray.Parse("[{ Id: 9901, StoreyId: 1, GeometryId: 990001 }]");
+            });
+            Assert.Contains("其到最近消火栓的距离最大值为29.83m", Only(findings, "373"));
+            Assert.Contains("直线距离为6.07m", Only(findings, "1503"));
+            Assert.Contains("直线距离为39.01m", Only(findings, "1505"));
+        }
     }
 
     /// <summary>The pipe network and suite helpers the fire water clauses rest on, on firewater.json.</summary>
