@@ -418,8 +418,9 @@ namespace FENBEVO.IDBAlgorithm
         }
         /// <summary>
         /// Samples each spline in steps of 0.1 over the parameter range [0, controlPoints-1].
-        /// Floating-point accumulation may drop the final sample. For example, 3 control points
-        /// give about 20 segments.
+        /// Floating-point accumulation is allowed half a step of slack and the last sample is
+        /// clamped to controlPoints-1, reaching the spline's end. For example, 3 control points
+        /// give 20 segments.
         /// </summary>
         public static List<ICurve3d> BreakIntoSegments(List<HermiteSpline> hsList)
         {
@@ -429,9 +430,9 @@ namespace FENBEVO.IDBAlgorithm
             {
                 int n = hs.ControlPoints.Count;
                 Point3d oldPt = hs.Evaluate(0);
-                for (double pram = delta; pram <= n - 1; pram += delta)
+                for (double pram = delta; pram <= n - 1 + delta / 2; pram += delta)
                 {
-                    Point3d newPt = hs.Evaluate(pram);
+                    Point3d newPt = hs.Evaluate(Math.Min(pram, n - 1));
                     ret.Add(new Segment3d(oldPt, newPt));
                     oldPt = newPt;
                 }
