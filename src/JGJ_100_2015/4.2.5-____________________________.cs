@@ -139,13 +139,15 @@ namespace FENBEVO.IDBAlgorithm.JGJ_100_2015
             }
             else
             {
-                List<ICurve3d> rampStraightPart = ParkingUtils.GetRampStraightPart(re);
+                // Only the Segment3d parts are chained; other curves are left out, and the gaps
+                // they leave are bridged below.
+                List<Segment3d> rampStraightPart = ParkingUtils.GetRampStraightPart(re).OfType<Segment3d>().ToList();
                 if (rampStraightPart.Any())
                 {
                     List<Segment3d> rampStraightPartSeg3ds = new List<Segment3d>();
-                    rampStraightPart.ForEach(delegate (ICurve3d x)
+                    rampStraightPart.ForEach(delegate (Segment3d x)
                     {
-                        rampStraightPartSeg3ds.Add(x as Segment3d);
+                        rampStraightPartSeg3ds.Add(x);
                     });
                     // Gaps between consecutive straight pieces are bridged. Each insertion shifts
                     // later indices, so the loop re-reads the list as it goes.
