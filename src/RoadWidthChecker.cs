@@ -68,9 +68,9 @@ namespace FENBEVO.IDBAlgorithm
                 {
                     // Description and failing component are set only on failure; a pass leaves
                     // Description empty.
-                    res.Description = $"{ea.Entity}的{ea.Attribute}为{width:0.##}m，{flag}{op.Name}{originVal:0.##}m的要求";
+                    res.Description = $"{ea.Entity}的{ea.Attribute}为{width.Mm2M():0.##}m，{flag}{op.Name}{originVal.Mm2M():0.##}m的要求";
                     var componentResult = ComponentResult.Error;
-                    var tagStr = $"{ea.Entity}{ea.Attribute}={width:0.##}m";
+                    var tagStr = $"{ea.Entity}{ea.Attribute}={width.Mm2M():0.##}m";
                     annotation = AnnotationUtils.GetRoadWidthAnnotation(road_, tagStr);
                     var component = IssueModelUtils.GetComponent(componentResult, block, res.Description, null, annotation);
                     res.Components.Add(component);
