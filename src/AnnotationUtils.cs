@@ -76,10 +76,10 @@ namespace FENBEVO.IDBAlgorithm
                 // clockwise order.
                 if (!arc.IsClockwise())
                     pts.Reverse();
-                // The center is flattened to Z = 0. The label rounds away from zero to two places,
-                // so 8.455 shows as 8.46.
+                // The center is flattened to Z = 0. The label shows the millimetre radius in metres,
+                // rounded away from zero to two places, so 8455 shows as 8.46.
                 IssueArc iArc = IssueModelUtils.GetIssueArc(new Point3d(center.X, center.Y, 0), arc.GetRadius(),
-                    pts, ArcType.None, AnnotationColor.Red, 5, null, $"转弯半径 ={rc.MinRadius.RoundAwayFromZero(2)}m");
+                    pts, ArcType.None, AnnotationColor.Red, 5, null, $"转弯半径 ={rc.MinRadius.Mm2M().RoundAwayFromZero(2)}m");
                 annotation.AddIssueArc(iArc);
             }
 
