@@ -108,6 +108,23 @@ namespace FENBEVO.IDBAlgorithm.Tests
         }
 
         [Fact]
+        public void EachFireLiftHasItsOwnPitBottom()
+        {
+            // a sump in the pit of fire lift 2, which starts on 1F beside the shaft of fire lift 1
+            var findings = Run("GB 50974-2014-9.2.3", j =>
+            {
+                var well = (JObject)j["CollectingWell"].First(w => (long)w["Id"] == 1411).DeepClone();
+                well["Id"] = 1413;
+                well["Guid"] = "collectingwell-1413";
+                well["StoreyId"] = 2;
+                well["StoreyName"] = "1F";
+                well["StrLocation"] = "(37000,23000,0)";
+                ((JArray)j["CollectingWell"]).Add(well);
+            });
+            Assert.StartsWith("1413: Issue: ", Only(findings, "1413"));
+        }
+
+        [Fact]
         public void FireLiftLobbiesNeedAHydrant()
         {
             var findings = Run("GB 50974-2014-7.4.5");
