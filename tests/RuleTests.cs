@@ -99,6 +99,14 @@ namespace FENBEVO.IDBAlgorithm.Tests
         }
 
         [Fact]
+        public void SiteFindingsShowTheModelsMillimetresInMetres()
+        {
+            string Text(string content) => ClauseRun.Findings(ClauseRun.Inspect(Model, Clause, Rules("site.json", content))).Last().Finding.Description;
+            Assert.Contains("转弯半径为6m，不满足>=9m", Text("地块道路转弯半径不应小于9m"));
+            Assert.Contains("面积为10×10=100㎡，不满足", Text("回车场面积不应小于12m×12m"));
+        }
+
+        [Fact]
         public void AnEntranceDoorIsMeasuredAlongTheCorridorToTheExteriorDoor()
         {
             var lor = Rules("exits.json", "户门至最近安全出口的距离不应大于15m").SubItems[0].RuleItems[0].Then.Values[0];
