@@ -47,8 +47,8 @@ namespace FENBEVO.IDBAlgorithm.GB_50116_2013
                 }
 
                 // The comparison is strictly greater, so a bottom edge at exactly 2.2 m fails. The
-                // returned height is in millimetres (it is formatted with Mm2M), so 2.2 m is 2200
-                // mm; IsGreater is given the limit in metres.
+                // returned height is in metres, as is the limit; the measured segment, in
+                // millimetres, is formatted with Mm2M for the message.
                 bool checkResult = CheckUtils.GetDistanceofElementToGround(
                     fireAlarm, room, horizontalFurnitures,
                     out Segment3d disGeom, out GraphicElement base12Door, false).IsGreater(freeSpace);

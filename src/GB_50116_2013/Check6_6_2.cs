@@ -47,7 +47,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50116_2013
                 }
 
                 // Strictly greater than 2.2 m is required, so exactly 2.2 m is unqualified. The
-                // distance is in millimetres and is formatted in metres for the message.
+                // distance is in metres; the measured segment is formatted in metres for the message.
                 bool checkResult = CheckUtils.GetDistanceofElementToGround(
                     fireLspeak, room, horizontalFurnitures,
                     out Segment3d disGeom, out GraphicElement base12Door, false).IsGreater(freeSpace);
