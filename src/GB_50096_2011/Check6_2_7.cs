@@ -29,18 +29,18 @@ namespace FENBEVO.IDBAlgorithm.GB_50096_2011
 			List<Space> roomsForDefaultCategories = _data.GetSpaces(SpaceCategory.Roof);
 			List<Space> rooms = _data.GetRooms();
 			List<Door> outsideDoor = CheckUtils.GetOutsideDoor();
-			List<Space> list = (from o in _data.GetSpaces(SpaceCategory.StairCase)
+			List<Space> roofStaircases = (from o in _data.GetSpaces(SpaceCategory.StairCase)
 			where o.IsOnStorey(roofStorey)
 			select o).ToList<Space>();
 			Description description = new Description("十层及十层以上的住宅建筑，每个住宅单元的楼梯不应穿越其他房间", false);
-		    List<Space> list2;
-			List<Space> list3;
+		    List<Space> staircases;
+			List<Space> topStoreyStaircases;
 			
-            foreach (Space roofStCase in list)
+            foreach (Space roofStCase in roofStaircases)
 			{
-				List<Door> list4 = doors.FindAll((Door d) => d.ConnectToSpace(roofStCase));
-				List<IDBObject> list5 = new List<IDBObject>();
-				foreach (Door tempDoor in list4)
+				List<Door> staircaseDoors = doors.FindAll((Door d) => d.ConnectToSpace(roofStCase));
+				List<IDBObject> crossedDoorsAndRooms = new List<IDBObject>();
+				foreach (Door tempDoor in staircaseDoors)
 				{
 					// A door counts as passing through another room only if it is neither an
 					// outside door nor a door onto a roof space.
@@ -49,17 +49,17 @@ namespace FENBEVO.IDBAlgorithm.GB_50096_2011
 						Space space = (from o in rooms
 						where tempDoor.ConnectToSpace(o) && o != roofStCase
 						select o).FirstOrDefault<Space>();
-						list5.Add(tempDoor);
+						crossedDoorsAndRooms.Add(tempDoor);
 						// The door and the room beyond it are added as a pair, so the related list
 						// always has an even length.
-						list5.Add(space);
+						crossedDoorsAndRooms.Add(space);
 					}
 				}
-				bool flag = !list5.Any<IDBObject>();
-				string str = flag ? "满足" : "不满足";
-				ComponentResult result = flag ? ComponentResult.Pass : ComponentResult.Warning;
+				bool crossesNoRoom = !crossedDoorsAndRooms.Any<IDBObject>();
+				string str = crossesNoRoom ? "满足" : "不满足";
+				ComponentResult result = crossesNoRoom ? ComponentResult.Pass : ComponentResult.Warning;
 				Description description2 = new Description("十层及十层以上的住宅建筑，每个住宅单元的楼梯不应穿越其他房间，" + str + "要求", false);
-				Component component = IssueModelUtils.GetComponent(result, roofStCase, description2, list5, null);
+				Component component = IssueModelUtils.GetComponent(result, roofStCase, description2, crossedDoorsAndRooms, null);
 				issueDic.AddComponent(new IssueCaseInfo("0", description, LegendId.MeasureIndoorPoint, ViewType.Plane), component);
 			}
 
@@ -84,45 +84,45 @@ namespace FENBEVO.IDBAlgorithm.GB_50096_2011
 
             foreach (Door door in doorByToFlatRoofsSpaces)
 			{
-				bool flag2 = true;
+				bool opensOntoRoof = true;
 				// The door passes if it opens into at least one flat-roof space it connects to.
 				if (flatRoofSpaces.All(o => !door.IsToSpace(o)))
 				{
-					flag2 = false;
+					opensOntoRoof = false;
 				}
-				string str2 = flag2 ? "满足" : "不满足";
-				ComponentResult result2 = flag2 ? ComponentResult.Pass : ComponentResult.Warning;
+				string str2 = opensOntoRoof ? "满足" : "不满足";
+				ComponentResult result2 = opensOntoRoof ? ComponentResult.Pass : ComponentResult.Warning;
 				Description description4 = new Description( "十层及十层以上的住宅建筑，通向平屋面的" + door.UserLabel + str2 + "应向屋面方向开启的要求", false);
 				Component component2 = IssueModelUtils.GetComponent(result2, door, description4, null, null);
 				issueDic.AddComponent(new IssueCaseInfo("0", description3, LegendId.MeasureIndoorPoint, ViewType.Plane), component2);
 			}
 			// The top storey is taken as the storey directly below the roof storey.
 			Storey topStorey = StoreyUtils.GetBelowStorey(roofStorey);
-			List<Space> list6 = (from o in _data.GetSpaces(SpaceCategory.Balcony)
+			List<Space> topStoreyBalconies = (from o in _data.GetSpaces(SpaceCategory.Balcony)
 			where o.IsOnStorey(topStorey)
 			select o).ToList<Space>();
-			list2 = StaircaseUtils.GetStaircase();
-			list3 = list2.FindAll((Space o) => o.IsOnStorey(topStorey));
+			staircases = StaircaseUtils.GetStaircase();
+			topStoreyStaircases = staircases.FindAll((Space o) => o.IsOnStorey(topStorey));
 			List<Door> doorsTopSty = doors.FindAll((Door o) => o.IsOnStorey(topStorey));
-			bool flag3 = false;
-			foreach (Space outCrrdr in list6)
+			bool staircasesLinked = false;
+			foreach (Space balcony in topStoreyBalconies)
 			{
 				// If any balcony on the top storey links more than one staircase, the staircases
 				// count as already connected, and both the reach-roof and the roof-connection
 				// checks are skipped.
-				List<Space> list7 = list3.FindAll((Space o) => outCrrdr.IsConnectSpace(o, doorsTopSty, 1E-06));
-				if (list7.Count > 1)
+				List<Space> linkedStaircases = topStoreyStaircases.FindAll((Space o) => balcony.IsConnectSpace(o, doorsTopSty, 1E-06));
+				if (linkedStaircases.Count > 1)
 				{
-					flag3 = true;
+					staircasesLinked = true;
 					break;
 				}
 			}
-			if (!flag3)
+			if (!staircasesLinked)
 			{
 				List<Space> buildingUnits = BuildingUnitUtils.GetBuildingUnits();
-				Dictionary<long, Space> dictionary = new Dictionary<long, Space>();
-				Dictionary<long, List<long>> dictionary2 = new Dictionary<long, List<long>>();
-				List<long> list8 = new List<long>();
+				Dictionary<long, Space> unitRoofs = new Dictionary<long, Space>();
+				Dictionary<long, List<long>> unitIdsByRoofId = new Dictionary<long, List<long>>();
+				List<long> candidateUnitIds = new List<long>();
 				Description description5 = new Description("十层及十层以上的住宅建筑，每个住宅单元的楼梯均应通至屋顶", false);
 				foreach (Space space2 in buildingUnits)
 				{
@@ -131,15 +131,15 @@ namespace FENBEVO.IDBAlgorithm.GB_50096_2011
 					// either of the last two checks.
 					if (!(unitRoof == null))
 					{
-						List<Space> unitRoofStaircases = BuildingUnitUtils.GetUnitRoofStaircases(space2, unitRoof, list2, doors);
-						bool flag4 = unitRoofStaircases.Any<Space>();
-						string str3 = flag4 ? "满足" : "不满足";
-						ComponentResult result3 = flag4 ? ComponentResult.Pass : ComponentResult.Warning;
+						List<Space> unitRoofStaircases = BuildingUnitUtils.GetUnitRoofStaircases(space2, unitRoof, staircases, doors);
+						bool reachesRoof = unitRoofStaircases.Any<Space>();
+						string str3 = reachesRoof ? "满足" : "不满足";
+						ComponentResult result3 = reachesRoof ? ComponentResult.Pass : ComponentResult.Warning;
 						Description description6 = new Description("十层及十层以上的住宅建筑，" + space2.Name + "的楼梯" + str3 + "通至屋顶的要求", false);
 						Component component3 = IssueModelUtils.GetComponent(result3, space2, description6, null, null);
 						issueDic.AddComponent(new IssueCaseInfo("0", description5, LegendId.MeasureIndoorPoint, ViewType.Plane), component3);
 						long id = space2.Id;
-						dictionary.Add(id, unitRoof);
+						unitRoofs.Add(id, unitRoof);
 						// Only units with at most one roof staircase are sent on for the
 						// roof-connection check; those with exactly one are also grouped by roof
 						// id, so the units that share a roof can be filtered together.
@@ -147,56 +147,56 @@ namespace FENBEVO.IDBAlgorithm.GB_50096_2011
 						{
 							if (unitRoofStaircases.Any<Space>())
 							{
-								if (!dictionary2.ContainsKey(unitRoof.Id))
+								if (!unitIdsByRoofId.ContainsKey(unitRoof.Id))
 								{
-									dictionary2.Add(unitRoof.Id, new List<long>
+									unitIdsByRoofId.Add(unitRoof.Id, new List<long>
 									{
 										id
 									});
 								}
 								else
 								{
-									dictionary2[unitRoof.Id].Add(id);
+									unitIdsByRoofId[unitRoof.Id].Add(id);
 								}
 							}
-							list8.Add(id);
+							candidateUnitIds.Add(id);
 						}
 					}
 				}
-				List<long> list9 = BuildingUnitUtils.FilterUnitsNotToRoof(list8, dictionary2);
+				List<long> unitIdsNotToRoof = BuildingUnitUtils.FilterUnitsNotToRoof(candidateUnitIds, unitIdsByRoofId);
 				List<GraphicElement> safetyExits = CheckUtils.GetSafetyExits(true);
 				Description description7 = new Description("十层及十层以上的住宅建筑，各住宅单元的楼梯间宜在屋顶相连通", false);
 				foreach (Space space3 in buildingUnits)
 				{
 					long id2 = space3.Id;
-					if (!dictionary.ContainsKey(id2))
+					if (!unitRoofs.ContainsKey(id2))
 					{
 						continue;
 					}
-					bool flag5 = false;
-					List<Storey> list10 = new List<Storey>();
+					bool connectedOnRoof = false;
+					List<Storey> failingStoreys = new List<Storey>();
 					// Units that the filter drops pass directly, without any safety door check.
-					if (!list9.Contains(id2))
+					if (!unitIdsNotToRoof.Contains(id2))
 					{
-						flag5 = true;
+						connectedOnRoof = true;
 					}
 					else
 					{
 						// A unit that was never given a roof above is not reported here, since it
-						// has no entry in the dictionary.
-						if (!dictionary.ContainsKey(id2))
+						// has no entry in unitRoofs.
+						if (!unitRoofs.ContainsKey(id2))
 						{
 							continue;
 						}
-						Space unitBottomRoof = dictionary[id2];
-						list10 = BuildingUnitUtils.CheckUnitSafetyDoors(space3, unitBottomRoof, safetyExits);
+						Space unitBottomRoof = unitRoofs[id2];
+						failingStoreys = BuildingUnitUtils.CheckUnitSafetyDoors(space3, unitBottomRoof, safetyExits);
                         // Any storeys returned count as failures and are attached to the warning.
-                        flag5 = !list10.Any<Storey>();
+                        connectedOnRoof = !failingStoreys.Any<Storey>();
                     }
-					string str4 = flag5 ? "满足" : "不满足";
-					ComponentResult result4 = flag5 ? ComponentResult.Pass : ComponentResult.Warning;
+					string str4 = connectedOnRoof ? "满足" : "不满足";
+					ComponentResult result4 = connectedOnRoof ? ComponentResult.Pass : ComponentResult.Warning;
 					Description description8 = new Description("十层及十层以上的住宅建筑，" + space3.Name + "的楼梯间" + str4 + "在屋顶相连通的要求", false);
-					Component component4 = IssueModelUtils.GetComponent(result4, space3, description8, list10, null);
+					Component component4 = IssueModelUtils.GetComponent(result4, space3, description8, failingStoreys, null);
 					issueDic.AddComponent(new IssueCaseInfo("0", description7, LegendId.MeasureIndoorPoint, ViewType.Plane), component4);
 				}
 			}
