@@ -32,7 +32,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50096_2011
 			List<Space> roofStaircases = (from o in _data.GetSpaces(SpaceCategory.StairCase)
 			where o.IsOnStorey(roofStorey)
 			select o).ToList<Space>();
-			Description description = new Description("十层及十层以上的住宅建筑，每个住宅单元的楼梯不应穿越其他房间", false);
+			Description crossingCaseDesc = new Description("十层及十层以上的住宅建筑，每个住宅单元的楼梯不应穿越其他房间", false);
 		    List<Space> staircases;
 			List<Space> topStoreyStaircases;
 			
@@ -56,11 +56,11 @@ namespace FENBEVO.IDBAlgorithm.GB_50096_2011
 					}
 				}
 				bool crossesNoRoom = !crossedDoorsAndRooms.Any<IDBObject>();
-				string str = crossesNoRoom ? "满足" : "不满足";
-				ComponentResult result = crossesNoRoom ? ComponentResult.Pass : ComponentResult.Warning;
-				Description description2 = new Description("十层及十层以上的住宅建筑，每个住宅单元的楼梯不应穿越其他房间，" + str + "要求", false);
-				Component component = IssueModelUtils.GetComponent(result, roofStCase, description2, crossedDoorsAndRooms, null);
-				issueDic.AddComponent(new IssueCaseInfo("0", description, LegendId.MeasureIndoorPoint, ViewType.Plane), component);
+				string crossingVerdict = crossesNoRoom ? "满足" : "不满足";
+				ComponentResult crossingResult = crossesNoRoom ? ComponentResult.Pass : ComponentResult.Warning;
+				Description crossingDesc = new Description("十层及十层以上的住宅建筑，每个住宅单元的楼梯不应穿越其他房间，" + crossingVerdict + "要求", false);
+				Component crossingComponent = IssueModelUtils.GetComponent(crossingResult, roofStCase, crossingDesc, crossedDoorsAndRooms, null);
+				issueDic.AddComponent(new IssueCaseInfo("0", crossingCaseDesc, LegendId.MeasureIndoorPoint, ViewType.Plane), crossingComponent);
 			}
 
             // A flat roof is recognised only by these substrings in the roof name, so a roof with
@@ -80,7 +80,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50096_2011
             List<Door> doorByToFlatRoofsSpaces = doors
 				.FindAll(o => flatRoofSpaces.Any(p=> o.ConnectToSpace(p)));
 
-            Description description3 = new Description("十层及十层以上的住宅建筑，通向平屋面的门应向屋面方向开启", false);
+            Description doorOpeningCaseDesc = new Description("十层及十层以上的住宅建筑，通向平屋面的门应向屋面方向开启", false);
 
             foreach (Door door in doorByToFlatRoofsSpaces)
 			{
@@ -90,11 +90,11 @@ namespace FENBEVO.IDBAlgorithm.GB_50096_2011
 				{
 					opensOntoRoof = false;
 				}
-				string str2 = opensOntoRoof ? "满足" : "不满足";
-				ComponentResult result2 = opensOntoRoof ? ComponentResult.Pass : ComponentResult.Warning;
-				Description description4 = new Description( "十层及十层以上的住宅建筑，通向平屋面的" + door.UserLabel + str2 + "应向屋面方向开启的要求", false);
-				Component component2 = IssueModelUtils.GetComponent(result2, door, description4, null, null);
-				issueDic.AddComponent(new IssueCaseInfo("0", description3, LegendId.MeasureIndoorPoint, ViewType.Plane), component2);
+				string doorOpeningVerdict = opensOntoRoof ? "满足" : "不满足";
+				ComponentResult doorOpeningResult = opensOntoRoof ? ComponentResult.Pass : ComponentResult.Warning;
+				Description doorOpeningDesc = new Description( "十层及十层以上的住宅建筑，通向平屋面的" + door.UserLabel + doorOpeningVerdict + "应向屋面方向开启的要求", false);
+				Component doorOpeningComponent = IssueModelUtils.GetComponent(doorOpeningResult, door, doorOpeningDesc, null, null);
+				issueDic.AddComponent(new IssueCaseInfo("0", doorOpeningCaseDesc, LegendId.MeasureIndoorPoint, ViewType.Plane), doorOpeningComponent);
 			}
 			// The top storey is taken as the storey directly below the roof storey.
 			Storey topStorey = StoreyUtils.GetBelowStorey(roofStorey);
@@ -123,23 +123,23 @@ namespace FENBEVO.IDBAlgorithm.GB_50096_2011
 				Dictionary<long, Space> unitRoofs = new Dictionary<long, Space>();
 				Dictionary<long, List<long>> unitIdsByRoofId = new Dictionary<long, List<long>>();
 				List<long> candidateUnitIds = new List<long>();
-				Description description5 = new Description("十层及十层以上的住宅建筑，每个住宅单元的楼梯均应通至屋顶", false);
-				foreach (Space space2 in buildingUnits)
+				Description reachRoofCaseDesc = new Description("十层及十层以上的住宅建筑，每个住宅单元的楼梯均应通至屋顶", false);
+				foreach (Space buildingUnit in buildingUnits)
 				{
-					Space unitRoof = BuildingUnitUtils.GetUnitRoof(space2, roomsForDefaultCategories);
+					Space unitRoof = BuildingUnitUtils.GetUnitRoof(buildingUnit, roomsForDefaultCategories);
 					// A unit with no roof space is skipped entirely and gets no component in
 					// either of the last two checks.
 					if (!(unitRoof == null))
 					{
-						List<Space> unitRoofStaircases = BuildingUnitUtils.GetUnitRoofStaircases(space2, unitRoof, staircases, doors);
+						List<Space> unitRoofStaircases = BuildingUnitUtils.GetUnitRoofStaircases(buildingUnit, unitRoof, staircases, doors);
 						bool reachesRoof = unitRoofStaircases.Any<Space>();
-						string str3 = reachesRoof ? "满足" : "不满足";
-						ComponentResult result3 = reachesRoof ? ComponentResult.Pass : ComponentResult.Warning;
-						Description description6 = new Description("十层及十层以上的住宅建筑，" + space2.Name + "的楼梯" + str3 + "通至屋顶的要求", false);
-						Component component3 = IssueModelUtils.GetComponent(result3, space2, description6, null, null);
-						issueDic.AddComponent(new IssueCaseInfo("0", description5, LegendId.MeasureIndoorPoint, ViewType.Plane), component3);
-						long id = space2.Id;
-						unitRoofs.Add(id, unitRoof);
+						string reachRoofVerdict = reachesRoof ? "满足" : "不满足";
+						ComponentResult reachRoofResult = reachesRoof ? ComponentResult.Pass : ComponentResult.Warning;
+						Description reachRoofDesc = new Description("十层及十层以上的住宅建筑，" + buildingUnit.Name + "的楼梯" + reachRoofVerdict + "通至屋顶的要求", false);
+						Component reachRoofComponent = IssueModelUtils.GetComponent(reachRoofResult, buildingUnit, reachRoofDesc, null, null);
+						issueDic.AddComponent(new IssueCaseInfo("0", reachRoofCaseDesc, LegendId.MeasureIndoorPoint, ViewType.Plane), reachRoofComponent);
+						long unitId = buildingUnit.Id;
+						unitRoofs.Add(unitId, unitRoof);
 						// Only units with at most one roof staircase are sent on for the
 						// roof-connection check; those with exactly one are also grouped by roof
 						// id, so the units that share a roof can be filtered together.
@@ -151,32 +151,32 @@ namespace FENBEVO.IDBAlgorithm.GB_50096_2011
 								{
 									unitIdsByRoofId.Add(unitRoof.Id, new List<long>
 									{
-										id
+										unitId
 									});
 								}
 								else
 								{
-									unitIdsByRoofId[unitRoof.Id].Add(id);
+									unitIdsByRoofId[unitRoof.Id].Add(unitId);
 								}
 							}
-							candidateUnitIds.Add(id);
+							candidateUnitIds.Add(unitId);
 						}
 					}
 				}
 				List<long> unitIdsNotToRoof = BuildingUnitUtils.FilterUnitsNotToRoof(candidateUnitIds, unitIdsByRoofId);
 				List<GraphicElement> safetyExits = CheckUtils.GetSafetyExits(true);
-				Description description7 = new Description("十层及十层以上的住宅建筑，各住宅单元的楼梯间宜在屋顶相连通", false);
-				foreach (Space space3 in buildingUnits)
+				Description roofConnectionCaseDesc = new Description("十层及十层以上的住宅建筑，各住宅单元的楼梯间宜在屋顶相连通", false);
+				foreach (Space buildingUnit in buildingUnits)
 				{
-					long id2 = space3.Id;
-					if (!unitRoofs.ContainsKey(id2))
+					long unitId = buildingUnit.Id;
+					if (!unitRoofs.ContainsKey(unitId))
 					{
 						continue;
 					}
 					bool connectedOnRoof = false;
 					List<Storey> failingStoreys = new List<Storey>();
 					// Units that the filter drops pass directly, without any safety door check.
-					if (!unitIdsNotToRoof.Contains(id2))
+					if (!unitIdsNotToRoof.Contains(unitId))
 					{
 						connectedOnRoof = true;
 					}
@@ -184,20 +184,20 @@ namespace FENBEVO.IDBAlgorithm.GB_50096_2011
 					{
 						// A unit that was never given a roof above is not reported here, since it
 						// has no entry in unitRoofs.
-						if (!unitRoofs.ContainsKey(id2))
+						if (!unitRoofs.ContainsKey(unitId))
 						{
 							continue;
 						}
-						Space unitBottomRoof = unitRoofs[id2];
-						failingStoreys = BuildingUnitUtils.CheckUnitSafetyDoors(space3, unitBottomRoof, safetyExits);
+						Space unitBottomRoof = unitRoofs[unitId];
+						failingStoreys = BuildingUnitUtils.CheckUnitSafetyDoors(buildingUnit, unitBottomRoof, safetyExits);
                         // Any storeys returned count as failures and are attached to the warning.
                         connectedOnRoof = !failingStoreys.Any<Storey>();
                     }
-					string str4 = connectedOnRoof ? "满足" : "不满足";
-					ComponentResult result4 = connectedOnRoof ? ComponentResult.Pass : ComponentResult.Warning;
-					Description description8 = new Description("十层及十层以上的住宅建筑，" + space3.Name + "的楼梯间" + str4 + "在屋顶相连通的要求", false);
-					Component component4 = IssueModelUtils.GetComponent(result4, space3, description8, failingStoreys, null);
-					issueDic.AddComponent(new IssueCaseInfo("0", description7, LegendId.MeasureIndoorPoint, ViewType.Plane), component4);
+					string roofConnectionVerdict = connectedOnRoof ? "满足" : "不满足";
+					ComponentResult roofConnectionResult = connectedOnRoof ? ComponentResult.Pass : ComponentResult.Warning;
+					Description roofConnectionDesc = new Description("十层及十层以上的住宅建筑，" + buildingUnit.Name + "的楼梯间" + roofConnectionVerdict + "在屋顶相连通的要求", false);
+					Component roofConnectionComponent = IssueModelUtils.GetComponent(roofConnectionResult, buildingUnit, roofConnectionDesc, failingStoreys, null);
+					issueDic.AddComponent(new IssueCaseInfo("0", roofConnectionCaseDesc, LegendId.MeasureIndoorPoint, ViewType.Plane), roofConnectionComponent);
 				}
 			}
 			return new IssueModel(issueDic, null);
