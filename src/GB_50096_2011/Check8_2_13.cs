@@ -23,89 +23,89 @@ namespace FENBEVO.IDBAlgorithm.GB_50096_2011
 			IssueDic issueDic = new IssueDic();
 			// Only PipeVent2 pipes are considered. GetEndVentiPipes then narrows them to end
 			// pipes, so each vent terminal is measured once.
-			List<WaterPipe> list = _data.Get<WaterPipe>().FindAll((WaterPipe x) => x.MepSystemType == MEPSystemType.PipeVent2);
+			List<WaterPipe> ventPipes = _data.Get<WaterPipe>().FindAll((WaterPipe x) => x.MepSystemType == MEPSystemType.PipeVent2);
 			BuildingInformation defaultBuildingInfo = BuildingInfoUtils.GetDefaultBuildingInfo(_data);
-			List<Slab> list2 = _data.Get<Slab>();
-			List<Roof> list3 = _data.Get<Roof>();
+			List<Slab> slabs = _data.Get<Slab>();
+			List<Roof> roofs = _data.Get<Roof>();
 			// Slab and roof triangles share one dictionary keyed by element id. A roof sharing an
 			// id with a slab would overwrite that slab's triangles.
 			Dictionary<long, List<Triangle>> triangles = new Dictionary<long, List<Triangle>>();
-			list2.ForEach(delegate(Slab x)
+			slabs.ForEach(delegate(Slab x)
 			{
 				triangles[x.Id] = new IDBGeometry(x).GetUpwardTriangles();
 			});
-			list3.ForEach(delegate(Roof x)
+			roofs.ForEach(delegate(Roof x)
 			{
 				triangles[x.Id] = new IDBGeometry(x).GetUpwardTriangles();
 			});
-			List<Window> list4 = _data.Get<Window>();
-			List<Door> list5 = _data.Get<Door>();
-			List<GraphicElement> list6 = new List<GraphicElement>();
-			list6.AddRange(list4);
-			list6.AddRange(list5);
+			List<Window> windows = _data.Get<Window>();
+			List<Door> doors = _data.Get<Door>();
+			List<GraphicElement> doorsAndWindows = new List<GraphicElement>();
+			doorsAndWindows.AddRange(windows);
+			doorsAndWindows.AddRange(doors);
 			// ToDictionary throws on a duplicate id, so a door and a window must never share an
 			// id.
-			Dictionary<long, List<Point3d>> verticesDic = list6.ToDictionary((GraphicElement x) => x.Id, (GraphicElement x) => IDBGeometryUtils.GetVertices(x));
-			foreach (WaterPipe waterPipe in WaterPipeMap.GetInstance().GetEndVentiPipes(list))
+			Dictionary<long, List<Point3d>> verticesDic = doorsAndWindows.ToDictionary((GraphicElement x) => x.Id, (GraphicElement x) => IDBGeometryUtils.GetVertices(x));
+			foreach (WaterPipe waterPipe in WaterPipeMap.GetInstance().GetEndVentiPipes(ventPipes))
 			{
 				Storey storey = StoreyUtils.GetStorey(waterPipe);
 				// RoofHeight is in metres and pipe coordinates are in millimetres, hence the
 				// factor of 1000.
 				if (IsAboveRoof(waterPipe, defaultBuildingInfo.RoofHeight * 1000.0))
 				{
-					long num;
-					Segment3d aboveRoofSegment = GetAboveRoofSegment(waterPipe, triangles, out num);
+					long surfaceId;
+					Segment3d aboveRoofSegment = GetAboveRoofSegment(waterPipe, triangles, out surfaceId);
 					if (aboveRoofSegment != null)
 					{
 						// The length is rounded to 2 decimals before comparing, e.g. 1995 mm
 						// becomes 2.00 m and passes, while 1994 mm becomes 1.99 m and fails.
-						double num2 = UnitUtils.Mm2MRound(aboveRoofSegment.GetLength(), 2, MidpointRounding.AwayFromZero);
-						if (num2 < 2.0)
+						double heightAboveRoof = UnitUtils.Mm2MRound(aboveRoofSegment.GetLength(), 2, MidpointRounding.AwayFromZero);
+						if (heightAboveRoof < 2.0)
 						{
-							// num is the id of the nearest surface below the pipe top. It may be a
+							// surfaceId is the id of the nearest surface below the pipe top. It may be a
 							// slab or a roof, so slabs are searched first and roofs second.
-							GraphicElement graphicElement = list2.Find((Slab x) => x.Id == num);
+							GraphicElement graphicElement = slabs.Find((Slab x) => x.Id == surfaceId);
 							if (graphicElement == null)
 							{
-								graphicElement = list3.Find((Roof x) => x.Id == num);
+								graphicElement = roofs.Find((Roof x) => x.Id == surfaceId);
 							}
-							IssueAnnotation iss = new IssueAnnotation();
-							iss.AddIssueSegment(IssueModelUtils.GetIssueSegment(aboveRoofSegment, string.Format("排水通气管高出屋面的高度 = {0}m", num2)));
+							IssueAnnotation roofAnnotation = new IssueAnnotation();
+							roofAnnotation.AddIssueSegment(IssueModelUtils.GetIssueSegment(aboveRoofSegment, string.Format("排水通气管高出屋面的高度 = {0}m", heightAboveRoof)));
 							Description subject = new Description("设置在上人屋面的排水通气管，高出屋面的高度小于2．00m", false);
-							Description subject2 = new Description(string.Format("设置在上人屋面的排水通气管，高出屋面的高度为{0}m，小于2．00m", num2), false);
+							Description subject2 = new Description(string.Format("设置在上人屋面的排水通气管，高出屋面的高度为{0}m，小于2．00m", heightAboveRoof), false);
 							Component component = IssueModelUtils.GetComponent(waterPipe, subject2, new List<GraphicElement>
 							{
 								graphicElement
-							}, iss);
+							}, roofAnnotation);
 							issueDic.AddComponent(new IssueCaseInfo("2", subject, LegendId.LID_RULE, ViewType.DEFAULT_VIEW), component);
 						}
 					}
 				}
 				// This check runs for every end pipe, whether or not the pipe is above the roof,
 				// and each door or window within 4 m gives its own issue.
-				foreach (GraphicElement graphicElement2 in list6)
+				foreach (GraphicElement graphicElement2 in doorsAndWindows)
 				{
-					List<Point3d> list7 = verticesDic[graphicElement2.Id];
-					double? aboveDoorWindowHeight = GetAboveDoorWindowHeight(waterPipe, list7);
+					List<Point3d> openingVertices = verticesDic[graphicElement2.Id];
+					double? aboveDoorWindowHeight = GetAboveDoorWindowHeight(waterPipe, openingVertices);
 					if (aboveDoorWindowHeight != null)
 					{
 						// Rounding to 3 decimals keeps millimetre precision, e.g. 599.6 mm becomes
 						// 0.600 m and passes.
-						double num3 = UnitUtils.Mm2MRound(aboveDoorWindowHeight.Value, 3, MidpointRounding.AwayFromZero);
-						if (num3 < 0.6)
+						double heightAboveOpening = UnitUtils.Mm2MRound(aboveDoorWindowHeight.Value, 3, MidpointRounding.AwayFromZero);
+						if (heightAboveOpening < 0.6)
 						{
 							Point3d topPoint = GetTopPoint(waterPipe);
 							// The marker runs straight down from the pipe top by the measured
 							// height, ending level with the lowest door or window vertex.
-							Segment3d iss2 = new Segment3d(topPoint, topPoint.Translated(Vector3d.BasisZ * -aboveDoorWindowHeight.Value));
-							IssueAnnotation iss3 = new IssueAnnotation();
-							iss3.AddIssueSegment(IssueModelUtils.GetIssueSegment(iss2, string.Format("排水通气管高出门窗上口高度 = {0}m", num3)));
+							Segment3d heightSegment = new Segment3d(topPoint, topPoint.Translated(Vector3d.BasisZ * -aboveDoorWindowHeight.Value));
+							IssueAnnotation openingAnnotation = new IssueAnnotation();
+							openingAnnotation.AddIssueSegment(IssueModelUtils.GetIssueSegment(heightSegment, string.Format("排水通气管高出门窗上口高度 = {0}m", heightAboveOpening)));
 							Description subject3 = new Description("周围4．00m之内有门窗，排水通气管高出门窗上口高度小于0．60m", false);
-							Description subject4 = new Description(string.Format("周围4．00m之内有门窗，{0}层排水通气管高出门窗上口高度为{1}m，小于0.60m", storey.StoreyName, num3), false);
+							Description subject4 = new Description(string.Format("周围4．00m之内有门窗，{0}层排水通气管高出门窗上口高度为{1}m，小于0.60m", storey.StoreyName, heightAboveOpening), false);
 							Component component2 = IssueModelUtils.GetComponent(waterPipe, subject4, new List<GraphicElement>
 							{
 								graphicElement2
-							}, iss3);
+							}, openingAnnotation);
 							issueDic.AddComponent(new IssueCaseInfo("2", subject3, LegendId.LID_RULE, ViewType.DEFAULT_VIEW), component2);
 						}
 					}
@@ -144,22 +144,22 @@ namespace FENBEVO.IDBAlgorithm.GB_50096_2011
 		private Segment3d GetAboveRoofSegment(WaterPipe pipe, Dictionary<long, List<Triangle>> triangles, out long id)
 		{
 			Point3d topPoint = GetTopPoint(pipe);
-			double num = double.MaxValue;
+			double minHeight = double.MaxValue;
 			Segment3d result = null;
 			id = -1L;
-			foreach (long num2 in triangles.Keys)
+			foreach (long surfaceId in triangles.Keys)
 			{
-				foreach (Triangle triangle in triangles[num2])
+				foreach (Triangle triangle in triangles[surfaceId])
 				{
 					Point3d? point3d = triangle.VerticalProjection(topPoint.To2d());
 					if (point3d != null && point3d.Value.Z < topPoint.Z)
 					{
-						double num3 = topPoint.Z - point3d.Value.Z;
-						if (num3 < num)
+						double height = topPoint.Z - point3d.Value.Z;
+						if (height < minHeight)
 						{
-							num = num3;
+							minHeight = height;
 							result = new Segment3d(point3d.Value, topPoint);
-							id = num2;
+							id = surfaceId;
 						}
 					}
 				}
