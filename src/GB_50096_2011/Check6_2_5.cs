@@ -18,24 +18,24 @@ namespace FENBEVO.IDBAlgorithm.GB_50096_2011
 			{
 				return null;
 			}
-			List<Space> list = new List<Space>();
-			list.AddRange(StaircaseUtils.GetStaircase());
-			list.AddRange(FrontRoomUtils.GetFrontRoom());
+			List<Space> stairsAndFrontRooms = new List<Space>();
+			stairsAndFrontRooms.AddRange(StaircaseUtils.GetStaircase());
+			stairsAndFrontRooms.AddRange(FrontRoomUtils.GetFrontRoom());
 			List<Space> noEvacuationRooms = RoomUtils.GetNoEvacuationRooms();
-			List<Door> list2 = _data.Get<Door>().FindAll((Door d) => d.ConnectToSpaces(list) && !d.ConnectToSpaces(noEvacuationRooms));
+			List<Door> doorsToCheck = _data.Get<Door>().FindAll((Door d) => d.ConnectToSpaces(stairsAndFrontRooms) && !d.ConnectToSpaces(noEvacuationRooms));
 			// If no door qualifies, null is returned instead of an empty model, the same as for a
 			// building that is not residential.
-			if (!list2.Any<Door>())
+			if (!doorsToCheck.Any<Door>())
 			{
 				return null;
 			}
 			List<Space> rooms = _data.GetRooms();
-			List<Door> list3 = _data.Get<Door>();
+			List<Door> allDoors = _data.Get<Door>();
 			IssueDic issueDic = new IssueDic();
 			Description description = new Description("门未朝疏散方向开启", false);
-			foreach (Door door in list2)
+			foreach (Door door in doorsToCheck)
 			{
-				bool flag = DoorUtils.IsOpeningToEvacuation(door, list3, rooms);
+				bool flag = DoorUtils.IsOpeningToEvacuation(door, allDoors, rooms);
 				ComponentResult result = flag ? ComponentResult.Pass : ComponentResult.Warning;
 				string str = flag ? "正确" : "未";
 				Storey storey = door.GetStorey();
