@@ -31,44 +31,44 @@ namespace FENBEVO.IDBAlgorithm.GB_50096_2011
 			{
 				return null;
 			}
-			List<Space> spaces = _data.GetSpaces(SpaceCategory.Kitchen);
-			List<Space> spaces2 = _data.GetSpaces(SpaceCategory.Bathroom);
-			List<Space> spaces3 = _data.GetSpaces(SpaceCategory.Bedroom);
+			List<Space> kitchens = _data.GetSpaces(SpaceCategory.Kitchen);
+			List<Space> bathrooms = _data.GetSpaces(SpaceCategory.Bathroom);
+			List<Space> bedrooms = _data.GetSpaces(SpaceCategory.Bedroom);
 			WaterPipeMap instance = WaterPipeMap.GetInstance();
 			Description subject = new Description("厨房和卫生间共用排水立管", false);
 			Dictionary<long, List<WaterPipe>> bathroomPipeDic = new Dictionary<long, List<WaterPipe>>();
-			spaces2.ForEach(delegate(Space x)
+			bathrooms.ForEach(delegate(Space x)
 			{
 				bathroomPipeDic.AddToDict(x.Id, targetPipeList.FindAll((WaterPipe p) => p.IsInSpace(x, true)));
 			});
 			Dictionary<long, List<WaterPipe>> kitchenPipeDic = new Dictionary<long, List<WaterPipe>>();
-			spaces.ForEach(delegate(Space x)
+			kitchens.ForEach(delegate(Space x)
 			{
 				kitchenPipeDic.AddToDict(x.Id, targetPipeList.FindAll((WaterPipe p) => p.IsInSpace(x, true)));
 			});
-			foreach (Space space in spaces)
+			foreach (Space kitchen in kitchens)
 			{
-				if (kitchenPipeDic.ContainsKey(space.Id))
+				if (kitchenPipeDic.ContainsKey(kitchen.Id))
 				{
-					List<WaterPipe> list = kitchenPipeDic[space.Id];
-					Storey storey = StoreyUtils.GetStorey(space);
-					foreach (Space space2 in spaces2)
+					List<WaterPipe> kitchenPipes = kitchenPipeDic[kitchen.Id];
+					Storey storey = StoreyUtils.GetStorey(kitchen);
+					foreach (Space bathroom in bathrooms)
 					{
 						// Only a kitchen and a bathroom on the same storey are paired. Every such
 						// pair is checked, so one kitchen can raise several issues.
-						if (bathroomPipeDic.ContainsKey(space2.Id) && space.IsSameStorey(space2))
+						if (bathroomPipeDic.ContainsKey(bathroom.Id) && kitchen.IsSameStorey(bathroom))
 						{
-							List<WaterPipe> list2 = bathroomPipeDic[space2.Id];
+							List<WaterPipe> bathroomPipes = bathroomPipeDic[bathroom.Id];
 							// The storey of the kitchen limits the connectivity search inside
 							// GetInvalidPipe.
-							WaterPipe invalidPipe = GetInvalidPipe(instance, list, list2, storey.Id, space, space2);
+							WaterPipe invalidPipe = GetInvalidPipe(instance, kitchenPipes, bathroomPipes, storey.Id, kitchen, bathroom);
 							if (invalidPipe != null)
 							{
-								List<GraphicElement> list3 = new List<GraphicElement>();
-								list3.AddRange(list);
-								list3.AddRange(list2);
+								List<GraphicElement> relatedPipes = new List<GraphicElement>();
+								relatedPipes.AddRange(kitchenPipes);
+								relatedPipes.AddRange(bathroomPipes);
 								Description subject2 = new Description(storey.StoreyName + "层厨房和卫生间共用排水立管", false);
-								Component component = IssueModelUtils.GetComponent(invalidPipe, subject2, list3, null);
+								Component component = IssueModelUtils.GetComponent(invalidPipe, subject2, relatedPipes, null);
 								issueDic.AddComponent(new IssueCaseInfo("0", subject, LegendId.LID_ERROR, ViewType.DEFAULT_VIEW), component);
 							}
 						}
@@ -76,13 +76,13 @@ namespace FENBEVO.IDBAlgorithm.GB_50096_2011
 				}
 			}
 			Description subject3 = new Description("排水管道穿越卧室", false);
-			foreach (Space space3 in spaces3)
+			foreach (Space bedroom in bedrooms)
 			{
-				Storey storey2 = StoreyUtils.GetStorey(space3);
-				BoundarySurface2d spaceBoundary = BoundarySurface2dUtils.GetSpaceBoundary(space3);
+				Storey bedroomStorey = StoreyUtils.GetStorey(bedroom);
+				BoundarySurface2d spaceBoundary = BoundarySurface2dUtils.GetSpaceBoundary(bedroom);
 				foreach (WaterPipe waterPipe in targetPipeList)
 				{
-					if (StoreyUtils.IsOnStorey(waterPipe, storey2))
+					if (StoreyUtils.IsOnStorey(waterPipe, bedroomStorey))
 					{
 						Segment3d segment3d = JsonConverter.ToSegment3d(waterPipe.StrLocation);
 						// A pipe counts as crossing when exactly one of its ends lies inside the
@@ -90,10 +90,10 @@ namespace FENBEVO.IDBAlgorithm.GB_50096_2011
 						// is not reported.
 						if (BoundarySurface2dUtils.IsPointInsideSurface(segment3d.StartPoint.To2d(), spaceBoundary) != BoundarySurface2dUtils.IsPointInsideSurface(segment3d.EndPoint.To2d(), spaceBoundary))
 						{
-							Description subject4 = new Description(storey2.StoreyName + "层排水管道穿越卧室", false);
+							Description subject4 = new Description(bedroomStorey.StoreyName + "层排水管道穿越卧室", false);
 							Component component2 = IssueModelUtils.GetComponent(waterPipe, subject4, new List<GraphicElement>
 							{
-								space3
+								bedroom
 							}, null);
 							issueDic.AddComponent(new IssueCaseInfo("0", subject3, LegendId.LID_ERROR, ViewType.DEFAULT_VIEW), component2);
 						}
