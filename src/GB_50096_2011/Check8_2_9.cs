@@ -21,33 +21,33 @@ namespace FENBEVO.IDBAlgorithm.GB_50096_2011
 			IssueDic issueDic = new IssueDic();
 			Description subject = new Description("设置淋浴器的部位未设置地漏", false);
 			Description subject2 = new Description("设置洗衣机的部位未设置地漏", false);
-			List<FloorDrain> list = _data.Get<FloorDrain>();
-			List<WashingMachine> list2 = _data.Get<WashingMachine>();
+			List<FloorDrain> floorDrains = _data.Get<FloorDrain>();
+			List<WashingMachine> washingMachines = _data.Get<WashingMachine>();
 			List<Space> rooms = _data.GetRooms();
 			// Bathtub spaces stand in for shower positions here. Each one must contain at least
 			// one floor drain.
 			foreach (Space space in _data.GetSpaces(SpaceCategory.Bathtub))
 			{
 				Storey storey = StoreyUtils.GetStorey(space);
-				if (!list.Any((FloorDrain x) => x.IsInSpace(space, true)))
+				if (!floorDrains.Any((FloorDrain x) => x.IsInSpace(space, true)))
 				{
 					Description subject3 = new Description((storey != null ? storey.StoreyName : string.Empty) + "层设置淋浴器的部位未设置地漏", false);
 					Component component = IssueModelUtils.GetComponent(space, subject3, null, null);
 					issueDic.AddComponent(new IssueCaseInfo("2", subject, LegendId.LID_ERROR, ViewType.DEFAULT_VIEW), component);
 				}
 			}
-			foreach (WashingMachine washingMachine in list2)
+			foreach (WashingMachine washingMachine in washingMachines)
 			{
-				Storey storey2 = StoreyUtils.GetStorey(washingMachine);
+				Storey machineStorey = StoreyUtils.GetStorey(washingMachine);
 				// A machine is tied to the first room that contains it. A machine that lies in no
 				// room is skipped without an issue.
-				Space space2 = rooms.FirstOrDefault((Space x) => washingMachine.IsInSpace(x, true));
+				Space machineRoom = rooms.FirstOrDefault((Space x) => washingMachine.IsInSpace(x, true));
 				// Any drain in the same room satisfies the rule, however far it is from the
 				// machine.
-				if (space2 != null && !list.Any((FloorDrain x) => x.IsInSpace(space2, true)))
+				if (machineRoom != null && !floorDrains.Any((FloorDrain x) => x.IsInSpace(machineRoom, true)))
 				{
-					Description subject4 = new Description((storey2 != null ? storey2.StoreyName : string.Empty) + "层设置洗衣机的部位未设置地漏", false);
-					Component component2 = IssueModelUtils.GetComponent(space2, subject4, new List<GraphicElement>
+					Description subject4 = new Description((machineStorey != null ? machineStorey.StoreyName : string.Empty) + "层设置洗衣机的部位未设置地漏", false);
+					Component component2 = IssueModelUtils.GetComponent(machineRoom, subject4, new List<GraphicElement>
 					{
 						washingMachine
 					}, null);
