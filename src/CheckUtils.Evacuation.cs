@@ -327,9 +327,9 @@ namespace FENBEVO.IDBAlgorithm
                     // distance check is made for it.
                     if (pathRes == null)
                     {
-                        Description des99 = new Description(storey.StoreyName + "直通疏散走道的" + compoDesStr + "无法直通安全出口", false);
-                        var comp99 = IssueModelUtils.GetComponent(x, des99);
-                        localIssueDic.AddComponent(new IssueCaseInfo("0", issueDes, LegendId.EvacuationDoor1, ViewType.Normal), comp99);
+                        Description noPathDesc = new Description(storey.StoreyName + "直通疏散走道的" + compoDesStr + "无法直通安全出口", false);
+                        var noPathComponent = IssueModelUtils.GetComponent(x, noPathDesc);
+                        localIssueDic.AddComponent(new IssueCaseInfo("0", issueDes, LegendId.EvacuationDoor1, ViewType.Normal), noPathComponent);
                         return;
                     }
 
