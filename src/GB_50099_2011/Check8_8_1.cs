@@ -118,8 +118,8 @@ namespace FENBEVO.IDBAlgorithm.GB_50099_2011
                         // single-door condition was met.
                         if (description2.IsValid())
                         {
-                            var ggg = new List<GraphicElement>() { door, nearestSpaceInDoor };
-                            var component = IssueModelUtils.GetComponent(room, description2, ggg);
+                            var relatedElements = new List<GraphicElement>() { door, nearestSpaceInDoor };
+                            var component = IssueModelUtils.GetComponent(room, description2, relatedElements);
                             issueDic.AddComponent(description, 0, component);
                         }
                     }
