@@ -52,7 +52,7 @@ namespace FENBEVO.IDBAlgorithm.GB_51251_2017
             allowBoxItems.AddRange(MinBoundaryBoxItemUtils.GetMinBoundaryBoxItems(walls));
             allowBoxItems.AddRange(MinBoundaryBoxItemUtils.GetMinBoundaryBoxItems(beams));
             var errorSmokeBounday = CheckSmokeAreaBoundary(fireBoxItems, allowBoxItems);
-            var cuwaId = new Description("应采用挡烟垂壁、结构梁及隔墙等划分防烟分区");
+            var boundaryCaseDesc = new Description("应采用挡烟垂壁、结构梁及隔墙等划分防烟分区");
             foreach (var item in errorSmokeBounday)
             {
                 var smokeArea = item.Item1.Entity;
@@ -61,7 +61,7 @@ namespace FENBEVO.IDBAlgorithm.GB_51251_2017
                 var cuDes = new Description($"{storey.StoreyName}层{smokeArea.Name}的划分不符合规范要求，" +
                                                     $"应采用挡烟垂壁、结构梁及隔墙等划分防烟分区");
                 var comp = IssueModelUtils.GetComponent(smokeArea, cuDes, allowds);
-                issueDic.AddComponent(new IssueCaseInfo("0", cuwaId), comp);
+                issueDic.AddComponent(new IssueCaseInfo("0", boundaryCaseDesc), comp);
             }
             return new IssueModel(issueDic);
         }
