@@ -235,14 +235,14 @@ namespace FENBEVO.IDBAlgorithm.GB_51251_2017
                     // The room fails if a supply fan has this room's Id as RoomId, or if any
                     // supply duct or fitting lies within its outline. A fan is never located
                     // geometrically.
-                    bool cktest = Enumerable.Any(supplyFans.FindAll(f => f.RoomId == room.Id)) || Enumerable.Any(sameStoreyDucts);
+                    bool hasSupplyAirEquipment = Enumerable.Any(supplyFans.FindAll(f => f.RoomId == room.Id)) || Enumerable.Any(sameStoreyDucts);
 
                     Description description = new Description("排烟系统与通风空气调节系统共用的系统，其排烟风机与排风风机的合用机房内");
-                    description.Append(cktest ? "设置了" : "未设置", "");
+                    description.Append(hasSupplyAirEquipment ? "设置了" : "未设置", "");
                     description.Append("用于机械加压送风的风机与管道", "");
                     // The result is inverted relative to check (2), because finding supply
                     // equipment is the violation here.
-                    Component com = IssueModelUtils.GetComponent(cktest ? ComponentResult.UNPASS : ComponentResult.PASS, room,
+                    Component com = IssueModelUtils.GetComponent(hasSupplyAirEquipment ? ComponentResult.UNPASS : ComponentResult.PASS, room,
                         description, sameStoreyDucts);
                     checkIss.AddComponent(new IssueCaseInfo(chapterNo, standardClause2), com);
                 }
