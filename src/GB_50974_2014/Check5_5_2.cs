@@ -22,7 +22,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50974_2014
             const double offset = 500;//传入的构建边界偏移
             // Compared in metres against the value from Mm2MRound, while the geometry itself is
             // measured in model units.
-            const double distance2 = 1.2;//主要通道宽度宽度
+            const double minMainPassageWidth = 1.2;//主要通道宽度宽度
             var issues = new IssueDic();
             #region  检测前准备工作
             //所有水泵基础的信息
@@ -177,7 +177,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50974_2014
                 // Converted to metres and rounded to 3 decimals. If nothing was hit, minDistance
                 // is still MaxValue and the room passes.
                 var smallestValue = UnitUtils.Mm2MRound(minDistance, 3);
-                if (smallestValue < distance2)
+                if (smallestValue < minMainPassageWidth)
                 {
                     var issue = new IssueAnnotation();
                     // smallestGuideline is only set when a hit exists, so a hit is always present
