@@ -74,8 +74,8 @@ namespace FENBEVO.IDBAlgorithm.GB_50116_2013
             #endregion
 
             #region xx-走道距离最不利点
-            Description contentxx = new Description("走道末端距最近的扬声器距离不应大于12.5m");
-            double distanceLimitxx = 12.5;
+            Description corridorEndDesc = new Description("走道末端距最近的扬声器距离不应大于12.5m");
+            double corridorEndDistanceLimit = 12.5;
             List<Space> spaces = _data.GetSpaces(SpaceCategory.Roadway);
             foreach (var storey in StoreyUtils.GetStoreys())
             {
@@ -126,13 +126,13 @@ namespace FENBEVO.IDBAlgorithm.GB_50116_2013
                     if (resultPath is null)
                     {
                         Component resultItem = IssueModelUtils.GetComponent(roadway, "走道末端没有设置扬声器");
-                        issueDic.AddComponent(new IssueCaseInfo("2", contentxx, LegendId.SeparateAreaOfHigher), resultItem);
+                        issueDic.AddComponent(new IssueCaseInfo("2", corridorEndDesc, LegendId.SeparateAreaOfHigher), resultItem);
                     }
                     else
                     {
                         double dis = resultPath.Value.GetDistance();
                         // A distance of exactly 12.5 m passes.
-                        ComponentResult result = dis > distanceLimitxx ? ComponentResult.UnQualified : ComponentResult.Qualified;
+                        ComponentResult result = dis > corridorEndDistanceLimit ? ComponentResult.UnQualified : ComponentResult.Qualified;
                         Description message = new Description("走道末端距距离最近的扬声器距离" + dis.ToMString());
                         // z is not used below; the path is drawn at the storey elevation.
                         double z = resultPath.Value.EndGraphicElement.StrLocation.ToPoint3d().Value.Z;
@@ -149,7 +149,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50116_2013
                             message,
                             new List<IDBObject>() { resultPath.Value.EndGraphicElement },
                             issueAno);
-                        issueDic.AddComponent(new IssueCaseInfo("2", contentxx, LegendId.SeparateAreaOfHigher), resultItem);
+                        issueDic.AddComponent(new IssueCaseInfo("2", corridorEndDesc, LegendId.SeparateAreaOfHigher), resultItem);
                     }
                 }
 
