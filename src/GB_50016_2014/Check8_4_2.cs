@@ -78,8 +78,8 @@ namespace FENBEVO.IDBAlgorithm.GB_50016_2014
                         // Pass and NotPass are both recorded, so every suite appears in the
                         // result, not only failures.
                         var componentResult = hasFiresensor == true ? ComponentResult.Pass : ComponentResult.NotPass;
-                        var componentResult2=hasFiresensor==true?"":"不";
-                        compoDes3.Append(componentResult2+ "满足要求", Separator.AndWithCommaLogical);
+                        var suiteNegation=hasFiresensor==true?"":"不";
+                        compoDes3.Append(suiteNegation+ "满足要求", Separator.AndWithCommaLogical);
 
                         var component = IssueModelUtils.GetComponent(componentResult, room, compoDes3);
 
@@ -116,8 +116,8 @@ namespace FENBEVO.IDBAlgorithm.GB_50016_2014
                 Description compoDes2 = new Description("高层住宅建筑" + storey.StoreyName + "的公共部位内应设置具有语音功能的火灾声警报装置或应急广播", true);
                 var flag2 = hasFirealarmVoice || hasBroadcast;
                 var componentResult4 = flag2 == true ? ComponentResult.Pass : ComponentResult.NotPass;
-                var componentResult3 = flag2 == true ? "" : "不";
-                compoDes2.Append(componentResult3 + "满足要求", Separator.AndWithCommaLogical);
+                var voiceNegation = flag2 == true ? "" : "不";
+                compoDes2.Append(voiceNegation + "满足要求", Separator.AndWithCommaLogical);
                 var component2 = IssueModelUtils.GetComponent(componentResult4, storey, compoDes2);
                 // Level is fixed at "0" here, unlike the band checks above, which use seted.
                 issue.AddComponent(new IssueCaseInfo("0"
@@ -187,8 +187,8 @@ namespace FENBEVO.IDBAlgorithm.GB_50016_2014
             // storey.
             var flag = hasFirealarm == true && hasFiresensor == true;
             var componentResult = flag == true ? ComponentResult.Pass : ComponentResult.NotPass;
-            var componentResult2 = flag == true ? "" : "不";
-            compoDes.Append(componentResult2 + "满足要求", Separator.AndWithCommaLogical);
+            var negation = flag == true ? "" : "不";
+            compoDes.Append(negation + "满足要求", Separator.AndWithCommaLogical);
             var component = IssueModelUtils.GetComponent(componentResult, obj, compoDes);
             issueDic.AddComponent(new IssueCaseInfo(issueLevel, issueDes, LegendId.None, ViewType.ThreeView), component);
         }
