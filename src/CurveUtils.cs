@@ -489,8 +489,7 @@ namespace FENBEVO.IDBAlgorithm
 
       var pt = ptkeyVal[minDis];
 
-      var point2d = new Point2d(pt.X, pt.Y);
-      return point2d;
+      return new Point2d(pt.X, pt.Y);
     }
 
     public static Segment2d GetSplitSegmentOfPolygonByDoor(Door door, List<Point2d> vertices)
@@ -847,8 +846,7 @@ namespace FENBEVO.IDBAlgorithm
 
     public static List<Point3d> GetSegmentLoopVertices(List<Segment3d> loop)
     {
-      List<Point3d> retValue = loop.Select(x => x.StartPoint).ToList();
-      return retValue;
+      return loop.Select(x => x.StartPoint).ToList();
     }
 
     public static bool IsInsideCurveLoop(List<Segment3d> OutsideLoop, List<Segment3d> InsideLoop)

@@ -180,8 +180,7 @@ namespace FENBEVO.IDBAlgorithm
                 return 0;
             }
             Segment2d segment = new Segment2d(start, end);
-            var length = GetSegment2dLength(segment);
-            return length;
+            return GetSegment2dLength(segment);
         }
 
         #endregion

@@ -134,8 +134,7 @@ namespace FENBEVO.IDBAlgorithm
             var pt3dMaxMax =
                 (center.To2d().Translated(uAxis * uAxises.Max() + vAxis * vAxises.Max())).To3d(zMax);
 
-            var inclinedRec3d = new InclinedRectangle3d(pt3dMinMin, pt3dMaxMin, pt3dMinMax, pt3dMaxMax);
-            return inclinedRec3d;
+            return new InclinedRectangle3d(pt3dMinMin, pt3dMaxMin, pt3dMinMax, pt3dMaxMax);
         }
 
         public static bool BesideRoomBoundary(Point2d pt, List<List<ICurve2d>> roomBoundary,

@@ -314,8 +314,7 @@ namespace FENBEVO.IDBAlgorithm
 
             //不在内部
             //找到边界线上离该点最近的点
-            var insert = location.Value.GetClosestPoint(VerticesBoundary, out double distance);
-            return insert;
+            return location.Value.GetClosestPoint(VerticesBoundary, out double distance);
         }
 
         /// <summary>

@@ -231,8 +231,7 @@ namespace FENBEVO.IDBAlgorithm
             }
 
             // 踏步上的面，按照SE点分组
-            List<List<Segment3d>> segment3dsSortedList = segment3ds.SortSegment3d();
-            return segment3dsSortedList;
+            return segment3ds.SortSegment3d();
         }
 
         /// <summary>

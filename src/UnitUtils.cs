@@ -56,8 +56,7 @@ namespace FENBEVO.IDBAlgorithm
         /// <returns></returns>
         public static double L2CM(this double value)
         {
-            var ret = value / 1000f;
-            return ret;
+            return value / 1000f;
         }
 
         public static string Mm2MString(this double value)

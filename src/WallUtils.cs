@@ -291,8 +291,7 @@ namespace FENBEVO.IDBAlgorithm
         /// <returns></returns>
         public static Segment3d GetWallCenterLine(Wall wall)
         {
-            Segment3d segment = JsonConverter.ToSegment3d(wall.StrLocation);
-            return segment;
+            return JsonConverter.ToSegment3d(wall.StrLocation);
         }
     }
 }
