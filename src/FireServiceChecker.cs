@@ -17,8 +17,7 @@ namespace FENBEVO.IDBAlgorithm
         protected override bool Match(object element, EOS eos, AttributeValue av)
         {
             bool typeNode = element is BuildingInformation;
-            bool res = typeNode && eos.SubEntity.GetMainEntity().Contains("消防给水设施");
-            return res;
+            return typeNode && eos.SubEntity.GetMainEntity().Contains("消防给水设施");
         }
 
         protected override CheckResult Check(object element, EOS eos, AttributeValue av, Op op, CheckOptions options)

@@ -22,8 +22,7 @@ namespace FENBEVO.IDBAlgorithm
         protected override bool Match(object element, EntityAttribute ea, AttributeValue av)
         {
             var attributes = new List<string> {"转弯半径"};
-            var res = av.Type == "number" && element is LandBlockRoadArea && attributes.Contains(ea.Attribute);
-            return res;
+            return av.Type == "number" && element is LandBlockRoadArea && attributes.Contains(ea.Attribute);
         }
 
         protected override CheckResult Check(object element, EntityAttribute ea, AttributeValue av, Op op,

@@ -24,8 +24,7 @@ namespace FENBEVO.IDBAlgorithm
             var attributes = new List<string> {"坡度"};
             // Entity name is matched instead of the element type, so a non-road element passes
             // Match and is filtered out in Check by the cast.
-            var res = av.Type == "number" && entitys.Contains(ea.Entity) && attributes.Contains(ea.Attribute);
-            return res;
+            return av.Type == "number" && entitys.Contains(ea.Entity) && attributes.Contains(ea.Attribute);
         }
 
         protected override CheckResult Check(object element, EntityAttribute ea, AttributeValue av, Op op,

@@ -23,8 +23,7 @@ namespace FENBEVO.IDBAlgorithm
             var attributes = new List<string> {"宽度", "净宽", "净宽度"};
             // Attributes lists the same three names in another order; a name must be in both lists
             // or it is declared but never matched.
-            var res = av.Type == "number" && element is LandBlockRoadArea && attributes.Contains(ea.Attribute);
-            return res;
+            return av.Type == "number" && element is LandBlockRoadArea && attributes.Contains(ea.Attribute);
         }
 
         protected override CheckResult Check

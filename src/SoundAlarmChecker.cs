@@ -20,8 +20,7 @@ namespace FENBEVO.IDBAlgorithm
             var subEntities = new List<string> {"语音提示功能", "语音同步器"};
             // Only the main entity of the sub-entity is compared, so qualified forms of the two
             // names also match.
-            var res = element is FireAlarm && eos.Op.Name == "设置" && subEntities.Contains(eos.SubEntity.GetMainEntity());
-            return res;
+            return element is FireAlarm && eos.Op.Name == "设置" && subEntities.Contains(eos.SubEntity.GetMainEntity());
         }
 
         protected override CheckResult Check(object element, EOS eos, AttributeValue av, Op op, CheckOptions options)

@@ -17,8 +17,7 @@ namespace FENBEVO.IDBAlgorithm
 
         protected override bool Match(object element, EOS eos, AttributeValue av)
         {
-            var res = element is BuildingInformation && eos.SubEntity.GetMainEntity() == "自动喷水灭火系统";
-            return res;
+            return element is BuildingInformation && eos.SubEntity.GetMainEntity() == "自动喷水灭火系统";
         }
 
         protected override CheckResult Check(object element, EOS eos, AttributeValue av, Op op, CheckOptions options)

@@ -23,8 +23,7 @@ namespace FENBEVO.IDBAlgorithm
         protected override bool Match(object element, EntityAttribute ea, AttributeValue av)
         {
             var attributes = new List<string> {"面积"};
-            var res = av.Type == "number" && element is RoadTurnaround && attributes.Contains(ea.Attribute);
-            return res;
+            return av.Type == "number" && element is RoadTurnaround && attributes.Contains(ea.Attribute);
         }
 
         private static bool TryGetArea(string valName, out double area)

@@ -15,8 +15,7 @@ namespace FENBEVO.IDBAlgorithm.IDBExtensions
         public IEnumerable<IEntityPropertyExtension> GetExtensions()
         {
             // Returns an empty list, so this provider adds no property extensions.
-            List<IEntityPropertyExtension> propExtensions = new List<IEntityPropertyExtension>();
-            return propExtensions;
+            return new List<IEntityPropertyExtension>();
         }
     }
 }

@@ -15,8 +15,7 @@ namespace FENBEVO.IDBAlgorithm.IDBExtensions
         public IEnumerable<IEntityExtension> GetExtensions()
         {
             // Returns an empty list, so this provider adds no entity extensions.
-            List<IEntityExtension> extensions = new List<IEntityExtension>();
-            return extensions;
+            return new List<IEntityExtension>();
         }
     }
 }
