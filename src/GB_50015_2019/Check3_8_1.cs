@@ -81,8 +81,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50015_2019
 			}
 
 
-			IssueModel issueModel = new IssueModel(issueDic);
-			return issueModel;
+			return new IssueModel(issueDic);
 		}
 
         ///<summary>生活水池毗邻配电间或居住用房</summary>

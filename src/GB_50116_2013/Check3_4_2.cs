@@ -88,8 +88,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50116_2013
             }
 
             /* 返回问题 */
-            IssueModel iModel = new IssueModel(dic);
-            return iModel;
+            return new IssueModel(dic);
         }
     }
 }

@@ -23,8 +23,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50116_2013
             CheckUtils.IsFireControlRoomNearElectromagneticRoom(allFireControlRooms, DesP, "2", ref dic);
 
             /* 返回问题 */
-            IssueModel iModel = new IssueModel(dic);
-            return iModel;
+            return new IssueModel(dic);
         }
     }
 }

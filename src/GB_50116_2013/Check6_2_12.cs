@@ -67,8 +67,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50116_2013
                     }
                 }
             }
-            var issueModel = new IssueModel(dic);
-            return issueModel;
+            return new IssueModel(dic);
         }
 
         /// <summary>
