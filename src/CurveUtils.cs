@@ -1823,7 +1823,7 @@ namespace FENBEVO.IDBAlgorithm
       };
       foreach (var point in points)
       {
-        if (IsPointInPolygon2d(point, boundaries.Select(c => c as ICurve2d)))
+        if (IsPointInPolygon2d(point, boundaries))
         {
           return true;
         }
@@ -1956,7 +1956,7 @@ namespace FENBEVO.IDBAlgorithm
       double d2 = sp1.Distance(e2);
       double d3 = ep1.Distance(s2);
       double d4 = ep1.Distance(e2);
-      double min = (double)d2;
+      double min = d2;
       p1 = sp1;
       p2 = e2;
       // 具体思路：都要根据最小的进行换。
