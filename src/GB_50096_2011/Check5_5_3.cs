@@ -262,11 +262,11 @@ namespace FENBEVO.IDBAlgorithm.GB_50096_2011
                 else if (vs.Dot(normal) < 0 && ve.Dot(normal) > 0)
                 {
                     newPoints.Add(start);
-                    newPoints.Add((CurveUtils.IntersectWithPlane(seg, p) as Point3d?).Value);
+                    newPoints.Add(CurveUtils.IntersectWithPlane(seg, p).Value);
                 }
                 else if (vs.Dot(normal) > 0 && ve.Dot(normal) < 0)
                 {
-                    newPoints.Add((CurveUtils.IntersectWithPlane(seg, p) as Point3d?).Value);
+                    newPoints.Add(CurveUtils.IntersectWithPlane(seg, p).Value);
                 }
             }
                 
