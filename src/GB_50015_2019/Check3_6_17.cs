@@ -44,7 +44,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50015_2019
                 {
                     Wall wall = walls.FirstOrDefault(testc => testc.Id == poolWallId);
 
-                    if ((object)wall != null)
+                    if (wall != null)
                     {
                         sidePanels.Add(wall);
                     }
@@ -101,7 +101,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50015_2019
                 }
 
                 // A pool with no slab under its position adds no floor.
-                if ((object)floor != null)
+                if (floor != null)
                 {
                     poolFloors.Add(floor);
                 }
