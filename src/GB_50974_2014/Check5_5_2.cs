@@ -15,11 +15,12 @@ namespace FENBEVO.IDBAlgorithm.GB_50974_2014
     [ClauseIndex(Number = "GB 50974-2014-5.5.2")]
     public class Check5_5_2 : ClauseInspector
     {
+        // Margin in model units, added to twice the box V length both for the side-passage
+        // limit and for how far the wall probe rays reach.
+        private const double offset = 500;//传入的构建边界偏移
+
         public override object Inspect(IDataFilter _data, InspectRule _rule)
         {
-            // Margin in model units, added to twice the box V length both for the side-passage
-            // limit and for how far the wall probe rays reach.
-            const double offset = 500;//传入的构建边界偏移
             // Compared in metres against the value from Mm2MRound, while the geometry itself is
             // measured in model units.
             const double minMainPassageWidth = 1.2;//主要通道宽度宽度
@@ -210,8 +211,8 @@ namespace FENBEVO.IDBAlgorithm.GB_50974_2014
                 {
                     // Rays leave each corner in both directions along the guideline axis, each
                     // reaching width + 500.
-                    var guideline1 = new Segment2d(point, point.Translated(subDir * (width + 500))); //法线垂线与基础的一侧的变
-                    var guideline2 = new Segment2d(point, point.Translated(subDir * -(width + 500))); //法线垂线与基础的另一侧的变
+                    var guideline1 = new Segment2d(point, point.Translated(subDir * (width + offset))); //法线垂线与基础的一侧的变
+                    var guideline2 = new Segment2d(point, point.Translated(subDir * -(width + offset))); //法线垂线与基础的另一侧的变
                     foreach (var item2 in geo)
                     {
                         geom2DIntCurve.Perform(guideline1, item2.To2d());
