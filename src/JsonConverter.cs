@@ -123,9 +123,9 @@ namespace FENBEVO.IDBAlgorithm
                     sPoint = center.Translated((xDir* Math.Cos(startAngle) + yDir * Math.Sin(startAngle)) * radius);
                     ePoint = center.Translated((xDir * Math.Cos(endAngle) + yDir * Math.Sin(endAngle)) * radius);
                     // The arc's direction comes from the handedness of its frame, and a negative
-                    // cross product of xDir and yDir sets isAntiClockArc.
-                    var isAntiClockArc = xDir.Crossed(yDir) < 0;
-                    return new Arc2d(center, sPoint, ePoint, isAntiClockArc);
+                    // cross product of xDir and yDir sets isClockwiseArc.
+                    var isClockwiseArc = xDir.Crossed(yDir) < 0;
+                    return new Arc2d(center, sPoint, ePoint, isClockwiseArc);
                 case "XDBEllipse":
                     //椭圆类型可能会被某些内部算法处理过，XDB格式中记录的是斜对角线X,Y,Z坐标来反算椭圆，
                     //是有误差的，无法修复.因此，不处理椭圆
