@@ -35,7 +35,7 @@ namespace FENBEVO.IDBAlgorithm.GB_51251_2017
             var beams = _data.Get<Beam>();
             // 检查第一步 - 判断防烟分区是否跨越防火分区
             var errorSmokeFire = CheckSmokeAreaInFireArea(smokeAreas, fireAreas);
-            var fireColId = new Description("防烟分区跨越防火分区");
+            var crossingCaseDesc = new Description("防烟分区跨越防火分区");
             foreach (var item in errorSmokeFire)
             {
                 var smokeArea = item.Item1;
@@ -44,7 +44,7 @@ namespace FENBEVO.IDBAlgorithm.GB_51251_2017
                 var fireDes = new Description($"{storey.StoreyName}层{smokeArea.Name}跨越{string.Join(",",beFires.Select(t => t.Name))}，" +
                                                     $"不符合规范要求，防烟分区不应跨越防火分区");
                 var comp = IssueModelUtils.GetComponent(smokeArea, fireDes, beFires);
-                issueDic.AddComponent(new IssueCaseInfo("0", fireColId), comp);
+                issueDic.AddComponent(new IssueCaseInfo("0", crossingCaseDesc), comp);
             }
             // Both checks run independently, so one zone can be reported under both descriptions.
             var fireBoxItems = MinBoundaryBoxItemUtils.GetMinBoundaryBoxItems(smokeAreas);
