@@ -12,10 +12,10 @@ namespace FENBEVO.IDBAlgorithm.Tests
     {
         private const string Model = "gb50016.json";
 
-        /// <summary>The verdicts of the clause's findings, as "id verdict" in finding order.</summary>
-        private static string[] Verdicts(string number)
+        /// <summary>The verdicts of the clause's findings, as "id verdict" in finding order, on the model changed by <paramref name="edit"/> when one is given.</summary>
+        private static string[] Verdicts(string number, Action<Newtonsoft.Json.Linq.JObject> edit = null)
         {
-            var result = ClauseRun.Inspect(Model, number);
+            var result = ClauseRun.Inspect(ClauseRun.Load(Model, edit), number);
             return ClauseRun.Findings(result).Select(f => $"{f.Finding.Id} {f.Finding.Result}").ToArray();
         }
 
@@ -254,9 +254,7 @@ namespace FENBEVO.IDBAlgorithm.Tests
         [Fact]
         public void ExitLightAboveASafetyExitPasses()
         {
-            var model = ClauseRun.Load(Model, j => j["Lighting"].First(l => (long)l["Id"] == 506)["LightingType"] = "疏散口指示灯");
-            var findings = ClauseRun.Findings(ClauseRun.Inspect(model, "GB 50016-2014-10.3.5"));
-            Assert.Equal(new[] { "255 " }, findings.Select(f => $"{f.Finding.Id} {f.Finding.Result}"));
+            Assert.Equal(new[] { "255 " }, Verdicts("GB 50016-2014-10.3.5", j => j["Lighting"].First(l => (long)l["Id"] == 506)["LightingType"] = "疏散口指示灯"));
         }
 
         [Fact]
@@ -287,9 +285,7 @@ namespace FENBEVO.IDBAlgorithm.Tests
         [Fact]
         public void ExtinguisherInTheSpaceMarkedPublicAreaCounts()
         {
-            var model = ClauseRun.Load(Model, m => ((Newtonsoft.Json.Linq.JArray)m["Space"].First(s => (long)s["Id"] == 203)["SpaceCategories"]).Add("PubicArea"));
-            var found = ClauseRun.Findings(ClauseRun.Inspect(model, "GB 50016-2014-8.1.10")).Select(f => $"{f.Finding.Id} {f.Finding.Result}");
-            Assert.Equal(new[] { "1 InvalidMeasure", "2 OK" }, found);
+            Assert.Equal(new[] { "1 InvalidMeasure", "2 OK" }, Verdicts("GB 50016-2014-8.1.10", m => ((Newtonsoft.Json.Linq.JArray)m["Space"].First(s => (long)s["Id"] == 203)["SpaceCategories"]).Add("PubicArea")));
         }
 
         [Fact]
