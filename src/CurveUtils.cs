@@ -10,7 +10,7 @@ namespace FENBEVO.IDBAlgorithm
   {
     public static Vector3d CurveVector(Segment3d l)
     {
-      Vector3d v = new(l.EndPoint, l.StartPoint);
+      Vector3d v = new(l.StartPoint, l.EndPoint);
       v.Normalize();
       return v;
     }
