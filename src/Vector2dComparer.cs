@@ -18,10 +18,11 @@ namespace FENBEVO.IDBAlgorithm
         /// <returns>判断结果</returns>
         public bool Equals(Vector2d vec, Vector2d other)
         {
-            // The Dot test only means parallel for unit vectors. For example, (1,0) and (-1,0)
-            // give 1 - |−1| = 0, so opposite directions count as equal.
+            // The dot product is divided by both lengths, so vectors of any length compare by
+            // direction. For example, (1,0) and (-2,0) give 1 - |−2| / 2 = 0, so opposite
+            // directions count as equal.
             var tol = 0.001;
-            var value = 1 - Math.Abs(vec.Dot(other));
+            var value = 1 - Math.Abs(vec.Dot(other)) / (vec.Length * other.Length);
             return value.IsNotGreater(tol, 1e-6);
         }
 
@@ -33,8 +34,9 @@ namespace FENBEVO.IDBAlgorithm
         /// <returns>Hash 值</returns>
         public int GetHashCode(Vector2d obj)
         {
-            // The hash is taken from coordinates rounded to 3 decimals, with the sign normalised
-            // so that v and -v, which Equals treats as equal, hash the same.
+            // The hash is taken from the unit vector's coordinates rounded to 3 decimals, with the
+            // sign normalised so that v, -v and 2v, which Equals treats as equal, hash the same.
+            obj.Normalize();
             var x = UnitUtils.RoundAwayFromZero(obj.X, 3);
             var y = UnitUtils.RoundAwayFromZero(obj.Y, 3);
             if (x < 0 || (x == 0 && y < 0))

@@ -31,6 +31,15 @@ namespace FENBEVO.IDBAlgorithm.Tests
         }
 
         [Fact]
+        public void VectorsCompareByDirectionWhateverTheirLength()
+        {
+            var comparer = new Vector2dComparer();
+            Assert.False(comparer.Equals(new Vector2d(2, 0), new Vector2d(1, 1)));
+            Assert.True(comparer.Equals(new Vector2d(2, 0), new Vector2d(-3, 0)));
+            Assert.Equal(comparer.GetHashCode(new Vector2d(2, 0)), comparer.GetHashCode(new Vector2d(-3, 0)));
+        }
+
+        [Fact]
         public void MinimalBoxOfARotatedRectangleFollowsItsSides()
         {
             // a 40 x 10 rectangle turned by 30 degrees, and its centre
