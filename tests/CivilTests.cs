@@ -142,27 +142,68 @@ namespace FENBEVO.IDBAlgorithm.Tests
         [Fact]
         public void SmokeBranchReachingItsStoreysFanThroughTwoFittingsNeedsNoDamper()
         {
-            // 1F: fans 1211 and 1212 blow into ducts 1241 and 1242, which tee 1251 joins to riser 1243;
-            // elbow 1252 turns the riser into branch 1244, which has no damper; listed first, as the
-            // clause takes the fans of the first smoke duct's system
+            var model = ClauseRun.Load("civil-smoke-electric.json", AddFansRiserAndBranch);
+            var findings = ClauseRun.Findings(ClauseRun.Inspect(model, "GB 51251-2017-4.4.10"));
+            Assert.Equal(new[] { "1221" }, findings.Select(f => f.Finding.Id));
+        }
+
+        [Fact]
+        public void SmokeFanWithoutADuctDoesNotStopTheBranchCheck()
+        {
+            // fan 1213 on 1F has no duct; listed first, it is tried before fans 1211 and 1212
             var model = ClauseRun.Load("civil-smoke-electric.json", j =>
             {
-                foreach (var duct in JArray.Parse(@"[
-                    { Id: 1241, Name: '排烟风机出风管1', StoreyId: 1, StrLocation: '(27000,3000,500),(29500,3000,500)', FromId: 1211 },
-                    { Id: 1242, Name: '排烟风机出风管2', StoreyId: 1, StrLocation: '(32000,3000,500),(29500,3000,500)', FromId: 1212 },
-                    { Id: 1243, Name: '排烟竖管', StoreyId: 1, StrLocation: '(29500,3000,500),(29500,3000,3500)' },
-                    { Id: 1244, Name: '排烟支管', StoreyId: 1, StrLocation: '(29500,3000,3500),(29500,12000,3500)' }]"))
-                {
-                    duct["MepSystemType"] = "MechanismSmokeExhaustSystem";
-                    duct["MepSystemId"] = 1210;
-                    ((JArray)j["AirDuct"]).Insert(0, duct);
-                }
-                j["DuctFitting"] = JArray.Parse(@"[
-                    { Id: 1251, StoreyId: 1, MepSystemType: 'MechanismSmokeExhaustSystem', ConnectedIds: [1241, 1242, 1243] },
-                    { Id: 1252, StoreyId: 1, MepSystemType: 'MechanismSmokeExhaustSystem', ConnectedIds: [1243, 1244] }]");
+                AddFansRiserAndBranch(j);
+                ((JArray)j["Ventilator"]).Insert(0, JObject.Parse("{ Id: 1213, Name: '排烟风机3', StoreyId: 1, StrLocation: '(35000,3000,500)', MepSystemId: 1210 }"));
             });
             var findings = ClauseRun.Findings(ClauseRun.Inspect(model, "GB 51251-2017-4.4.10"));
             Assert.Equal(new[] { "1221" }, findings.Select(f => f.Finding.Id));
+        }
+
+        [Theory]
+        [InlineData(3200, new[] { "1221" })]
+        [InlineData(11800, new[] { "1244", "1221" })]
+        public void SmokeBranchDamperMustLieNearTheRiserJunction(int damperY, string[] expected)
+        {
+            // 2F has no smoke fans: riser 1243 meets the 9 m branch 1244 at (29500,3000) through
+            // elbow 1252, and damper 1245 on the branch lies 200 mm or 8800 mm from there
+            var model = ClauseRun.Load("civil-smoke-electric.json", j =>
+            {
+                foreach (var duct in JArray.Parse(@"[
+                    { Id: 1243, Name: '排烟竖管', StoreyId: 2, StrLocation: '(29500,3000,4500),(29500,3000,7500)' },
+                    { Id: 1244, Name: '排烟支管', StoreyId: 2, StrLocation: '(29500,3000,7500),(29500,12000,7500)', FromId: 1245 }]"))
+                {
+                    duct["MepSystemType"] = "MechanismSmokeExhaustSystem";
+                    duct["MepSystemId"] = 1210;
+                    ((JArray)j["AirDuct"]).Add(duct);
+                }
+                j["DuctFitting"] = JArray.Parse("[{ Id: 1252, StoreyId: 2, MepSystemType: 'MechanismSmokeExhaustSystem', ConnectedIds: [1243, 1244] }]");
+                ((JArray)j["Damper"]).Add(JObject.Parse($"{{ Id: 1245, Name: '排烟防火阀2', StoreyId: 2, StrLocation: '(29500,{damperY},7500)', DamperType: 'FireDamper' }}"));
+            });
+            var findings = ClauseRun.Findings(ClauseRun.Inspect(model, "GB 51251-2017-4.4.10"));
+            Assert.Equal(expected, findings.Select(f => f.Finding.Id));
+        }
+
+        /// <summary>
+        /// 1F: fans 1211 and 1212 blow into ducts 1241 and 1242, which tee 1251 joins to riser 1243;
+        /// elbow 1252 turns the riser into branch 1244, which has no damper; listed first, as the
+        /// clause takes the fans of the first smoke duct's system.
+        /// </summary>
+        private static void AddFansRiserAndBranch(JObject j)
+        {
+            foreach (var duct in JArray.Parse(@"[
+                { Id: 1241, Name: '排烟风机出风管1', StoreyId: 1, StrLocation: '(27000,3000,500),(29500,3000,500)', FromId: 1211 },
+                { Id: 1242, Name: '排烟风机出风管2', StoreyId: 1, StrLocation: '(32000,3000,500),(29500,3000,500)', FromId: 1212 },
+                { Id: 1243, Name: '排烟竖管', StoreyId: 1, StrLocation: '(29500,3000,500),(29500,3000,3500)' },
+                { Id: 1244, Name: '排烟支管', StoreyId: 1, StrLocation: '(29500,3000,3500),(29500,12000,3500)' }]"))
+            {
+                duct["MepSystemType"] = "MechanismSmokeExhaustSystem";
+                duct["MepSystemId"] = 1210;
+                ((JArray)j["AirDuct"]).Insert(0, duct);
+            }
+            j["DuctFitting"] = JArray.Parse(@"[
+                { Id: 1251, StoreyId: 1, MepSystemType: 'MechanismSmokeExhaustSystem', ConnectedIds: [1241, 1242, 1243] },
+                { Id: 1252, StoreyId: 1, MepSystemType: 'MechanismSmokeExhaustSystem', ConnectedIds: [1243, 1244] }]");
         }
 
         [Fact]

@@ -31,8 +31,8 @@ namespace FENBEVO.IDBAlgorithm.GB_51251_2017
             // Fans are matched against the first duct's system id only, so fans on other
             // smoke-exhaust systems are not considered.
             var ventilators = _data.Get<IDBModel.DataDefinition.Ventilator>().FindAll(o=> o.MepSystemId == airducts.First().MepSystemId);
-            // A branch passes only if its fire damper lies within 500 mm of both duct ends,
-            // measured in plan.
+            // A branch passes only if its fire damper lies within 500 mm of its junction with the
+            // riser, measured in plan.
             var disLimit = 500.0;//mm
             var fittings = _data.Get<DuctFitting>().FindAll(o => o.MepSystemType == MEPSystemType.MechanismSmokeExhaustSystem);
             if (fittings.Any())
@@ -107,9 +107,9 @@ namespace FENBEVO.IDBAlgorithm.GB_51251_2017
                 var checkedRefConEleIds = new List<long>();
                 if (!ventilator.Any(o => {
                     // Takes the first duct connected to the fan; a fan with no connected duct
-                    // makes Find return null here.
+                    // does not exempt the branch.
                     var verticalAirduct = airducts.Find(x => x.ConnectTo(o));
-                    return CheckCntInfo(verticalAirduct.Id, horiAirduct.Id, cntInfo, ref checkedRefConEleIds);
+                    return verticalAirduct != null && CheckCntInfo(verticalAirduct.Id, horiAirduct.Id, cntInfo, ref checkedRefConEleIds);
                 }))
                 {
                     var cntValve = valves.Find(o => horiAirduct.ConnectTo(o));
@@ -122,10 +122,9 @@ namespace FENBEVO.IDBAlgorithm.GB_51251_2017
                     // Damper location is taken in 2D and unwrapped with Value, so a damper without
                     // a parseable point throws.
                     var valvePt = JsonConverter.ToPoint2d(cntValve.StrLocation).Value;
-                    var pts = JsonConverter.ToSegment2d(horiAirduct.StrLocation);
-                    // The larger distance to the two ends is used, so the damper must be near both
-                    // ends, e.g. a 900 mm duct with a centred damper gives 450 and passes.
-                    var dis = Math.Max(valvePt.Distance(pts.StartPoint), valvePt.Distance(pts.EndPoint));
+                    // The junction is the plan point of the riser that shares a fitting with this branch.
+                    var cntVerticalAirduct = verticalAirducts.Find(o => verticalCntFittings.Any(x => cntInfo[x.Id].Contains(o.Id) && cntInfo[x.Id].Contains(horiAirduct.Id)));
+                    var dis = valvePt.Distance(JsonConverter.ToPoint2ds(cntVerticalAirduct.StrLocation)[0]);
                     if (DoubleExtend.IsGreater(dis, disLimit))
                     {
                         SetIssueDic(horiAirduct, ref issueDic);
