@@ -147,9 +147,17 @@ namespace FENBEVO.IDBAlgorithm.Tests
             Assert.Equal(new[]
             {
                 "1508 fail: 小型车\n与柱之间的净距小于规范规定的0.3m",
-                "1509 fail: 垂直式小型车与相邻机动车位间\n系统计算的车位纵向间距为0.5m，小于规范规定的1.2m",
                 "1509 fail: 小型车\n与墙之间的纵向净距小于规范规定的0.5m",
             }, Run(Residential, "JGJ 100-2015-4.1.5").Select(f => f.Replace("\r", "")).ToList());
+        }
+
+        [Fact]
+        public void Jgj100_4_1_5_AsksAParallelParkingFor1_2mLongitudinally()
+        {
+            // the 5.3 m bay 1509 leaves 0.5 m beyond a 4.8 m small car: enough when perpendicular, too little when parallel
+            var model = ClauseRun.Load(Residential, j => j["Parking"].Single(p => (long)p["Id"] == 1509)["ParkingModelType"] = "平行式");
+            Assert.Contains(ClauseRun.Findings(ClauseRun.Inspect(model, "JGJ 100-2015-4.1.5")),
+                f => f.Finding.Description.ToString().Contains("系统计算的车位纵向间距为0.5m，小于规范规定的1.2m"));
         }
 
         [Fact]

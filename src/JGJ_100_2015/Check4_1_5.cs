@@ -226,10 +226,10 @@ namespace FENBEVO.IDBAlgorithm.JGJ_100_2015
             double minLengthDistance = 0.0;
             switch (parkingCheckType)
             {
-                case ParkingModelType.垂直式:
+                case ParkingModelType.平行式:
                     minLengthDistance = GetParkingMinDistance(parkingSpaceType, ParkingCheckType.机动车停车间距较长一侧);
                     break;
-                case ParkingModelType.平行式:
+                case ParkingModelType.垂直式:
                 case ParkingModelType.斜列式:
                     minLengthDistance = GetParkingMinDistance(parkingSpaceType, ParkingCheckType.机动车停车间距较短一侧);
                     break;
