@@ -19,8 +19,8 @@ namespace FENBEVO.IDBAlgorithm.Tests
             return ClauseRun.Findings(result).Select(f => $"{f.Finding.Id} {f.Finding.Result}").ToArray();
         }
 
-        /// <summary>The findings of the clause run with the rule of example/rules/<paramref name="file"/>.</summary>
-        private static string[] VerdictsWithRule(string number, string file)
+        /// <summary>The findings of the clause run with the rule of example/rules/<paramref name="file"/>, on the model changed by <paramref name="edit"/> when one is given.</summary>
+        private static string[] VerdictsWithRule(string number, string file, Action<Newtonsoft.Json.Linq.JObject> edit = null)
         {
             var dir = new DirectoryInfo(AppContext.BaseDirectory);
             while (!File.Exists(Path.Combine(dir.FullName, "IDBAlgorithm.sln")))
@@ -28,7 +28,7 @@ namespace FENBEVO.IDBAlgorithm.Tests
                 dir = dir.Parent;
             }
             var rule = JsonConvert.DeserializeObject<InspectRule>(File.ReadAllText(Path.Combine(dir.FullName, "example", "rules", file)));
-            var result = ClauseRun.Inspect(Model, number, rule);
+            var result = ClauseRun.Inspect(ClauseRun.Load(Model, edit), number, rule);
             return ClauseRun.Findings(result).Select(f => $"{f.Finding.Id} {f.Finding.Result} {f.Finding.Description}").ToArray();
         }
 
@@ -158,6 +158,21 @@ namespace FENBEVO.IDBAlgorithm.Tests
             Assert.StartsWith("151 Success 1F直通疏散走道的房间疏散门至最近安全出口的直线距离为2.4m 不大于7.5m", findings[0]);
             Assert.StartsWith("152 Failure 1F直通疏散走道的房间疏散门至最近安全出口的直线距离为8.4m 大于7.5m", findings[1]);
             Assert.Equal("101 Success 1FFire pump room内任一点至最近疏散门的直线距离为5.37m 不大于7.5m", findings[6]);
+        }
+
+        [Fact]
+        public void DistancesToExitsAreRaisedByAQuarterUnder100mWithWholeBuildingSprinklers()
+        {
+            // 50 m, sprinklers and no fire alarm; door 152 moved 1.4 m nearer the exit, to 7 m from it.
+            var findings = VerdictsWithRule("GB 50016-2014-5.5.17", "gb50016-5.5.17.json", j =>
+            {
+                j["BuildingInfo"][0]["BuildingHeight"] = 50.0;
+                j["BuildingInfo"][0]["AutoFireDistinguishSystems"] = new Newtonsoft.Json.Linq.JArray("whole");
+                var door = j["Door"].First(d => (int)d["Id"] == 152);
+                door["StrLocation"] = "(7600,5000,0)";
+                door["BoundaryLoops"] = door["BoundaryLoops"].ToString().Replace("8500.0", "7100.0").Replace("9500.0", "8100.0");
+            });
+            Assert.StartsWith("152 Success 1F直通疏散走道的房间疏散门至最近安全出口的直线距离为7m 不大于7.5m", findings[1]);
         }
 
         [Fact]

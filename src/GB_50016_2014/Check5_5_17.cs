@@ -141,9 +141,9 @@ namespace FENBEVO.IDBAlgorithm.GB_50016_2014
                 return null;
 
             var buildingInfo = BuildingInfoUtils.GetDefaultBuildingInfo(_data);
-            // A fire alarm system alone, or a height of at least 100 m, raises both limits by 25%;
-            // the 50% increase in the comment is not applied.
-            bool atLeastOneTrue = buildingInfo.HasSomeAutoFireDistinguishSys(AutoFireDistinguishSystem.FireAlarm) || buildingInfo.BuildingHeight >= 100;
+            // A fire alarm system, whole-building sprinklers, or a height of at least 100 m raises
+            // both limits by 25%; the 50% increase in the comment is not applied.
+            bool atLeastOneTrue = buildingInfo.HasSomeAutoFireDistinguishSys(AutoFireDistinguishSystem.FireAlarm) || buildingInfo.HasSomeAutoFireDistinguishSys(AutoFireDistinguishSystem.whole) || buildingInfo.BuildingHeight >= 100;
             if (atLeastOneTrue)
             {
                 // 如果建筑物设有火灾自动报警系统或自动喷水灭火系统时，除与敞开楼梯间直接相连的门外，
