@@ -69,6 +69,22 @@ namespace FENBEVO.IDBAlgorithm.Tests
         }
 
         [Fact]
+        public void OnlyAnOpenOutsideCorridorExemptsAStaircaseOpenToIt()
+        {
+            // Public, with the lift lobby (206, whose door 256 opens on staircase 204) made another space.
+            Action<Newtonsoft.Json.Linq.JObject> lobbyAs(string category) => j =>
+            {
+                j["BuildingInfo"][0]["CivilRating"] = "Public";
+                j["BuildingInfo"][0]["BuildingCategory"] = "公共建筑";
+                var lobby = j["Space"].First(s => (int)s["Id"] == 206);
+                lobby["SpaceCategory"] = category;
+                lobby["SpaceCategories"] = new Newtonsoft.Json.Linq.JArray();
+            };
+            Assert.Equal(new[] { "204 ", "204 " }, Verdicts("GB 50016-2014-5.5.13", lobbyAs("Room")));
+            Assert.Empty(Verdicts("GB 50016-2014-5.5.13", lobbyAs("OpenOutsideAisle")));
+        }
+
+        [Fact]
         public void SmokeProofStaircaseWhoseLobbyTakesNoFlatDoorIsSupported()
         {
             Assert.Equal(new[] { "206 Support" }, Verdicts("GB 50016-2014-5.5.27"));

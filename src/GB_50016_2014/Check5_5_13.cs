@@ -47,7 +47,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50016_2014
             // space queries.
             _data.GetRooms();
             List<Door> standardDoors = _data.Get<Door>();
-            List<Space> rooms = _data.GetSpaces(SpaceCategory.Room);
+            List<Space> rooms = _data.GetSpaces(SpaceCategory.OpenOutsideAisle);
             List<Stair> evaStairs = CheckUtils.GetEvacuationStairs();
             IssueDic elements = new IssueDic();
             Description description = new Description("下列多层公共建筑的疏散楼梯，除与敞开式外廊直接相连的楼梯间外，均应采用封闭楼梯间");
@@ -61,8 +61,8 @@ namespace FENBEVO.IDBAlgorithm.GB_50016_2014
                     {
                         List<Door> doorsToStInRoom = standardDoors.FindAll(o => o.ConnectToSpace(stInRoom));
                         List<Space> sameStoreyRooms = rooms.FindAll(o => stInRoom.IsSameStorey(o));
-                        // A non-enclosed staircase room is reported only if no room on its storey
-                        // connects to it through its doors, so any such connection exempts it.
+                        // A non-enclosed staircase room is reported only if no open outside corridor
+                        // on its storey connects to it, through its doors or a shared wall.
                         if (!sameStoreyRooms.Any(o => o.IsConnectSpace(stInRoom, doorsToStInRoom)))
                         {
                             Description desc = new Description(string.Format("{0}内位于{1}F的{2}未采用封闭楼梯间", buildTitle, stInRoom.GetStoreyNo(), evaStair.Name));
