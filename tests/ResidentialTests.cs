@@ -249,6 +249,26 @@ namespace FENBEVO.IDBAlgorithm.Tests
         }
 
         [Fact]
+        public void BedroomUnderTheLowHipEndOfARoofOverTwoRoomsFails()
+        {
+            // one hip roof over bedroom 202 and living room 203 (eaves 4000, ridge 6500 from x 4000 to 7000):
+            // its part above 2.1 m (z 4900) is x 1440..8280, y 720..3280, larger than 202 but mostly over 203
+            var model = ClauseRun.Load(Model, j =>
+            {
+                string P(double x, double y, double z) => $"{{\"X\":{x},\"Y\":{y},\"Z\":{z}}}";
+                string Loop(params string[] pts) => "[" + string.Join(",", pts.Select((p, i) => $"{{\"CurveType\":\"IDBLine\",\"StartPoint\":{p},\"EndPoint\":{pts[(i + 1) % pts.Length]}}}")) + "]";
+                string a = P(0, 0, 4000), b = P(9000, 0, 4000), c = P(9000, 4000, 4000), d = P(0, 4000, 4000), r1 = P(4000, 2000, 6500), r2 = P(7000, 2000, 6500);
+                var roofs = (JArray)j["Roof"];
+                roofs.Remove(roofs.Single(r => (int)r["Id"] == 272));
+                roofs[0]["BoundaryLoops"] = "[" + string.Join(",", Loop(a, b, r2, r1), Loop(b, c, r2), Loop(c, d, r1, r2), Loop(d, a, r1)) + "]";
+                j["Geometry"].Single(g => (int)g["Id"] == 900068)["Vertices"] = "[0, 0, 4000, 9000, 0, 4000, 9000, 4000, 4000, 0, 4000, 4000, 0, 0, 6500, 9000, 0, 6500, 9000, 4000, 6500, 0, 4000, 6500]";
+            });
+            var ids = ClauseRun.Findings(ClauseRun.Inspect(model, "GB 50096-2011-5.5.3")).Select(f => f.Finding.Id).ToList();
+            Assert.Contains("202", ids);
+            Assert.DoesNotContain("203", ids);
+        }
+
+        [Fact]
         public void DrainPipeThroughABedroomFails()
         {
             Assert.Equal(new[] { "281" }, Found("GB 50096-2011-8.2.6").Keys);

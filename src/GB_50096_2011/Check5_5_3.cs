@@ -136,9 +136,10 @@ namespace FENBEVO.IDBAlgorithm.GB_50096_2011
 
                                 if (cutedges.Any())
                                 {                                 
-                                    // Only the first sorted chain is measured. Dividing by
-                                    // 1,000,000 turns mm² into m² to match room.Area.
-                                    double cutedArea = CurveUtils.AreaOfSortedPolygon3d(cutedges.First()) / 1000000;
+                                    // Only the first sorted chain is measured, and only the part of it
+                                    // over the room: the estimated share of the room's plan that the
+                                    // chain covers, times room.Area, gives the cut area in m².
+                                    double cutedArea = CurveUtils.EstimateOverlapAreaPerRightArea(new List<List<Segment3d>> { cutedges.First() }, roomBoundaries, 20) * room.Area;
                                     double totalArea = room.Area;
                                     // The cut area is treated as the part at or above 2.1 m. For a
                                     // 20 m² room with 8 m² cut area, 12 m² is low, a ratio of 0.6,
