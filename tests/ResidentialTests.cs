@@ -263,9 +263,8 @@ namespace FENBEVO.IDBAlgorithm.Tests
                 roofs[0]["BoundaryLoops"] = "[" + string.Join(",", Loop(a, b, r2, r1), Loop(b, c, r2), Loop(c, d, r1, r2), Loop(d, a, r1)) + "]";
                 j["Geometry"].Single(g => (int)g["Id"] == 900068)["Vertices"] = "[0, 0, 4000, 9000, 0, 4000, 9000, 4000, 4000, 0, 4000, 4000, 0, 0, 6500, 9000, 0, 6500, 9000, 4000, 6500, 0, 4000, 6500]";
             });
-            var ids = ClauseRun.Findings(ClauseRun.Inspect(model, "GB 50096-2011-5.5.3")).Select(f => f.Finding.Id).ToList();
-            Assert.Contains("202", ids);
-            Assert.DoesNotContain("203", ids);
+            // bedroom 206 beside the roof is not under it
+            Assert.Equal(new[] { "202" }, ClauseRun.Findings(ClauseRun.Inspect(model, "GB 50096-2011-5.5.3")).Select(f => f.Finding.Id));
         }
 
         [Fact]

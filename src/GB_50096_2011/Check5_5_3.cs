@@ -199,7 +199,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50096_2011
         }
         /// <summary>
         /// A room counts as under the element when their height ranges overlap and the room's box
-        /// centre lies within half the element's box diagonal of the element's centre.
+        /// centre lies inside the element's box in plan.
         /// </summary>
         private List<Space> GetUnderneathRoom(GraphicElement mainObj,List<Space> relatedRoomList)//获取指定构件下的房间
         {
@@ -208,7 +208,6 @@ namespace FENBEVO.IDBAlgorithm.GB_50096_2011
             if (box == null)
                 return underneathRooms;
             Point3d center = box.Center;
-            double limit = 0.5 * box.Min.Distance(box.Max);
             foreach (Space room in relatedRoomList)
             {
                 BoundingBox3d roomBox = IDBGeometryUtils.GetBoundingBox(room);
@@ -218,7 +217,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50096_2011
                     continue;
                 if (roomBox.Min.Z > box.Max.Z)
                     continue;
-                if(roomBox.Center.Distance(center)<limit)
+                if(!box.IsOut(new Point3d(roomBox.Center.X, roomBox.Center.Y, center.Z)))
                 underneathRooms.Add(room);
             }
             return underneathRooms;
