@@ -23,8 +23,8 @@ namespace FENBEVO.IDBAlgorithm.GB_50015_2019
         {
             //错误字典
             IssueDic failDic = new IssueDic();
-            //所有的给排水管道
-            List<WaterPipe> waterPipes = _data.Get<WaterPipe>().FindAll(t => t.MepSystemType == MEPSystemType.给水排水系统);
+            //所有的雨水管道
+            List<WaterPipe> waterPipes = _data.Get<WaterPipe>().FindAll(t => t.MepSystemType == MEPSystemType.雨水系统);
             if (!waterPipes.Any())
             {
                 return null;
