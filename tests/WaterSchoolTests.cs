@@ -171,6 +171,21 @@ namespace FENBEVO.IDBAlgorithm.Tests
             // the outlet also crosses the 2F corridor wall, which is no outer wall
             Assert.Equal(new[] { "3504" }, WaterSchool.Ids("GB 50015-2019-5.2.32"));
         }
+
+        [Fact]
+        public void RainPipeOverTheOuterWallOfAnotherStoreyIsNotReported()
+        {
+            // a copy of the 2F pipe 3502 running out over 1F's outer wall 1003 (y 9200), inside no 2F wall
+            var model = ClauseRun.Load("water-school.json", j =>
+            {
+                var pipe = j["WaterPipe"].Single(p => (long)p["Id"] == 3502).DeepClone();
+                pipe["Id"] = 3505;
+                pipe["StrLocation"] = "(10000,9000,7000),(10000,10000,7000)";
+                ((JArray)j["WaterPipe"]).Add(pipe);
+            });
+            var findings = ClauseRun.Findings(ClauseRun.Inspect(model, "GB 50015-2019-5.2.32"));
+            Assert.Equal(new[] { "3504" }, findings.Select(f => f.Finding.Id));
+        }
     }
 
     /// <summary>GB 50099-2011, school buildings.</summary>

@@ -61,9 +61,9 @@ namespace FENBEVO.IDBAlgorithm.GB_50015_2019
                 foreach (var pair in dics)
                 {
                     var sePipe = pair.Key;
-                    // The crossing test is done in plan only, so pipes at any elevation that pass
-                    // over an outer wall line are reported.
-                    if (CurveUtils.GetInsertPoints(seWall, sePipe, out var crossPoint))
+                    // The crossing test is done in plan, between a pipe and the outer walls of
+                    // its own storey.
+                    if (StoreyUtils.IsSameStorey(pair.Value, wall) && CurveUtils.GetInsertPoints(seWall, sePipe, out var crossPoint))
                     {
                         //可能有管子在阀门上
                         // The valve is looked for at the crossing, at the height of the pipe's start point.
