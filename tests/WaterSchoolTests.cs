@@ -251,6 +251,16 @@ namespace FENBEVO.IDBAlgorithm.Tests
         }
 
         [Fact]
+        public void PrimarySchoolDesksAreTooSmallInAMiddleSchool()
+        {
+            // water-school.json as a middle school: the 0.60 m x 0.40 m desks of classroom 1-1 fail 0.65 m x 0.45 m
+            var model = ClauseRun.Load("water-school.json", j => j["BuildingInfo"][0]["SubFunctionCategory"] = "MiddleSchool");
+            var findings = ClauseRun.Findings(ClauseRun.Inspect(model, "GB 50099-2011-5.2.1"));
+            Assert.Equal(24, findings.Count);
+            Assert.Equal("普通教室内单人课桌的平面尺寸为0.6m x 0.4m，不满足0.65m × 0.45m规范要求", findings.Single(f => f.Finding.Id == "10001").Finding.Description);
+        }
+
+        [Fact]
         public void DeskRowsTooCloseAndTooNearTheBoardAreReported()
         {
             var findings = WaterSchool.Run("GB 50099-2011-5.2.2");

@@ -27,7 +27,12 @@ namespace FENBEVO.IDBAlgorithm.GB_50099_2011
 
             var allDesks = _data.Get<SchoolDesk>();
             var classrooms = _data.GetSpaces(SpaceCategory.ClassroomZone);
-            Description descPrimary600 = new Description("普通教室内单人课桌的平面尺寸不满足0.60m × 0.40m");
+            // Primary schools get the 0.60 × 0.40 limit, the other schools 0.65 × 0.45.
+            bool isPrimarySchool = SchoolUtils.IsPrimarySchool();
+            double lengthLimit = isPrimarySchool ? 0.6 : 0.65;
+            double widthLimit = isPrimarySchool ? 0.4 : 0.45;
+            string limitText = isPrimarySchool ? "0.60m × 0.40m" : "0.65m × 0.45m";
+            Description descPrimary600 = new Description("普通教室内单人课桌的平面尺寸不满足" + limitText);
             foreach (var desk in allDesks)
             {
                 if (desk.SchoolDeskType == SchoolDeskType.SchoolDesk && classrooms.Any(x=>x.Id == desk.RoomId))
@@ -53,11 +58,9 @@ namespace FENBEVO.IDBAlgorithm.GB_50099_2011
                     // 0.600 m and passes.
                     double length_M = UnitUtils.Mm2MRound(length, 3, MidpointRounding.AwayFromZero);
                     double width_M = UnitUtils.Mm2MRound(width, 3, MidpointRounding.AwayFromZero);
-                    // Only the primary-school 0.60 × 0.40 limit is applied, for every primary or
-                    // middle school.
-                    if (length_M < 0.6 || width_M < 0.4)
+                    if (length_M < lengthLimit || width_M < widthLimit)
                     {
-                        var descResult = new Description(String.Format("普通教室内单人课桌的平面尺寸为{0}m x {1}m，不满足0.60m × 0.40m规范要求", length_M, width_M));
+                        var descResult = new Description(String.Format("普通教室内单人课桌的平面尺寸为{0}m x {1}m，不满足{2}规范要求", length_M, width_M, limitText));
                         var desc = IssueModelUtils.GetComponent(desk, descResult);
                         issueDic.AddComponent(new IssueCaseInfo("0", descPrimary600), desc);
                     }
