@@ -353,6 +353,16 @@ namespace FENBEVO.IDBAlgorithm.Tests
         }
 
         [Fact]
+        public void PrimarySchoolRiserHigherThanFifteenCentimetresFails()
+        {
+            // the 1F flight 141 with 155 mm risers: above the primary-school 0.15 m, within the middle-school 0.16 m
+            var model = ClauseRun.Load("water-school.json", j => j["Step"].Single(s => (long)s["Id"] == 141)["TreadHeight"] = 155);
+            var findings = ClauseRun.Findings(ClauseRun.Inspect(model, "GB 50099-2011-8.7.3"));
+            var (_, finding) = Assert.Single(findings, f => f.Finding.Id == "141" && f.Finding.Description.Contains("踏步高度"));
+            Assert.Equal(ComponentResult.Fail, finding.Result);
+        }
+
+        [Fact]
         public void WallBetweenFlightsAndStairWithoutWindowAreReported()
         {
             Assert.Equal(new[] { "2009" }, WaterSchool.Ids("GB 50099-2011-8.7.8"));

@@ -23,9 +23,9 @@ namespace FENBEVO.IDBAlgorithm.GB_50099_2011
             double depth;
             double height;
             BuildingInformation primaryBuildingInformation = BuildingInfoUtils.GetDefaultBuildingInfo(_data);
-            // Middle schools use a 260 mm tread depth and 150 mm riser limit. Every other school
-            // type falls to the stricter 280 mm and 160 mm.
-            if (primaryBuildingInformation.SubFunctionCategory == SubFunctionCategory.MIDDLE_SCHOOL_BUILDING || primaryBuildingInformation.SubFunctionCategory == SubFunctionCategory.SENIOR_MIDDLE_SCHOOL_BUILDING)
+            // Primary schools use a 260 mm tread depth and 150 mm riser limit. Every other school
+            // type uses the middle-school 280 mm and 160 mm.
+            if (primaryBuildingInformation.SubFunctionCategory == SubFunctionCategory.PrimarySchool)
             {
                 depth = 260;
                 height = 150;
