@@ -168,23 +168,23 @@ namespace FENBEVO.IDBAlgorithm.Tests
         [Fact]
         public void RainPipeThroughTheOuterWallIsReportedOnlyThere()
         {
-            // the outlet also crosses the 2F corridor wall, which is no outer wall
-            Assert.Equal(new[] { "3504" }, WaterSchool.Ids("GB 50015-2019-5.2.32"));
+            // the B1 pipe 3505 leaves the basement; the 1F outlet 3504 crosses an outer wall above ground
+            Assert.Equal(new[] { "3505" }, WaterSchool.Ids("GB 50015-2019-5.2.32"));
         }
 
         [Fact]
         public void RainPipeOverTheOuterWallOfAnotherStoreyIsNotReported()
         {
-            // a copy of the 2F pipe 3502 running out over 1F's outer wall 1003 (y 9200), inside no 2F wall
+            // a copy of the 2F pipe 3502 running over B1's outer wall 3003 (y 7200) in plan
             var model = ClauseRun.Load("water-school.json", j =>
             {
                 var pipe = j["WaterPipe"].Single(p => (long)p["Id"] == 3502).DeepClone();
-                pipe["Id"] = 3505;
-                pipe["StrLocation"] = "(10000,9000,7000),(10000,10000,7000)";
+                pipe["Id"] = 3506;
+                pipe["StrLocation"] = "(3000,6500,7000),(3000,9000,7000)";
                 ((JArray)j["WaterPipe"]).Add(pipe);
             });
             var findings = ClauseRun.Findings(ClauseRun.Inspect(model, "GB 50015-2019-5.2.32"));
-            Assert.Equal(new[] { "3504" }, findings.Select(f => f.Finding.Id));
+            Assert.Equal(new[] { "3505" }, findings.Select(f => f.Finding.Id));
         }
     }
 

@@ -36,9 +36,8 @@ namespace FENBEVO.IDBAlgorithm.GB_50015_2019
             //对于水平管，判断是否相交
             var pipes = waterPipes.FindAll(t => !WaterPipeUtils.IsVerticalPipe(t));
             Description issue = new Description("雨水管穿越地下室外墙处，未采取防水措施");
-            // Only outer walls are checked; the basement condition is left to
-            // WallUtils.GetOuterWall.
-            var cWalls = WallUtils.GetOuterWall(walls);
+            // Only the outer walls of the underground storeys are checked.
+            var cWalls = WallUtils.GetOuterWall(walls.FindAll(t => StoreyUtils.IsUndergroundStorey(t)));
             var checkPipes = CheckPipeAndWall(cWalls, pipes, valves);
             foreach (var item in checkPipes)
             {
