@@ -317,6 +317,26 @@ namespace FENBEVO.IDBAlgorithm.Tests
             Assert.Contains("直线距离为6.07m", Only(findings, "1503"));
             Assert.Contains("直线距离为39.01m", Only(findings, "1505"));
         }
+
+        [Fact]
+        public void ARoomOfTheSuiteIsReportedOnceUnderItsOwnSuite()
+        {
+            // a second duplex suite B (B-1 on 1F, B-2 on 2F) east of A, with no room inside it
+            var findings = Run("GB 50974-2014-7.4.15", m =>
+            {
+                var spaces = (JArray)m["Space"];
+                foreach (var suiteType in spaces.Where(s => (long)s["Id"] == 381 || (long)s["Id"] == 382).ToList())
+                {
+                    var copy = (JObject)suiteType.DeepClone();
+                    copy["Id"] = (long)suiteType["Id"] + 10;
+                    copy["Name"] = ((string)suiteType["Name"]).Replace("A-", "B-");
+                    copy["BoundaryLoops"] = ((string)suiteType["BoundaryLoops"]).Replace("\"X\":0,", "\"X\":40000,").Replace("\"X\":20000,", "\"X\":55000,").Replace("\"Y\":28000,", "\"Y\":20000,");
+                    copy.Remove("GeometryId");
+                    spaces.Add(copy);
+                }
+            });
+            Assert.Contains("跃层住宅中A的Bedroom", Only(findings, "373"));
+        }
     }
 
     /// <summary>The pipe network and suite helpers the fire water clauses rest on, on firewater.json.</summary>

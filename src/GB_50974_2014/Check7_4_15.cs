@@ -38,7 +38,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50974_2014
                 List<Hydrant> suiteHydrants = hydrants.FindAll(x => x.StoreyId.HasValue && relatedStoreyIds.Contains(x.StoreyId.Value));
                 List<Door> suiteDoors = doors.FindAll(x => x.StoreyId.HasValue && relatedStoreyIds.Contains(x.StoreyId.Value));
                 IEnumerable<Space> suiteSpaces = roomGroups.FindAll(x => x.StoreyId.HasValue && relatedStoreyIds.Contains(x.StoreyId.Value))
-                    .SelectMany(x => x.GetAllRooms(spaces));
+                    .SelectMany(x => x.GetAllRooms(spaces)).Where(x => suite.Rooms.Contains(x));
                 var allSuiteComponents = new List<GraphicElement>();
                 allSuiteComponents.AddRange(suiteSpaces);
                 allSuiteComponents.AddRange(suite.SuiteTypes);
