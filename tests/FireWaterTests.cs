@@ -337,6 +337,14 @@ namespace FENBEVO.IDBAlgorithm.Tests
             });
             Assert.Contains("跃层住宅中A的Bedroom", Only(findings, "373"));
         }
+
+        [Fact]
+        public void ADuplexFlatWithNoHydrantOnItsStoreysIsReported()
+        {
+            // the hydrants of 1F and 2F removed
+            var findings = Run("GB 50974-2014-7.4.15", j => j["Hydrant"].Where(h => (long)h["StoreyId"] != 1).ToList().ForEach(h => h.Remove()));
+            Assert.Contains("跃层住宅中A的Bedroom内不满足至少一股充实水柱到达任何部位，没有可到达的消火栓", Only(findings, "373"));
+        }
     }
 
     /// <summary>The pipe network and suite helpers the fire water clauses rest on, on firewater.json.</summary>

@@ -53,8 +53,8 @@ namespace FENBEVO.IDBAlgorithm.GB_50974_2014
                     // 内部物体都实例化出最接近包围盒的一个点
                     var unfavorableVertices = ModelGraph.GetSpaceGraph(suiteSpace).GetUnfavorableVertices(suiteSpace)
                         .Select(x => x.To3d(roomHeight));
-                    // maxDistance stays at double.MinValue when no vertex reaches any hydrant, and
-                    // the check at the 27 m limit then skips the room.
+                    // maxDistance becomes double.MaxValue, with no path, when a vertex reaches no
+                    // hydrant, and the room then fails the 27 m limit.
                     var maxDistance = double.MinValue;
                     List<Point3d> maxPath = null;
                     foreach (Point3d vertex in unfavorableVertices)
@@ -81,8 +81,8 @@ namespace FENBEVO.IDBAlgorithm.GB_50974_2014
                         }
 
                         // The worst vertex is the one whose nearest hydrant is farthest away;
-                        // vertices with no path to any hydrant are ignored.
-                        if (minPath != null && minV > maxDistance)
+                        // a vertex with no path to any hydrant is the worst.
+                        if (minV > maxDistance)
                         {
                             maxPath = minPath;
                             maxDistance = minV;
@@ -94,11 +94,15 @@ namespace FENBEVO.IDBAlgorithm.GB_50974_2014
                     var issueAnnotation = new IssueAnnotation();
                     issueAnnotation.AddIssuePolyline(
                         IssueModelUtils.GetIssuePolyline(maxPath, $"到最近消火栓的距离 = {maxDistance} m", PolylineType.Bidirectional));
-                    var description3 = new Description($"跃层住宅中{suite.Name}的{suiteSpace.Name}内不满足至少一股充实水柱到达任何部位，其到最近消火栓的距离最大值为{maxDistance}m，大于27m规范要求");
+                    var description3 = new Description(maxPath == null ? $"跃层住宅中{suite.Name}的{suiteSpace.Name}内不满足至少一股充实水柱到达任何部位，没有可到达的消火栓"
+                        : $"跃层住宅中{suite.Name}的{suiteSpace.Name}内不满足至少一股充实水柱到达任何部位，其到最近消火栓的距离最大值为{maxDistance}m，大于27m规范要求");
                     // The first path point is the room vertex, so it is drawn as a larger red
                     // circle to set it apart from the hydrant end.
-                    issueAnnotation.AddIssueCircle(IssueModelUtils.GetIssueCircle(maxPath.First(), 500, default(CircleType), AnnotationColor.Red, 5, null));
-                    issueAnnotation.AddIssueCircle(IssueModelUtils.GetIssueCircle(maxPath.Last()));
+                    if (maxPath != null)
+                    {
+                        issueAnnotation.AddIssueCircle(IssueModelUtils.GetIssueCircle(maxPath.First(), 500, default(CircleType), AnnotationColor.Red, 5, null));
+                        issueAnnotation.AddIssueCircle(IssueModelUtils.GetIssueCircle(maxPath.Last()));
+                    }
                     var component = IssueModelUtils.GetComponent(suiteSpace, description3, allSuiteComponents,
                         issueAnnotation);
                     issueDic.AddComponent(new IssueCaseInfo("2", description1, LegendId.DuplexHydrant), component);
