@@ -194,8 +194,9 @@ namespace FENBEVO.IDBAlgorithm.Tests
         public void EveryPartOfARoomReachedByTwoJets()
         {
             var findings = Run("GB 50974-2014-7.4.6");
-            // 1F has one hydrant, so its fire lift (332) and lobby (342) are reached by one jet at most
-            Assert.All(findings, f => Assert.Matches("^(37[13]|332|342): ", f));
+            // 1F has one hydrant, so its fire lift (332) and lobby (342) are reached by one jet at most;
+            // no hydrant path reaches the rooms without doors (305, 362, 363, 372, 374)
+            Assert.All(findings, f => Assert.Matches("^(37[1-4]|305|332|342|36[23]): ", f));
             Assert.Contains(findings, f => f.StartsWith("371: ") && f.Contains("仅有1支消防水枪的1股充实水柱能够到达"));
             Assert.Contains("仅有0支消防水枪的0股充实水柱能够到达", Only(findings, "373"));
             Assert.Contains("距离分别为29.83m，31.8m", Only(findings, "373"));
@@ -208,6 +209,24 @@ namespace FENBEVO.IDBAlgorithm.Tests
             var findings = Run("GB 50974-2014-7.4.6", j => j["Hydrant"].Where(h => (long)h["Id"] == 1504 || (long)h["Id"] == 1505).ToList().ForEach(h => h.Remove()));
             Assert.Contains(findings, f => f.Contains("仅有1支消防水枪的1股充实水柱能够到达") && f.Contains("最近的消火栓距离为10.05m"));
             Assert.Contains(findings, f => f.Contains("仅有0支消防水枪的0股充实水柱能够到达") && f.Contains("最近的消火栓距离为50.01m"));
+        }
+
+        [Fact]
+        public void APointReachedByNoHydrantIsReported()
+        {
+            // a closed store room without doors beside the lobby of 2F, which has three hydrants
+            var findings = Run("GB 50974-2014-7.4.6", j =>
+            {
+                var store = (JObject)j["Space"].First(s => (long)s["Id"] == 343).DeepClone();
+                store["Id"] = 344;
+                store["Name"] = "Store";
+                store["BoundaryLoops"] = ((string)store["BoundaryLoops"]).Replace("30000", "40000").Replace("33000", "43000");
+                store.Remove("GeometryId");
+                ((JArray)j["Space"]).Add(store);
+                ((JArray)j["RoomGroup"]).Add(JObject.Parse("{ Id: 20344, StoreyId: 3, RoomIds: [344] }"));
+            });
+            Assert.All(findings.Where(f => f.StartsWith("344: ")), f => Assert.EndsWith("仅有0支消防水枪的0股充实水柱能够到达，不满足规范要求的2支消防水枪的2股充实水柱", f));
+            Assert.Equal(4, findings.Count(f => f.StartsWith("344: ")));
         }
 
         [Fact]

@@ -191,18 +191,12 @@ namespace FENBEVO.IDBAlgorithm.GB_50974_2014
                             }
                         }
 
-                        // A second hydrant not found leaves se1 at double.MaxValue, so once se is
-                        // found it counts towards cnt like one beyond 27 m.
+                        // A hydrant not found leaves se or se1 at double.MaxValue, so it counts
+                        // towards cnt like one beyond 27 m.
                         if (flag) continue;
                         var cnt = 0;
-                        if (se.IsVaild())
-                        {
-                            if (se.distance > 27) cnt++;
-                        }
-                        if (se.IsVaild())
-                        {
-                            if (se1.distance > 27) cnt++;
-                        }
+                        if (se.distance > 27) cnt++;
+                        if (se1.distance > 27) cnt++;
                         // Example: the clause needs two jets (minHydrantCount 0) and the nearest
                         // is 20 m while the second is 30 m, so cnt is 1 and the point is reported
                         // as reached by only 1 jet.
@@ -211,8 +205,11 @@ namespace FENBEVO.IDBAlgorithm.GB_50974_2014
                             var annotation = new IssueAnnotation();
                             annotation.AddIssuePolyline(IssueModelUtils.GetIssuePolyline(se.path.Select(x => new Point3d(x.X, x.Y, storeyElevation)).ToList(),
                                 String.Format("最近的消火栓距离 = {0}m", se.distance), PolylineType.StartArrow, se.distance < 27 ? AnnotationColor.Success : AnnotationColor.Error));
-                            annotation.AddIssueCircle(IssueModelUtils.GetIssueCircle(se.path.First().To3d(storeyElevation), 500, colorNo: se.distance < 27 ? AnnotationColor.Success : AnnotationColor.Error));
-                            annotation.AddIssueCircle(IssueModelUtils.GetIssueCircle(se.path.Last().To3d(storeyElevation), 500, fillColorNo: AnnotationColor.Lightblue, strokeColorNo: AnnotationColor.Error));
+                            if (se.IsVaild())
+                            {
+                                annotation.AddIssueCircle(IssueModelUtils.GetIssueCircle(se.path.First().To3d(storeyElevation), 500, colorNo: se.distance < 27 ? AnnotationColor.Success : AnnotationColor.Error));
+                                annotation.AddIssueCircle(IssueModelUtils.GetIssueCircle(se.path.Last().To3d(storeyElevation), 500, fillColorNo: AnnotationColor.Lightblue, strokeColorNo: AnnotationColor.Error));
+                            }
                             var description = new Description($"{StoreyUtils.GetStoreyNo(storey)}层的{spaceGraph.MainSpace.Name}的室内部位在同一平面内仅有{2 - cnt}支消防水枪的{2 - cnt}股充实水柱能够到达，不满足规范要求的{2 - minHydrantCount}支消防水枪的{2 - minHydrantCount}股充实水柱", false);
 
                             // The second path is drawn only when two jets are required and a
@@ -225,7 +222,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50974_2014
                                 annotation.AddIssueCircle(IssueModelUtils.GetIssueCircle(se1.path.Last().To3d(storeyElevation), 500, fillColorNo: AnnotationColor.Lightblue, strokeColorNo: AnnotationColor.Error));
                                 description.Append($"最近的两个消火栓距离分别为{se.distance}m，{se1.distance}m", Separator.Number);
                             }
-                            else
+                            else if (se.IsVaild())
                             {
                                 description.Append($"最近的消火栓距离为{se.distance}m", Separator.Number);
                             }
