@@ -312,6 +312,51 @@ namespace FENBEVO.IDBAlgorithm.Tests
         }
 
         [Fact]
+        public void AFloorSignFacesTheFlightInAModelTurnedInPlan()
+        {
+            // turned by 30 degrees, the wall axis and the flight direction meet at a dot product that is not exactly 0
+            var findings = Run("GB 51309-2018-4.5.12", m => TurnInPlan(m, 30));
+            Assert.Equal(new[] { "2201: Right", "2202: Wrong", "2201: Right", "2202: Wrong" }, findings.Select(f => f.Substring(0, f.IndexOf(": ", 6))));
+        }
+
+        /// <summary>Turns the whole model by <paramref name="degrees"/> in plan about the origin: locations, facings, outlines and meshes.</summary>
+        private static void TurnInPlan(JObject model, double degrees)
+        {
+            double cos = System.Math.Cos(degrees * System.Math.PI / 180), sin = System.Math.Sin(degrees * System.Math.PI / 180);
+            double[] Turn(double[] xyz)
+            {
+                for (int i = 0; i + 1 < xyz.Length; i += 3)
+                {
+                    (xyz[i], xyz[i + 1]) = (xyz[i] * cos - xyz[i + 1] * sin, xyz[i] * sin + xyz[i + 1] * cos);
+                }
+                return xyz;
+            }
+            foreach (var p in model.Descendants().OfType<JProperty>().Where(p => p.Value.Type == JTokenType.String).ToList())
+            {
+                var text = (string)p.Value;
+                if (p.Name == "StrLocation" || p.Name == "FacingOrientation")
+                {
+                    p.Value = string.Concat(text.Split(')', System.StringSplitOptions.RemoveEmptyEntries).Select((t, i) =>
+                        (i > 0 ? ",(" : "(") + string.Join(",", Turn(t.Trim(',', '(').Split(',').Select(double.Parse).ToArray()).Select(v => v.ToString("R"))) + ")"));
+                }
+                else if (p.Name == "Vertices" || p.Name == "Normals")
+                {
+                    p.Value = new JArray(Turn(JArray.Parse(text).Select(v => (double)v).ToArray())).ToString(Newtonsoft.Json.Formatting.None);
+                }
+                else if (p.Name == "BoundaryLoops")
+                {
+                    var loops = JArray.Parse(text);
+                    foreach (var point in loops.Descendants().OfType<JObject>().Where(o => o["X"] != null))
+                    {
+                        var xy = Turn(new[] { (double)point["X"], (double)point["Y"], 0 });
+                        (point["X"], point["Y"]) = (xy[0], xy[1]);
+                    }
+                    p.Value = loops.ToString(Newtonsoft.Json.Formatting.None);
+                }
+            }
+        }
+
+        [Fact]
         public void DuplexFlatReachedByOneJetAndHydrantsNearItsDoor()
         {
             var findings = Run("GB 50974-2014-7.4.15");

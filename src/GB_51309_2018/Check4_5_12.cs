@@ -65,9 +65,10 @@ namespace FENBEVO.IDBAlgorithm.GB_51309_2018
                     Segment3d axis = JsonConverter.ToSegment3d(o.StrLocation);
                     if (axis == null) return false;
                     Vector2d wallVec2d = axis.UnitVector().To2d();
-                    // A wall qualifies only when its plan axis is exactly perpendicular to the
-                    // flight direction (dot product zero), i.e. it faces the flight head-on.
-                    return wallVec2d.Dot(stepVec2d) == 0d;
+                    // A wall qualifies only when its plan axis is perpendicular to the flight
+                    // direction (dot product zero within the tolerance), i.e. it faces the flight
+                    // head-on.
+                    return wallVec2d.Dot(stepVec2d).IsEqual(0);
                 });
                 if (!CheckUtils.CheckObjsElevationInSpace(sCase.GetStorey().Elevation, 0, 0, allObjs, out List<GraphicElement> _, 1500))
                     continue;
