@@ -214,7 +214,7 @@ namespace FENBEVO.IDBAlgorithm.Tests
         [Fact]
         public void APointReachedByNoHydrantIsReported()
         {
-            // a closed store room without doors beside the lobby of 2F, which has three hydrants
+            // a closed store room without doors on 2F, which has three hydrants
             var findings = Run("GB 50974-2014-7.4.6", j =>
             {
                 var store = (JObject)j["Space"].First(s => (long)s["Id"] == 343).DeepClone();
