@@ -1,7 +1,6 @@
 using FENBEVO.IDBCommon;
 using FENBEVO.IDBModel.DataDefinition;
 using FENBEVO.GeomAlgoWrapper;
-using System;
 using System.Collections.Generic;
 using System.Linq;
 
