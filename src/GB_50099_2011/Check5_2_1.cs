@@ -32,7 +32,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50099_2011
             double lengthLimit = isPrimarySchool ? 0.6 : 0.65;
             double widthLimit = isPrimarySchool ? 0.4 : 0.45;
             string limitText = isPrimarySchool ? "0.60m × 0.40m" : "0.65m × 0.45m";
-            Description descPrimary600 = new Description("普通教室内单人课桌的平面尺寸不满足" + limitText);
+            Description descDeskSize = new Description("普通教室内单人课桌的平面尺寸不满足" + limitText);
             foreach (var desk in allDesks)
             {
                 if (desk.SchoolDeskType == SchoolDeskType.SchoolDesk && classrooms.Any(x=>x.Id == desk.RoomId))
@@ -62,7 +62,7 @@ namespace FENBEVO.IDBAlgorithm.GB_50099_2011
                     {
                         var descResult = new Description(String.Format("普通教室内单人课桌的平面尺寸为{0}m x {1}m，不满足{2}规范要求", length_M, width_M, limitText));
                         var desc = IssueModelUtils.GetComponent(desk, descResult);
-                        issueDic.AddComponent(new IssueCaseInfo("0", descPrimary600), desc);
+                        issueDic.AddComponent(new IssueCaseInfo("0", descDeskSize), desc);
                     }
                 }
             }
